@@ -1,0 +1,4 @@
+namespace ZenbeLor.Mobius.Logic
+{
+   public enum PhaseMarkerState { InProgress, Final, NotFinal, NotSet }
+}

@@ -1,0 +1,4 @@
+namespace ZenbeLor.Mobius.Nodes.Gui
+{
+   public delegate void UpdateTargetChannelsEventHandler(object sender, StimChannelArgs e);
+}
