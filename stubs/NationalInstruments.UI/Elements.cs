@@ -152,7 +152,7 @@ namespace NationalInstruments.UI
         internal XYGraph Owner;
         XYGraph IGraphElement.Owner { get { return Owner; } set { Owner = value; } }
 
-        protected Cursor() { Color = Color.White; LabelVisible = true; LineStyle = LineStyle.Solid; LineWidth = 1f; Visible = true; }
+        protected Cursor() { Color = Color.White; LineStyle = LineStyle.Solid; LineWidth = 1f; Visible = true; }
         public Color Color { get; set; }
         public bool LabelVisible { get; set; }
         public LineStyle LineStyle { get; set; }

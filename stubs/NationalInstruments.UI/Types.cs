@@ -56,8 +56,6 @@ namespace NationalInstruments.UI
         }
 
         public override int GetHashCode() { return minimum.GetHashCode() ^ maximum.GetHashCode(); }
-
-        public override string ToString() { return minimum + " - " + maximum; }
     }
 
     public class FormatString
@@ -65,7 +63,6 @@ namespace NationalInstruments.UI
         public FormatString(FormatStringMode mode, string format) { Mode = mode; Format = format; }
         public FormatStringMode Mode { get; private set; }
         public string Format { get; private set; }
-        public string FormatDouble(double value) { return value.ToString(Format); }
     }
 
     public class NumericFormatMode
