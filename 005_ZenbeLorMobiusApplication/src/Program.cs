@@ -722,6 +722,7 @@ namespace ZenbeLor.Mobius.Application
         {
             MainWindow.mainLogic = mainLogic;
             MainWindow.mainWin = this;
+            MainWindow.headNum = int.Parse(headNumString);
 
             InitializeComponent();
 
@@ -794,6 +795,9 @@ namespace ZenbeLor.Mobius.Application
 
             // Raises the priority of the thread that builds the form, which is the UI thread.
             Thread.CurrentThread.Priority = System.Threading.ThreadPriority.AboveNormal;
+
+            // Serves IMobiusService on this machine for the head given on the command line.
+            OpenHost(8000, 0);
 
         }
 
@@ -1886,10 +1890,10 @@ namespace ZenbeLor.Mobius.Application
                 e.Cancel = true;
                 return;
             }
-            // While the engine is not stopped, the close is cancelled and the engine is aborted
-            // and told to exit; the exit handler ends the application once it reports back. The
-            // unsaved-changes prompt is not shown on this path.
-            if (mainLogic.Protocol.Length != 0 && mainLogic.CurrentExecutionState != MainLogic.ExecutionState.Stopped)
+            // While the engine is not stopped (or idle in the Exited state start-up and Close leave),
+            // the close is cancelled and the engine is aborted and told to exit; the exit handler
+            // ends the application once it reports back. The unsaved-changes prompt is not shown on this path.
+            if (mainLogic.Protocol.Length != 0 && mainLogic.CurrentExecutionState != MainLogic.ExecutionState.Stopped && mainLogic.CurrentExecutionState != MainLogic.ExecutionState.Stopping)
             {
                 e.Cancel = true;
                 mainLogic.NodeLogicExited += new EventHandler(MainLogic_Exited);
@@ -2072,7 +2076,7 @@ namespace ZenbeLor.Mobius.Application
             // the argument "blank", and this window keeps its workflow.
             if (mainLogic.Protocol.Length != 0)
             {
-                string commandLine = System.Windows.Forms.Application.StartupPath + @"\ZenbeLor.Mobius.Application.exe";
+                string commandLine = Path.Combine(System.Windows.Forms.Application.StartupPath, "ZenbeLor.Mobius.Application.exe");
                 Process.Start(commandLine, "blank");
                 return;
             }
@@ -2083,7 +2087,7 @@ namespace ZenbeLor.Mobius.Application
             if (mainLogic.NodeLibrary.Length == 0)
             {
                 // No node library is loaded - let's try to load the default one
-                string libraryFile = string.Format(@"{0}\{1}{2}\{3}", System.Windows.Forms.Application.StartupPath, @"mobius_files\libraries\", "electrophysiology", @"main.xml");
+                string libraryFile = string.Format(@"{0}\{1}{2}\{3}", System.Windows.Forms.Application.StartupPath, @"mobius_files\libraries\", "electrophysiology", @"main.xml").Replace('\\', Path.DirectorySeparatorChar);
                 string errorMessage = mainLogic.NodeLibrary.LoadFromFile(libraryFile);
                 if (errorMessage != null)
                 {
@@ -2129,7 +2133,7 @@ namespace ZenbeLor.Mobius.Application
         {
             // The guide is an HTML file under the startup folder. Process.Start hands it to the
             // shell's default handler, and a launch failure is shown as a message.
-            string userGuideFile = System.Windows.Forms.Application.StartupPath + @"\mobius_files\libraries\electrophysiology\user_guide\user_guide\user_guide.html";
+            string userGuideFile = (System.Windows.Forms.Application.StartupPath + @"\mobius_files\libraries\electrophysiology\user_guide\user_guide\user_guide.html").Replace('\\', Path.DirectorySeparatorChar);
             if (System.IO.File.Exists(userGuideFile) == true)
             {
                 try
@@ -2365,7 +2369,7 @@ namespace ZenbeLor.Mobius.Application
             }
             explorerPath = System.Environment.GetEnvironmentVariable("WINDIR");
             System.Diagnostics.Process process = new System.Diagnostics.Process();
-            process.StartInfo.FileName = explorerPath + "\\explorer.exe";
+            process.StartInfo.FileName = (explorerPath == null) ? "xdg-open" : Path.Combine(explorerPath, "explorer.exe");
             process.StartInfo.Arguments = "\"" + path + "\"";
             process.Start();
         }
@@ -2423,9 +2427,9 @@ namespace ZenbeLor.Mobius.Application
 
                 foreach (FileInfo file in taskFiles)
                 {
-                    File.Copy(file.FullName, cloneDialog.DestinationPath + "\\" + file.Name, true);
+                    File.Copy(file.FullName, Path.Combine(cloneDialog.DestinationPath, file.Name), true);
                 }
-                OpenProtocolFile(cloneDialog.DestinationPath + "\\" + workflowFilename);
+                OpenProtocolFile(Path.Combine(cloneDialog.DestinationPath, workflowFilename));
             }
         }
 
@@ -2501,7 +2505,7 @@ namespace ZenbeLor.Mobius.Application
             openFileDialog.FilterIndex = 0;
             // The dialog starts in the Workflow Templates folder under mobius_files; GetParent on
             // the path with its trailing backslash yields that folder itself.
-            string templateLocation = System.Windows.Forms.Application.StartupPath + @"\mobius_files\Workflow Templates\";
+            string templateLocation = (System.Windows.Forms.Application.StartupPath + @"\mobius_files\Workflow Templates\").Replace('\\', Path.DirectorySeparatorChar);
             System.IO.DirectoryInfo di = System.IO.Directory.GetParent(templateLocation);
             openFileDialog.InitialDirectory = di.FullName;
             openFileDialog.CheckFileExists = true;
@@ -2686,6 +2690,8 @@ namespace ZenbeLor.Mobius.Application
         private void settingsToolStripMenuItem_Click(object sender, EventArgs e)
         {
             ZenbeLor.Mobius.Application.SettingsDialog.SettingsDialog settingsDialog = new ZenbeLor.Mobius.Application.SettingsDialog.SettingsDialog();
+            settingsDialog.DoNotSaveHash = mainLogic.Protocol.DoNotSaveHash;
+            settingsDialog.DoNotVerifyHash = mainLogic.Protocol.DoNotVerifyHash;
 
             DialogResult result = settingsDialog.ShowDialog(this);
 

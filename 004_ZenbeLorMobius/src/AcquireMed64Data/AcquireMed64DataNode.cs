@@ -7,12 +7,6 @@ using ZenbeLor.Mobius.Logic;
 using ZenbeLor.Mobius.Logic.Tools;
 using ZenbeLor.Tools.Diagnostics;
 using ZenbeLor.Tools.Math;
-using NationalInstruments.Analysis;
-using NationalInstruments.Analysis.Dsp;
-using NationalInstruments.Analysis.Dsp.Filters;
-using NationalInstruments.Analysis.Conversion;
-using NationalInstruments.Analysis.SpectralMeasurements;
-using NationalInstruments.Analysis.Math;
 using NationalInstruments.DAQmx;
 
 namespace ZenbeLor.Mobius.AcquireMed64Data

@@ -7,12 +7,10 @@ using System.Xml;
 
 using ZenbeLor.Mobius.Logic;
 
-using NationalInstruments;
-using NationalInstruments.DAQmx;
 using ZenbeLor.Tools.Diagnostics;
-using ZenbeLor.Mobius.Logic.Magic;
+using static ZenbeLor.Mobius.Logic.Magic;
 using ZenbeLor.Mobius.Logic.Tools;
-using ZenbeLor.Mobius.Logic.PhaseMarkers;
+using static ZenbeLor.Mobius.Logic.PhaseMarkers;
 #endregion
 
 namespace ZenbeLor.Mobius.AcquireMed64R2Data
@@ -934,7 +932,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
             nSegments = 0;
             foreach (WaveSegment seg in waveParams.Segments)
             {
-                if (seg.Type == WaveSegment.SegmentType.Rectangle)
+                if (seg.Type == WaveSegment.SegmentType.Const)
                     ++nSegments;
                 else if (seg.Type == WaveSegment.SegmentType.Pulse)
                     nSegments += 2;
@@ -945,7 +943,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
             int whichSeg = 0;
             foreach (WaveSegment seg in waveParams.Segments)
             {
-                if (seg.Type == WaveSegment.SegmentType.Rectangle)
+                if (seg.Type == WaveSegment.SegmentType.Const)
                 {
                     durations[whichSeg] = seg.Duration_ms;
                     amplitudes[whichSeg] = seg.Amplitude_uA;

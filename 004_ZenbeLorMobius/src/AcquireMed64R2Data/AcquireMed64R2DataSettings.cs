@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Xml;
 using System.Security;
-using NationalInstruments.DAQmx;
 
 using ZenbeLor.Tools.Diagnostics;
 using ZenbeLor.Tools.String;

@@ -3,9 +3,7 @@ using System.Xml;
 using System.IO;
 using System.Windows.Forms;
 using System.Threading;
-using System.IO.Ports;
 
-using NationalInstruments.DAQmx;
 
 using AmadeusAmplifier;
 
@@ -13,7 +11,7 @@ using ZenbeLor.Tools.Diagnostics;
 
 using ZenbeLor.Mobius.Logic;
 using ZenbeLor.Mobius.Logic.Tools;
-using ZenbeLor.Mobius.Logic.PhaseMarkers;
+using static ZenbeLor.Mobius.Logic.PhaseMarkers;
 
 namespace ZenbeLor.Mobius.AcquireMed64R2PacingData
 {

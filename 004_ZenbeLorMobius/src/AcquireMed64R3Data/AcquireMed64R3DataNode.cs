@@ -5,9 +5,8 @@ using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
 using AmadeusAmplifier;
-using NationalInstruments.UI;
 using ZenbeLor.Mobius.Logic;
-using ZenbeLor.Mobius.Logic.Magic;
+using static ZenbeLor.Mobius.Logic.Magic;
 using ZenbeLor.Tools.Diagnostics;
 using System.Diagnostics;
 
@@ -1068,7 +1067,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data
             nSegments = 0;
             foreach (WaveSegment segment in waveParams.Segments)
             {
-                if (segment.Type == WaveSegment.SegmentType.TTL)
+                if (segment.Type == WaveSegment.SegmentType.Const)
                     nSegments += 1;
                 else if (segment.Type == WaveSegment.SegmentType.Pulse)
                     nSegments += 2;
@@ -1080,7 +1079,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data
 
             foreach (WaveSegment segment in waveParams.Segments)
             {
-                if (segment.Type == WaveSegment.SegmentType.TTL)
+                if (segment.Type == WaveSegment.SegmentType.Const)
                 {
                     durations[i] = segment.Duration_ms;
                     amplitudes_V[i] = segment.Amplitude_uA;

@@ -3,7 +3,6 @@ using System.IO;
 using System.Xml;
 using ZenbeLor.Mobius.Logic;
 using ZenbeLor.Tools.Diagnostics;
-using System.Windows.Forms;
 
 namespace ZenbeLor.Mobius.DisplayFieldPotentialMapping
 {

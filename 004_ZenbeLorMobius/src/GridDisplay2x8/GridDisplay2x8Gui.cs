@@ -1,7 +1,5 @@
 using System;
-using System.Windows.Forms;
 using System.Drawing;
-using System.Drawing.Design;
 
 using ZenbeLor.Tools.Diagnostics;
 using ZenbeLor.Mobius.Nodes.Gui;

@@ -1,5 +1,4 @@
 using System;
-using System.Windows.Forms;
 using ZenbeLor.Mobius.Logic;
 using ZenbeLor.Mobius.Nodes.Gui;
 using ZenbeLor.Tools.Diagnostics;

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
-using System.Windows.Forms;
 using System.Xml;
-using NationalInstruments.UI;
 using ZenbeLor.Mobius.Logic;
 using ZenbeLor.Tools.Diagnostics;
 

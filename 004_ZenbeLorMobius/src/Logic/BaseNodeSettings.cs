@@ -13,6 +13,10 @@ namespace ZenbeLor.Mobius.Logic
     /// </summary>
     public abstract class BaseNodeSettings : ICloneable
     {
+        /// <summary>
+        /// Element that encloses a node's settings in the workflow file.
+        /// </summary>
+        protected const string NodeSettingsTag = "node_settings";
 
         #region ICloneable
         abstract public object Clone();

@@ -70,7 +70,7 @@ namespace ZenbeLor.Mobius.Logic {
                 double samplingPeriod_ms = 1 / spikeData.BlockInfo.SamplingFreq_Hz * 1000;
 
                 if (!settings.FreezeCentroids &&
-                        spikeData.BlockInfo.TypeOfBlock == TypeOfDataBlock.online) {
+                        spikeData.BlockInfo.TypeOfBlock == DataBlockInfo.BlockType.ForwardNew) {
 
                     for (int channel = 0; channel < numChannels; channel++) {
                         if (activeChannels[channel]) {

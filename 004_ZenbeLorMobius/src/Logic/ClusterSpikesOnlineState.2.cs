@@ -1,5 +1,4 @@
 using System.IO;
-using ZenbeLor.Tools.Diagnostics;
 using System.Xml;
 
 namespace ZenbeLor.Mobius.Logic

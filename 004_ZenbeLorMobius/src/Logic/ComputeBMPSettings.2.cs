@@ -1,9 +1,5 @@
-using System;
-using System.IO;
-using System.Windows.Forms;
 using System.Xml;
 
-using ZenbeLor.Tools.Diagnostics;
 
 namespace ZenbeLor.Mobius.Logic
 {

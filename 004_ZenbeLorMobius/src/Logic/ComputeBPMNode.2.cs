@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Xml;
 using ZenbeLor.Tools.Diagnostics;
 using System.IO;

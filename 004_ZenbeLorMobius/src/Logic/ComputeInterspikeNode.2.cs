@@ -1,7 +1,4 @@
-using System;
-using System.Collections.Generic;
 using System.IO;
-using System.Windows.Forms;
 using System.Xml;
 
 using ZenbeLor.Tools.Diagnostics;
@@ -102,8 +99,8 @@ namespace ZenbeLor.Mobius.Logic
                 throw PDebug.Ex(this, "Invalid data type");
 
             // Only pump CILSI packets from dig data
-            TypeOfBlock typeOfBlock = spikeData.BlockInfo.TypeOfBlock;
-            if (typeOfBlock != TypeOfBlock.DigitizationData)
+            DataBlockInfo.BlockType typeOfBlock = spikeData.BlockInfo.TypeOfBlock;
+            if (typeOfBlock != DataBlockInfo.BlockType.ForwardNew)
                 return;
 
             #region Fetch snapshotted settings
@@ -157,7 +154,7 @@ namespace ZenbeLor.Mobius.Logic
                 }
             }
 
-            if (typeOfBlock == TypeOfBlock.DigitizationData)
+            if (typeOfBlock == DataBlockInfo.BlockType.ForwardNew)
             {
                 // fetch settings for this block
                 ComputeInterspikeSettings settingsSnapshot;

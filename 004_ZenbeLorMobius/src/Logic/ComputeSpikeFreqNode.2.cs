@@ -1,12 +1,6 @@
 using System;
 using System.IO;
-using System.Xml;
-using NationalInstruments.UI.WindowsForms;
-using ZenbeLor.Mobius.Logic.Signal;
-using ZenbeLor.Mobius.Logic.Filters;
-using NationalInstruments.UI;
 using ZenbeLor.Tools.Diagnostics;
-using ZenbeLor.Mobius.Logic.Spike;
 
 namespace ZenbeLor.Mobius.Logic
 {

@@ -1,5 +1,4 @@
 using System;
-using Amadeus.IO;
 
 namespace ZenbeLor.Mobius.Logic
 {
@@ -8,7 +7,7 @@ namespace ZenbeLor.Mobius.Logic
 	/// </summary>
 	public class DataBlockInfo : ICloneable
 	{
-		public enum BlockType { ForwardNew = 0, ForwardOld = 1, Backward = 2, Unknown =3 }
+		public enum BlockType { ForwardNew = 0, ForwardOld = 1, Backward = 2, Unknown =3, Forward = ForwardNew, Spike = ForwardNew }
 		
 		/// <summary>
 		/// The current nth block within its trace; zero indexed

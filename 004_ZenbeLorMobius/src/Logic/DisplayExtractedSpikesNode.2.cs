@@ -1,16 +1,9 @@
 using System;
-using System.Collections.Generic;
-using System.Windows.Forms;
-using System.Drawing;
-using System.Drawing.Design;
 using System.Xml;
 using System.IO;
 
-using ZenbeLor.Tools.Math;
 using ZenbeLor.Tools.Diagnostics;
 
-using ZenbeLor.Mobius.Nodes.Gui;
-using ZenbeLor.Mobius.GlobalUtilities;
 namespace ZenbeLor.Mobius.Logic
 {
    public class DisplayExtractedSpikesNode : BaseConsumerNode

@@ -4,16 +4,11 @@
  * in memory. SaveToStream writes the channel, the trace length and the four limits as an XML
  * fragment wrapped in node_settings. ReadFromXml walks an XmlTextReader through that fragment and
  * fills the same fields until it reaches the closing node_settings tag. Clone copies these same
- * six values into a new instance.
+ * six values and the sampling rate into a new instance.
  */
 using System;
 using System.IO;
-using System.Windows.Forms;
-using NationalInstruments.UI;
-using NationalInstruments.UI.WindowsForms;
-using ZenbeLor.Tools.Diagnostics;
 using System.Xml;
-
 
 namespace ZenbeLor.Mobius.Logic
 {	/// <summary>
@@ -44,6 +39,10 @@ namespace ZenbeLor.Mobius.Logic
 		/// reference.
 		/// </summary>
 		private bool[] activeChannels_cpy;				// copy of activeChannels input
+		/// <summary>
+		/// Sampling rate of the spike data, copied from each spike block; not saved.
+		/// </summary>
+		private double samplingFreq_Hz;
 		#endregion
 		
 		public override object Clone()
@@ -57,6 +56,7 @@ namespace ZenbeLor.Mobius.Logic
 			result.yAxisMin_mV = yAxisMin_mV;
             result.yAxisMaxSpikes_mV = yAxisMaxSpikes_mV;
             result.yAxisMinSpikes_mV = yAxisMinSpikes_mV;
+			result.samplingFreq_Hz = samplingFreq_Hz;
 			return result;
 		}
 		
@@ -90,6 +90,12 @@ namespace ZenbeLor.Mobius.Logic
             get { return yAxisMaxSpikes_mV; }
             set { yAxisMaxSpikes_mV = value; }
         }
+
+		public double SamplingFreq_Hz
+		{
+			get { return samplingFreq_Hz; }
+			set { samplingFreq_Hz = value; }
+		}
 
 		public bool NewMarker
 		{

@@ -3,9 +3,6 @@ using System.Xml;
 
 using ZenbeLor.Tools.Diagnostics;
 
-using NationalInstruments.UI;
-using NationalInstruments.UI.WindowsForms;
-
 namespace ZenbeLor.Mobius.Logic
 {
     public class DisplayExtractedSpikesWaveformsNode : BaseConsumerNode

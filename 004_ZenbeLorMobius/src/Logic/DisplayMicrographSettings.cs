@@ -2,9 +2,6 @@ using System;
 using System.IO;
 using System.Xml;
 
-using NationalInstruments.UI;
-using ZenbeLor.Tools.Diagnostics;
-
 namespace ZenbeLor.Mobius.Logic
 {
     public class DisplayMicrographSettings : BaseNodeSettings_old

@@ -5,7 +5,6 @@ using ZenbeLor.Tools.Diagnostics;
 
 namespace ZenbeLor.Mobius.Logic
 {
-    using NoStimAcquireMed64Data;
 
     /// <summary>
     /// Encapsulates the user-selectable settings for the DisplayRawDataNode.

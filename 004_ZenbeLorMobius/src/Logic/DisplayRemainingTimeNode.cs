@@ -1,10 +1,7 @@
 using System;
 using System.IO;
 using System.Xml;
-using NationalInstruments.DAQmx;
 using ZenbeLor.Tools.Diagnostics;
-using ZenbeLor.Tools.Math;
-using AmadeusAmplifier;
 
 namespace ZenbeLor.Mobius.Logic
 {

@@ -6,12 +6,6 @@
 using System;
 using System.Xml;
 
-using NationalInstruments.UI;
-using NationalInstruments.UI.WindowsForms;
-
-using ZenbeLor.Tools.Diagnostics;
-using ZenbeLor.Mobius.Nodes.Gui;
-
 namespace ZenbeLor.Mobius.Logic
 {
 	#region SpikeMeasuresSetting

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Xml;
 using System.IO;
 using ZenbeLor.Tools.Diagnostics;

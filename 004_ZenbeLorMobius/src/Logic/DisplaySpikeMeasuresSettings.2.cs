@@ -1,6 +1,5 @@
 using System;
 using System.Xml;
-using System.Windows.Forms;
 using System.IO;
 
 namespace ZenbeLor.Mobius.Logic

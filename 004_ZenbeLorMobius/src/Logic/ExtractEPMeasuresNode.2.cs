@@ -1,18 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Drawing;
-using System.Windows.Forms;
 using System.IO;
-using NationalInstruments;
-using NationalInstruments.DAQmx;
-using NationalInstruments.UI;
-using NationalInstruments.UI.WindowsForms;
-using NationalInstruments.Analysis;
-using NationalInstruments.Analysis.SignalGeneration;
 using NationalInstruments.Analysis.Math;
-using NationalInstruments.Analysis.Conversion;
-using NationalInstruments.Analysis.Monitoring;
-using System.Linq;
 using System.Xml;
 using ZenbeLor.Tools.Diagnostics;
 

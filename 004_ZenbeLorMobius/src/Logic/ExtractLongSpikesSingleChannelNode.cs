@@ -16,7 +16,6 @@ using System.Collections.Generic;
 using NUnit.Framework;
 
 using ZenbeLor.Tools.Diagnostics;
-using ZenbeLor.Mobius.Logic;
 
 namespace ZenbeLor.Mobius.Logic
 {

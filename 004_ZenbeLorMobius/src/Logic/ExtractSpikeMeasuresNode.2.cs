@@ -1,8 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Drawing;
-using System.Linq;
-using System.Text;
 using System.Xml;
 using System.IO;
 using ZenbeLor.Tools.Diagnostics;
@@ -11,6 +8,32 @@ namespace ZenbeLor.Mobius.Logic
 {
     public class ExtractSpikeMeasuresNode : BaseConsumerNode
     {
+        // Element names of ExtractSpikeMeasuresSettings in the workflow file.
+        public const string ChannelTag = Tags.channel;
+        public const string TraceDurationTag = Tags.trace_duration_ms;
+        public const string WhichToShowTag = Tags.which_to_show;
+        public const string YRangeTag = Tags.y_range_uV;
+        public const string ShiftTag = Tags.shift_ms;
+        public const string MeasureTag = Tags.measure;
+        public const string MeasureNameTag = Tags.measure_name;
+        public const string MeasureTypeTag = Tags.measure_type;
+        public const string NumChannelsTag = Tags.measure_num_channels;
+        public const string ShowStateTag = Tags.measure_show_state;
+        public const string YMaxStateTag = Tags.measure_ymax;
+        public const string YMinStateTag = Tags.measure_ymin;
+        public const string CursorTag = Tags.measure_cursor;
+        public const string CursorTableVisibleTag = Tags.cursor_table_visible;
+        public const string ActiveChannelsTag = Tags.activechannelexports;
+        public const string XCursorLabelsVisibleTag = Tags.x_cursor_labels_visible;
+        public const string AutoScaleMeasuresTag = Tags.autoscale_measures;
+        public const string AveragingOnTag = Tags.averagingOn;
+        public const string NumTracesAveragedTag = Tags.numTracesAveraged;
+        public const string SynchThresholdTag = "synchThreshold_perc";
+        public const string WindowSizeTag = "windowSize_ms";
+        public const string XMinAxisTag = Tags.xMinAxis;
+        public const string XMaxAxisTag = Tags.xMaxAxis;
+        public const string YMinAxisTag = Tags.yMinAxis;
+        public const string YMaxAxisTag = Tags.yMaxAxis;
         
         public object dataLock = new object();
         private Med64DataFifo med64DataFifo = new Med64DataFifo();
@@ -80,7 +103,7 @@ namespace ZenbeLor.Mobius.Logic
 
                 List<TypeMed64Data> med64Blocks;
                 List<NoSpikeChannelsType> noSpikeChannels;
-                if (!ConvertSpikesToTraces.Convert(spikeData, settings.WindowSize_ms, settings.SynchThreshold_perc, out traceNumber, out med64Blocks, out noSpikeChannels, spikeList))
+                if (!ConvertSpikesToTraces.Convert(spikeData, settings.WindowSize_ms, settings.SynchThreshold_perc, ref traceNumber, out med64Blocks, out noSpikeChannels, spikeList))
                     return;
 
 

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using ZenbeLor.Tools.Diagnostics;
 
@@ -17,18 +16,18 @@ namespace ZenbeLor.Mobius.Logic
         /** thresholds_mV stores the thresholds in mV which are used for
          * triggering the start of a spike when SpikeExtractionMode::mode ==
          * CR::SpikeExtractionModeEnum.Threshold */
-        private double[] posThresholds_mV;
-        private double[] negThresholds_mV;
+        protected double[] posThresholds_mV;
+        protected double[] negThresholds_mV;
 
         /** pre_ms stores how long to save data before spike is detected;
          * post_ms defines how long should data collection last; these settings
          * make sense only when extraction mode is threshold, as opposed to peak/valley */
-        private double[] pre_ms;
-        private double[] post_ms;
+        protected double[] pre_ms;
+        protected double[] post_ms;
 
         /** Disables spike detection, so that it behaves as if all spikes are being extracted.
          * Use this option for calibration and any other control tests. */
-        private bool disableExtraction;
+        protected bool disableExtraction;
         public bool DisableExtraction { get { return disableExtraction; } set { disableExtraction = value; } }
         #endregion
 
@@ -84,6 +83,7 @@ namespace ZenbeLor.Mobius.Logic
                 sw.Write((post_ms[i]).ToString() + " ");
             sw.WriteLine("</post_ms>");
 
+            SaveExtraValues(sw);
             sw.WriteLine("            </node_settings>");
         }
 
@@ -112,7 +112,7 @@ namespace ZenbeLor.Mobius.Logic
                         else if (tr.Name == "pre_ms") preFlag = true;
                         else if (tr.Name == "post_ms") postFlag = true;
                         else if (tr.Name == "disable") disableFlag = true;
-                        else continue;
+                        else ReadExtraValue(tr);
                         continue;
                     }
 
@@ -182,6 +182,16 @@ namespace ZenbeLor.Mobius.Logic
                 }
             }
         }
+
+        /// <summary>
+        /// Lets a derived settings class write its own values inside node_settings.
+        /// </summary>
+        protected virtual void SaveExtraValues(StreamWriter sw) { }
+
+        /// <summary>
+        /// Lets a derived settings class read an element this class does not know.
+        /// </summary>
+        protected virtual void ReadExtraValue(System.Xml.XmlTextReader tr) { }
 
         /// <summary>
         /// Throw an exception if the channel/value fed to a 'set' method is bogus

@@ -1,8 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.Linq;
-using ZenbeLor.Tools.Math;
-using ZenbeLor.Mobius.Logic.Core;
 using ZenbeLor.Tools.Diagnostics;
 using System.Xml;
 using System.IO;
@@ -53,7 +49,7 @@ namespace ZenbeLor.Mobius.Logic
                 
                 #region Execute Filtering of Raw Data
                 TypeMed64Data filteredData = (TypeMed64Data)sourceData.Clone();
-                if (settingsSnapshot.FilterType == FilterRawDataSettings.FilterTypeEnum.Mean)
+                if (settingsSnapshot.FilterType == FilterRawDataSettings.FilterTypeEnum.DC_Remove)
                     FilterDataMean(ref filteredData, settingsSnapshot);
                 else if (settingsSnapshot.FilterType == FilterRawDataSettings.FilterTypeEnum.BesselLowPass2)
                     FilterDataBesselLowPass(ref filteredData, settingsSnapshot, 2);
@@ -93,7 +89,7 @@ namespace ZenbeLor.Mobius.Logic
 
         private void FilterDataMean(ref TypeMed64Data rawData, FilterRawDataSettings settingsSnapshot)
         {
-            if (settingsSnapshot.FilterType != FilterRawDataSettings.FilterTypeEnum.Mean)
+            if (settingsSnapshot.FilterType != FilterRawDataSettings.FilterTypeEnum.DC_Remove)
                 throw PDebug.Ex(this, "Wrong filter type");
 
             if (rawData == null) return;

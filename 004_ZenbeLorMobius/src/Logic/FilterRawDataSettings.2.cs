@@ -1,8 +1,6 @@
 using System;
 using System.Xml;
 using System.IO;
-using NUnit.Framework;
-using ZenbeLor.Mobius.NoStimAcquireMed64Data;
 namespace ZenbeLor.Mobius.Logic
 {
     public class FilterRawDataSettings : BaseNodeSettings

@@ -1,12 +1,7 @@
-using System;
 using System.IO;
-using System.Diagnostics;
 using System.Xml;
-using System.Windows.Forms;
 
 using ZenbeLor.Tools.Diagnostics;
-using ZenbeLor.Mobius.Comm;
-using ZenbeLor.Mobius.Data;
 
 namespace ZenbeLor.Mobius.Logic
 {

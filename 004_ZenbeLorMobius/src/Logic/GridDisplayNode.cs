@@ -2,17 +2,11 @@
 // ============================================================================
 
 using System;
-using System.Xml.Serialization;
 using System.Xml;
 
 using System.IO;
 
 using ZenbeLor.Tools.Diagnostics;
-
-using ZenbeLor.Mobius.Logic.Tools;
-using ZenbeLor.Mobius.Logic;
-using ZenbeLor.Mobius.Nodes;
-
 
 namespace ZenbeLor.Mobius.Logic {
   /// <summary>

@@ -58,6 +58,14 @@ namespace ZenbeLor.Mobius.Logic
             };
       }
         //---------------------------------------------------
+        // Cluster labels below 0: -1 unclustered, -2 deleted (not drawn); -3 marks a discarded cluster.
+        public abstract class Clusters
+        {
+            public const int Unassigned = -2;
+            public const int Unclustered = -1;
+            public const int Discard = -3;
+        }
+        //---------------------------------------------------
         public abstract class National6071e
         {
             public const int NumDIOLines     =   8;

@@ -810,7 +810,11 @@ namespace ZenbeLor.Mobius.Logic
 			Exited,
 			Stopped,
 			Paused,
-			Started
+			Started,
+			// Names the main window uses: a running workflow is Started; Stopping is the idle
+			// Exited state that Close and start-up leave.
+			Running = Started,
+			Stopping = Exited
 		}
 		#endregion		--- Enums---
 	}

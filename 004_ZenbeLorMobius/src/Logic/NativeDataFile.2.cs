@@ -1,11 +1,8 @@
 using System ;
 using System.IO ;
-using System.Windows.Forms ;
 
 using ZenbeLor.Tools.Diagnostics ;
 
-using NationalInstruments.DAQmx ;
-using NationalInstruments.Analysis.Math ;
 
 namespace ZenbeLor.Mobius.Logic
 {

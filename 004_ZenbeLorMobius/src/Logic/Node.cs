@@ -13,7 +13,13 @@ namespace ZenbeLor.Mobius.Logic
             Selected = 0,
             Producer,
             Receiver,
-            None
+            None,
+            // Names the main window and the node GUIs use for the same states.
+            ManualMode = Selected,
+            Switching = Selected,
+            FollowingSwitch = Producer,
+            PrecedingSwitch = Receiver,
+            Inactive = None
         };
 
         private string category;

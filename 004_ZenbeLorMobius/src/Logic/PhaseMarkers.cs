@@ -168,6 +168,14 @@ namespace ZenbeLor.Mobius.Logic
         /// </summary>
         public class PhaseMarker : ICloneable
         {
+            // Element names of a phase marker in the workflow file.
+            public const string phaseMarkerTag = "phase_marker";
+            public const string timeStamp_secsTag = "timeStamp_secs";
+            public const string blockNumberTag = "blockNumber";
+            public const string traceNumberTag = "traceNumber";
+            public const string phaseNameTag = "phaseName";
+            public const string markerStateTag = "markerState";
+
             #region "Construction"
             public PhaseMarker(double timeStamp_secs, int blockNumber, int traceNumber, string phaseName)
             {

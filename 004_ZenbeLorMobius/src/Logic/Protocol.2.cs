@@ -1224,7 +1224,7 @@ namespace ZenbeLor.Mobius.Logic
 								else if (xtr.Name == "library_name" )
 								{
 									inLibraryName = false; 
-									string loadErrMsg = this.nodeLibrary.LoadFromFile(startupPath + "mobius_files\\libraries\\" + element + "\\main.xml");
+									string loadErrMsg = this.nodeLibrary.LoadFromFile((startupPath + "mobius_files\\libraries\\" + element + "\\main.xml").Replace('\\', Path.DirectorySeparatorChar));
 									if (loadErrMsg != null)
 									{
 										this.Reset();

@@ -28,7 +28,7 @@ namespace ZenbeLor.Mobius.Logic
 
 		#region private fields
 
-		private string baseDirectory = Application.StartupPath + "\\mobius_files\\data\\";
+		private string baseDirectory = (Application.StartupPath + "\\mobius_files\\data\\").Replace('\\', Path.DirectorySeparatorChar);
 		private int outputVersion = 1;
 		private string workflowBaseName = string.Empty;
 		private bool outputEnabled = false;
@@ -48,7 +48,7 @@ namespace ZenbeLor.Mobius.Logic
 				return;
 			}
 
-			string[] names = currentProtocolFilename.Split('\\');
+			string[] names = currentProtocolFilename.Split('\\', '/');
 
 			workflowBaseName = names[names.Length-1];
 			int extensionIndex = workflowBaseName.LastIndexOf('.');

@@ -903,7 +903,7 @@ namespace ZenbeLor.Mobius.Logic
                 PumpOutDataBlockStepBackwardMode();
             }
             else if (SafeAsyncExecFlags == AsyncExecFlagsEnum.StepForward ||
-                    SafeAsyncExecFlags == AsyncExecFlagsEnum.ContinuousMode)
+                    SafeAsyncExecFlags == AsyncExecFlagsEnum.Start)
             {
 
                 if (SafeAsyncExecFlags == AsyncExecFlagsEnum.StepForward && replayState.EndOfReplay)
@@ -1333,7 +1333,7 @@ namespace ZenbeLor.Mobius.Logic
             get
             {
                 if (SafeAsyncExecFlags == AsyncExecFlagsEnum.StepForward ||
-                    SafeAsyncExecFlags == AsyncExecFlagsEnum.ContinuousMode)
+                    SafeAsyncExecFlags == AsyncExecFlagsEnum.Start)
                 {
                     if (blockNumber > maxBlockNumber)
                     {

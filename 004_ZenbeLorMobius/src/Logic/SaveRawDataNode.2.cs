@@ -3,7 +3,6 @@ using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 using System.Diagnostics;
-using NationalInstruments.UI;
 using ZenbeLor.Mobius;
 using ZenbeLor.Tools.Diagnostics;
 using ZenbeLor.Tools.Math;
@@ -938,7 +937,7 @@ namespace ZenbeLor.Mobius.Logic
             // we ought to have a file open.
             // only write data blocks -- no garbage data nor headers
             if (stream == null || xValues == null || dataMatrix == null || activeChannelsArray == null ||
-                medData.BlockInfo.TypeOfBlock != TypeOfBlockEnum.TypeData)
+                medData.BlockInfo.TypeOfBlock != DataBlockInfo.BlockType.ForwardNew)
                 return;
 
             StreamWriter sw = new StreamWriter(stream);
@@ -977,7 +976,7 @@ namespace ZenbeLor.Mobius.Logic
             // we ought to have a file open.
             // only write data blocks -- no garbage data nor headers
             if (streamHeader == null ||
-			medData.BlockInfo.TypeOfBlock != TypeOfBlockEnum.TypeData)
+			medData.BlockInfo.TypeOfBlock != DataBlockInfo.BlockType.ForwardNew)
                 return;
 
             StreamWriter sw = new StreamWriter(streamHeader);

@@ -1,17 +1,8 @@
 using System;
 using System.IO;
 
-using NationalInstruments;
-using NationalInstruments.DAQmx;
-using NationalInstruments.UI;
-using NationalInstruments.UI.WindowsForms;
 
-using NationalInstruments.Analysis;
-using NationalInstruments.Analysis.Dsp.Filters;
-using NationalInstruments.Analysis.Signals;
-using NationalInstruments.Analysis.SpectralMeasurements;
 
-using NationalInstruments.Physics;
 using ZenbeLor.Mobius.NoStimAcquireMed64R2Data;
 
 using ZenbeLor.Tools.Diagnostics;

@@ -2,14 +2,13 @@ using System;
 using System.IO;
 using System.Xml;
 using System.Threading;
-using NationalInstruments.Analysis.Dsp.Filters;
 using ZenbeLor.Mobius.Logic;
 using ZenbeLor.Mobius.Logic.Tools;
 using ZenbeLor.Tools.Diagnostics;
 using System.Diagnostics;
 using System.Windows.Forms;
-using ZenbeLor.Mobius.Logic.PhaseMarkers;
-using ZenbeLor.Mobius.Logic.Magic;
+using static ZenbeLor.Mobius.Logic.PhaseMarkers;
+using static ZenbeLor.Mobius.Logic.Magic;
 
 namespace ZenbeLor.Mobius.NoStimAcquireMed64Data
 {

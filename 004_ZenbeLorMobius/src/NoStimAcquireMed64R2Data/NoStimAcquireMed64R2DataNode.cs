@@ -12,9 +12,6 @@ using System.IO;
 
 using AmadeusAmplifier;
 
-using NationalInstruments.Analysis.Dsp;
-using NationalInstruments.Common;
-using NationalInstruments.DAQmx;
 
 using ZenbeLor.Tools.Diagnostics;
 using ZenbeLor.Mobius.Logic.Tools;
@@ -1127,7 +1124,7 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64R2Data
 
             foreach (WaveSegment s in waveParams.Segments)
             {
-                if (s.Type == WaveSegment.SegmentType.Stim)
+                if (s.Type == WaveSegment.SegmentType.Const)
                     nSegments++;
                 else if (s.Type == WaveSegment.SegmentType.Pulse)
                     nSegments += 2;
@@ -1140,7 +1137,7 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64R2Data
                 int stepCount = 0;
                 foreach (WaveSegment s in waveParams.Segments)
                 {
-                    if (s.Type == WaveSegment.SegmentType.Stim)
+                    if (s.Type == WaveSegment.SegmentType.Const)
                     {
                         durations[stepCount] = s.Duration_ms;
                         amplitudes[stepCount] = s.Amplitude_uA;

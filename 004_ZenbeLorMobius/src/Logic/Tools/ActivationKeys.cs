@@ -58,7 +58,7 @@ namespace ZenbeLor.Mobius.Logic.Tools
       keysIndex.Clear();
 
       string path = Application.StartupPath;
-      string filename = String.Format("{0}\\{1}", path, keysFilename);
+      string filename = Path.Combine(path, keysFilename);
 
       try
       {
@@ -134,7 +134,7 @@ namespace ZenbeLor.Mobius.Logic.Tools
     public static void Save(string filename)
     {
       string path = Application.StartupPath;
-      string keysFilePath = String.Format("{0}\\{1}", path, keysFilename);
+      string keysFilePath = Path.Combine(path, keysFilename);
 
       try
       {

@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Management;
+using System.Runtime.InteropServices;
 namespace ZenbeLor.Mobius.Logic.Tools
 {
     public abstract class GetHardwareInfo
@@ -50,6 +52,10 @@ namespace ZenbeLor.Mobius.Logic.Tools
         /// <returns></returns>
         public static string GetVolumeSerial(string strDriveLetter)
         {
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+            {
+                return GetUnixRootVolumeSerial();
+            }
             if (strDriveLetter == "" || strDriveLetter == null)
             {
                 strDriveLetter = "C";
@@ -90,6 +96,10 @@ namespace ZenbeLor.Mobius.Logic.Tools
 
         public static string GetCPUId()
         {
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+            {
+                return GetUnixMachineId();
+            }
             string cpuInfo = string.Empty;
             ManagementClass mc = new ManagementClass("Win32_Processor");
             ManagementObjectCollection moc = mc.GetInstances();
@@ -103,6 +113,53 @@ namespace ZenbeLor.Mobius.Logic.Tools
             }
 
             return cpuInfo;
+        }
+
+        // WMI is not there on Linux (Mono throws NotImplementedException), so the same two parts are read
+        // from the system: the machine's identity stands for the processor ID and the file system ID of
+        // the root volume for the volume serial number, each in the length and hex form WMI gives.
+
+        [DllImport("libc", SetLastError = true)]
+        private static extern int statfs(string path, byte[] buf);
+
+        /// <summary>
+        /// The board UUID if it can be read, else the machine-id of the installation: 16 hex digits.
+        /// </summary>
+        private static string GetUnixMachineId()
+        {
+            string id = File.Exists("/sys/class/dmi/id/product_uuid") ? ReadOrEmpty("/sys/class/dmi/id/product_uuid") : string.Empty;
+            if (id.Length < 16)
+            {
+                id = File.ReadAllText("/etc/machine-id");
+            }
+            return id.Replace("-", "").Trim().Substring(0, 16).ToUpperInvariant();
+        }
+
+        private static string ReadOrEmpty(string path)
+        {
+            try
+            {
+                return File.ReadAllText(path).Replace("-", "").Trim();
+            }
+            catch (UnauthorizedAccessException)
+            {
+                return string.Empty;   // readable by root only
+            }
+        }
+
+        /// <summary>
+        /// The file system ID of "/" (statfs f_fsid, made from the volume UUID): 8 hex digits.
+        /// </summary>
+        private static string GetUnixRootVolumeSerial()
+        {
+            byte[] buf = new byte[256];     // struct statfs is 120 bytes on 64-bit Linux
+            if (statfs("/", buf) != 0)
+            {
+                throw new Exception("GetVolumeSerial: statfs failed, errno " + Marshal.GetLastWin32Error());
+            }
+            int fsidOffset = 7 * IntPtr.Size;   // after f_type, f_bsize, f_blocks, f_bfree, f_bavail, f_files, f_ffree
+            uint fsid = BitConverter.ToUInt32(buf, fsidOffset) ^ BitConverter.ToUInt32(buf, fsidOffset + 4);
+            return fsid.ToString("X8");
         }
     }
 }

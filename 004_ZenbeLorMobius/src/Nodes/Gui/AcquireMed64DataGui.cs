@@ -20,9 +20,9 @@ using ZenbeLor.Mobius.Logic;
 using ZenbeLor.Mobius.Logic.Tools;
 using ZenbeLor.Tools.Diagnostics;
 using ZenbeLor.Tools.String;
-using ZenbeLor.Mobius.Logic.Configuration;
+using ZenbeLor.Mobius.Nodes.Gui;
 
-namespace ZenbeLor.Mobius.Nodes.Gui
+namespace ZenbeLor.Mobius.AcquireMed64Data
 {
     /// <summary>
     /// Every settings read or write here is wrapped in lock (logic.ssLock), because the node reads

@@ -1,4 +1,4 @@
-namespace ZenbeLor.Mobius.Nodes.Gui
+namespace ZenbeLor.Mobius.AcquireMed64R2Data
 {
     using System.Windows.Forms;
 

@@ -24,8 +24,9 @@ using System.IO;
 using ZenbeLor.Tools.Diagnostics;
 
 using ZenbeLor.Mobius.Logic.Tools;
+using ZenbeLor.Mobius.Nodes.Gui;
 
-namespace ZenbeLor.Mobius.Nodes.Gui
+namespace ZenbeLor.Mobius.AcquireMed64R2Data
 {
     public partial class AcquireMed64R2DataGui : BaseNodeGui, INodeUi
     {

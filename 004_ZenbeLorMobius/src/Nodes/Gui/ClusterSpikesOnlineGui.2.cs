@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using System.IO;
-using System.Drawing;
 
 namespace ZenbeLor.Mobius.Nodes.Gui
 {

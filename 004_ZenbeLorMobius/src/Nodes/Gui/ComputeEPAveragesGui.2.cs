@@ -1,21 +1,13 @@
 using System;
-using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using ZenbeLor.Tools.Diagnostics;
 
-using NationalInstruments.Analysis.Dsp;
-using NationalInstruments.Analysis.Math;
-using NationalInstruments.Analysis.SignalGeneration;
-using NationalInstruments.Analysis.SpectralMeasurements;
 
 using NationalInstruments.UI;
-using NationalInstruments.UI.WindowsForms;
 
 using ZenbeLor.Mobius.Logic;
-using ZenbeLor.Mobius.Logic.Hardware;
-using ZenbeLor.Mobius.Nodes.Logic;
-using ZenbeLor.Mobius.Logic.Magic;
+using static ZenbeLor.Mobius.Logic.Magic;
 
 namespace ZenbeLor.Mobius.Nodes.Gui
 {

@@ -1,5 +1,4 @@
 using ZenbeLor.Mobius.Logic;
-using System.Windows.Forms;
 
 namespace ZenbeLor.Mobius.Nodes.Gui
 {

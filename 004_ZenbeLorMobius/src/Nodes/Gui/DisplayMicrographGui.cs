@@ -1,11 +1,7 @@
 using System;
-using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using System.IO;
-using ZenbeLor.Tools.Math;
-using ZenbeLor.Tools.Diagnostics;
-
 
 namespace ZenbeLor.Mobius.Nodes.Gui
 {

@@ -1,17 +1,10 @@
 using System;
-using System.Collections.Generic;
-using System.Linq;
 using ZenbeLor.Mobius.Logic;
 using System.Windows.Forms;
-using ZenbeLor.Mobius.Logic.Protocols.BaseProto;
-using ZenbeLor.Mobius.Logic.EventArguments;
 using NationalInstruments.UI;
 using NationalInstruments.UI.WindowsForms;
 using ZenbeLor.Tools.Diagnostics;
-using System.Drawing;
 using ZenbeLor.Mobius.Logic.Tools;
-using ZenbeLor.Tools.Math;
-using ZenbeLor.Tools;
 
 namespace ZenbeLor.Mobius.Nodes.Gui
 {
@@ -457,9 +450,9 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                             lock (logic.ssLock)
                             {
                                 logic.settings.Channel = int.Parse(
-                                    this.ChannelSelectionComboBox.Items[0].ToString()) - 1;
+                                    this.ChannelSelectionComboBox.Items[0].ToString());
 
-                                channel = logic.settings.Channel;
+                                channel = logic.settings.Channel - 1;
                             }
 
                             this.ChannelSelectionComboBox.SelectedIndex = 0;

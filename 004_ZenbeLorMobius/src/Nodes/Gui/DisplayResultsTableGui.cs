@@ -4,9 +4,6 @@
  * nothing.
  */
 using System;
-using System.ComponentModel;
-using System.Drawing;
-using System.Drawing.Drawing2D;
 
 using System.Windows.Forms;
 

@@ -1,14 +1,12 @@
 using System;
-using System.Collections.Generic;
 using System.Windows.Forms;
 
 using NationalInstruments.UI.WindowsForms;
 using NationalInstruments.UI;
 
 using ZenbeLor.Mobius.Logic;
-using ZenbeLor.Mobius.Logic.Magic;
-using ZenbeLor.Mobius.Logic.GuiHelpers;
-using ZenbeLor.Mobius.Logic.PhaseMarkers;
+using static ZenbeLor.Mobius.Logic.Magic;
+using static ZenbeLor.Mobius.Logic.PhaseMarkers;
 using ZenbeLor.Tools.Diagnostics;
 
 namespace ZenbeLor.Mobius.Nodes.Gui

@@ -1,12 +1,7 @@
 using System;
-using NsAV = NationalInstruments.Analysis.Values;
 using NIUI = NationalInstruments.UI;
-using System.Runtime.Remoting.Messaging;
 using System.Windows.Forms;
-using ZenbeLor.Mobius.Gui;
 using ZenbeLor.Mobius.Logic;
-using ZenbeLor.Tools.Math;
-using GRV11DLL;
 
 
 namespace ZenbeLor.Mobius.Nodes.Gui

@@ -1,16 +1,12 @@
 using System;
-using System.Collections.Generic;
-using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 
 using ZenbeLor.Mobius.Logic;
-using ZenbeLor.Mobius.Logic.Measures;
 using ZenbeLor.Mobius.Logic.Tools;
 
 using NationalInstruments.UI;
 using NationalInstruments.UI.WindowsForms;
-using ZenbeLor.Mobius.Logic.Synapse;
 
 // This module is the user interface for the Mobius node that computes filtered spike measures.
 
@@ -56,7 +52,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 
             SetAcquireGraphInteractionModes();
 
-            WhichToShowComboBox.SelectedItem = WhichToShowOption.PairedPulseBothSlopeMeasures;
+            WhichToShowComboBox.SelectedItem = 8;
 
             // needed for the disabling of editing cells of the measures table foreground color when clicking from other cells.
             EPMeasureGridView.CellMouseLeave += new DataGridViewCellEventHandler(EPMeasureGridView_CellMouseLeave);
@@ -130,7 +126,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                     for (int j = 0; j < logic.settings.MyMeasures.NumMeasures; ++j)
                     {
                         Measure m = logic.settings.MyMeasures.GetMeasure_cpy(j);
-                        if ((int)m.Type >= (int)EPMeasures.MeasureTypes.PpDampedPeak1PeakAmp)
+                        if ((int)m.Type >= (int)EPMeasures.MeasureTypes.PPRAmplitudePeakToPeak)
                         {
                             pairedPulseMeasures = true;
                             break;

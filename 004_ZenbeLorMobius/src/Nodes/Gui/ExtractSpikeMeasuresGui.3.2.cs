@@ -8,7 +8,6 @@ using NationalInstruments.UI.WindowsForms;
 
 using ZenbeLor.Mobius.Logic;
 
-using EPMeasures = ZenbeLor.Mobius.Logic.Measures;
 
 namespace ZenbeLor.Mobius.Nodes.Gui
 {

@@ -4,9 +4,7 @@ using System.Windows.Forms;
 using NationalInstruments.UI;
 using NationalInstruments.UI.WindowsForms;
 using ZenbeLor.Mobius.Logic;
-using ZenbeLor.Mobius.Nodes;
 using Display = ZenbeLor.Mobius.Logic.Magic.Display;
-using Magic = ZenbeLor.Mobius.Logic.Magic;
 
 namespace ZenbeLor.Mobius.Nodes.Gui {
     public partial class ExtractSpikeMeasuresGui : BaseNodeGui  {

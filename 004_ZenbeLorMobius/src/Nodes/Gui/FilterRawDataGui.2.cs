@@ -82,7 +82,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                 double myMin, myMax;
                 switch (logic.settings.FilterType)
                 {
-                    case FilterRawDataSettings.FilterTypeEnum.DcRemove:
+                    case FilterRawDataSettings.FilterTypeEnum.DC_Remove:
                         myMin = 0.5; myMax = 5000; break;
                     case FilterRawDataSettings.FilterTypeEnum.BesselHighPass2:
                     case FilterRawDataSettings.FilterTypeEnum.BesselHighPass9:

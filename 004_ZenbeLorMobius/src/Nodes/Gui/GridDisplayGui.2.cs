@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.ComponentModel;
 using System.Windows.Forms;
 using ZenbeLor.Mobius.Logic;
 using ZenbeLor.Tools.Diagnostics;

@@ -16,12 +16,13 @@ using NationalInstruments.UI;
 using NationalInstruments.UI.WindowsForms;
 
 using ZenbeLor.Mobius.Logic;
-using ZenbeLor.Mobius.Logic.Magic;
+using static ZenbeLor.Mobius.Logic.Magic;
 using ZenbeLor.Mobius.Logic.Tools;
 using ZenbeLor.Tools.Diagnostics;
 using ZenbeLor.Tools.String;
+using ZenbeLor.Mobius.Nodes.Gui;
 
-namespace ZenbeLor.Mobius.Nodes.Gui
+namespace ZenbeLor.Mobius.NoStimAcquireMed64R2Data
 {
     public partial class NoStimAcquireMed64R2DataGui : BaseNodeGui, INodeUi
     {

@@ -1,4 +1,4 @@
-namespace ZenbeLor.Mobius.Nodes.Gui
+namespace ZenbeLor.Mobius.NoStimAcquireMed64R2Data
 {
     partial class NoStimAcquireMed64R2DataGui
     {

@@ -4,15 +4,8 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.IO;
 
-using NationalInstruments.UI;
-using NationalInstruments.UI.WindowsForms;
 
-using NationalInstruments.Analysis;
-using NationalInstruments.Analysis.Dsp.Filters;
-using NationalInstruments.Analysis.Signals;
-using NationalInstruments.Analysis.SpectralMeasurements;
 
-using NationalInstruments.Physics;
 
 using ZenbeLor.Mobius.Logic;
 using ZenbeLor.Mobius.Logic.Tools;

@@ -1,6 +1,9 @@
 /*
  * Draws an 8 by 8 grid of panes with OpenGL and plots one channel's min/max envelope in each pane,
- * with a frozen copy drawn over it while a capture is held. Callers pass data through PlotData,
+ * with a frozen copy drawn over it while a capture is held. Subclasses show a smaller block of the
+ * array (NumGridRows, NumGridCols, InitialChannel). With shared thresholds set, each pane also shows
+ * its channel's threshold lines and the highlighted channel is framed; a click on a pane reports its
+ * channel through ChannelChange. Callers pass data through PlotData,
  * which keeps the arrays and requests a repaint. The paint handler then clears the screen, draws
  * the major grid and the broken minor grid, plots every active pane and optionally writes the
  * channel numbers. The toolbar turns typed per-division values into ranges (yMaxRange_uV,
@@ -41,13 +44,38 @@ namespace ZenbeLor.Mobius.Logic.Nodes.GridDisplay {
         private const int numDivisionPerCol = 5;
 
         /// <summary>
-        /// Panes are indexed row by row, so channel index = row * numGridCols + col, giving 0 to 63
-        /// here; data and activeChannels arrays need at least that many entries.
+        /// Panes are indexed row by row over the 8 columns of the array, so channel index =
+        /// initialChannel + row * 8 + col, giving 0 to 63 on the full grid; data and activeChannels
+        /// arrays need at least that many entries.
         /// </summary>
         private int numGridRows = 8;
         private int numGridCols = 8;
 
         public delegate void SettingsChangedDelegate();
+
+        /// <summary>
+        /// Raised through ChannelChange with the 0-based channel of a pane the user clicks.
+        /// </summary>
+        public delegate void UpdateValue(int channel);
+
+        /// <summary>
+        /// Channels are numbered across the 8 columns of the electrode array; a smaller grid shows
+        /// the block of it whose top-left pane is initialChannel.
+        /// </summary>
+        private const int numArrayCols = 8;
+        private const int numArrayRows = 8;
+        private const int numArrayChannels = 64;
+        private int initialChannel = 0;
+
+        /// <summary>
+        /// Threshold lines (uV) and the highlighted pane are drawn only while shared thresholds are
+        /// set; a zero or NaN threshold draws no line.
+        /// </summary>
+        private ISharedThresholds sharedThresholds = null;
+        private double[] posThresholds_uV = new double[numArrayChannels];
+        private double[] negThresholds_uV = new double[numArrayChannels];
+        private int highlightChannelRow = 0;
+        private int highlightChannelCol = 0;
 
         /// <summary>
         /// Stays null until OpenGLStartedHandler receives a context.
@@ -129,6 +157,30 @@ namespace ZenbeLor.Mobius.Logic.Nodes.GridDisplay {
             grControl1.OpenGLStarted += new GRV11.GRControl.DelegateOpenGLStarted(OpenGLStartedHandler);
             grControl1.Paint += new PaintEventHandler(OnPaintHandler);
             grControl1.Resize += new EventHandler(grControl1_Resize);
+            grControl1.MouseClick += new MouseEventHandler(grControl1_MouseClick);
+        }
+
+        /// <summary>
+        /// Channel shown in a pane: the grid is laid over the electrode array starting at
+        /// initialChannel, so pane (1, 2) of a grid starting at 4 shows channel 4 + 8 + 2 = 14.
+        /// </summary>
+        private int ChannelOfPane(int row, int col) {
+            return initialChannel + row * numArrayCols + col;
+        }
+
+        /// <summary>
+        /// Reports the channel of the clicked pane through ChannelChange.
+        /// </summary>
+        private void grControl1_MouseClick(object sender, MouseEventArgs e) {
+            if (ChannelChange == null || e.Button != MouseButtons.Left || grControl1.ClientRectangle.Width <= 0 || grControl1.ClientRectangle.Height <= 0) {
+                return;
+            }
+            int row = e.Y * numGridRows / grControl1.ClientRectangle.Height;
+            int col = e.X * numGridCols / grControl1.ClientRectangle.Width;
+            int channel = ChannelOfPane(row, col);
+            if (channel < numArrayChannels) {
+                ChannelChange(channel);
+            }
         }
 
         private void UpdateLocalSettings() {
@@ -264,7 +316,7 @@ namespace ZenbeLor.Mobius.Logic.Nodes.GridDisplay {
                     //compute positions
                     xPos = (col * frameWidthTrue) + textMargin;
                     // Labels are 1-based: row 0, column 0 shows 1, and row 7, column 7 shows 64.
-                    int index = (row * cols + col) + 1;
+                    int index = ChannelOfPane(row, col) + 1;
                     //draw the text
                     DrawText((int)xPos, (int)yPos, index.ToString(), textHeight, clientWidth, clientHeight);
                 }
@@ -325,7 +377,12 @@ namespace ZenbeLor.Mobius.Logic.Nodes.GridDisplay {
                 for (int col = 0; col < numGridCols; col++) {
                     xOrigin = col * frameWidth;
 
-                    int index = row * numGridCols + col;
+                    int index = ChannelOfPane(row, col);
+                    if (index >= yVals.Length) continue;
+
+                    if (sharedThresholds != null) {
+                        DrawThresholdsAndHighlight(xOrigin, yOriginLocal, plotWidth, plotHeight, index);
+                    }
 
                     // A false entry leaves that pane empty, and the captured trace for that
                     // channel is skipped as well.
@@ -339,6 +396,39 @@ namespace ZenbeLor.Mobius.Logic.Nodes.GridDisplay {
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Draws the channel's threshold lines in red, scaled like the traces, and a yellow frame
+        /// around the highlighted channel's pane.
+        /// </summary>
+        private void DrawThresholdsAndHighlight(double xOrigin, double yOrigin, double width, double height, int channel) {
+            double halfHeight = height / 2.0;
+            gr.glLineWidth(1);
+            gr.glColor3f(1.0f, 0.0f, 0.0f);
+            gr.glBegin(GR.GR_LINES);
+            foreach (double threshold in new double[] { posThresholds_uV[channel], negThresholds_uV[channel] }) {
+                if (threshold == 0 || double.IsNaN(threshold) || Math.Abs(threshold) > yMaxRange_uV) continue;
+                double y = yOrigin - halfHeight * (threshold / yMaxRange_uV);
+                gr.glVertex2d(xOrigin + 2, y);
+                gr.glVertex2d(xOrigin + width, y);
+            }
+            gr.glEnd();
+
+            if (channel != highlightChannelRow * numArrayCols + highlightChannelCol) {
+                return;
+            }
+            double top = yOrigin - halfHeight;
+            double bottom = yOrigin + halfHeight;
+            double right = xOrigin + width + 1;
+            gr.glColor3f(1.0f, 1.0f, 0.0f);
+            gr.glLineWidth(2);
+            gr.glBegin(GR.GR_LINES);
+            gr.glVertex2d(xOrigin + 1, top); gr.glVertex2d(right, top);
+            gr.glVertex2d(right, top); gr.glVertex2d(right, bottom);
+            gr.glVertex2d(right, bottom); gr.glVertex2d(xOrigin + 1, bottom);
+            gr.glVertex2d(xOrigin + 1, bottom); gr.glVertex2d(xOrigin + 1, top);
+            gr.glEnd();
         }
 
         /// <summary>
@@ -568,6 +658,99 @@ namespace ZenbeLor.Mobius.Logic.Nodes.GridDisplay {
             get { return backColor; }
         }
 
+        /// <summary>
+        /// For a grid smaller than the array, a right-click menu lists the blocks that tile the
+        /// array by their first channel (a 4 by 4 grid offers 1, 5, 33 and 37); picking one shows
+        /// that block and reports the change like the toolbar does.
+        /// </summary>
+        private void UpdateBlockMenu() {
+            grControl1.ContextMenuStrip = null;
+            if (numGridRows >= numArrayRows && numGridCols >= numArrayCols) {
+                return;
+            }
+            ContextMenuStrip menu = new ContextMenuStrip();
+            for (int row = 0; row + numGridRows <= numArrayRows; row += numGridRows) {
+                for (int col = 0; col + numGridCols <= numArrayCols; col += numGridCols) {
+                    int first = row * numArrayCols + col;
+                    ToolStripMenuItem item = new ToolStripMenuItem("First channel " + (first + 1));
+                    item.Click += delegate {
+                        InitialChannel = first;
+                        if (FireSettingsChanged != null) FireSettingsChanged();
+                    };
+                    menu.Items.Add(item);
+                }
+            }
+            grControl1.ContextMenuStrip = menu;
+        }
+
+        /// <summary>
+        /// Grid size in panes; a subclass sets it for its channel layout.
+        /// </summary>
+        public int NumGridRows {
+            set {
+                numGridRows = value;
+                UpdateLocalSettings();
+                UpdateBlockMenu();
+                grControl1.Invalidate();
+            }
+            get { return numGridRows; }
+        }
+
+        public int NumGridCols {
+            set {
+                numGridCols = value;
+                UpdateLocalSettings();
+                UpdateBlockMenu();
+                grControl1.Invalidate();
+            }
+            get { return numGridCols; }
+        }
+
+        /// <summary>
+        /// 0-based channel of the top-left pane, counted across the 8 columns of the array.
+        /// </summary>
+        public int InitialChannel {
+            set {
+                initialChannel = value;
+                grControl1.Invalidate();
+            }
+            get { return initialChannel; }
+        }
+
+        /// <summary>
+        /// Row and column, on the 8 by 8 array, of the channel framed while shared thresholds are set.
+        /// </summary>
+        public int HighlightChannelRow {
+            set { highlightChannelRow = value; }
+            get { return highlightChannelRow; }
+        }
+
+        public int HighlightChannelCol {
+            set { highlightChannelCol = value; }
+            get { return highlightChannelCol; }
+        }
+
+        public ISharedThresholds SharedThresholds {
+            set {
+                sharedThresholds = value;
+            }
+        }
+
+        public void SetPosThreshold(int channel, double threshold_uV) {
+            posThresholds_uV[channel] = threshold_uV;
+        }
+
+        public void SetNegThreshold(int channel, double threshold_uV) {
+            negThresholds_uV[channel] = threshold_uV;
+        }
+
+        /// <summary>
+        /// Repaints with the current thresholds and highlight.
+        /// </summary>
+        public void UpdateDisplay() {
+            grControl1.Invalidate();
+        }
+
         private void ControlsButton_Click(object sender, EventArgs e) {
             ControlsPanel.Visible = !ControlsPanel.Visible;
             grControl1.Invalidate();
@@ -729,5 +912,10 @@ namespace ZenbeLor.Mobius.Logic.Nodes.GridDisplay {
         /// properties above.
         /// </summary>
         public SettingsChangedDelegate FireSettingsChanged;
+
+        /// <summary>
+        /// Called with the channel of a clicked pane.
+        /// </summary>
+        public UpdateValue ChannelChange;
     }
 }
