@@ -610,10 +610,10 @@ namespace ZenbeLor.Mobius.AcquireMed64R2PacingData {
             }
             double rightMargin = xMax;
             if ( 0.0 < rightMargin ) {
-                StimScatterGraph.SafeSetXRange(0, rightMargin); // try to use 'hard checks' on graph max/min.  SafeSetXRange() handles any errors.
+                NationalIntrumentsAids.SafeSetXRange(StimScatterGraph, 0, rightMargin); // try to use 'hard checks' on graph max/min.  SafeSetXRange() handles any errors.
             }
             else {
-                StimScatterGraph.SafeSetXRange(0, 1.0); // try to use 'hard checks' on graph max/min.  SafeSetXRange() handles any errors.
+                NationalIntrumentsAids.SafeSetXRange(StimScatterGraph, 0, 1.0); // try to use 'hard checks' on graph max/min.  SafeSetXRange() handles any errors.
             }
             double ampRange = yMax - yMin;
             double topMargin = yMax + 0.1 * ampRange;
@@ -621,10 +621,10 @@ namespace ZenbeLor.Mobius.AcquireMed64R2PacingData {
             // set to a reasonable default if the bottom was in fact raised above the 
             // top...
             if ( bottomMargin < topMargin ) {
-                StimScatterGraph.SafeSetYRange(bottomMargin, topMargin); // try to use 'hard checks' on graph max/min.  SafeSetYRange() handles any errors.
+                NationalIntrumentsAids.SafeSetYRange(StimScatterGraph, bottomMargin, topMargin); // try to use 'hard checks' on graph max/min.  SafeSetYRange() handles any errors.
             }
             else {
-                StimScatterGraph.SafeSetYRange(-1.0, 1.0); // try to use 'hard checks' on graph max/min.  SafeSetYRange() handles any errors.
+                NationalIntrumentsAids.SafeSetYRange(StimScatterGraph, -1.0, 1.0); // try to use 'hard checks' on graph max/min.  SafeSetYRange() handles any errors.
             }
         }
 

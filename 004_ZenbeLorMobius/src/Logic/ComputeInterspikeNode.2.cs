@@ -288,7 +288,7 @@ namespace ZenbeLor.Mobius.Logic
 
                 newTimeStamp[cluster] = isiTimeStamp_ms;
 
-                if (isi_ms != double.NaN)
+                if (!double.IsNaN(isi_ms))
                 {
                     newISI[cluster] = isi_ms;
                 }

@@ -52,7 +52,7 @@ namespace ZenbeLor.Mobius.Logic {
             lock (openFileLock) {
                 try {
                     string path = StringAids.GenerateFileName(protocol.settings.BaseDirectory +  "\\" +fileNamePrefix,
-                        protocol.settings.WorkflowBaseName, node.Name, (int)StringAids.GetIDNumber(node.Id),
+                        protocol.settings.WorkflowBaseName, node.Name, StringAids.GetIDNumber(node.Id),
                         node.CustomName, protocol.settings.OutputVersion.ToString(), "spike data",
                         snapshotSettings.Filename, "csv");
 

@@ -1900,7 +1900,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
 
         /// <summary>
         /// ssLock is held while the dialog is open, so other code taking ssLock waits until it
-        /// closes. Both values are written back and a settings event is raised whether or not
+        /// closes. All four values are written back and a settings event is raised whether or not
         /// anything changed, and UpdateInputRangeValues then refills the range list for the new
         /// pre-amp state.
         /// </summary>
@@ -1908,12 +1908,14 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
         {
             lock (logic.ssLock)
             {
-                using (AcquireAdvancedSettingsDialog dlg = new AcquireAdvancedSettingsDialog(logic.settings.PreAmpGain, logic.settings.LoopBack))
+                using (AcquireAdvancedSettingsDialog dlg = new AcquireAdvancedSettingsDialog(logic.settings.PreAmpGain, logic.settings.LoopBack, logic.settings.MobiusHeartBeat, logic.settings.Multiplex))
                 {
                     dlg.ShowDialog();
 
                     logic.settings.PreAmpGain = dlg.HavePreAmp;
                     logic.settings.LoopBack = dlg.LoopBack;
+                    logic.settings.MobiusHeartBeat = dlg.MobiusHeartBeat;
+                    logic.settings.Multiplex = dlg.Multiplex;
                     UpdateInputRangeValues();
                     FireSettingsChanged();
                 }

@@ -145,7 +145,7 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64R2Data
         {
             double sampleRate;
             double remainSec;
-            double remainSec2;
+            bool remainSec2;
 
             lock (logic.ssLock)
             {
@@ -1991,13 +1991,14 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64R2Data
             NoStimAcquireAdvancedSettingsDialog dialog;
             lock (logic.ssLock)
             {
-                dialog = new NoStimAcquireAdvancedSettingsDialog(logic.settings.PreAmpGain, logic.settings.LoopBack);
+                dialog = new NoStimAcquireAdvancedSettingsDialog(logic.settings.PreAmpGain, logic.settings.LoopBack, logic.settings.MobiusHeartBeat);
 
                 try
                 {
                     dialog.ShowDialog();
                     logic.settings.PreAmpGain = dialog.HavePreAmp;
                     logic.settings.LoopBack = dialog.LoopBack;
+                    logic.settings.MobiusHeartBeat = dialog.MobiusHeartBeat;
                     UpdateInputRangeValues();
                     FireSettingsChanged();
                 }
