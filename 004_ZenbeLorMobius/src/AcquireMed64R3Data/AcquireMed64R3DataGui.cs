@@ -1672,17 +1672,14 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data
         }
 
         /// <summary>
-        /// Replaces the selected stimulator of the current step with Clone(pos) of the recorded
-        /// source, where pos is true for target index 0 or 2. The continuous flag is copied through
+        /// Replaces the selected stimulator of the current step with a clone of the recorded
+        /// source. The continuous flag is copied through
         /// the checkbox, whose handler stores it; without continuous mode, reps, channel, increment
         /// and auto-increment are copied into both the controls and settings.
         /// </summary>
         private void pasteToolStripMenuItem_Click(object sender, EventArgs e)
         {
             int thisStim = logic.settings.stimulationSettings.GetStimStep_ref(selectedStimStep).SelectedStimulatorIndex;
-            bool pos = false;
-            if (thisStim == 0 || thisStim == 2) //function 1 or 3
-                pos = true;
 
             lock (logic.ssLock)
             {
@@ -1900,7 +1897,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data
 
         /// <summary>
         /// ssLock is held while the dialog is open, so other code taking ssLock waits until it
-        /// closes. All four values are written back and a settings event is raised whether or not
+        /// closes. All five values are written back and a settings event is raised whether or not
         /// anything changed, and UpdateInputRangeValues then refills the range list for the new
         /// pre-amp state.
         /// </summary>
