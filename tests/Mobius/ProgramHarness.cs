@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -15,6 +16,9 @@ namespace ZenbeLor.Tests.Mobius
 	public static class ProgramHarness
 	{
 		static MainWindow mainWindow;
+
+		/// <summary>The text of every box the harness answered, oldest first.</summary>
+		public static readonly List<string> AnsweredBoxes = new List<string>();
 
 		public static MainWindow Window { get { Start(); return mainWindow; } }
 
@@ -46,8 +50,8 @@ namespace ZenbeLor.Tests.Mobius
 		}
 
 		/// <summary>
-		/// Closes every open modal box as the user's OK would, and returns the main window once it
-		/// shows.
+		/// Answers every open modal box with OK, as a user would, and returns the main window once
+		/// it shows.
 		/// </summary>
 		public static MainWindow DismissDialogs()
 		{
@@ -62,15 +66,111 @@ namespace ZenbeLor.Tests.Mobius
 				else if ( f.Modal && f.IsHandleCreated )
 				{
 					Form box = f;
-					box.BeginInvoke( (MethodInvoker)delegate { box.DialogResult = DialogResult.OK; } );
+					box.BeginInvoke( (MethodInvoker)delegate
+					{
+						if ( box.DialogResult != DialogResult.None )
+							return;
+						string text = box.Text;
+						foreach ( Control c in box.Controls )
+							text += "\n" + c.Text;
+						lock ( AnsweredBoxes )
+							AnsweredBoxes.Add( text );
+						box.DialogResult = DialogResult.OK;
+					} );
 				}
 			}
 			return found;
 		}
 
+		/// <summary>
+		/// Runs action on the program's UI thread and waits for it, answering the boxes it opens.
+		/// </summary>
 		public static void OnUi( MethodInvoker action )
 		{
-			Window.Invoke( action );
+			Exception error = null;
+			IAsyncResult done = Window.BeginInvoke( (MethodInvoker)delegate
+			{
+				try { action(); }
+				catch ( Exception ex ) { error = ex; }
+			} );
+			while ( !done.AsyncWaitHandle.WaitOne( 100 ) )
+				DismissDialogs();
+			if ( error != null )
+				throw new TargetInvocationException( error );
+		}
+
+		/// <summary>Calls one of the main window's menu or toolbar handlers as a click would.</summary>
+		public static void Click( string handlerName )
+		{
+			MethodInfo handler = typeof( MainWindow ).GetMethod( handlerName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic );
+			OnUi( delegate { handler.Invoke( Window, new object[] { null, EventArgs.Empty } ); } );
+		}
+
+		/// <summary>
+		/// Closes the current workflow and builds a new one as the editor does after New > Blank:
+		/// each key appended from the node library to the first tab, and node i joined to the
+		/// producer at producers[i] (-1: none).
+		/// </summary>
+		public static void Build( string[] keys, int[] producers )
+		{
+			OnUi( delegate
+			{
+				Window.closeToolStripMenuItem_Click( null, EventArgs.Empty );
+				Window.newToolStripMenuItem_Click( null, EventArgs.Empty );
+				NodeLibrary library = Logic.NodeLibrary;
+				for ( int i = 0; i < keys.Length; i++ )
+				{
+					uint index = 0;
+					while ( library.NodeList.Nodes[index].Key != keys[i] )
+						index++;
+					Logic.AppendNodeFromLibraryIndex( index, 0 );
+					if ( producers[i] >= 0 )
+					{
+						int receiver = i;
+						Logic.ConnectNodeAtIndexToExistingProducer( ref receiver, producers[i] );
+					}
+				}
+			} );
+		}
+
+		/// <summary>Builds a chain: each node receives from the one before it.</summary>
+		public static void Chain( params string[] keys )
+		{
+			int[] producers = new int[keys.Length];
+			for ( int i = 0; i < keys.Length; i++ )
+				producers[i] = i - 1;
+			Build( keys, producers );
+		}
+
+		public static BaseNodeLogic Node( int index )
+		{
+			return Logic.Protocol.NodeList.Nodes[index].NodeLogic;
+		}
+
+		/// <summary>
+		/// Presses a toolbar button that starts the workflow (Play: runToolStripMenuItem_Click) and
+		/// waits until the workflow reports that it stopped.
+		/// </summary>
+		public static void RunUntilStopped( string startHandler, int timeoutSeconds )
+		{
+			ManualResetEvent stopped = new ManualResetEvent( false );
+			MainLogic.OneStringEventHandler onStopped = delegate { stopped.Set(); };
+			Logic.NodeLogicStopped += onStopped;
+			try
+			{
+				Click( startHandler );
+				DateTime deadline = DateTime.Now.AddSeconds( timeoutSeconds );
+				while ( !stopped.WaitOne( 100 ) )
+				{
+					DismissDialogs();
+					if ( DateTime.Now > deadline )
+						throw new TimeoutException( "the workflow did not stop" );
+				}
+			}
+			finally
+			{
+				Logic.NodeLogicStopped -= onStopped;
+			}
 		}
 	}
 }

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Xml;
-using ZenbeLor.Tools.Diagnostics;
 using ZenbeLor.Tools.String;
 using ZenbeLor.Mobius.Logic;
 

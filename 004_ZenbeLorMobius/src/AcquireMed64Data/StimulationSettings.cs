@@ -2,7 +2,6 @@ using System;
 using System.Xml;
 using System.IO;
 
-using ZenbeLor.Mobius.Nodes;
 using ZenbeLor.Mobius.Logic;
 using ZenbeLor.Tools.Diagnostics;
 

@@ -1,10 +1,8 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Xml;
 using System.Security;
 
-using ZenbeLor.Tools.Diagnostics;
 using ZenbeLor.Tools.String;
 
 using ZenbeLor.Mobius.Logic;

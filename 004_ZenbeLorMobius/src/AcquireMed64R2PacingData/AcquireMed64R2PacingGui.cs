@@ -1,9 +1,7 @@
 using System;
-using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using ZenbeLor.Mobius;
 using ZenbeLor.Mobius.AcquireMed64R2Data;
 using ZenbeLor.Mobius.Logic;
 using static ZenbeLor.Mobius.Logic.Magic;
@@ -13,7 +11,6 @@ using ZenbeLor.Tools.String;
 using ZenbeLor.Mobius.Nodes.Gui;
 using System.IO;
 using NationalInstruments.UI;
-using NationalInstruments.UI.WindowsForms;
 
 namespace ZenbeLor.Mobius.AcquireMed64R2PacingData {
     /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Xml;
 using System.IO;
-using System.Windows.Forms;
 using System.Threading;
 
 

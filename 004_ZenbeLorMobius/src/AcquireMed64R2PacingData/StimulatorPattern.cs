@@ -3,7 +3,6 @@ using System.IO;
 using System.Xml;
 
 using ZenbeLor.Tools.Diagnostics;
-using ZenbeLor.Mobius.Logic;
 
 namespace ZenbeLor.Mobius.AcquireMed64R2PacingData
 {

@@ -1,4 +1,3 @@
-using System;
 using NUnit.Framework;
 
 namespace ZenbeLor.Mobius.AcquireMed64R3Data

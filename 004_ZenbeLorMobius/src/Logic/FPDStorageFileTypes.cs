@@ -1,4 +1,3 @@
-using ZenbeLor.Mobius.AcquireMed64Data;
 using ZenbeLor.Tools.Diagnostics;
 
 namespace ZenbeLor.Mobius.Logic

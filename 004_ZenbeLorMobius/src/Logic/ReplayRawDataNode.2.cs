@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Threading;
 using System.Xml;
@@ -8,7 +7,6 @@ using System.IO;
 using NUnit.Framework;
 
 using ZenbeLor.Tools.Diagnostics;
-using ZenbeLor.Tools.Math;
 
 using ZenbeLor.Mobius.Logic.Tools;
 

@@ -1,7 +1,6 @@
 using System;
 
 using ZenbeLor.Tools.Diagnostics;
-using System.Runtime.CompilerServices;
 
 using NUnit.Framework;
 

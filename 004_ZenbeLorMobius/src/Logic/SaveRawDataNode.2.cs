@@ -3,9 +3,7 @@ using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 using System.Diagnostics;
-using ZenbeLor.Mobius;
 using ZenbeLor.Tools.Diagnostics;
-using ZenbeLor.Tools.Math;
 using System.Xml;
 
 namespace ZenbeLor.Mobius.Logic

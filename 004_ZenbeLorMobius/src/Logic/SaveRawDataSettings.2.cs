@@ -3,7 +3,6 @@ using System.IO;
 
 
 
-using ZenbeLor.Mobius.NoStimAcquireMed64R2Data;
 
 using ZenbeLor.Tools.Diagnostics;
 

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Windows.Forms;
 using System.Threading;
 using System.IO;
@@ -10,7 +9,6 @@ using ZenbeLor.Mobius.Logic.Tools;
 using ZenbeLor.Mobius.Nodes.Gui;
 using ZenbeLor.Tools.Diagnostics;
 using ZenbeLor.Tools.String;
-using ZenbeLor.Tools.Math;
 
 namespace ZenbeLor.Mobius.NoStimAcquireMed64Data
 {

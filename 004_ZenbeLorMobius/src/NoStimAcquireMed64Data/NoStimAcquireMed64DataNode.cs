@@ -5,7 +5,6 @@ using System.Threading;
 using ZenbeLor.Mobius.Logic;
 using ZenbeLor.Mobius.Logic.Tools;
 using ZenbeLor.Tools.Diagnostics;
-using System.Diagnostics;
 using System.Windows.Forms;
 using static ZenbeLor.Mobius.Logic.PhaseMarkers;
 using static ZenbeLor.Mobius.Logic.Magic;

@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using ZenbeLor.Tools.Diagnostics;
 using NUnit.Framework;
 

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Xml;
 using System.Security;
-using ZenbeLor.Tools.Diagnostics;
 using ZenbeLor.Tools.String;
 using ZenbeLor.Mobius.Logic;
 

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Xml;
 using ZenbeLor.Tools.Diagnostics;
-using ZenbeLor.Tools;
 
 
 namespace ZenbeLor.Mobius.NoStimAcquireMed64R2Data

@@ -6,7 +6,6 @@
  */
 using System;
 using System.ComponentModel;
-using System.Drawing;
 using System.Windows.Forms;
 
 namespace ZenbeLor.Mobius.Nodes.Gui
