@@ -170,16 +170,18 @@ namespace GRV11
             }
         }
 
-        /// <summary>Draws text in the current colour with its baseline at (x, y) of the projection.</summary>
+        /// <summary>
+        /// Draws text in the current colour with its baseline at window pixel (x, y), y counted up from the
+        /// bottom of the width x height client area as in OpenGL window coordinates.
+        /// </summary>
         public static void SupportDrawTextUsingPolygonFont(GR gr, int listBase, int width, int height, int fontHeight, int x, int y, string text)
         {
             if (gr.Back == null || fontHeight <= 0) return;
             string face = faces[Math.Max(0, listBase) % faces.Length] ?? "Arial";
-            PointF p = gr.ToWindow(x, y);
             using (Graphics g = Graphics.FromImage(gr.Back))
             using (Font font = new Font(face, fontHeight, GraphicsUnit.Pixel))
             using (Brush brush = new SolidBrush(gr.Color))
-                g.DrawString(text, font, brush, p.X, p.Y - fontHeight);
+                g.DrawString(text, font, brush, x, height - y - fontHeight);
         }
     }
 }

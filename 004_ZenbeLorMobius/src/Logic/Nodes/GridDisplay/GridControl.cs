@@ -305,8 +305,8 @@ namespace ZenbeLor.Mobius.Logic.Nodes.GridDisplay {
 
             double textMargin = (int)(frameWidthTrue - (frameWidthTrue / 4));
 
-            // (rows - row) * frameHeight is the lower edge of the pane that is rows - row - 1 from
-            // the top, so row 0, holding labels 1 to 8, is written along the bottom row of panes.
+            // The text helper counts y up from the bottom of the client area, so (rows - row) * frameHeight
+            // is the upper edge of pane row 'row' and row 0, holding labels 1 to 8, sits on the top row.
             for (int row = 0; row < rows; row++) {
                 //x-axis is from left to right
                 double xPos = 0;
