@@ -416,7 +416,7 @@ namespace ZenbeLor.Mobius.AcquireMed64Data
             DataBlockInfo dti = new DataBlockInfo(
                 ndfb.BlockNumber,
                 ndfb.TraceNumber,
-                nblocks,
+                nblocks - 1, // last trace number
                 shortDataFilename, 
                 startTime,
                 ndfb.BlockStartOffset,

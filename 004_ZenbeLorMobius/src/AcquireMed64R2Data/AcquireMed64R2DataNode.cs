@@ -483,7 +483,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
             DataBlockInfo dataBlockInfo = new DataBlockInfo(
                 fileBlock.BlockNumber,
                 fileBlock.TraceNumber,
-                numTraces,
+                numTraces - 1, // last trace number
                 this.shortDataFilename,
                 aDateTime,
                 fileBlock.BlockStartOffset,         // blockStartOffset,

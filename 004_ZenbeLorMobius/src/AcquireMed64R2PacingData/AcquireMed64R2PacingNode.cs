@@ -475,7 +475,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2PacingData
             else
                 preampGain = 1;
 
-            DataBlockInfo dbi = new DataBlockInfo(fileBlock.BlockNumber, fileBlock.TraceNumber, nTraces, shortDataFilename, timeStamp,
+            DataBlockInfo dbi = new DataBlockInfo(fileBlock.BlockNumber, fileBlock.TraceNumber, nTraces - 1, shortDataFilename, timeStamp,
                 fileBlock.BlockStartOffset, fileBlock.TraceStartOffset,
                 fileBlock.IsLastBlockOfTrace, fileBlock.IsFirstBlockOfTrace,
                 DataBlockInfo.BlockType.ForwardNew, settings.ActiveChannels_cpy,

@@ -529,7 +529,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data
             DataBlockInfo dbi = new DataBlockInfo(
                 block.BlockNumber,
                 block.TraceNumber,
-                nTraces,
+                nTraces - 1, // last trace number
                 shortDataFilename,
                 tlt,
                 block.BlockStartOffset,

@@ -5,6 +5,8 @@ using ZenbeLor.Tools.Diagnostics;
 using ZenbeLor.Mobius.Logic;
 using System.Xml;
 using System.IO;
+// The 2 by 8 grid keeps the same display settings as the 4 by 4 grid.
+using GridDisplay2x8Settings = ZenbeLor.Mobius.GridDisplay4x4.GridDisplay4x4Settings;
 
 namespace ZenbeLor.Mobius.GridDisplay2x8
 {

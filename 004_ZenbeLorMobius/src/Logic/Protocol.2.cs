@@ -961,10 +961,11 @@ namespace ZenbeLor.Mobius.Logic
 			if (acquire == null)
 			acquire = this.nodeList.GetNodeByKey("acquire_med64r2_w_pacing");
 			if (acquire == null)
+			acquire = this.nodeList.GetNodeByKey("acquire_med64r3_data_w_stim");
+			if (acquire == null)
 				return;
 
 			int acquire_index = cpy_nodeList.GetIndexOfNode(acquire);
-			cpy_nodeList.DeleteAtIndex(acquire_index);
 
 			Node replay = new Node("replay_data", "file reader", "Replay raw data file", "",  acquire.Prereqs, acquire.Product, "", acquire.LayoutInfo, new ReplayRawDataNode(new Node(), this), cpy_nodeList.GenerateNodeId("replay_data"));
 			(replay.NodeLogic as ReplayRawDataNode).settings.Filename = dataFilename;
@@ -976,6 +977,7 @@ namespace ZenbeLor.Mobius.Logic
 			(replay.NodeLogic as ReplayRawDataNode).settings.Delay_ms =  0;
 
 			cpy_nodeList.InsertAtIndex(acquire_index, replay);
+			cpy_nodeList.DeleteAtIndex(acquire_index + 1); // after the insert: an emptied list takes no insert
 			cpy_linkList.FindAndReplaceNodes(acquire, replay);
 
 			SaveToFile(targetFilename, cpy_nodeList, cpy_linkList);

@@ -543,7 +543,7 @@ namespace ZenbeLor.Mobius.Logic
             int extensionindex = filename.LastIndexOf(ReplayRawDataNode.nativeExtension);
             if (extensionindex > 0)
             {
-                string[] words = filename.Split('\\');
+                string[] words = filename.Split('\\', Path.DirectorySeparatorChar);
                 this.nativeDataFilePrefix = words[words.Length - 1]; // take the file name
             }
 
@@ -598,7 +598,7 @@ namespace ZenbeLor.Mobius.Logic
                     {
                         medDataFilename = medParameterFilename.Remove(extensionindex) + ".dat";
                         
-                        String[] words = medDataFilename.Split('\\');
+                        String[] words = medDataFilename.Split('\\', Path.DirectorySeparatorChar);
                         this.medDataFilePrefix = words[words.Length - 1]; // take the file name
                         this.nativeDataFilePrefix = this.medDataFilePrefix; // use med version, but fill natie version too.
                     }
@@ -730,7 +730,7 @@ namespace ZenbeLor.Mobius.Logic
                     count++;
 
                     workflowFile = StringAids.GenerateFileName(
-                        protocol.settings.BaseDirectory + @"\" + filePrefix,
+                        protocol.settings.BaseDirectory + Path.DirectorySeparatorChar + filePrefix,
                         protocol.settings.WorkflowBaseName,
                         null,
                         null,

@@ -88,7 +88,7 @@ namespace ZenbeLor.Mobius.Logic
                 try
                 {
                     streamPath = StringAids.GenerateFileName(
-                        protocol.settings.BaseDirectory + "\\" + fileNamePrefix,
+                        protocol.settings.BaseDirectory + Path.DirectorySeparatorChar + fileNamePrefix,
                         protocol.settings.WorkflowBaseName,
                         node.Name,
                         StringAids.GetIDNumber(node.Id),

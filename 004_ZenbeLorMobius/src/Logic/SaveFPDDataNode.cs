@@ -234,7 +234,7 @@ namespace ZenbeLor.Mobius.Logic
                 
                 try
                 {
-                    fileNameOut = StringAids.GenerateFileName(protocol.settings.BaseDirectory + "\\" + fileNamePrefix, protocol.settings.WorkflowBaseName, node.Name,
+                    fileNameOut = StringAids.GenerateFileName(protocol.settings.BaseDirectory + Path.DirectorySeparatorChar + fileNamePrefix, protocol.settings.WorkflowBaseName, node.Name,
                                                                     StringAids.GetIDNumber(node.Id), node.CustomName, protocol.settings.OutputVersion.ToString(), typeAppend, fileNameModifier, "csv");
                     dataStream = File.Open(fileNameOut, FileMode.Create, FileAccess.Write, FileShare.None);
                 }

@@ -214,12 +214,12 @@ namespace ZenbeLor.Mobius.Logic
 
                 // Form full path names (export directory or native data directory)
                 if (baseDataFilename != null && baseDataFilename != String.Empty)
-                    this.destFileName = baseDataFilename + "\\" + name + ".modat";
+                    this.destFileName = baseDataFilename + Path.DirectorySeparatorChar + name + ".modat";
                 else
-                    this.destFileName = protocol.settings.BaseDirectory + "\\" + name + ".modat";
+                    this.destFileName = protocol.settings.BaseDirectory + Path.DirectorySeparatorChar + name + ".modat";
 
                 // we save to the native directory, then transfer to the destination directory
-                this.srcFileName = protocol.settings.BaseDirectory + "\\" + name + ".modat";
+                this.srcFileName = protocol.settings.BaseDirectory + Path.DirectorySeparatorChar + name + ".modat";
 
                 double preAmpGain = medData.BlockInfo.PreAmpGain;           // get this from block -ref- ... RigConfig may have updated this....
 
@@ -289,19 +289,19 @@ namespace ZenbeLor.Mobius.Logic
                 // Form full path names (export directory or native data directory)
                 if (baseDataFilename != null && baseDataFilename != String.Empty)
                 {
-                    this.destHeaderFileName = baseDataFilename + "\\" + name + ".hdr";
-                    this.destFileName = baseDataFilename + "\\" + name + ".bin";
+                    this.destHeaderFileName = baseDataFilename + Path.DirectorySeparatorChar + name + ".hdr";
+                    this.destFileName = baseDataFilename + Path.DirectorySeparatorChar + name + ".bin";
                 }
                 else
                 {
-                    this.destHeaderFileName = protocol.settings.BaseDirectory + "\\" + name + ".hdr";
-                    this.destFileName = protocol.settings.BaseDirectory + "\\" + name + ".bin";
+                    this.destHeaderFileName = protocol.settings.BaseDirectory + Path.DirectorySeparatorChar + name + ".hdr";
+                    this.destFileName = protocol.settings.BaseDirectory + Path.DirectorySeparatorChar + name + ".bin";
                 }
 
 
                 // we save to the native directory, then transfer to the destination directory
-                this.srcHeaderFileName = protocol.settings.BaseDirectory + "\\" + name + ".hdr";
-                this.srcFileName = protocol.settings.BaseDirectory + "\\" + name + ".bin";
+                this.srcHeaderFileName = protocol.settings.BaseDirectory + Path.DirectorySeparatorChar + name + ".hdr";
+                this.srcFileName = protocol.settings.BaseDirectory + Path.DirectorySeparatorChar + name + ".bin";
 
                 OpenHeaderOutputFile(this.srcHeaderFileName);
                 this.SaveHeaderToStream(medData, !outputTypeIsDoubles, snapshotSettings);
@@ -403,12 +403,12 @@ namespace ZenbeLor.Mobius.Logic
                 // Form full path names (export directory or native data directory)
                 if (baseDataFilename != null && baseDataFilename != String.Empty)
                     // Form full path names (export directory or native data directory)
-                    this.destFileName = baseDataFilename + "\\" + name + "--step" + stepStr + ".modat";
+                    this.destFileName = baseDataFilename + Path.DirectorySeparatorChar + name + "--step" + stepStr + ".modat";
                 else
-                    this.destFileName = protocol.settings.BaseDirectory + "\\" + name + "-step" + stepStr + ".modat";
+                    this.destFileName = protocol.settings.BaseDirectory + Path.DirectorySeparatorChar + name + "-step" + stepStr + ".modat";
 
                 // for some silly reason...we save to the native directory, then transfer to the destination directory
-                this.srcFileName = protocol.settings.BaseDirectory + "\\" + name + "-step" + stepStr + ".modat";
+                this.srcFileName = protocol.settings.BaseDirectory + Path.DirectorySeparatorChar + name + "-step" + stepStr + ".modat";
 
                 double preAmpGain = medData.BlockInfo.PreAmpGain;           // get this from block -ref- ... RigConfig may have updated this....
 
@@ -486,18 +486,18 @@ namespace ZenbeLor.Mobius.Logic
                 // Form full path names (export directory or native data directory)
                 if (baseDataFilename != null && baseDataFilename != String.Empty)
                 {
-                    this.destHeaderFileName = baseDataFilename + "\\" + name + "-" + (selectedStep + 1) + ".hdr";
-                    this.destFileName = baseDataFilename + "\\" + name + "-" + (selectedStep + 1) + ".bin";
+                    this.destHeaderFileName = baseDataFilename + Path.DirectorySeparatorChar + name + "-" + (selectedStep + 1) + ".hdr";
+                    this.destFileName = baseDataFilename + Path.DirectorySeparatorChar + name + "-" + (selectedStep + 1) + ".bin";
                 }
                 else
                 {
-                    this.destHeaderFileName = protocol.settings.BaseDirectory + "\\" + name + "-" + (selectedStep + 1) + ".hdr";
-                    this.destFileName = protocol.settings.BaseDirectory + "\\" + name + "-" + (selectedStep + 1) + ".bin";
+                    this.destHeaderFileName = protocol.settings.BaseDirectory + Path.DirectorySeparatorChar + name + "-" + (selectedStep + 1) + ".hdr";
+                    this.destFileName = protocol.settings.BaseDirectory + Path.DirectorySeparatorChar + name + "-" + (selectedStep + 1) + ".bin";
                 }
 
                 // we save to the native directory, then transfer to the destination directory
-                this.srcHeaderFileName = protocol.settings.BaseDirectory + "\\" + name + "-" + (selectedStep + 1) + ".hdr";
-                this.srcFileName = protocol.settings.BaseDirectory + "\\" + name + "-" + (selectedStep + 1) + ".bin";
+                this.srcHeaderFileName = protocol.settings.BaseDirectory + Path.DirectorySeparatorChar + name + "-" + (selectedStep + 1) + ".hdr";
+                this.srcFileName = protocol.settings.BaseDirectory + Path.DirectorySeparatorChar + name + "-" + (selectedStep + 1) + ".bin";
 
                 OpenHeaderOutputFile(this.srcHeaderFileName);
                 this.SaveHeaderToStream(medData, !outputTypeIsDoubles, snapshotSettings);
@@ -598,13 +598,13 @@ namespace ZenbeLor.Mobius.Logic
 
                 // Form full path names (export directory or native data directory)
                 if (baseDataFilename != null && baseDataFilename != String.Empty)
-                    this.destFileName = baseDataFilename + "\\" + name + "-trace" + tracePlaceholderStr + ".modat";
+                    this.destFileName = baseDataFilename + Path.DirectorySeparatorChar + name + "-trace" + tracePlaceholderStr + ".modat";
                 else
-                    this.destFileName = protocol.settings.BaseDirectory + "\\" + name + "-trace" + tracePlaceholderStr + ".modat";
+                    this.destFileName = protocol.settings.BaseDirectory + Path.DirectorySeparatorChar + name + "-trace" + tracePlaceholderStr + ".modat";
                 PDebug.Tag(this, "Target Directory = " + this.destFileName);
 
                 // we save to the native directory, then transfer to the destination directory
-                this.srcFileName = protocol.settings.BaseDirectory + "\\" + name + "-trace" + tracePlaceholderStr + ".modat";
+                this.srcFileName = protocol.settings.BaseDirectory + Path.DirectorySeparatorChar + name + "-trace" + tracePlaceholderStr + ".modat";
 
                 double preAmpGain = medData.BlockInfo.PreAmpGain;           // get this from block -ref- ... RigConfig may have updated this....
 
@@ -680,18 +680,18 @@ namespace ZenbeLor.Mobius.Logic
                 // Form full path names (export directory or native data directory)
                 if (baseDataFilename != null && baseDataFilename != String.Empty)
                 {
-                    this.destHeaderFileName = baseDataFilename + "\\" + name + "-" + (stepNumber + 1) + "-" + tracePlaceholderStr + ".hdr";
-                    this.destFileName = baseDataFilename + "\\" + name + "-" + (stepNumber + 1) + "-" + tracePlaceholderStr + ".bin";
+                    this.destHeaderFileName = baseDataFilename + Path.DirectorySeparatorChar + name + "-" + (stepNumber + 1) + "-" + tracePlaceholderStr + ".hdr";
+                    this.destFileName = baseDataFilename + Path.DirectorySeparatorChar + name + "-" + (stepNumber + 1) + "-" + tracePlaceholderStr + ".bin";
                 }
                 else
                 {
-                    this.destHeaderFileName = protocol.settings.BaseDirectory + "\\" + name + "-" + (stepNumber + 1) + "-" + tracePlaceholderStr + ".hdr";
-                    this.destFileName = protocol.settings.BaseDirectory + "\\" + name + "-" + (stepNumber + 1) + "-" + tracePlaceholderStr + ".bin";
+                    this.destHeaderFileName = protocol.settings.BaseDirectory + Path.DirectorySeparatorChar + name + "-" + (stepNumber + 1) + "-" + tracePlaceholderStr + ".hdr";
+                    this.destFileName = protocol.settings.BaseDirectory + Path.DirectorySeparatorChar + name + "-" + (stepNumber + 1) + "-" + tracePlaceholderStr + ".bin";
                 }
 
                 // we save to the native directory, then transfer to the destination directory
-                this.srcHeaderFileName = protocol.settings.BaseDirectory + "\\" + name + "-" + (stepNumber + 1) + "-" + tracePlaceholderStr + ".hdr";
-                this.srcFileName = protocol.settings.BaseDirectory + "\\" + name + "-" + (stepNumber + 1) + "-" + tracePlaceholderStr + ".bin";
+                this.srcHeaderFileName = protocol.settings.BaseDirectory + Path.DirectorySeparatorChar + name + "-" + (stepNumber + 1) + "-" + tracePlaceholderStr + ".hdr";
+                this.srcFileName = protocol.settings.BaseDirectory + Path.DirectorySeparatorChar + name + "-" + (stepNumber + 1) + "-" + tracePlaceholderStr + ".bin";
 
                 if (this.binaryHeaderFileIsWritten == false)
                 {
@@ -904,7 +904,7 @@ namespace ZenbeLor.Mobius.Logic
                     if (snapshotSettings.Filename != String.Empty && snapshotSettings.Filename != null)
                         name = snapshotSettings.Filename;
 
-                    destFileName = protocol.settings.BaseDirectory + "\\" + name + ".csv";
+                    destFileName = protocol.settings.BaseDirectory + Path.DirectorySeparatorChar + name + ".csv";
 
                     stream = System.IO.File.Open(destFileName, FileMode.Create, FileAccess.Write, FileShare.None);
                     fileIsOpen = true;

@@ -76,7 +76,7 @@ namespace ZenbeLor.Mobius.Logic
                 // note: file is not closed until next meas session.
                 try
                 {
-                    filename = StringAids.GenerateFileName(protocol.settings.BaseDirectory + "\\" + fileNamePrefix,
+                    filename = StringAids.GenerateFileName(protocol.settings.BaseDirectory + Path.DirectorySeparatorChar + fileNamePrefix,
                         protocol.settings.WorkflowBaseName,
                         node.Name,
                         StringAids.GetIDNumber(node.Id),

@@ -430,7 +430,7 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64Data
             DataBlockInfo mi = new DataBlockInfo(
                     block.BlockNumber,
                     block.TraceNumber,
-                    numTraces,
+                    numTraces - 1, // last trace number
                     shortDataFilename,
                     startTime,
                     block.BlockStartOffset,

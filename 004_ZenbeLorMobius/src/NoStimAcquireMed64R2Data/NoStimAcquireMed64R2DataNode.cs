@@ -627,7 +627,7 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64R2Data
             DataBlockInfo blockInfo = new DataBlockInfo(
                 nativeBlock.BlockNumber,
                 nativeBlock.TraceNumber,
-                numTraces,
+                numTraces - 1, // last trace number
                 shortDataFilename,
                 traceStartTime_dt,
                 nativeBlock.BlockStartOffset,

@@ -44,7 +44,7 @@ namespace ZenbeLor.Mobius.Logic.Tools
             // append the baseDir if there
             if (!string.IsNullOrEmpty(baseDirectory))
             {
-                s = baseDirectory + "\\";
+                s = baseDirectory + Path.DirectorySeparatorChar;
             }
             // append the session start timestamp
             if (!string.IsNullOrEmpty(DataTime2Timestamp(sessionStartTime)))

@@ -38,7 +38,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
         /// Holds the abort dialog while it is open and is null otherwise; both AbortMessageBox and
         /// CloseAbortMessageBox test it for null before using it.
         /// </summary>
-        private AbortWarningDialog abortWarningDialog;
+        protected AbortWarningDialog abortWarningDialog;
 
         #region Con/Destructor
 
@@ -68,6 +68,15 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
             StimScatterGraph.PlotAreaColor = logic.ProtocolSettings.ChartBackColor;
         }
 
+        /// <summary>
+        /// Builds the controls only and leaves logic null; AcquireMed64R3DataGui shares this layout
+        /// and overrides the handlers that use the node.
+        /// </summary>
+        protected AcquireMed64R2DataGui(BaseNodeLogic nodeLogic, bool layoutOnly) : base(nodeLogic)
+        {
+            InitializeComponent();
+        }
+
         #endregion
 
         #region Storage Destination
@@ -79,7 +88,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
         /// <summary>
         /// Shows the abort warning dialog on the GUI thread when a stop is requested.
         /// </summary>
-        void logic_StopRequested(object sender, EventArgs e)
+        protected void logic_StopRequested(object sender, EventArgs e)
         {
             // BeginInvoke queues the call and returns at once, so the raising thread does not wait
             // while the modal dialog is open.
@@ -97,7 +106,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
         /// Closes the abort dialog once the stop has been carried out, marshalled to the GUI thread
         /// the same way as logic_StopRequested.
         /// </summary>
-        void logic_StopExecuted(object sender, EventArgs e)
+        protected void logic_StopExecuted(object sender, EventArgs e)
         {
             if(InvokeRequired)
             {
@@ -109,7 +118,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
             }
         }
 
-        private void AbortMessageBox()
+        protected virtual void AbortMessageBox()
         {
                 // ShowDialog blocks here inside a nested message loop; a StopExecuted posted
                 // meanwhile runs CloseAbortMessageBox within that loop, which closes the dialog
@@ -152,7 +161,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
         /// Grid row under the last right-click on a data cell; the delete and insert menu actions
         /// act on this row. It starts at 0 and keeps its value when a click lands on a header.
         /// </summary>
-        int stimGridRightClickRow = 0;
+        protected int stimGridRightClickRow = 0;
 
         /// <summary>
         /// Refreshes only the progress labels; the two helpers read counters and write no settings.
@@ -164,7 +173,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
             UpdateOutPositionDisplay();
         }
 
-        private void UpdateAcqPositionDisplay()
+        protected virtual void UpdateAcqPositionDisplay()
         {
             TimeSpan acqTime;
             double samp_freq;
@@ -185,7 +194,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
             AcqTraceDurationLabel.Text = string.Format("{0}:{1:00}:{2:00}", (int)acqTime.TotalHours, (int)acqTime.Minutes, (int)acqTime.Seconds);
         }
         
-        private void UpdateOutPositionDisplay()
+        protected virtual void UpdateOutPositionDisplay()
         {
             TimeSpan intervalTime;
             double samp_freq;
@@ -207,7 +216,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
         /// are greyed when the step is off, and Reps and Increment also stay off in continuous
         /// mode, where ContinuousCheckBox_CheckedChanged pins repetitions to one.
         /// </summary>
-        private void UpdateStimControlsEnabledState()
+        protected virtual void UpdateStimControlsEnabledState()
         {
             bool enable;
             lock (logic.ssLock)
@@ -625,7 +634,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
         /// Commits the channel text only if it differs from the stored array's own text form, so
         /// leaving the box unedited raises nothing; the text is parsed into 64 flags.
         /// </summary>
-        private void ActiveChannelsTextBox_Leave(object sender, EventArgs e)
+        protected virtual void ActiveChannelsTextBox_Leave(object sender, EventArgs e)
         {
             string cur;
             lock (logic.ssLock)
@@ -656,7 +665,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
         /// <summary>
         /// Changes the input range by the pre amp gain index if it exists
         /// </summary>
-        private void GainComboBox_SelectedIndexChanged(object sender, EventArgs e)
+        protected virtual void GainComboBox_SelectedIndexChanged(object sender, EventArgs e)
         {
             // List positions map straight to Gains, so the displayed range at position i selects
             // Gains[i]; a position beyond Gains leaves Gain as it was.
@@ -673,7 +682,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
         /// entry again raises no settings event. The list is DropDownList, so users can only pick
         /// listed values.
         /// </summary>
-        private void HighCutComboBox_SelectedIndexChanged(object sender, EventArgs e)
+        protected virtual void HighCutComboBox_SelectedIndexChanged(object sender, EventArgs e)
         {
             double val;
             if (double.TryParse(HighCutComboBox.Text, out val))
@@ -698,7 +707,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
         /// <summary>
         /// Same compare-then-write pattern as the high cut, applied to LowCutFilter_Hz.
         /// </summary>
-        private void LowCutComboBox_SelectedIndexChanged(object sender, EventArgs e)
+        protected virtual void LowCutComboBox_SelectedIndexChanged(object sender, EventArgs e)
         {
             double val;
             if (double.TryParse(LowCutComboBox.Text, out val))
@@ -726,7 +735,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
         /// announced once. The Leave and KeyDown handlers route here so typed text is committed on
         /// focus loss or Enter.
         /// </summary>
-        private void DurationHoursComboBox_SelectedIndexChanged(object sender, EventArgs e)
+        protected virtual void DurationHoursComboBox_SelectedIndexChanged(object sender, EventArgs e)
         {
             int val;
 
@@ -773,7 +782,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
         /// <summary>
         /// Minutes must be whole numbers 0..59; typing 75 puts the stored minutes back.
         /// </summary>
-        private void DurationMinutesComboBox_SelectedIndexChanged(object sender, EventArgs e)
+        protected virtual void DurationMinutesComboBox_SelectedIndexChanged(object sender, EventArgs e)
         {
             int val;
             if (!int.TryParse(DurationMinutesComboBox.Text, out val) ||
@@ -817,7 +826,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
         /// Seconds are parsed as a double in 0 up to but not including 60, so fractions such as 0.5
         /// are accepted and 60 is rejected.
         /// </summary>
-        private void DurationSecondsComboBox_SelectedIndexChanged(object sender, EventArgs e)
+        protected virtual void DurationSecondsComboBox_SelectedIndexChanged(object sender, EventArgs e)
         {
             double val;
             if (!double.TryParse(DurationSecondsComboBox.Text, out val) ||
@@ -858,7 +867,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
         /// The interval controls mirror the duration ones but store the spacing between trace
         /// starts; hours accept 0..1000.
         /// </summary>
-        private void IntervalEveryHoursComboBox_SelectedIndexChanged(object sender, EventArgs e)
+        protected virtual void IntervalEveryHoursComboBox_SelectedIndexChanged(object sender, EventArgs e)
         {
             int val;
             if (!int.TryParse(IntervalEveryHoursComboBox.Text, out val) ||
@@ -901,7 +910,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
         /// <summary>
         /// Interval minutes follow the same 0..59 whole-number rule as duration minutes.
         /// </summary>
-        private void IntervalEveryMinutesComboBox_SelectedIndexChanged(object sender, EventArgs e)
+        protected virtual void IntervalEveryMinutesComboBox_SelectedIndexChanged(object sender, EventArgs e)
         {
             int val;
             if (!int.TryParse(IntervalEveryMinutesComboBox.Text, out val) ||
@@ -945,7 +954,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
         /// Interval seconds accept fractions from 0 up to but not including 60, like duration
         /// seconds.
         /// </summary>
-        private void IntervalEverySecondsComboBox_SelectedIndexChanged(object sender, EventArgs e)
+        protected virtual void IntervalEverySecondsComboBox_SelectedIndexChanged(object sender, EventArgs e)
         {
             double val;
             if (!double.TryParse(IntervalEverySecondsComboBox.Text, out val) ||
@@ -991,7 +1000,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
         /// valid, so a new row stays uncommitted while its cells are filled one by one. It is also
         /// called directly by the plus and minus buttons.
         /// </summary>
-        private void StimWaveformParamsGridView_CellEndEdit(object sender, DataGridViewCellEventArgs e)
+        protected virtual void StimWaveformParamsGridView_CellEndEdit(object sender, DataGridViewCellEventArgs e)
         {
             int row = e.RowIndex;
             int col = e.ColumnIndex;
@@ -1189,7 +1198,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
         /// is reset to the full stored FilenameModifier rather than the file-name part
         /// SetSettings_OnGuiThread shows.
         /// </summary>
-        private void FilenameTextBox_Leave(object sender, EventArgs e)
+        protected virtual void FilenameTextBox_Leave(object sender, EventArgs e)
         {
             string n = FilenameTextBox.Text;
             if (!StringAids.IsValidFilenameOrEmptyString(n))
@@ -1220,7 +1229,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
         /// unless it is the last one, so the blank entry row survives. Grid rows and segments shift
         /// together, keeping row i bound to segment i.
         /// </summary>
-        private void DeleteRowToolStripMenuItem_Click(object sender, EventArgs e)
+        protected virtual void DeleteRowToolStripMenuItem_Click(object sender, EventArgs e)
         {
             lock (logic.ssLock)
             {
@@ -1240,7 +1249,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
         /// Empties the selected stimulator's waveform and leaves the grid with only the blank entry
         /// row. The first Clear empties the rows, so the loop ends after one pass.
         /// </summary>
-        private void clearAllToolStripMenuItem_Click(object sender, EventArgs e)
+        protected virtual void clearAllToolStripMenuItem_Click(object sender, EventArgs e)
         {
             lock (logic.ssLock)
             {
@@ -1260,7 +1269,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
         /// Accepts 1 to 1,000,000,000 traces. A change also refreshes the interval controls, which
         /// are disabled when the count is 1.
         /// </summary>
-        private void NumTracesComboBox_SelectedIndexChanged(object sender, EventArgs e)
+        protected virtual void NumTracesComboBox_SelectedIndexChanged(object sender, EventArgs e)
         {
             int val;
             if (!int.TryParse(NumTracesComboBox.Text, out val) ||
@@ -1293,7 +1302,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
         /// Called both with and without ssLock held; since the lock is reentrant, the nested
         /// acquire from NumTracesComboBox_SelectedIndexChanged does not block.
         /// </summary>
-        private void UpdateIntervalSettingsEnabledState()
+        protected virtual void UpdateIntervalSettingsEnabledState()
         {
             int num_traces;
             lock (logic.ssLock)
@@ -1319,7 +1328,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
         /// Switches the whole selected step on or off, then refreshes the chart, the control enable
         /// states, the duration labels and the tab captions.
         /// </summary>
-        private void StimEnabledCheckBox_CheckedChanged(object sender, EventArgs e)
+        protected virtual void StimEnabledCheckBox_CheckedChanged(object sender, EventArgs e)
         {
             lock (logic.ssLock)
             {
@@ -1352,7 +1361,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
         /// Accepts whole numbers 0..256. Repetitions change the total duration, so the chart and
         /// labels are refreshed after a change.
         /// </summary>
-        private void StimRepetitionsComboBox_SelectedIndexChanged(object sender, EventArgs e)
+        protected virtual void StimRepetitionsComboBox_SelectedIndexChanged(object sender, EventArgs e)
         {
             int minReps = 0;
             int val;
@@ -1400,7 +1409,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
         /// read back from that same array after the dialog closes, so only changes the dialog makes
         /// to it are picked up.
         /// </summary>
-        private void ActiveChannelsBrowseButton_Click(object sender, EventArgs e)
+        protected virtual void ActiveChannelsBrowseButton_Click(object sender, EventArgs e)
         {
             bool[] val = StringDefinedBoolArray.StringToArray(ActiveChannelsTextBox.Text, 64);
             using (ActiveChannelsDialog dlg = new ActiveChannelsDialog(val))
@@ -1434,7 +1443,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
         /// grid, chart and labels. Any index outside 0..nStimulators-1, including -1 for no
         /// selection, throws.
         /// </summary>
-        private void StimulatorComboBox_SelectedIndexChanged(object sender, EventArgs e)
+        protected virtual void StimulatorComboBox_SelectedIndexChanged(object sender, EventArgs e)
         {
             int newStimulator = StimulatorComboBox.SelectedIndex;
 
@@ -1467,7 +1476,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
         /// returns at once.
         /// </summary>
         private bool stimChannelReentryOK = true;
-        private void StimChannelComboBox_SelectedIndexChanged(object sender, EventArgs e)
+        protected virtual void StimChannelComboBox_SelectedIndexChanged(object sender, EventArgs e)
         {
             if (!stimChannelReentryOK) return;
             // The list index equals the zero-based channel stored in settings: entry "1" is index
@@ -1492,7 +1501,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
         /// mostly find the stored values unchanged; the enable states are then recomputed for the
         /// new step.
         /// </summary>
-        private void tabControl1_SelectedIndexChanged(object sender, EventArgs e)
+        protected virtual void tabControl1_SelectedIndexChanged(object sender, EventArgs e)
         {
             int selection = tabControl1.SelectedIndex;
             selectedStimStep = selection;
@@ -1523,7 +1532,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
         /// resets the reps and increment fields, while turning it off leaves repetitions as they
         /// are. Then UpdateEnabledStimsOnContinuousMode keeps at most one enabled stimulator.
         /// </summary>
-        private void ContinuousCheckBox_CheckedChanged(object sender, EventArgs e)
+        protected virtual void ContinuousCheckBox_CheckedChanged(object sender, EventArgs e)
         {
             lock (logic.ssLock)
             {
@@ -1587,7 +1596,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
         /// Any parsable number is accepted. The box shows the value rounded to a whole number while
         /// the unrounded value is stored: typing 2.6 shows 3 and stores 2.6.
         /// </summary>
-        private void IncrementComboBox_SelectedIndexChanged(object sender, EventArgs e)
+        protected virtual void IncrementComboBox_SelectedIndexChanged(object sender, EventArgs e)
         {
             double val;
             if (!double.TryParse(IncrementComboBox.Text, out val))
@@ -1631,7 +1640,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
         /// Enables or disables the selected stimulator of the step and redraws; since only the
         /// selected stimulator is drawn, this decides whether the chart shows a waveform.
         /// </summary>
-        private void StimulatorEnabledCheckBox_CheckedChanged(object sender, EventArgs e)
+        protected virtual void StimulatorEnabledCheckBox_CheckedChanged(object sender, EventArgs e)
         {
             lock (logic.ssLock)
             {
@@ -1645,7 +1654,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
         /// <summary>
         /// Written straight through without comparison, so each toggle raises a settings event.
         /// </summary>
-        private void StorageEnabledCheckBox_CheckedChanged(object sender, EventArgs e)
+        protected virtual void StorageEnabledCheckBox_CheckedChanged(object sender, EventArgs e)
         {
             lock (logic.ssLock)
             {
@@ -1660,7 +1669,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
         /// </summary>
         int copyAndPasteSelectedStimStep = 0;
         int copyAndPasteSelectedStimulator = 0;
-        private void copyAllToolStripMenuItem_Click(object sender, EventArgs e)
+        protected virtual void copyAllToolStripMenuItem_Click(object sender, EventArgs e)
         {
             copyAndPasteSelectedStimStep = this.selectedStimStep;
             lock (logic.ssLock)
@@ -1675,7 +1684,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
         /// the checkbox, whose handler stores it; without continuous mode, reps, channel, increment
         /// and auto-increment are copied into both the controls and settings.
         /// </summary>
-        private void pasteToolStripMenuItem_Click(object sender, EventArgs e)
+        protected virtual void pasteToolStripMenuItem_Click(object sender, EventArgs e)
         {
             int thisStim = logic.settings.stimulation.GetStimStep_ref(selectedStimStep).SelectedStimulatorIndex;
             bool pos = false;
@@ -1720,7 +1729,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
         /// that row down, then rebuilds the grid from settings. A 0 ms segment adds no duration, so
         /// the chart and labels are left as they were.
         /// </summary>
-        private void insertAboveSelectedRowToolStripMenuItem_Click(object sender, EventArgs e)
+        protected virtual void insertAboveSelectedRowToolStripMenuItem_Click(object sender, EventArgs e)
         {
             lock (logic.ssLock)
             {
@@ -1736,7 +1745,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
         /// and -20 becomes -25, and zero stays zero. Each changed row goes through CellEndEdit,
         /// which applies the 100 uA cap and stores the segment.
         /// </summary>
-        private void PlusButton_Click(object sender, EventArgs e)
+        protected virtual void PlusButton_Click(object sender, EventArgs e)
         {
             double increment_uA = 0;
             // An unparsable increment puts the stored one back and changes nothing.
@@ -1774,7 +1783,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
         /// Moves Pulse amplitudes toward zero by the increment: with 5 uA, 20 becomes 15 and -20
         /// becomes -15; a value smaller than the increment crosses zero, so 3 becomes -2.
         /// </summary>
-        private void MinusButton_Click(object sender, EventArgs e)
+        protected virtual void MinusButton_Click(object sender, EventArgs e)
         {
             double increment_uA = 0;
             if (!double.TryParse(IncrementComboBox.Text, out increment_uA))
@@ -1807,7 +1816,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
             }
         }
 
-        private void AutoIncrementCheckBox_CheckedChanged(object sender, EventArgs e)
+        protected virtual void AutoIncrementCheckBox_CheckedChanged(object sender, EventArgs e)
         {
             lock (logic.ssLock)
             {
@@ -1817,7 +1826,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
             FireSettingsChanged();
         }
 
-        private void LoopCheckBox_CheckedChanged(object sender, EventArgs e)
+        protected virtual void LoopCheckBox_CheckedChanged(object sender, EventArgs e)
         {
             lock (logic.ssLock)
             {
@@ -1831,7 +1840,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
         /// UpdateInputRangeValues keeps the list position, so the gain index carries over to the
         /// new list.
         /// </summary>
-        private void PreCheckBox_CheckedChanged(object sender, EventArgs e)
+        protected virtual void PreCheckBox_CheckedChanged(object sender, EventArgs e)
         {
             lock (logic.ssLock)
             {
@@ -1876,7 +1885,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
         /// differs, the combo is updated with the guard off and the setting is written here, so
         /// only one settings event is raised.
         /// </summary>
-        private void StimChannelDialogButton_Click(object sender, EventArgs e)
+        protected virtual void StimChannelDialogButton_Click(object sender, EventArgs e)
         {
             int currentChannel = StimChannelComboBox.SelectedIndex;
             using (StimChannelsDialog dlg = new StimChannelsDialog(currentChannel))
