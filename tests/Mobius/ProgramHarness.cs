@@ -31,10 +31,12 @@ namespace ZenbeLor.Tests.Mobius
 			}
 		}
 
+		/// <summary>Starts the program, again if a test closed its main window.</summary>
 		static void Start()
 		{
-			if ( mainWindow != null )
+			if ( mainWindow != null && !mainWindow.IsDisposed && mainWindow.IsHandleCreated )
 				return;
+			mainWindow = null;
 			Thread ui = new Thread( delegate() { typeof( MainWindow ).Assembly.EntryPoint.Invoke( null, new object[] { new string[0] } ); } );
 			ui.SetApartmentState( ApartmentState.STA );
 			ui.IsBackground = true;
