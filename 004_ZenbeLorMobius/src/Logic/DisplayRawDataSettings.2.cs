@@ -11,7 +11,7 @@ namespace ZenbeLor.Mobius.Logic
     /// </summary>
     public class DisplayRawDataSettings : BaseNodeSettings_old
     {
-        private int channel = 0;
+        private int channel = 1; // 1-based, as the GUI shows and checks it
         private int traceDuration_ms = 500;
 
         // Yaxis limits - doubles

@@ -185,6 +185,7 @@ namespace ZenbeLor.Mobius.Logic
                     spikeList.Add(dpea_spike);
                     index++;
                 }
+                fifo.Clear(); // flushed; a later stop must not send these spikes again
             }
 
             return spikeList;

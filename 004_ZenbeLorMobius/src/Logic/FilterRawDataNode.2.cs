@@ -121,7 +121,7 @@ namespace ZenbeLor.Mobius.Logic
         {
             double windowMs = settingsSnapshot.FilterParam;
             double nPointsPerMs = samplingFreq_Hz / 1000.0;
-            int windowPoints = (int)(windowMs * nPointsPerMs) + 1;
+            int windowPoints = (int)(windowMs * nPointsPerMs) / 2 * 2 + 1; // odd: the running sum below spans i - half .. i + half
             int halfWindowPoints = windowPoints / 2;
             int nPoints = x.Length;
 
@@ -511,7 +511,7 @@ namespace ZenbeLor.Mobius.Logic
         {
             double windowMs = settingsSnapshot.FilterParam;
             double nPointsPerMs = samplingFreq_Hz / 1000.0;
-            int windowPoints = (int)(windowMs * nPointsPerMs) + 1;
+            int windowPoints = (int)(windowMs * nPointsPerMs) / 2 * 2 + 1; // odd: the running sum below spans i - half .. i + half
             int halfWindowPoints = windowPoints / 2;
             int nPoints = x.Length;
             if (nPoints < windowPoints)

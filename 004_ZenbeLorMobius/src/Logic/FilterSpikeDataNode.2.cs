@@ -207,7 +207,7 @@ namespace ZenbeLor.Mobius.Logic
 			yvals.CopyTo(yFiltered, 0);
 
 			double filterWindowLength_ms = settingsSnapshot.FilterParam;
-			int WindowSize = (int)(filterWindowLength_ms * samplingFreqPerms) + 1;
+			int WindowSize = (int)(filterWindowLength_ms * samplingFreqPerms) / 2 * 2 + 1; // odd: the running sum below spans p - MidPoint .. p + MidPoint
 			int MidPoint = WindowSize/2;
 
 
