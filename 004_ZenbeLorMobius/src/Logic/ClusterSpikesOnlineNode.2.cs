@@ -571,7 +571,7 @@ namespace ZenbeLor.Mobius.Logic {
             }
 
             string fileName = StringAids.GenerateFileName(
-                    protocol.settings.BaseDirectory + "\\" + fileNamePrefix,
+                    protocol.settings.BaseDirectory + Path.DirectorySeparatorChar + fileNamePrefix,
                     protocol.settings.WorkflowBaseName,
                     node.Name,
                     StringAids.GetIDNumber(node.Id),

@@ -251,7 +251,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 
         private void MeasureHelpButton_Click(object sender, EventArgs e)
         {
-            string userguide = Application.StartupPath + "\\mobius_files\\libraries\\electrophysiology\\user_guide\\extract_ep_measures\\extract_ep_measures.html";
+            string userguide = Application.StartupPath + "\\mobius_files\\libraries\\electrophysiology\\user_guide\\extract_ep_measures\\extract_ep_measures.html".Replace('\\', System.IO.Path.DirectorySeparatorChar);
 
             if (System.IO.File.Exists(userguide) == true)
             {

@@ -560,7 +560,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 
         private void MeasureHelpButton_Click(object sender, EventArgs e)
         {
-            string userguide = System.Windows.Forms.Application.StartupPath + "\\mobius_files\\libraries\\electrophysiology\\user_guide\\extract_spike_measures\\extract_spike_measures.html";
+            string userguide = System.Windows.Forms.Application.StartupPath + "\\mobius_files\\libraries\\electrophysiology\\user_guide\\extract_spike_measures\\extract_spike_measures.html".Replace('\\', System.IO.Path.DirectorySeparatorChar);
 
             if (!System.IO.File.Exists(userguide))
             {
