@@ -997,7 +997,9 @@ namespace ZenbeLor.Mobius.Application
         {
             PDebug.Tag(this, "Exited event handled");
             // Ends the message loop. It is subscribed to NodeLogicExited only when an exit is
-            // requested, so a running engine can finish first.
+            // requested, so a running engine can finish first; it unsubscribes at once, so an exit
+            // cancelled at the unsaved-changes prompt does not end the program at the next Close.
+            mainLogic.NodeLogicExited -= new EventHandler(MainLogic_Exited);
             System.Windows.Forms.Application.Exit();
         }
 
@@ -2351,9 +2353,9 @@ namespace ZenbeLor.Mobius.Application
         }
 
         /// <summary>
-        /// Opens the working folder in Explorer, found through the WINDIR environment variable. The
-        /// path is quoted so folders with spaces stay one argument. An empty working folder does
-        /// nothing.
+        /// Opens the working folder in Explorer, found through the WINDIR environment variable, or
+        /// elsewhere with xdg-open. The path is quoted so folders with spaces stay one argument. An
+        /// empty working folder does nothing.
         /// </summary>
         private void BaseDirToolStripButton_Click(object sender, EventArgs e)
         {
@@ -2371,7 +2373,15 @@ namespace ZenbeLor.Mobius.Application
             System.Diagnostics.Process process = new System.Diagnostics.Process();
             process.StartInfo.FileName = (explorerPath == null) ? "xdg-open" : Path.Combine(explorerPath, "explorer.exe");
             process.StartInfo.Arguments = "\"" + path + "\"";
-            process.Start();
+            try
+            {
+                process.Start();
+            }
+            catch (System.ComponentModel.Win32Exception ex)
+            {
+                // No file browser on this system (no xdg-open): the folder is named instead.
+                MessageBox.Show(this, path + "\n\n" + ex.Message, "Working Directory", MessageBoxButtons.OK, MessageBoxIcon.Information);
+            }
         }
 
         /// <summary>
@@ -2785,7 +2795,16 @@ namespace ZenbeLor.Mobius.Application
         {
             // Brings the live window forward, then flushes layout edits and syncs the current tab
             // as a toolbar hover would. A short sleep follows before returning to the caller.
-            SwitchToThisWindow(mainWin.Handle.ToInt32(), true);
+            try
+            {
+                SwitchToThisWindow(mainWin.Handle.ToInt32(), true);
+            }
+            catch (TypeLoadException)
+            {
+                // No user32 call outside Windows (DllNotFound or EntryPointNotFound): the window
+                // activates itself on its own thread.
+                mainWin.Invoke(new MethodInvoker(mainWin.Activate));
+            }
             mainWin.toolStrip1_MouseEnter(mainWin, null);
             Thread.Sleep(10);
         }

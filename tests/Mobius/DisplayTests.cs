@@ -1,0 +1,220 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using NUnit.Framework;
+using ZenbeLor.Mobius.Logic;
+using ZenbeLor.Mobius.Logic.Nodes.GridDisplay;
+
+namespace ZenbeLor.Tests.Mobius
+{
+	/// <summary>
+	/// Each display key placed by the editor behind replay (and the processing nodes that feed it), shown
+	/// one trace of two 500-ms blocks at 10 kHz: channel c flat at c*0.01 mV with a -2 mV spike 0.5 ms
+	/// wide every 100 ms (DisplayAids.Spiky). The screens hold the last block: 5000 samples, 5 spikes.
+	/// </summary>
+	[TestFixture]
+	public class DisplayTests
+	{
+		const double Q = 1e-3;	// mV, above the file's quantum
+
+		static string[] Keys( params string[] keys ) { return keys; }
+		static double[] Y( int node, string graph, int plot ) { return DisplayAids.Plot( node, graph, plot ).GetYData(); }
+		static int Plots( int node, string graph ) { return ( (NationalInstruments.UI.WindowsForms.ScatterGraph)DisplayAids.Get( DisplayAids.Gui( node ), graph ) ).Plots.Count; }
+
+		/// <summary>Picks channel number ch in the screen's channel box, as the user does.</summary>
+		static void PickChannel( int node, int ch )
+		{
+			ProgramHarness.OnUi( delegate
+			{
+				ComboBox box = (ComboBox)DisplayAids.Get( DisplayAids.Gui( node ), "ChannelSelectionComboBox" );
+				box.SelectedIndex = box.Items.IndexOf( ch );
+				DisplayAids.Call( DisplayAids.Gui( node ), "ChannelSelectionComboBox_Leave", box, EventArgs.Empty );
+			} );
+		}
+
+		/// <summary>The raw trace holds the last block (5000 points + 1) with its spikes; channel 3's trace sits at 0.02 mV.</summary>
+		static void AssertRawAndChannel( int node, double scale )
+		{
+			double[] raw = Y( node, "Plot1ScatterGraph", 0 );
+			Assert.AreEqual( 5001, raw.Length );
+			Assert.AreEqual( -2.0 * scale, raw.Min(), Q * scale );
+			Assert.AreEqual( 0.0, raw.Max(), Q * scale );
+			PickChannel( node, 3 );
+			Assert.AreEqual( 0.02 * scale, Y( node, "Plot1ScatterGraph", 0 ).Max(), Q * scale );
+			object channel = DisplayAids.Setting( node, "Channel" );
+			DisplayAids.Reload();
+			Assert.AreEqual( channel, DisplayAids.Setting( node, "Channel" ) );
+		}
+
+		/// <summary>Plot2 holds the 5 spike waveforms of the block, 1 ms before to 2.5 ms after, down to -2 mV.</summary>
+		static void AssertSpikes( int node )
+		{
+			Assert.GreaterOrEqual( Plots( node, "Plot2ScatterGraph" ), 5 );
+			for ( int i = 0; i < 5; i++ )
+			{
+				Assert.AreEqual( 36, Y( node, "Plot2ScatterGraph", i ).Length );
+				Assert.AreEqual( -2.0, Y( node, "Plot2ScatterGraph", i ).Min(), Q );
+			}
+		}
+
+		[Test]
+		public void ExtractedSpikes_ShowsTheRawTraceWithSpikesAndTheSpikeWaveforms()
+		{
+			DisplayAids.Replay( Keys( "replay_data", "extract_spikes", "display_extracted_spikes" ), new[] { -1, 0, 1 }, 2, 0 );
+			Assert.AreEqual( 6, Plots( 2, "Plot1ScatterGraph" ) );	// the trace and the 5 spikes laid on it
+			AssertSpikes( 2 );
+			AssertRawAndChannel( 2, 1 );
+		}
+
+		[Test]
+		public void SpikeMeasures_ShowsRawTraceSpikesAndSpikeFrequency()
+		{
+			DisplayAids.Replay( Keys( "replay_data", "extract_spikes", "compute_spike_freqs", "display_spike_measures" ), new[] { -1, 0, 1, 1 }, 3, 0, 3, 2 );
+			AssertSpikes( 3 );
+			Assert.AreEqual( 10.0, Y( 3, "Plot3ScatterGraph", 0 ).Single(), 1e-9 );	// 10 spikes in 1 s
+			AssertRawAndChannel( 3, 1 );
+		}
+
+		[Test]
+		public void ExtractedSpikesTraces_LaysTheSpikesOnTheRawTrace()
+		{
+			DisplayAids.Replay( Keys( "replay_data", "extract_spikes", "display_extracted_spikes_traces" ), new[] { -1, 0, 1 }, 2, 0 );
+			Assert.AreEqual( 6, Plots( 2, "Plot1ScatterGraph" ) );
+			for ( int i = 1; i < 6; i++ )
+				Assert.AreEqual( -2.0, Y( 2, "Plot1ScatterGraph", i ).Min(), Q );
+			AssertRawAndChannel( 2, 1 );
+		}
+
+		[Test]
+		public void SpikeWaveform_ShowsTheSpikeWaveformsOfTheChosenChannel()
+		{
+			DisplayAids.Replay( "replay_data", "extract_spikes", "display_spike_waveform" );
+			AssertSpikes( 2 );
+			PickChannel( 2, 3 );
+			Assert.AreEqual( 3, (int)DisplayAids.Setting( 2, "Channel" ) + 1 );
+			Assert.AreEqual( 0.02, Y( 2, "Plot2ScatterGraph", 0 ).Max(), Q );
+			NationalInstruments.UI.WindowsForms.ScatterGraph graph = (NationalInstruments.UI.WindowsForms.ScatterGraph)DisplayAids.Get( DisplayAids.Gui( 2 ), "Plot2ScatterGraph" );
+			ProgramHarness.OnUi( delegate { DisplayAids.Call( DisplayAids.Gui( 2 ), "centerCursorToolStripMenuItem1_Click", null, EventArgs.Empty ); } );
+			double cursor = (double)DisplayAids.Setting( 2, "CursorPosition_ms" );
+			Assert.AreEqual( graph.XAxes[0].Range.Maximum / 2, cursor, 1e-9 );
+			Assert.Greater( cursor, 0 );
+			DisplayAids.Reload();
+			Assert.AreEqual( 2, DisplayAids.Setting( 2, "Channel" ) );
+			Assert.AreEqual( cursor, (double)DisplayAids.Setting( 2, "CursorPosition_ms" ), 1e-9 );
+			graph = (NationalInstruments.UI.WindowsForms.ScatterGraph)DisplayAids.Get( DisplayAids.Gui( 2 ), "Plot2ScatterGraph" );
+			Assert.AreEqual( cursor, graph.Cursors[0].XPosition, 1e-9 );
+		}
+
+		[Test]
+		public void SingleChannel_ShowsTheChosenChannelInMicrovolts()
+		{
+			DisplayAids.Replay( "replay_data", "display_single_channel" );
+			AssertRawAndChannel( 1, 1000 );
+		}
+
+		/// <summary>One point per trace: spike frequency (Hz), interspike intervals (ms) or beats per minute; autoscale off is kept.</summary>
+		static void AssertTrainMeasure( string compute, string display, double[] expected )
+		{
+			DisplayAids.Replay( "replay_data", "extract_spikes", compute, display );
+			CollectionAssert.AreEqual( expected, Y( 3, "Plot3ScatterGraph", 0 ) );
+			ProgramHarness.OnUi( delegate { ( (CheckBox)DisplayAids.Get( DisplayAids.Gui( 3 ), "AutoScaleCheckBox" ) ).Checked = false; } );
+			Assert.IsFalse( (bool)DisplayAids.Setting( 3, "AutoScale" ) );
+			DisplayAids.Reload();
+			Assert.IsFalse( (bool)DisplayAids.Setting( 3, "AutoScale" ) );
+		}
+
+		[Test]
+		public void SpikeFrequencies_ShowsTheSpikeRate() { AssertTrainMeasure( "compute_spike_freqs", "display_spike_frequencies", new[] { 10.0 } ); }
+
+		[Test]
+		public void InterspikeIntervals_ShowsEachInterval() { AssertTrainMeasure( "compute_interspike", "display_interspike_intervals", Enumerable.Repeat( 100.0, 9 ).ToArray() ); }
+
+		[Test]
+		public void Bpm_ShowsTheBeatRate() { AssertTrainMeasure( "compute_bpm", "display_bpm", new[] { 600.0 } ); }
+
+		/// <summary>The grid holds every channel of the block in microvolts; a new range is drawn and saved.</summary>
+		static void AssertGrid( string key )
+		{
+			GridControl grid = null;
+			DisplayAids.Replay( new[] { "replay_data", key }, new[] { -1, 0 }, delegate
+			{
+				grid = (GridControl)DisplayAids.Get( DisplayAids.Gui( 1 ), "GridControl1" );
+				double[][] y = (double[][])DisplayAids.Get( grid, "yVals" );
+				Assert.AreEqual( 64, y.Length );
+				Assert.AreEqual( 5000, y[0].Length );
+				Assert.AreEqual( -2000, y[0].Min(), 1 );
+				Assert.AreEqual( 30, y[3].Max(), 1 );
+				ProgramHarness.OnUi( delegate
+				{
+					ComboBox x = (ComboBox)DisplayAids.Get( grid, "XRangeComboBox" ), yr = (ComboBox)DisplayAids.Get( grid, "YRangeComboBox" );
+					x.Text = "200";
+					DisplayAids.Call( grid, "XRangeComboBox_Leave", x, EventArgs.Empty );
+					yr.Text = "400";
+					DisplayAids.Call( grid, "YRangeComboBox_Leave", yr, EventArgs.Empty );
+				} );
+				Assert.AreEqual( 10000, DisplayAids.Get( grid, "nDisplayedPoints" ) );	// 1000 ms at 10 kHz
+				Assert.AreEqual( -2000, ( (double[][])DisplayAids.Get( grid, "yVals" ) )[0].Min(), 1 );
+			} );
+			DisplayAids.Reload();
+			Assert.AreEqual( 800.0, DisplayAids.Setting( 1, "YMaxRange_uV" ) );
+			Assert.AreEqual( 1000.0, DisplayAids.Setting( 1, "XMaxRange_ms" ) );
+			Assert.AreEqual( 800.0, ( (GridControl)DisplayAids.Get( DisplayAids.Gui( 1 ), "GridControl1" ) ).YMaxRange_uV );
+		}
+
+		[Test]
+		public void AllChannels_DrawsEveryChannel() { AssertGrid( "display_all_channels" ); }
+
+		[Test]
+		public void Grid4x4_DrawsEveryChannel() { AssertGrid( "display_4x4_channels" ); }
+
+		[Test]
+		public void Grid2x4_DrawsEveryChannel() { AssertGrid( "display_2x4_channels" ); }
+
+		[Test]
+		public void Grid2x8_DrawsEveryChannel() { AssertGrid( "display_2x8_channels" ); }
+
+		[Test]
+		public void Fpm_DrawsEveryChannel() { AssertGrid( "display_fpm" ); }
+
+		[Test]
+		public void RemainingTime_ShowsTraceAndTimeLeft()
+		{
+			DisplayAids.Replay( "replay_data", "display_remaining_time" );
+			Assert.AreEqual( "Trace: 0", ( (Label)DisplayAids.Get( DisplayAids.Gui( 1 ), "TraceLabel" ) ).Text );
+			Assert.AreEqual( "Remaining: 0.5 s", ( (Label)DisplayAids.Get( DisplayAids.Gui( 1 ), "RemainingTimeLabel" ) ).Text );
+		}
+
+		[Test]
+		public void ResultsTable_ShowsTheTableItsProducerComputed()
+		{
+			DisplayAids.Replay( "replay_data", "extract_ep_measures", "display_results_table" );
+			string text = ( (RichTextBox)DisplayAids.Get( DisplayAids.Gui( 2 ), "ResultsTextBox" ) ).Text;
+			StringAssert.Contains( "AreaAbsolute(uV*ms)", text );
+			Assert.AreEqual( DisplayAids.Setting( 2, "TableText" ), text );
+		}
+
+		[Test]
+		public void Micrograph_ShowsTheImageRotatedAndKeepsItInTheWorkflow()
+		{
+			string path = Path.Combine( DisplayAids.NewDir(), "m.png" );
+			using ( Bitmap b = new Bitmap( 4, 2 ) )
+				b.Save( path, System.Drawing.Imaging.ImageFormat.Png );
+			ProgramHarness.Chain( "display_micrograph" );
+			DisplayMicrographNode node = (DisplayMicrographNode)ProgramHarness.Node( 0 );
+			ProgramHarness.OnUi( delegate
+			{
+				DisplayAids.Call( DisplayAids.Gui( 0 ), "UpdateMicrographFile", path );	// the file the Open dialog returned
+				node.settings.MicrographFile = path;
+				DisplayAids.Call( DisplayAids.Gui( 0 ), "RotateButton_Click", null, EventArgs.Empty );
+			} );
+			PictureBox box = (PictureBox)DisplayAids.Get( DisplayAids.Gui( 0 ), "MicrographPictureBox" );
+			Assert.AreEqual( new Size( 2, 4 ), box.Image.Size );
+			DisplayAids.Reload();
+			box = (PictureBox)DisplayAids.Get( DisplayAids.Gui( 0 ), "MicrographPictureBox" );
+			Assert.AreEqual( new Size( 2, 4 ), box.Image.Size );
+			Assert.AreEqual( "m.png", ( (TextBox)DisplayAids.Get( DisplayAids.Gui( 0 ), "MicrographTextBox" ) ).Text );
+		}
+	}
+}
