@@ -242,7 +242,8 @@ namespace ZenbeLor.Mobius.Logic
                     AsyncExecFlagsEnum tempState;
                     lock (pollingLock)
                     {
-                        tempState = asyncExecFlags;
+                        // After a pause, a stop requested before this point must still be seen as "stopped while paused"
+                        tempState = (safeAsyncExecFlags == AsyncExecFlagsEnum.Pause) ? AsyncExecFlagsEnum.Pause : asyncExecFlags;
                     }
 
                     //Wait here while paused or unstarted, and if exit requested.

@@ -885,7 +885,8 @@ namespace ZenbeLor.Mobius.Logic
 				}
 			}
 
-			if (measureName!=null && measureType!=EPMeasures.MeasureTypes.None && numChannels>=0)
+			// measure_show_state is written after measure_num_channels: the measure is complete at its text
+			if (measureName!=null && measureType!=EPMeasures.MeasureTypes.None && numChannels>=0 && insideTagShowState)
 			{
 				if(haveYMaxFlag && haveYMinFlag)
 					this.myMeasures.AddMeasure(new Measure(measureName, measureType, numChannels, showState, yMax, yMin));
