@@ -1,10 +1,16 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Xml;
 using ZenbeLor.Mobius.Logic;
 using ZenbeLor.Mobius.Logic.Tools;
 using ZenbeLor.Tools.Diagnostics;
+using ZenbeLor.Tools.Math;
+using NationalInstruments.Analysis;
+using NationalInstruments.Analysis.Dsp;
+using NationalInstruments.Analysis.Dsp.Filters;
+using NationalInstruments.Analysis.Math;
 using NationalInstruments.DAQmx;
 
 namespace ZenbeLor.Mobius.AcquireMed64Data

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Xml;
+using ZenbeLor.Tools.Diagnostics;
 using ZenbeLor.Tools.String;
 using ZenbeLor.Mobius.Logic;
 

@@ -2,6 +2,7 @@ using System;
 using System.Xml;
 using System.IO;
 
+using ZenbeLor.Mobius.Nodes;
 using ZenbeLor.Mobius.Logic;
 using ZenbeLor.Tools.Diagnostics;
 

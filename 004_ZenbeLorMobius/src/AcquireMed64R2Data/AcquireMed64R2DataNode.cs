@@ -7,6 +7,8 @@ using System.Xml;
 
 using ZenbeLor.Mobius.Logic;
 
+using NationalInstruments;
+using NationalInstruments.DAQmx;
 using ZenbeLor.Tools.Diagnostics;
 using static ZenbeLor.Mobius.Logic.Magic;
 using ZenbeLor.Mobius.Logic.Tools;

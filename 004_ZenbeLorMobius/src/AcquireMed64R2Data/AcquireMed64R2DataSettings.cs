@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Xml;
 using System.Security;
+using NationalInstruments.DAQmx;
 
+using ZenbeLor.Tools.Diagnostics;
 using ZenbeLor.Tools.String;
 
 using ZenbeLor.Mobius.Logic;

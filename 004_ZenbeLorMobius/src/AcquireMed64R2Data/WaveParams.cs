@@ -1,4 +1,5 @@
 using System;
+using System.Windows.Forms;
 using NUnit.Framework;
 
 using ZenbeLor.Tools.Diagnostics;

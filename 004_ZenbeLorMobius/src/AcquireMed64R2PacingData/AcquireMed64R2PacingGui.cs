@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
+using ZenbeLor.Mobius;
 using ZenbeLor.Mobius.AcquireMed64R2Data;
 using ZenbeLor.Mobius.Logic;
 using static ZenbeLor.Mobius.Logic.Magic;
@@ -12,6 +14,7 @@ using ZenbeLor.Mobius.Nodes.Gui;
 using System.IO;
 using NationalInstruments.UI;
 
+using NationalInstruments.UI.WindowsForms;
 namespace ZenbeLor.Mobius.AcquireMed64R2PacingData {
     /// <summary>
     /// GUI user controls and logic controller for an AcquireMed64R2PacingNode.

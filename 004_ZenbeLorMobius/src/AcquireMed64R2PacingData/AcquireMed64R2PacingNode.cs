@@ -1,8 +1,11 @@
 using System;
 using System.Xml;
 using System.IO;
+using System.Windows.Forms;
 using System.Threading;
+using System.IO.Ports;
 
+using NationalInstruments.DAQmx;
 
 using AmadeusAmplifier;
 

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Xml;
+using System.Windows.Forms;
 using ZenbeLor.Tools.Diagnostics;
 
 namespace ZenbeLor.Mobius.AcquireMed64R2PacingData

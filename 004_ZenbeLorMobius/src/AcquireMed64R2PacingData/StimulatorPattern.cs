@@ -3,6 +3,7 @@ using System.IO;
 using System.Xml;
 
 using ZenbeLor.Tools.Diagnostics;
+using ZenbeLor.Mobius.Logic;
 
 namespace ZenbeLor.Mobius.AcquireMed64R2PacingData
 {

@@ -1,7 +1,9 @@
 using System;
+using System.Diagnostics;
 using System.Linq;
 using NUnit.Framework;
 using ZenbeLor.Tools.Diagnostics;
+using ZenbeLor.Mobius.AcquireMed64R2Data;
 
 namespace ZenbeLor.Mobius.AcquireMed64R2PacingData
 {

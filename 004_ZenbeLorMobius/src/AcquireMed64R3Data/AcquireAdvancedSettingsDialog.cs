@@ -5,6 +5,7 @@
  */
 using System;
 using System.Windows.Forms;
+using ZenbeLor.Tools.Diagnostics;
 
 namespace ZenbeLor.Mobius.AcquireMed64R3Data
 {

@@ -1,11 +1,15 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
+using System.Windows.Forms;
 using System.Xml;
 using AmadeusAmplifier;
+using NationalInstruments.UI;
 using ZenbeLor.Mobius.Logic;
 using static ZenbeLor.Mobius.Logic.Magic;
 using ZenbeLor.Tools.Diagnostics;
+using System.Diagnostics;
 
 namespace ZenbeLor.Mobius.AcquireMed64R3Data
 {

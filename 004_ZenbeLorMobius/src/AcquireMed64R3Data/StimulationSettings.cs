@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Xml;
+using NationalInstruments.DAQmx;
 using ZenbeLor.Tools.Diagnostics;
 
 namespace ZenbeLor.Mobius.AcquireMed64R3Data

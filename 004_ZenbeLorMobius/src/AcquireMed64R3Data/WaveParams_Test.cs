@@ -1,3 +1,4 @@
+using System;
 using NUnit.Framework;
 
 namespace ZenbeLor.Mobius.AcquireMed64R3Data

@@ -1,6 +1,7 @@
 namespace ZenbeLor.Mobius.AcquireMed64R3Data {
     using System;
     using System.Xml;
+    using System.Windows.Forms;
     using System.Collections.Generic;
     using Tools.Diagnostics;
 
@@ -332,10 +333,12 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data {
 namespace ZenbeLor.Mobius.AcquireMed64R2PacingData {
     using System;
     using System.Xml;
+    using System.Collections.Generic;
     using System.Windows.Forms;
     using System.Security;
 
     using ZenbeLor.Mobius.Logic;
+    using AcquireMed64R3Data;
     using ZenbeLor.Tools.Math;
 
     using StringDefinedBoolArray = Tools.String.StringDefinedBoolArray;
@@ -651,6 +654,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2PacingData {
 namespace ZenbeLor.Mobius.Logic {
 
     using System;
+    using System.Collections.Generic;
 
     /// <summary>
     /// Class to hold all of the spike sorting output:

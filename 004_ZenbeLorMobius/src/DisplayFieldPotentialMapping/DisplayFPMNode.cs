@@ -3,6 +3,7 @@ using System.IO;
 using System.Xml;
 using ZenbeLor.Mobius.Logic;
 using ZenbeLor.Tools.Diagnostics;
+using System.Windows.Forms;
 
 namespace ZenbeLor.Mobius.DisplayFieldPotentialMapping
 {

@@ -1,7 +1,10 @@
 using System;
 using ZenbeLor.Mobius.Logic;
 using System.IO;
+using System.Windows.Forms;
 using System.Xml;
+using NUnit.Framework;
+using ZenbeLor.Tools.Diagnostics;
 
 namespace ZenbeLor.Mobius.GridDisplay2x4
 {

@@ -1,5 +1,7 @@
 using System;
+using System.Windows.Forms;
 using System.Drawing;
+using System.Drawing.Design;
 
 using ZenbeLor.Tools.Diagnostics;
 using ZenbeLor.Mobius.Nodes.Gui;

@@ -1,4 +1,5 @@
 using System;
+using System.Windows.Forms;
 using ZenbeLor.Mobius.Logic;
 using ZenbeLor.Mobius.Nodes.Gui;
 using ZenbeLor.Tools.Diagnostics;

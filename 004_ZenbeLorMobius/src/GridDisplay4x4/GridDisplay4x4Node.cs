@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Windows.Forms;
 using System.Xml;
+using NationalInstruments.UI;
 using ZenbeLor.Mobius.Logic;
 using ZenbeLor.Tools.Diagnostics;
 

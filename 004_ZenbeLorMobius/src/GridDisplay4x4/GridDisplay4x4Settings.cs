@@ -4,6 +4,8 @@ namespace ZenbeLor.Mobius.GridDisplay4x4
     using System.IO;
     using System.Xml;
     using ZenbeLor.Mobius.Logic;
+    using ZenbeLor.Mobius.Logic.Gui.Common;
+    using ZenbeLor.Tools.Diagnostics;
 
     public class GridDisplay4x4Settings : BaseNodeSettings
     {

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Security;
 using System.Xml;
 

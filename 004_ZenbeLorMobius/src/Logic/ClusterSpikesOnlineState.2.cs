@@ -1,4 +1,5 @@
 using System.IO;
+using ZenbeLor.Tools.Diagnostics;
 using System.Xml;
 
 namespace ZenbeLor.Mobius.Logic

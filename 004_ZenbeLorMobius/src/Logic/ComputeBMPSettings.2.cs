@@ -1,5 +1,9 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
 using System.Xml;
 
+using ZenbeLor.Tools.Diagnostics;
 
 namespace ZenbeLor.Mobius.Logic
 {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Xml;
 using ZenbeLor.Tools.Diagnostics;
 using System.IO;

@@ -11,6 +11,8 @@
 using System;
 using System.IO;
 using System.Xml;
+using NationalInstruments.UI;
+using ZenbeLor.Mobius.Logic;
 using ZenbeLor.Tools.Diagnostics;
 using TypeEPAveragesStorageFormat = ZenbeLor.Mobius.Logic.TypeEPAverages.EPAveragesStorageFormat;
 

@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using System.Xml;
+using NationalInstruments.UI.WindowsForms;
+using NationalInstruments.UI;
 using ZenbeLor.Tools.Diagnostics;
 
 namespace ZenbeLor.Mobius.Logic

@@ -1,9 +1,15 @@
 using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+using System.Drawing;
+using System.Drawing.Design;
 using System.Xml;
 using System.IO;
 
+using ZenbeLor.Tools.Math;
 using ZenbeLor.Tools.Diagnostics;
 
+using ZenbeLor.Mobius.Nodes.Gui;
 namespace ZenbeLor.Mobius.Logic
 {
    public class DisplayExtractedSpikesNode : BaseConsumerNode

@@ -8,6 +8,10 @@
  */
 using System;
 using System.IO;
+using System.Windows.Forms;
+using NationalInstruments.UI;
+using NationalInstruments.UI.WindowsForms;
+using ZenbeLor.Tools.Diagnostics;
 using System.Xml;
 
 namespace ZenbeLor.Mobius.Logic

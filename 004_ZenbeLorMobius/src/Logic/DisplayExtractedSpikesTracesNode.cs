@@ -1,7 +1,10 @@
+using NationalInstruments.UI;
 using System;
+using System.Drawing;
 using System.IO;
 using System.Xml;
 using ZenbeLor.Tools.Diagnostics;
+using ZenbeLor.Tools.Math;
 
 namespace ZenbeLor.Mobius.Logic {
 	public class DisplayExtractedSpikesTracesNode : BaseConsumerNode 

@@ -5,6 +5,7 @@ using ZenbeLor.Tools.Diagnostics;
 
 namespace ZenbeLor.Mobius.Logic
 {
+    using NoStimAcquireMed64Data;
 
     /// <summary>
     /// Encapsulates the user-selectable settings for the DisplayRawDataNode.

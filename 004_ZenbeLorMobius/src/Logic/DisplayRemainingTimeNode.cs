@@ -1,7 +1,10 @@
 using System;
 using System.IO;
 using System.Xml;
+using NationalInstruments.DAQmx;
 using ZenbeLor.Tools.Diagnostics;
+using ZenbeLor.Tools.Math;
+using AmadeusAmplifier;
 
 namespace ZenbeLor.Mobius.Logic
 {

@@ -8,6 +8,7 @@
 using System;
 using System.IO;
 using System.Xml;
+using System.Xml.Schema;
 using ZenbeLor.Tools.Diagnostics;
 
 using ZenbeLor.Mobius.Logic.Tools;

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Xml;
 using System.IO;
 using ZenbeLor.Tools.Diagnostics;

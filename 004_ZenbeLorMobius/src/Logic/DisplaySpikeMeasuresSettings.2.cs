@@ -1,5 +1,6 @@
 using System;
 using System.Xml;
+using System.Windows.Forms;
 using System.IO;
 
 namespace ZenbeLor.Mobius.Logic

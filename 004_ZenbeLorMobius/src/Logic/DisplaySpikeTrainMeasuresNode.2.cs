@@ -1,6 +1,9 @@
+using System.Collections.Generic;
 using System.IO;
+using System.ComponentModel.Design;
 using System.Xml;
 using ZenbeLor.Tools.Diagnostics;
+using System.Windows.Forms;
 
 namespace ZenbeLor.Mobius.Logic
 {

@@ -6,6 +6,7 @@
  * ReadFromXml reads the same block back.
  */
 using System;
+using System.Windows.Forms;
 using System.IO;
 using System.Xml;
 

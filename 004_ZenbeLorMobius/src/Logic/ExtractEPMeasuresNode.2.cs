@@ -1,7 +1,15 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Windows.Forms;
 using System.IO;
+using NationalInstruments;
+using NationalInstruments.DAQmx;
+using NationalInstruments.UI;
+using NationalInstruments.UI.WindowsForms;
+using NationalInstruments.Analysis;
 using NationalInstruments.Analysis.Math;
+using System.Linq;
 using System.Xml;
 using ZenbeLor.Tools.Diagnostics;
 

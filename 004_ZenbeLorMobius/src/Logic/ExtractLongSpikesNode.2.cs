@@ -1,9 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Diagnostics;
+using System.Windows.Forms;
 using System.Xml;
+using System.IO;
 
 using ZenbeLor.Tools.Diagnostics;
 
+using ZenbeLor.Mobius.Logic;
 
 
 namespace ZenbeLor.Mobius.Logic

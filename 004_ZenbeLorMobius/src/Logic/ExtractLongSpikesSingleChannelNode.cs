@@ -16,6 +16,7 @@ using System.Collections.Generic;
 using NUnit.Framework;
 
 using ZenbeLor.Tools.Diagnostics;
+using ZenbeLor.Mobius.Logic;
 
 namespace ZenbeLor.Mobius.Logic
 {

@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Text;
 using System.Xml;
 using System.IO;
 using ZenbeLor.Tools.Diagnostics;

@@ -10,6 +10,7 @@ using System;
 using System.Xml;
 using System.IO;
 using ZenbeLor.Tools.Diagnostics;
+using ZenbeLor.Tools.Math;
 
 namespace ZenbeLor.Mobius.Logic {
     public class ExtractSpikesNode : BaseConsumerNode {

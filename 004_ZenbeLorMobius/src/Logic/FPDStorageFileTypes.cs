@@ -1,3 +1,4 @@
+using ZenbeLor.Mobius.AcquireMed64Data;
 using ZenbeLor.Tools.Diagnostics;
 
 namespace ZenbeLor.Mobius.Logic

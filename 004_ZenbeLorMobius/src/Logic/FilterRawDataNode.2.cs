@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using ZenbeLor.Tools.Math;
 using ZenbeLor.Tools.Diagnostics;
 using System.Xml;
 using System.IO;

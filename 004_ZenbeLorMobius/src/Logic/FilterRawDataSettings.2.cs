@@ -1,6 +1,8 @@
 using System;
 using System.Xml;
 using System.IO;
+using NUnit.Framework;
+using ZenbeLor.Mobius.NoStimAcquireMed64Data;
 namespace ZenbeLor.Mobius.Logic
 {
     public class FilterRawDataSettings : BaseNodeSettings

@@ -1,5 +1,8 @@
+using System;
 using System.IO;
+using System.Diagnostics;
 using System.Xml;
+using System.Windows.Forms;
 
 using ZenbeLor.Tools.Diagnostics;
 

@@ -1,8 +1,11 @@
 using System ;
 using System.IO ;
+using System.Windows.Forms ;
 
 using ZenbeLor.Tools.Diagnostics ;
 
+using NationalInstruments.DAQmx ;
+using NationalInstruments.Analysis.Math ;
 
 namespace ZenbeLor.Mobius.Logic
 {

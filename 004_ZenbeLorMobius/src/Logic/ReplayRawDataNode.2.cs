@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Threading;
 using System.Xml;
@@ -7,6 +8,7 @@ using System.IO;
 using NUnit.Framework;
 
 using ZenbeLor.Tools.Diagnostics;
+using ZenbeLor.Tools.Math;
 
 using ZenbeLor.Mobius.Logic.Tools;
 

@@ -1,6 +1,7 @@
 using System;
 
 using ZenbeLor.Tools.Diagnostics;
+using System.Runtime.CompilerServices;
 
 using NUnit.Framework;
 

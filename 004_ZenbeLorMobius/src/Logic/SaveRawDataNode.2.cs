@@ -3,7 +3,10 @@ using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 using System.Diagnostics;
+using NationalInstruments.UI;
+using ZenbeLor.Mobius;
 using ZenbeLor.Tools.Diagnostics;
+using ZenbeLor.Tools.Math;
 using System.Xml;
 
 namespace ZenbeLor.Mobius.Logic

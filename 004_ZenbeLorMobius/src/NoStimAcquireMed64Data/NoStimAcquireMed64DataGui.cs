@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Windows.Forms;
 using System.Threading;
 using System.IO;
@@ -9,6 +10,7 @@ using ZenbeLor.Mobius.Logic.Tools;
 using ZenbeLor.Mobius.Nodes.Gui;
 using ZenbeLor.Tools.Diagnostics;
 using ZenbeLor.Tools.String;
+using ZenbeLor.Tools.Math;
 
 namespace ZenbeLor.Mobius.NoStimAcquireMed64Data
 {

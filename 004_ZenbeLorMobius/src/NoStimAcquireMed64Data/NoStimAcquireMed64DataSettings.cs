@@ -1,11 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.Xml;
 using System.IO;
+using System.Windows.Forms;
 
 using ZenbeLor.Tools.String;
 
 using ZenbeLor.Mobius.Logic;
 
+using ZenbeLor.Tools.Diagnostics;
 using System.Security;
 
 namespace ZenbeLor.Mobius.NoStimAcquireMed64Data

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using ZenbeLor.Tools.Diagnostics;
 using NUnit.Framework;
 

@@ -12,6 +12,8 @@ using System.IO;
 
 using AmadeusAmplifier;
 
+using NationalInstruments.Analysis.Dsp;
+using NationalInstruments.DAQmx;
 
 using ZenbeLor.Tools.Diagnostics;
 using ZenbeLor.Mobius.Logic.Tools;

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Xml;
 using System.Security;
+using ZenbeLor.Tools.Diagnostics;
 using ZenbeLor.Tools.String;
 using ZenbeLor.Mobius.Logic;
 

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Xml;
 using ZenbeLor.Tools.Diagnostics;
+using ZenbeLor.Tools;
 
 
 namespace ZenbeLor.Mobius.NoStimAcquireMed64R2Data

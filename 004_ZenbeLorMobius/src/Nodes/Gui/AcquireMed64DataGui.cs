@@ -10,10 +10,12 @@
  * dialog.
  */
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
 using NationalInstruments.UI;
+using NationalInstruments.UI.WindowsForms;
 using ZenbeLor.Mobius.Logic;
 using ZenbeLor.Mobius.Logic.Tools;
 using ZenbeLor.Tools.Diagnostics;

@@ -11,12 +11,14 @@
  * progress labels turn remaining point counts into time.
  */
 using System;
+using System.Diagnostics;
 using System.Drawing;
 using System.Windows.Forms;
 
 using ZenbeLor.Tools.String;
 using ZenbeLor.Mobius.Logic;
 
+using NationalInstruments.UI.WindowsForms;
 using NationalInstruments.UI;
 using System.IO;
 using ZenbeLor.Tools.Diagnostics;

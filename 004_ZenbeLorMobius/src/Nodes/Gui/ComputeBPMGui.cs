@@ -1,4 +1,8 @@
 using System;
+using System.Drawing;
+using System.Drawing.Design;
+using System.Windows.Forms;
+using ZenbeLor.Tools.Diagnostics;
 using ZenbeLor.Mobius.Logic;
 
 namespace ZenbeLor.Mobius.Nodes.Gui

@@ -1,10 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using ZenbeLor.Tools.Diagnostics;
 
+using NationalInstruments.Analysis.Dsp;
+using NationalInstruments.Analysis.Math;
 
 using NationalInstruments.UI;
+using NationalInstruments.UI.WindowsForms;
 
 using ZenbeLor.Mobius.Logic;
 using static ZenbeLor.Mobius.Logic.Magic;

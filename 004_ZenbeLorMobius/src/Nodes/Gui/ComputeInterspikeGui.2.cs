@@ -1,4 +1,5 @@
 using ZenbeLor.Mobius.Logic;
+using System.Windows.Forms;
 
 namespace ZenbeLor.Mobius.Nodes.Gui
 {

@@ -1,5 +1,9 @@
 using System;
+using System.Drawing;
+using System.Collections.Generic;
 using System.Windows.Forms;
+using ZenbeLor.Tools.Math;
+using ZenbeLor.Tools.Diagnostics;
 
 
 namespace ZenbeLor.Mobius.Nodes.Gui

@@ -1,7 +1,9 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Windows.Forms;
 using ZenbeLor.Mobius.Logic;
+using System.Drawing;
 using NationalInstruments.UI;
 using static ZenbeLor.Mobius.Logic.Magic;
 using ZenbeLor.Mobius.Logic.Tools;

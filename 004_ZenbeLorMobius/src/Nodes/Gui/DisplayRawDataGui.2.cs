@@ -1,10 +1,15 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using ZenbeLor.Mobius.Logic;
 using System.Windows.Forms;
 using NationalInstruments.UI;
 using NationalInstruments.UI.WindowsForms;
 using ZenbeLor.Tools.Diagnostics;
+using System.Drawing;
 using ZenbeLor.Mobius.Logic.Tools;
+using ZenbeLor.Tools.Math;
+using ZenbeLor.Tools;
 
 namespace ZenbeLor.Mobius.Nodes.Gui
 {

@@ -4,6 +4,9 @@
  * nothing.
  */
 using System;
+using System.ComponentModel;
+using System.Drawing;
+using System.Drawing.Drawing2D;
 
 using System.Windows.Forms;
 

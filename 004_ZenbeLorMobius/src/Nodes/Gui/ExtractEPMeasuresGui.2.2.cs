@@ -3,9 +3,14 @@ using System.Text;
 using System.Drawing;
 using System.Windows.Forms;
 using ZenbeLor.Mobius.Logic;
+using NationalInstruments;
 using NationalInstruments.UI;
 using NationalInstruments.UI.WindowsForms;
+using NationalInstruments.Analysis.Math;
+using NationalInstruments.Analysis.Dsp;
+using NationalInstruments.Analysis.Dsp.Filters;
 using ZenbeLor.Tools.Diagnostics;
+using ZenbeLor.Tools.Math;
 
 namespace ZenbeLor.Mobius.Nodes.Gui
 {

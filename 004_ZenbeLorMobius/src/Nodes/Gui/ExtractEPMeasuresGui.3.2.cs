@@ -1,8 +1,10 @@
 using System;
 using NIUI = NationalInstruments.UI;
 using System.Windows.Forms;
+using System.Runtime.Remoting.Messaging;
 using ZenbeLor.Mobius.Logic;
 
+using ZenbeLor.Tools.Math;
 
 namespace ZenbeLor.Mobius.Nodes.Gui
 {

@@ -1,11 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
+using System.IO;
 using System.Diagnostics;
 using ZenbeLor.Tools.Diagnostics;
 using NationalInstruments.UI.WindowsForms;
 using NationalInstruments.UI;
 using ZenbeLor.Mobius.Logic;
+using ZenbeLor.Mobius.Logic.Tools;
 
 namespace ZenbeLor.Mobius.Nodes.Gui
 {

@@ -1,3 +1,9 @@
+using NationalInstruments.UI;
+using NationalInstruments.UI.WindowsForms;
+using System;
+using System.ComponentModel;
+using System.Drawing;
+using System.Windows.Forms;
 
 namespace ZenbeLor.Mobius.Nodes.Gui
 {

@@ -1,8 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Windows.Forms;
+using System.Xml.Serialization;
+using System.Diagnostics;
 using System.Drawing;
 using System.Threading;
 
+using ZenbeLor.Mobius;
 using ZenbeLor.Mobius.Logic;
 using ZenbeLor.Mobius.Logic.Tools;
 

@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using NationalInstruments.UI;
 using NationalInstruments.UI.WindowsForms;
 using ZenbeLor.Mobius.Logic;
+using ZenbeLor.Mobius.Nodes;
 using Display = ZenbeLor.Mobius.Logic.Magic.Display;
 
 namespace ZenbeLor.Mobius.Nodes.Gui {

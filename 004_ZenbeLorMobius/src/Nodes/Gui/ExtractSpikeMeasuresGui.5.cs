@@ -1,6 +1,8 @@
 namespace ZenbeLor.Mobius.Nodes.Gui
 {
+	using System.Windows.Forms;
 	using ZenbeLor.Mobius.Logic;
+	using NationalInstruments.UI;
 	using NationalInstruments.UI.WindowsForms;
 
     public partial class ExtractSpikeMeasuresGui : BaseNodeGui

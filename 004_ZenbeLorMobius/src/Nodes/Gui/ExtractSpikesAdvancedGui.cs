@@ -7,8 +7,12 @@
  * every child.
  */
 using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing;
 using System.Windows.Forms;
 using ZenbeLor.Mobius.Logic;
+using ZenbeLor.Mobius.Logic.Nodes;
 
 namespace ZenbeLor.Mobius.Nodes.Gui
 {

@@ -15,6 +15,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using ZenbeLor.Mobius.Logic;
 using ZenbeLor.Tools.Diagnostics;
+using NationalInstruments.DAQmx;
 
 #endregion
 

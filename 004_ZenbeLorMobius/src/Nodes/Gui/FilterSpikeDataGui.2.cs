@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Forms;
 using ZenbeLor.Mobius.Logic;
+using ZenbeLor.Mobius.NoStimAcquireMed64Data;
 using ZenbeLor.Tools.Diagnostics;
 namespace ZenbeLor.Mobius.Nodes.Gui
 {

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.ComponentModel;
 using System.Windows.Forms;
 using ZenbeLor.Mobius.Logic;
 using ZenbeLor.Tools.Diagnostics;

@@ -6,6 +6,7 @@
  */
 using System;
 using System.ComponentModel;
+using System.Drawing;
 using System.Windows.Forms;
 
 namespace ZenbeLor.Mobius.Nodes.Gui

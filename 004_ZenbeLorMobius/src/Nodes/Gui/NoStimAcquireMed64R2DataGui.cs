@@ -10,8 +10,10 @@
  * confirmation dialog.
  */
 using System;
+using System.Drawing;
 using System.Windows.Forms;
 using NationalInstruments.UI;
+using NationalInstruments.UI.WindowsForms;
 
 using ZenbeLor.Mobius.Logic;
 using static ZenbeLor.Mobius.Logic.Magic;

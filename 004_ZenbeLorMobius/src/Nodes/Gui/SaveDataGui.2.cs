@@ -2,6 +2,7 @@ using System;
 using System.Windows.Forms;
 using ZenbeLor.Mobius.Logic;
 using System.IO;
+using System.Drawing;
 using ZenbeLor.Mobius.Logic.Tools;
 
 namespace ZenbeLor.Mobius.Nodes.Gui

@@ -1,9 +1,14 @@
 using System;
+using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
 using System.IO;
 
+using NationalInstruments.UI;
+using NationalInstruments.UI.WindowsForms;
 
+using NationalInstruments.Analysis;
+using NationalInstruments.Analysis.Dsp.Filters;
 
 
 using ZenbeLor.Mobius.Logic;
