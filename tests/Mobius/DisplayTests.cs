@@ -111,6 +111,8 @@ namespace ZenbeLor.Tests.Mobius
 		public void SingleChannel_ShowsTheChosenChannelInMicrovolts()
 		{
 			DisplayAids.Replay( "replay_data", "display_single_channel" );
+			NationalInstruments.UI.Range x = ( (NationalInstruments.UI.WindowsForms.ScatterGraph)DisplayAids.Get( DisplayAids.Gui( 1 ), "Plot1ScatterGraph" ) ).XAxes[0].Range;
+			Assert.AreEqual( 0.5, x.Maximum - x.Minimum, 1e-9 );	// the default trace duration, 0.5 s
 			AssertRawAndChannel( 1, 1000 );
 		}
 
@@ -182,7 +184,7 @@ namespace ZenbeLor.Tests.Mobius
 		public void RemainingTime_ShowsTraceAndTimeLeft()
 		{
 			DisplayAids.Replay( "replay_data", "display_remaining_time" );
-			Assert.AreEqual( "Trace: 0", ( (Label)DisplayAids.Get( DisplayAids.Gui( 1 ), "TraceLabel" ) ).Text );
+			Assert.AreEqual( "Trace: 1", ( (Label)DisplayAids.Get( DisplayAids.Gui( 1 ), "TraceLabel" ) ).Text );
 			Assert.AreEqual( "Remaining: 0.5 s", ( (Label)DisplayAids.Get( DisplayAids.Gui( 1 ), "RemainingTimeLabel" ) ).Text );
 		}
 

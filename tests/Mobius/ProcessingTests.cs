@@ -341,11 +341,17 @@ namespace ZenbeLor.Tests.Mobius
 		[Test]
 		public void ClusterSpikes_SortsTwoUnitsIntoTwoClusters()
 		{
-			List<object> got = Run( TwoUnits, 1, 4, null, "extract_spikes", "cluster_spikes" );
+			TypeSpikeData sent = null;
+			List<object> got = Run( TwoUnits, 1, 4, delegate( BaseNodeLogic[] n )
+			{
+				n[0].PacketReady += delegate( object s, EventArgs e ) { if ( e is DataPacketEventArgs ) sent = (TypeSpikeData)( (DataPacketEventArgs)e ).Data; };
+			}, "extract_spikes", "cluster_spikes" );
 			TypeSpikeData d = Last<TypeSortedSpikeData>( got ).SpikeData;
 			Assert.AreEqual( 2, d.NumClusters( 0 ) );
 			Assert.AreNotEqual( d.GetSpike( 0, 0 ).Cluster, d.GetSpike( 0, 1 ).Cluster );
 			Assert.AreEqual( d.GetSpike( 0, 0 ).Cluster, d.GetSpike( 0, 2 ).Cluster );
+			// the packet extract_spikes sent, which its other receivers get too, keeps its own labels
+			Assert.AreEqual( new[] { -1, -1 }, new[] { sent.GetSpike( 0, 0 ).Cluster, sent.GetSpike( 0, 1 ).Cluster } );
 		}
 
 		[Test]

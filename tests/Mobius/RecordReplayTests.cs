@@ -274,6 +274,12 @@ namespace ZenbeLor.Tests.Mobius
 				Assert.AreEqual( 100.0, blocks[k].XValues[0], 1e-6 );
 				Assert.AreEqual( k + 1 + 0.01 * 5 + 0.1, blocks[k].DataMatrix[0, 5], RawDataFiles.Quantum );
 			}
+			// a selection of one block: that block is sent, then replay pauses
+			ProgramHarness.OnUi( delegate { Type( 0, "TraceToTextBox", "2" ); } );
+			Press( "runToolStripMenuItem_Click", MainLogic.ExecutionState.Paused, 20 );
+			Press( "stopToolStripMenuItem_Click", MainLogic.ExecutionState.Stopped, 20 );
+			Assert.AreEqual( 3, blocks.Count );
+			Assert.AreEqual( 1, blocks[2].BlockInfo.TraceNumber );
 		}
 
 		/// <summary>Presses a step button and waits until count blocks arrived (or a moment passed).</summary>
@@ -300,6 +306,9 @@ namespace ZenbeLor.Tests.Mobius
 			Assert.AreEqual( new int[] { 0, 0, 1 }, new int[] { blocks[0].BlockInfo.TraceNumber, blocks[1].BlockInfo.TraceNumber, blocks[2].BlockInfo.TraceNumber } );
 			Assert.AreEqual( DataBlockInfo.BlockType.Backward, blocks[3].BlockInfo.TypeOfBlock );
 			Assert.AreEqual( 500.0, blocks[3].XValues[0], 1e-6 );
+			ProgramHarness.OnUi( delegate { Type( 0, "TraceToTextBox", "1" ); Type( 0, "TimeToTextBox", "500" ); } );
+			Step( "toolStripButtonStepFwd_Click", blocks, 5 );	// a selection of one block steps to it
+			Press( "stopToolStripMenuItem_Click", MainLogic.ExecutionState.Stopped, 20 );
 		}
 
 		[Test]

@@ -122,6 +122,7 @@ namespace ZenbeLor.Tests.Mobius
 				{
 					FPDStorageFileTypes types = new FPDStorageFileTypes();
 					types.FPDAve = true;
+					types.FirstPeakAve = true;
 					( (SaveFPDDataSettings)s ).EnabledFileTypes = types;
 				},
 				delegate( FileStream f, object data, bool first )
@@ -129,6 +130,9 @@ namespace ZenbeLor.Tests.Mobius
 					TypeFPDData fpd = (TypeFPDData)data;
 					fpd.SaveAsciiToStream( f, first, "Field Potential Duration (ms)", fpd.Data.FpdAverage_ms, fpd.Data.FpdSD_ms, fpd.Data.FpdCV_ms, fpd.Data.FpdSTV_ms );
 				}, out expected );
+			string peaks = Path.Combine( dir, "s.modat+analysis1+Save FPD measures1+FirstPeak.csv" );
+			StringAssert.Contains( "First Peak Amplitude (uV)", File.ReadAllText( peaks ) );	// it holds FirstPeakAverage_uV
+			File.Delete( peaks );
 			AssertFile( dir, "Save FPD measures1+FPD.csv", expected );
 		}
 	}

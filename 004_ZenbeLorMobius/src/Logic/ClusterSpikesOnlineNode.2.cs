@@ -52,8 +52,8 @@ namespace ZenbeLor.Mobius.Logic {
             }
             dpeaLast = dpea; // Hold on to this so that we can save centroids on stop
 
-            // Get the default input and output objects: immutable
-            TypeSpikeData spikeData = (TypeSpikeData)dpea.Data;
+            // Label a copy: the input packet is shared with the other receivers and stays unchanged
+            TypeSpikeData spikeData = new TypeSpikeData((TypeSpikeData)dpea.Data);
             if (spikeData.BlockInfo.NumActiveChannels == 0) {
                 PDebug.Tag(this, "No active channels.");
                 return;

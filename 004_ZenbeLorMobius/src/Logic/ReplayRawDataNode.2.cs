@@ -906,7 +906,7 @@ namespace ZenbeLor.Mobius.Logic
                     SafeAsyncExecFlags == AsyncExecFlagsEnum.Start)
             {
 
-                if (SafeAsyncExecFlags == AsyncExecFlagsEnum.StepForward && replayState.EndOfReplay)
+                if (SafeAsyncExecFlags == AsyncExecFlagsEnum.StepForward && replayState.EndOfReplay && this.blockNumber != startingBlockNumber)
                 {
                     PDebug.Tag(this, "Step forward is not possible; already at the end.");
                 }
@@ -939,7 +939,7 @@ namespace ZenbeLor.Mobius.Logic
                 return;
             }
 
-            if (replayState.EndOfReplay)
+            if (replayState.EndOfReplay && this.blockNumber != startingBlockNumber)
             {
                 this.RequestPause();
                 return;

@@ -104,7 +104,7 @@ namespace ZenbeLor.Mobius.Logic
                         PDebug.Tag("Problem opening stream.");
                         return;
                     }
-                    (dpea.Data as TypeFPDData).SaveAsciiToStream(streamFirstPeak, firstUse, "First Peak Time (ms)", (dpea.Data as TypeFPDData).Data.FirstPeakAverage_uV, (dpea.Data as TypeFPDData).Data.FirstPeakSD_uV,
+                    (dpea.Data as TypeFPDData).SaveAsciiToStream(streamFirstPeak, firstUse, "First Peak Amplitude (uV)", (dpea.Data as TypeFPDData).Data.FirstPeakAverage_uV, (dpea.Data as TypeFPDData).Data.FirstPeakSD_uV,
                                                             (dpea.Data as TypeFPDData).Data.FirstPeakCV, (dpea.Data as TypeFPDData).Data.FirstPeakSTV_uV);
                 }
             }

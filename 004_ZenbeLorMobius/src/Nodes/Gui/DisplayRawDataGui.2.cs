@@ -380,7 +380,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                     traceDurationComboBox.Text = (logic.settings.TraceDuration_ms / 1000.0).ToString();
 
                     // Initialize x-axis to defaults
-                    logic.settings.XMaxAxisOffset_s = logic.settings.TraceDuration_ms / 1000;
+                    logic.settings.XMaxAxisOffset_s = logic.settings.TraceDuration_ms / 1000.0;
                 }
 
                 blocking = false;

@@ -85,7 +85,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                 traceNumber = logic.settings.TraceNumber;
                 remainingTime_ms = logic.settings.RemainingTime_ms;
             }
-            TraceLabel.Text = "Trace: " + traceNumber;
+            TraceLabel.Text = "Trace: " + (traceNumber + 1);
             RemainingTimeLabel.Text = "Remaining: " + (remainingTime_ms / 1000.0).ToString("0.0") + " s";
         }
     }
