@@ -2134,17 +2134,18 @@ namespace ZenbeLor.Mobius.Application
         private void userGuideToolStripMenuItem_Click(object sender, EventArgs e)
         {
             // The guide is an HTML file under the startup folder. Process.Start hands it to the
-            // shell's default handler, and a launch failure is shown as a message.
+            // shell's default handler on Windows (WINDIR set) and to xdg-open elsewhere, and a
+            // launch failure (no xdg-open) is shown as a message naming the file.
             string userGuideFile = (System.Windows.Forms.Application.StartupPath + @"\mobius_files\libraries\electrophysiology\user_guide\user_guide\user_guide.html").Replace('\\', Path.DirectorySeparatorChar);
             if (System.IO.File.Exists(userGuideFile) == true)
             {
                 try
                 {
-                    Process.Start(userGuideFile);
+                    Process.Start(System.Environment.GetEnvironmentVariable("WINDIR") == null ? new ProcessStartInfo("xdg-open", "\"" + userGuideFile + "\"") : new ProcessStartInfo(userGuideFile));
                 }
                 catch (Exception is_errorInProcessStart)
                 {
-                    MessageBox.Show("Found User Guide file but failed to open it in browser: " + is_errorInProcessStart.Message);
+                    MessageBox.Show("Found User Guide file " + userGuideFile + " but failed to open it in browser: " + is_errorInProcessStart.Message);
                 }
             }
             else

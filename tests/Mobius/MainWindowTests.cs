@@ -45,8 +45,12 @@ namespace ZenbeLor.Tests.Mobius
 		public void Layout_ChartsBackgroundColourReachesEveryChart()
 		{
 			ProgramHarness.Chain( "display_single_channel", "display_all_channels" );
+			NationalInstruments.UI.WindowsForms.ScatterGraph graph = (NationalInstruments.UI.WindowsForms.ScatterGraph)DisplayAids.Get( Screen( 0 ), "Plot1ScatterGraph" );
+			bool repainted = false;
+			graph.Invalidated += delegate { repainted = graph.PlotAreaColor.ToArgb() == Color.Navy.ToArgb(); };	// the last repaint asked for shows the new colour
 			DisplayAids.Answer( "chartColorToolStripMenuItem_Click", box => ( (ColorDialog)DisplayAids.Owner( box ) ).Color = Color.Navy );
-			Assert.AreEqual( Color.Navy.ToArgb(), ( (NationalInstruments.UI.WindowsForms.ScatterGraph)DisplayAids.Get( Screen( 0 ), "Plot1ScatterGraph" ) ).PlotAreaColor.ToArgb() );
+			Assert.AreEqual( Color.Navy.ToArgb(), graph.PlotAreaColor.ToArgb() );
+			Assert.IsTrue( repainted );
 			Assert.AreEqual( Color.Navy.ToArgb(), ( (GridControl)DisplayAids.Get( Screen( 1 ), "GridControl1" ) ).BackgroundColor.ToArgb() );
 			DisplayAids.Reload();
 			Assert.AreEqual( Color.Navy.ToArgb(), ProgramHarness.Logic.Protocol.settings.ChartBackColor.ToArgb() );
@@ -99,18 +103,22 @@ namespace ZenbeLor.Tests.Mobius
 		public void Help_UserGuideOpensWhereTheFileExists()
 		{
 			string guide = Path.Combine( Application.StartupPath, "mobius_files/libraries/electrophysiology/user_guide/user_guide/user_guide.html" );
-			Directory.CreateDirectory( Path.GetDirectoryName( guide ) );
-			File.WriteAllText( guide, "<html></html>" );
+			string dir = DisplayAids.NewDir(), got = Path.Combine( dir, "got" ), path = Environment.GetEnvironmentVariable( "PATH" );
+			File.WriteAllText( Path.Combine( dir, "xdg-open" ), "#!/bin/sh\necho \"$1\" > " + got + "\n" );	// a browser that notes what it was handed
+			System.Diagnostics.Process.Start( "chmod", "+x " + Path.Combine( dir, "xdg-open" ) ).WaitForExit();
+			Environment.SetEnvironmentVariable( "PATH", dir + ":" + path );
 			try
 			{
-				int boxes = ProgramHarness.AnsweredBoxes.Count;
-				ProgramHarness.Click( "userGuideToolStripMenuItem_Click" );
-				for ( int i = boxes; i < ProgramHarness.AnsweredBoxes.Count; i++ )
-					StringAssert.DoesNotContain( "Cannot find user guide", ProgramHarness.AnsweredBoxes[i] );
+				bool failed = false;
+				DisplayAids.Answer( "userGuideToolStripMenuItem_Click", box => failed = true );	// a box tells of a failure
+				for ( int i = 0; i < 50 && !File.Exists( got ); i++ )
+					System.Threading.Thread.Sleep( 100 );
+				Assert.IsFalse( failed );
+				Assert.AreEqual( guide + "\n", File.ReadAllText( got ) );
 			}
 			finally
 			{
-				File.Delete( guide );
+				Environment.SetEnvironmentVariable( "PATH", path );
 			}
 		}
 
