@@ -2135,7 +2135,7 @@ namespace ZenbeLor.Mobius.Application
         {
             // The guide is an HTML file under the startup folder. Process.Start hands it to the
             // shell's default handler on Windows (WINDIR set) and to xdg-open elsewhere, and a
-            // launch failure (no xdg-open) is shown as a message naming the file.
+            // launch failure (no xdg-open) is shown as a message.
             string userGuideFile = (System.Windows.Forms.Application.StartupPath + @"\mobius_files\libraries\electrophysiology\user_guide\user_guide\user_guide.html").Replace('\\', Path.DirectorySeparatorChar);
             if (System.IO.File.Exists(userGuideFile) == true)
             {
@@ -2145,7 +2145,7 @@ namespace ZenbeLor.Mobius.Application
                 }
                 catch (Exception is_errorInProcessStart)
                 {
-                    MessageBox.Show("Found User Guide file " + userGuideFile + " but failed to open it in browser: " + is_errorInProcessStart.Message);
+                    MessageBox.Show("Found User Guide file but failed to open it in browser: " + is_errorInProcessStart.Message);
                 }
             }
             else
