@@ -2473,12 +2473,11 @@ namespace ZenbeLor.Mobius.Application
             {
                 string openFile = openFileDialog.FileName;
                 openFileDialog.Dispose();
-                // When a workflow is already loaded, the chosen file is handed to the shell. It
-                // opens with the program registered for that file type, leaving this window's
-                // workflow in place.
+                // When a workflow is already loaded, a second copy of the application is started
+                // with the chosen file as its argument, leaving this window's workflow in place.
                 if (mainLogic.Protocol.Length != 0)
                 {
-                    Process.Start(new System.Diagnostics.ProcessStartInfo(openFile));
+                    Process.Start(Path.Combine(System.Windows.Forms.Application.StartupPath, "ZenbeLor.Mobius.Application.exe"), "\"" + openFile + "\"");
                     return;
                 }
                 // On success the file's folder is remembered in the field and the registry. A
@@ -2531,10 +2530,11 @@ namespace ZenbeLor.Mobius.Application
             {
                 string openFile = openFileDialog.FileName;
                 openFileDialog.Dispose();
-                // A loaded workflow is kept, and the template opens through the shell as for Open.
+                // A loaded workflow is kept, and the template opens in a second copy of the
+                // application as for Open.
                 if (mainLogic.Protocol.Length != 0)
                 {
-                    Process.Start(new System.Diagnostics.ProcessStartInfo(openFile));
+                    Process.Start(Path.Combine(System.Windows.Forms.Application.StartupPath, "ZenbeLor.Mobius.Application.exe"), "\"" + openFile + "\"");
                     return;
                 }
                 bool openedProtocol = OpenProtocolFile(openFile);
