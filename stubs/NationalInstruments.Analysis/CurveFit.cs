@@ -6,8 +6,7 @@ namespace NationalInstruments.Analysis.Math
 {
     public enum FitMethod
     {
-        LeastSquare,
-        LeastSquares = LeastSquare
+        LeastSquares
     }
 
     public static class CurveFit

@@ -4,7 +4,7 @@ using System;
 
 namespace NationalInstruments.UI
 {
-    public enum AxisMode { AutoScaleLoose, AutoScaleExact, Fixed }
+    public enum AxisMode { AutoScaleLoose, Fixed }
 
     [Flags]
     public enum GraphInteractionModes
@@ -14,9 +14,9 @@ namespace NationalInstruments.UI
     }
 
     public enum CursorCrosshairMode { None, AllPlots }
-    public enum CursorSnapMode { Floating, NearestPoint, ToPlot, Fixed }
-    public enum ColorPrecedence { PlotColor, UserDefinedColor }
-    public enum XYCursorLabelDisplay { Never, Always }
+    public enum CursorSnapMode { Floating, NearestPoint, Fixed }
+    public enum ColorPrecedence { UserDefinedColor }
+    public enum XYCursorLabelDisplay { Always }
     public enum PointAlignment { TopLeft, TopRight }
     public enum LineStep { None, XYStep }
     public enum BoundsAlignment { None, TopLeft }
@@ -28,7 +28,7 @@ namespace NationalInstruments.UI
     /// <summary>Each name is used once by a different screen; all draw the caption the same way here.</summary>
     public enum AnnotationZOrder
     {
-        BelowData, ShowCaptionsBehindPlots, BelowPlot, AboveGraph, Overlay, BeforePlot, AboveGridAndAxisAndPlot, PlotFront
+        ShowCaptionsBehindPlots, AboveGraph, BeforePlot, PlotFront
     }
 
     /// <summary>An axis range; bad limits throw, as the callers expect.</summary>

@@ -114,14 +114,12 @@ namespace ZenbeLor.Tests.Mobius
 			AssertRawAndChannel( 1, 1000 );
 		}
 
-		/// <summary>One point per trace: spike frequency (Hz), interspike intervals (ms) or beats per minute; autoscale off is kept.</summary>
+		/// <summary>One point per trace: spike frequency (Hz), interspike intervals (ms) or beats per minute; autoscale off reaches the node.</summary>
 		static void AssertTrainMeasure( string compute, string display, double[] expected )
 		{
 			DisplayAids.Replay( "replay_data", "extract_spikes", compute, display );
 			CollectionAssert.AreEqual( expected, Y( 3, "Plot3ScatterGraph", 0 ) );
 			ProgramHarness.OnUi( delegate { ( (CheckBox)DisplayAids.Get( DisplayAids.Gui( 3 ), "AutoScaleCheckBox" ) ).Checked = false; } );
-			Assert.IsFalse( (bool)DisplayAids.Setting( 3, "AutoScale" ) );
-			DisplayAids.Reload();
 			Assert.IsFalse( (bool)DisplayAids.Setting( 3, "AutoScale" ) );
 		}
 

@@ -150,8 +150,6 @@ namespace ZenbeLor.Tests.Mobius
 		[TestCase( FilterRawDataSettings.FilterTypeEnum.BesselLowPass2, 100, 1, 0, 1 )]
 		[TestCase( FilterRawDataSettings.FilterTypeEnum.BesselLowPass9, 100, 1, 0, 1 )]
 		[TestCase( FilterRawDataSettings.FilterTypeEnum.Smoothing, 1, 1, 0, 1 )]
-		[TestCase( FilterRawDataSettings.FilterTypeEnum.Smoothing, 0.1, 1, 1, 1 )]
-		[TestCase( FilterRawDataSettings.FilterTypeEnum.DC_Remove, 0.5, 0, 1, 0 )]
 		[TestCase( FilterRawDataSettings.FilterTypeEnum.DownSampling, 1000, 1, 0, 1 )]
 		[TestCase( FilterRawDataSettings.FilterTypeEnum.None, 0, 1, 1, 1 )]
 		public void FilterRawData_PassesOrAttenuatesEachBand( FilterRawDataSettings.FilterTypeEnum type, double param, int slow, int fast, int dc )

@@ -13,8 +13,8 @@ using ZenbeLor.Tools.String;
 using ZenbeLor.Mobius.Nodes.Gui;
 using System.IO;
 using NationalInstruments.UI;
-
 using NationalInstruments.UI.WindowsForms;
+
 namespace ZenbeLor.Mobius.AcquireMed64R2PacingData {
     /// <summary>
     /// GUI user controls and logic controller for an AcquireMed64R2PacingNode.

@@ -14,6 +14,7 @@ using NationalInstruments.UI.WindowsForms;
 using ZenbeLor.Tools.Diagnostics;
 using System.Xml;
 
+
 namespace ZenbeLor.Mobius.Logic
 {	/// <summary>
 	/// Settings used by the DisplayExtractedSpikes node

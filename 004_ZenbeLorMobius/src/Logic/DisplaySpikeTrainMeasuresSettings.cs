@@ -1,14 +1,16 @@
 /*
  * Holds a display node's channel index and trace duration in milliseconds (500 by default). It
  * also holds phase markers, a new-marker flag and a copy of the active-channel array, which other
- * code sets through properties. The channel, the trace duration and the Y-axis scaling (autoscale
- * flag and fixed maximum) are persisted: SaveToStream writes them as a node_settings block, and
- * ReadFromXml reads the same block back.
+ * code sets through properties. Only the channel and the trace duration are persisted:
+ * SaveToStream writes them as a node_settings block, and ReadFromXml reads the same block back.
  */
 using System;
-using System.Windows.Forms;
 using System.IO;
+using System.Windows.Forms;
 using System.Xml;
+
+using ZenbeLor.Mobius.Logic;
+using ZenbeLor.Tools.Diagnostics;
 
 namespace ZenbeLor.Mobius.Logic
 {
@@ -26,7 +28,7 @@ namespace ZenbeLor.Mobius.Logic
         public PhaseMarkers PhaseMarkersList    { get { return phaseMarkers; } set { phaseMarkers = value; } }
 
         /// <summary>
-        /// The copy carries the channel, the trace duration and the Y scaling; its phase markers, new-marker
+        /// The copy carries only the channel and the trace duration; its phase markers, new-marker
         /// flag and active-channel copy stay at their defaults of null or false.
         /// </summary>
         public override object Clone()
@@ -34,8 +36,6 @@ namespace ZenbeLor.Mobius.Logic
             DisplaySpikeTrainMeasuresSettings ds = new DisplaySpikeTrainMeasuresSettings();
             ds.channel = this.channel;
             ds.traceDuration_ms = this.traceDuration_ms;
-            ds.autoScale = this.autoScale;
-            ds.maxYValue = this.maxYValue;
             return ds;
         }
 
@@ -64,18 +64,16 @@ namespace ZenbeLor.Mobius.Logic
         }
 
         /// <summary>
-        /// Walks the reader node by node: an opening channel, trace_duration_ms, auto_scale or
-        /// max_y_value element raises its flag, the next text node is parsed into that field, and
-        /// the matching end element lowers the flag again, so &lt;channel&gt;3&lt;/channel&gt; sets
-        /// channel to 3. It returns at the closing node_settings tag, skips unknown elements, and
-        /// Convert throws on text of the wrong form.
+        /// Walks the reader node by node: an opening channel or trace_duration_ms element raises
+        /// its flag, the next text node is parsed as an int, and the matching end element lowers
+        /// the flag again, so &lt;channel&gt;3&lt;/channel&gt; sets channel to 3. It returns at the
+        /// closing node_settings tag, skips unknown elements, and Convert.ToInt32 throws on text
+        /// that is not an integer.
         /// </summary>
         public override void ReadFromXml(XmlTextReader tr)
         {
             bool channelFlag = false;
             bool traceDurationFlag = false;
-            bool autoScaleFlag = false;
-            bool maxYValueFlag = false;
             while (tr.Read())
             {
                 if (tr.NodeType == XmlNodeType.Element ||
@@ -86,23 +84,17 @@ namespace ZenbeLor.Mobius.Logic
                     {
                         if (tr.Name == "channel") { channelFlag = true; continue; }
                         if (tr.Name == "trace_duration_ms") { traceDurationFlag = true; continue; }
-                        if (tr.Name == "auto_scale") { autoScaleFlag = true; continue; }
-                        if (tr.Name == "max_y_value") { maxYValueFlag = true; continue; }
                     }
                     if (tr.NodeType == XmlNodeType.EndElement)
                     {
                         if (tr.Name == "channel") { channelFlag = false; continue; }
                         if (tr.Name == "trace_duration_ms") { traceDurationFlag = false; continue; }
-                        if (tr.Name == "auto_scale") { autoScaleFlag = false; continue; }
-                        if (tr.Name == "max_y_value") { maxYValueFlag = false; continue; }
                         if (tr.Name == "node_settings") return;
                     }
                     if (tr.NodeType == XmlNodeType.Text)
                     {
                         if (channelFlag) channel = Convert.ToInt32(tr.Value);
                         if (traceDurationFlag) traceDuration_ms = Convert.ToInt32(tr.Value);
-                        if (autoScaleFlag) autoScale = Convert.ToBoolean(tr.Value);
-                        if (maxYValueFlag) maxYValue = Convert.ToDouble(tr.Value);
                     }
                 }
             }
@@ -116,8 +108,6 @@ namespace ZenbeLor.Mobius.Logic
             sw.WriteLine("            <node_settings>");
             sw.WriteLine("                <channel>" + channel + "</channel>");
             sw.WriteLine("                <trace_duration_ms>" + traceDuration_ms + "</trace_duration_ms>");
-            sw.WriteLine("                <auto_scale>" + autoScale + "</auto_scale>");
-            sw.WriteLine("                <max_y_value>" + maxYValue + "</max_y_value>");
             sw.WriteLine("            </node_settings>");
         }
     }

@@ -1,7 +1,8 @@
 namespace ZenbeLor.Mobius.Application.Properties {
     /// <summary>
-    ///   The application settings Main reads: whether the hash files of recorded data are verified and saved.
-    ///   Both default to False (the values the config file holds).
+    ///   The application settings Main reads; they become the protocol's DoNotVerifyHash and DoNotSaveHash,
+    ///   so True skips verifying (VerifyHashFiles) or saving (SaveHashFiles) the hash files of recorded data.
+    ///   Both default to False (the values the config file holds): hash files are verified and saved.
     /// </summary>
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "9.0.0.0")]

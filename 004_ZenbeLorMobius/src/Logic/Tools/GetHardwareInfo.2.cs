@@ -123,28 +123,13 @@ namespace ZenbeLor.Mobius.Logic.Tools
         private static extern int statfs(string path, byte[] buf);
 
         /// <summary>
-        /// The board UUID if it can be read, else the machine-id of the installation: 16 hex digits.
+        /// The machine-id of the installation, readable by every user, so the identity is the same
+        /// whoever runs the program: 16 hex digits.
         /// </summary>
         private static string GetUnixMachineId()
         {
-            string id = File.Exists("/sys/class/dmi/id/product_uuid") ? ReadOrEmpty("/sys/class/dmi/id/product_uuid") : string.Empty;
-            if (id.Length < 16)
-            {
-                id = File.ReadAllText("/etc/machine-id");
-            }
-            return id.Replace("-", "").Trim().Substring(0, 16).ToUpperInvariant();
-        }
-
-        private static string ReadOrEmpty(string path)
-        {
-            try
-            {
-                return File.ReadAllText(path).Replace("-", "").Trim();
-            }
-            catch (UnauthorizedAccessException)
-            {
-                return string.Empty;   // readable by root only
-            }
+            string id = File.ReadAllText("/etc/machine-id");
+            return id.Trim().Substring(0, 16).ToUpperInvariant();
         }
 
         /// <summary>
