@@ -381,6 +381,7 @@ namespace ZenbeLor.Mobius.AcquireMed64Data
 
             asyncDataAcqThread = new System.Threading.Thread(new ThreadStart(DataAcqEntryPoint));
             asyncDataAcqThread.Priority = ThreadPriority.AboveNormal;
+            daqActive = true;
             asyncDataAcqThread.Start();
 
             while (!asyncDataAcqThread.IsAlive)

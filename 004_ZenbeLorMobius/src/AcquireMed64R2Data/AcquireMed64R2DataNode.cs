@@ -436,6 +436,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
                 new ThreadStart(this.DataAcqEntryPointR2));
             asyncDataAcqThread.Name = "AcquisitionThread";
             asyncDataAcqThread.Priority = ThreadPriority.AboveNormal;
+            daqActive = true;
             asyncDataAcqThread.Start();
 
             while (!asyncDataAcqThread.IsAlive) Thread.Sleep(100); // wait for the thread to finish initializing.

@@ -432,6 +432,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2PacingData
         {
             asyncDataAcqThread = new Thread(DataAcqEntryPointR2);
             asyncDataAcqThread.Priority = ThreadPriority.AboveNormal;
+            daqActive = true;
             asyncDataAcqThread.Start();
 
             while (!asyncDataAcqThread.IsAlive)

@@ -483,6 +483,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data
         {
             asyncDataAcqThread = new Thread(new ThreadStart(DataAcqEntryPointR2));
             asyncDataAcqThread.Priority = ThreadPriority.AboveNormal;
+            daqActive = true;
             asyncDataAcqThread.Start();
 
             // Make sure the thread is up

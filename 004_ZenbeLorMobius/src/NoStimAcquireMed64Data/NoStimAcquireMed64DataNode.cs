@@ -338,6 +338,7 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64Data
             // Need to boost data acq thread priority or else the drawing thread will over-work the server app thread:
             asyncDataAcqThread.Priority = ThreadPriority.AboveNormal;
 
+            daqActive = true;
             asyncDataAcqThread.Start();
 
             // Don't want to return until we're sure the worker thread is good:

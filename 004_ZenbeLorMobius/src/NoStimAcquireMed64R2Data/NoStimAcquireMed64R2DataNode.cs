@@ -568,6 +568,7 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64R2Data
         {
             asyncDataAcqThread = new Thread(new ThreadStart(DataAcqEntryPointR2));
             asyncDataAcqThread.Priority = ThreadPriority.AboveNormal;
+            daqActive = true;
             asyncDataAcqThread.Start();
 
             while (!asyncDataAcqThread.IsAlive)
