@@ -38,7 +38,7 @@ public static string TrapezoidalRule(double[]  y,
 	if (timeStep_ms < 0 || double.IsNaN(timeStep_ms))
 		return "invalid timeStep_ms";
 		
-	if (indexEnd <= indexStart)
+	if (indexEnd <= indexStart || indexEnd >= y.Length)
 		return "invalid integration indices";
 
 	integral = 0;	
