@@ -303,6 +303,7 @@ namespace ZenbeLor.Tools.Math
 			}
 			
 			// insert the waveform segments starting at the init baseline
+			if( waveParams.NRepetitions == 0 ) return null;
 			uint startIndex = 0, stopIndex = waveParams.NRepetitions - 1;
 			if( waveParams.SelectedRepetition != -1 )
 			{
@@ -314,7 +315,7 @@ namespace ZenbeLor.Tools.Math
 			
 			for( uint r = startIndex; r <= stopIndex; r++ )
 			{
-				endValue = waveParams.Baseline;
+				endValue = 0.0;
 				for( uint s = 0; s < waveParams.NSegments; s++ )
 				{
 					double offset = waveParams.Segments[ s ].StepSize * r;
@@ -393,6 +394,7 @@ namespace ZenbeLor.Tools.Math
 			}
 			
 			// insert the waveform segments
+			if( waveParams.NRepetitions == 0 ) return null;
 			uint startIndex = 0, stopIndex = waveParams.NRepetitions - 1;
 			if( waveParams.SelectedRepetition != -1 )
 			{
@@ -702,7 +704,7 @@ namespace ZenbeLor.Tools.Math
 		/// <summary>
 		/// A property which holds the waveform segments
 		/// </summary>
-		public WaveSegment[] Segments { get { return (WaveSegment[]) this.segments.Clone(); } }
+		public WaveSegment[] Segments { get { return ( this.segments == null ) ? new WaveSegment[0] : (WaveSegment[]) this.segments.Clone(); } }
 		
 		/// <summary>
 		/// The duration of the waveform in milliseconds
@@ -728,7 +730,7 @@ namespace ZenbeLor.Tools.Math
 		/// <summary>
 		/// The number of segments of the waveform
 		/// </summary>
-		public uint NSegments { get { return (uint) this.segments.Length; } }
+		public uint NSegments { get { return ( this.segments == null ) ? 0u : (uint) this.segments.Length; } }
 
 		/// <summary>
 		/// The sampling frequency in Hz
@@ -750,7 +752,7 @@ namespace ZenbeLor.Tools.Math
 		public object Clone()
 		{
 			WaveParams wp = new WaveParams();
-			wp.segments = (WaveSegment[]) this.segments.Clone();
+			wp.segments = ( this.segments == null ) ? null : (WaveSegment[]) this.segments.Clone();
 			wp.numRepetitions = this.numRepetitions;
 			wp.samplingFreq_Hz = this.samplingFreq_Hz;
 			wp.baseline = this.baseline;
