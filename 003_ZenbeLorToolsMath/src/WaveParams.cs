@@ -313,11 +313,11 @@ namespace ZenbeLor.Tools.Math
 		/// Returns a new array each time, so a caller cannot swap entries inside the stored
 		/// segments.
 		/// </summary>
-		public WaveSegment[] Segments { get { return (WaveSegment[])segments.Clone(); } }
+		public WaveSegment[] Segments { get { return (segments == null ? new WaveSegment[0] : (WaveSegment[])segments.Clone()); } }
 		public double Duration_ms     { get { return duration_ms;       } }
 		public double Margin_ms       { get { return margin_ms;         } }
 		public uint NRepetitions      { get { return numRepetitions;    } }
-		public uint NSegments         { get { return (uint)segments.Length; } }
+		public uint NSegments         { get { return (segments == null ? 0u : (uint)segments.Length); } }
 		public double SamplingFreq_Hz { get { return samplingFreq_Hz;   } }
 		public WaveType   Type              { get { return type;              } }
 		public int        SelectedRepetition{ get { return selectedRepetition;} }
