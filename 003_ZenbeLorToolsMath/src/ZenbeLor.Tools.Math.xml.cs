@@ -978,6 +978,7 @@ namespace ZenbeLor.Tools.Math
                     return errorReturn;
                 }
             }
+            if (waveParams.NRepetitions == 0) return null;
             uint startRepetition = 0;
             uint endRepetition = waveParams.NRepetitions - 1;
             // With SelectedRepetition at -1, repetitions 0 to NRepetitions - 1 are all generated.
@@ -996,7 +997,7 @@ namespace ZenbeLor.Tools.Math
                 // Ramp start levels are tracked relative to Baseline and reset at each repetition,
                 // so a repetition's first ramp never starts from the previous repetition's last
                 // level.
-                double currentBaseline = waveParams.Baseline;
+                double currentBaseline = 0;
                 for (uint wvSegmentIdx = 0; wvSegmentIdx < waveParams.NSegments; wvSegmentIdx++)
                 {
                     // define all the variables
@@ -1109,6 +1110,7 @@ namespace ZenbeLor.Tools.Math
                     return errorReturn;
                 }
             }
+            if (waveParams.NRepetitions == 0) return null;
             uint startRepetition = 0;
             uint endRepetition = waveParams.NRepetitions - 1;
             // Repetition selection matches CreateWave so the mask's spans line up with the
@@ -1335,7 +1337,7 @@ namespace ZenbeLor.Tools.Math
             // 0.
             if (timeStep_ms < 0 || Double.IsNaN(timeStep_ms)) { return "invalid timeStep_ms"; }
             // At least one interval is needed, so equal indices return an error rather than 0.
-            if (indexEnd <= indexStart) { return "invalid integration indices"; }
+            if (indexEnd <= indexStart || indexEnd >= y.Length) { return "invalid integration indices"; }
             integral = 0;
             // Requires indexEnd < y.Length, because the last pass reads y[i + 1], which is
             // y[indexEnd].
