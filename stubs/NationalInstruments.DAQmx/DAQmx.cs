@@ -108,6 +108,9 @@ namespace NationalInstruments.DAQmx
 
         public void Stop() { Running = false; }
 
+        /// <summary>The stand-in device outputs a finite generation at once, so it is always done.</summary>
+        public void WaitUntilDone() { }
+
         public void Dispose() { Running = false; }
     }
 
@@ -173,6 +176,8 @@ namespace NationalInstruments.DAQmx
     public class StartTrigger
     {
         public void ConfigureDigitalEdgeTrigger(string source, DigitalEdgeStartTriggerEdge edge) { }
+
+        public void ConfigureNone() { }
     }
 
     public class DaqStream

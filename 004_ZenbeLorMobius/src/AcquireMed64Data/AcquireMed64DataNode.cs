@@ -356,7 +356,8 @@ namespace ZenbeLor.Mobius.AcquireMed64Data
                     protocol.SaveToFile(dataFilename);
                         
                     string analysisDataFilename = StringAids.GenerateFileName(longDataFilename, protocol.settings.WorkflowBaseName, null, null, null, "1", "analysis", null, "moflo");
-                    protocol.SaveAnalysisWorkflow(longDataFilename, settings.ActiveChannels_cpy, settings.NumTraces, settings.DurationTotalMilliseconds, analysisDataFilename);
+                    if (settings.EnableStorageAcquireNode)
+                        protocol.SaveAnalysisWorkflow(longDataFilename, settings.ActiveChannels_cpy, settings.NumTraces, settings.DurationTotalMilliseconds, analysisDataFilename);
                     if (settings.EnableStorageAcquireNode && !protocol.DoNotSaveHash)
                     {
                         FileHashing.SaveHashCodeFile(longDataFilename);
@@ -384,7 +385,7 @@ namespace ZenbeLor.Mobius.AcquireMed64Data
             daqActive = true;
             asyncDataAcqThread.Start();
 
-            while (!asyncDataAcqThread.IsAlive)
+            while (!asyncDataAcqThread.IsAlive && (asyncDataAcqThread.ThreadState & System.Threading.ThreadState.Stopped) == 0)
                 Thread.Sleep(100);
         }
 
@@ -672,7 +673,7 @@ namespace ZenbeLor.Mobius.AcquireMed64Data
 
                 for (int traceIndex = initialTraceNumber; traceIndex < initialTraceNumber + snapshotSettings.NumTraces; traceIndex++)
                 {
-                    AdvanceIndices(this.settings, traceIndex, out stimStepIndex, out stimLoopIndex);
+                    AdvanceIndices(snapshotSettings, traceIndex, out stimStepIndex, out stimLoopIndex);
                     if (tempDaqMode == DaqModeEnum.Abort)
                         break;
 
@@ -794,6 +795,9 @@ namespace ZenbeLor.Mobius.AcquireMed64Data
                         writeTask1.Timing.ConfigureSampleClock(null, 20000.0, SampleClockActiveEdge.Rising, SampleQuantityMode.FiniteSamples, 4);
                         writeTask2.Timing.ConfigureSampleClock(null, 20000.0, SampleClockActiveEdge.Rising, SampleQuantityMode.FiniteSamples, 4);
 
+                        writeTask1.Triggers.StartTrigger.ConfigureNone();
+                        writeTask2.Triggers.StartTrigger.ConfigureNone();
+
                         writer1.WriteMultiSample(false, new double[2, 4]);
                         writer2.WriteMultiSample(false, new double[2, 4]);
 
@@ -803,8 +807,14 @@ namespace ZenbeLor.Mobius.AcquireMed64Data
                         writeTask1.Start();
                         writeTask2.Start();
 
+                        writeTask1.WaitUntilDone();
+                        writeTask2.WaitUntilDone();
+
                         writeTask1.Stop();
                         writeTask2.Stop();
+
+                        writeTask1.Triggers.StartTrigger.ConfigureDigitalEdgeTrigger("/Dev1/ai/StartTrigger", DigitalEdgeStartTriggerEdge.Rising);
+                        writeTask2.Triggers.StartTrigger.ConfigureDigitalEdgeTrigger("/Dev1/ai/StartTrigger", DigitalEdgeStartTriggerEdge.Rising);
                     }
 
                     lastTraceNumber = traceIndex;
@@ -870,14 +880,15 @@ namespace ZenbeLor.Mobius.AcquireMed64Data
             catch (Exception e)
             {
                 iNodeUi.WarningMessageBox("DAQ operation failed");
-                throw PDebug.Ex(this, string.Format("DAQ failed: {0}, Message {1}", e.ToString(), e.Message));
+                PDebug.Ex(this, string.Format("DAQ failed: {0}, Message {1}", e.ToString(), e.Message));
+                RequestStop();
             }
             finally
             {
-                readTask1.Dispose();
-                readTask2.Dispose();
-                writeTask1.Dispose();
-                writeTask2.Dispose();
+                if (readTask1 != null) readTask1.Dispose();
+                if (readTask2 != null) readTask2.Dispose();
+                if (writeTask1 != null) writeTask1.Dispose();
+                if (writeTask2 != null) writeTask2.Dispose();
             }
 
             daqActive = false;
