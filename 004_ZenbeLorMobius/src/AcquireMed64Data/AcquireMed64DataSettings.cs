@@ -244,6 +244,7 @@ namespace ZenbeLor.Mobius.AcquireMed64Data
             ads.intervalEveryHours = intervalEveryHours;
             ads.intervalEveryMinutes = intervalEveryMinutes;
             ads.intervalEverySeconds = intervalEverySeconds;
+            ads.doingInterval = doingInterval;
 
             ads.stimulation = (StimulationSettings)stimulation.Clone();
 
