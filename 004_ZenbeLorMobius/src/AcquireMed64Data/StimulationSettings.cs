@@ -69,7 +69,8 @@ namespace ZenbeLor.Mobius.AcquireMed64Data
 		public object Clone()
 		{
 			StimulationSettings ss = new StimulationSettings();
-			ss.stimSteps = (StimStep[])stimSteps.Clone();
+			for (int i = 0; i < NumStimSteps; i++)
+				ss.stimSteps[i] = (StimStep)stimSteps[i].Clone();
 			return ss;
 		}
 
