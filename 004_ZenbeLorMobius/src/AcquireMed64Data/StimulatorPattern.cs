@@ -35,6 +35,7 @@ namespace ZenbeLor.Mobius.AcquireMed64Data
             s.daqWaveform_V = this.daqWaveform_V == null ? null : (double[])this.daqWaveform_V.Clone();
             s.enabled = this.enabled;
             s.dirty = this.dirty;
+            s.targetChannel = this.targetChannel;
             s.amplitudeIncrement_uA = this.amplitudeIncrement_uA;
             s.autoIncrementOn = this.autoIncrementOn;
             return s;
@@ -47,7 +48,8 @@ namespace ZenbeLor.Mobius.AcquireMed64Data
             s.waveParams = (WaveParams)this.waveParams.Clone();
             s.daqWaveform_V = this.daqWaveform_V == null ? null : (double[])this.daqWaveform_V.Clone();
             s.enabled = this.enabled;
-            s.dirty = this.dirty;
+            s.dirty = this.dirty || variableStim != this.variable;
+            s.targetChannel = this.targetChannel;
             s.amplitudeIncrement_uA = this.amplitudeIncrement_uA;
             s.autoIncrementOn = this.autoIncrementOn;
             return s;
