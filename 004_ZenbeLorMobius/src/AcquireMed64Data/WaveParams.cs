@@ -139,7 +139,7 @@ namespace ZenbeLor.Mobius.AcquireMed64Data
                 {
                     throw PDebug.Ex( this, "SamplingFreq_Hz cannot be set to NaN" );
                 }
-                if ( value <= 1 )
+                if ( value < 1 )
                 {
                     throw PDebug.Ex( this, "SamplingFreq_Hz must be >= 1" );
                 }
@@ -263,7 +263,7 @@ namespace ZenbeLor.Mobius.AcquireMed64Data
         public void DeleteAllSegments()
         {
             segments = null;
-            duration_ms = 0;
+            UpdateDuration();
         }
 
         /// <summary>
@@ -574,9 +574,9 @@ namespace ZenbeLor.Mobius.AcquireMed64Data
             }
             for ( int i = 0 ; i < reps ; i++ )
             {
-                AppendSegment( this.segments[0] );
-                AppendSegment( this.segments[1] );
-                AppendSegment( this.segments[2] );
+                AppendSegment( this.segments[0].Clone() as WaveSegment );
+                AppendSegment( this.segments[1].Clone() as WaveSegment );
+                AppendSegment( this.segments[2].Clone() as WaveSegment );
             }
         }
 
