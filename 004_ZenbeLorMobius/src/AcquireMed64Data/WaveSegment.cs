@@ -48,12 +48,14 @@ namespace ZenbeLor.Mobius.AcquireMed64Data
 		#region Clone
 		public object	Clone() 
 		{
-			return new WaveSegment
+			WaveSegment copy = new WaveSegment
 			(
 				this.type,
 				this.duration_ms,
 				this.amplitude_uA
 				);
+			copy.duration_ms = this.duration_ms;
+			return copy;
 		}
 		#endregion
 
