@@ -409,9 +409,10 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
                         "analysis",
                         null, "moflo");
 
-                    this.protocol.SaveAnalysisWorkflow(this.longDataFilename,
-                        this.settings.ActiveChannels_cpy, this.settings.NumTraces,
-                        this.settings.DurationTotalMilliseconds, analysisFilename);
+                    if (this.settings.EnableStorageAcquireNode)
+                        this.protocol.SaveAnalysisWorkflow(this.longDataFilename,
+                            this.settings.ActiveChannels_cpy, this.settings.NumTraces,
+                            this.settings.DurationTotalMilliseconds, analysisFilename);
 
                     if (this.settings.EnableStorageAcquireNode && !this.protocol.DoNotSaveHash)
                     {
@@ -439,7 +440,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
             daqActive = true;
             asyncDataAcqThread.Start();
 
-            while (!asyncDataAcqThread.IsAlive) Thread.Sleep(100); // wait for the thread to finish initializing.
+            while (!asyncDataAcqThread.IsAlive && (asyncDataAcqThread.ThreadState & System.Threading.ThreadState.Stopped) == 0) Thread.Sleep(100); // wait for the thread to finish initializing.
         }
 
         private void StopDataAcq()
@@ -518,10 +519,13 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
 
   TypeMed64Data dataPacket = new TypeMed64Data(ts_ms, fileBlock.Data, this.settings.DaqVoltageRange_V, dataBlockInfo);
 
+  lock (ssLock)
+  {
   currentTraceStartTime_ms = fileBlock.BlockStartOffset.TotalMilliseconds + fileBlock.TraceStartOffset.TotalMilliseconds;
   currentBlock = fileBlock.BlockNumber;
   currentTrace = fileBlock.TraceNumber;
   currentTraceDuration_ms = dataBlockInfo.TraceDuration_ms;
+  }
 
             this.FirePacketReady(new DataPacketEventArgs(dataPacket));
 
