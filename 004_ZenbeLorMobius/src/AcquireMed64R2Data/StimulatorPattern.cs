@@ -65,6 +65,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data {
 			s.dirty = dirty;
 			s.amplitudeIncrement_uA = this.amplitudeIncrement_uA;
 			s.autoIncrementOn = this.autoIncrementOn;
+			s.targetChannel = this.targetChannel;
 			return s;
 		}
 
@@ -74,9 +75,10 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data {
 			s.waveParams = (WaveParams)waveParams.Clone();
 			s.daqWaveform_V = (this.daqWaveform_V == null) ? null : (double[])this.daqWaveform_V.Clone();
 			s.enabled = enabled;
-			s.dirty = dirty;
+			s.dirty = dirty || (variableStim != this.Variable);
 			s.amplitudeIncrement_uA = this.amplitudeIncrement_uA;
 			s.autoIncrementOn = this.autoIncrementOn;
+			s.targetChannel = this.targetChannel;
 			return s;
 		}
 
