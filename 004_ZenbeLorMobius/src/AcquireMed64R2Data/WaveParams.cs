@@ -177,7 +177,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
 				{
 					throw PDebug.Ex (this, "SamplingFreq_Hz cannot be set to NaN");
 				}
-				if ( value <= 1 )
+				if ( value < 1 )
 				{
 					throw PDebug.Ex (this, "SamplingFreq_Hz must be >= 1");
 				}
@@ -280,7 +280,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
 		public void DeleteAllSegments ()
 		{
 			this.segments = null;
-			this.duration_ms = 0;
+			UpdateDuration();
 		}
 
 
@@ -625,9 +625,9 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
 		
 			for(int i=0; i<reps;i++)
 			{
-				AppendSegment(segments[0]);
-				AppendSegment(segments[1]);
-				AppendSegment(segments[2]);	//Can't remember why I do the recovery, but I'm not going to refuse to listen to myself.
+				AppendSegment((WaveSegment)(segments[0].Clone()));
+				AppendSegment((WaveSegment)(segments[1].Clone()));
+				AppendSegment((WaveSegment)(segments[2].Clone()));	//Can't remember why I do the recovery, but I'm not going to refuse to listen to myself.
 			}
 		}
 
