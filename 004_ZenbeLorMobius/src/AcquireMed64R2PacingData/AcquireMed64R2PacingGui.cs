@@ -697,7 +697,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2PacingData {
 
         void LowCutComboBox_SelectedIndexChanged(object sender, EventArgs e) {
             double newval;
-            if ( double.TryParse(LowCutComboBox.Text, out newval) ) {
+            if ( double.TryParse(LowCutComboBox.Text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out newval) ) {
                 double oldVal;
                 lock ( logic.ssLock ) {
                     oldVal = logic.settings.LowCutFilter_Hz;
@@ -1407,7 +1407,8 @@ namespace ZenbeLor.Mobius.AcquireMed64R2PacingData {
             }
 
             // round it to the nearest ms
-            LastPulseComboBox.Text = Math.Round(newval).ToString();
+            newval = Math.Round(newval);
+            LastPulseComboBox.Text = newval.ToString();
 
             // update my HoldingModuleIMemento...
             bool changed = false;
