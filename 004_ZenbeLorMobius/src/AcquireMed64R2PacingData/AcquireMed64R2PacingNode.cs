@@ -414,8 +414,9 @@ namespace ZenbeLor.Mobius.AcquireMed64R2PacingData
                         protocol.settings.WorkflowBaseName, null, null, null, "1", "analysis",
                         null, "moflo");
 
-                    protocol.SaveAnalysisWorkflow(longDataFilename, settings.ActiveChannels_cpy, settings.NumTraces,
-                        settings.DurationTotalMilliseconds, savedAnalysis);
+                    if (settings.EnableStorageAcquireNode)
+                        protocol.SaveAnalysisWorkflow(longDataFilename, settings.ActiveChannels_cpy, settings.NumTraces,
+                            settings.DurationTotalMilliseconds, savedAnalysis);
 
                     if (settings.EnableStorageAcquireNode && (!protocol.DoNotSaveHash))
                         FileHashing.SaveHashCodeFile(longDataFilename);
@@ -435,7 +436,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2PacingData
             daqActive = true;
             asyncDataAcqThread.Start();
 
-            while (!asyncDataAcqThread.IsAlive)
+            while (!asyncDataAcqThread.IsAlive && (asyncDataAcqThread.ThreadState & System.Threading.ThreadState.Stopped) == 0)
             {
                 Thread.Sleep(100);
             }
@@ -950,13 +951,13 @@ namespace ZenbeLor.Mobius.AcquireMed64R2PacingData
 
                 if (settings.stimulation.GetStimStep_ref(stimStepIndex).ContinuousOutput)
                 {
-                    double totalTime_ms = settings.stimulation.GetStimStep_ref(stimStepIndex).SelectedStimulator_ref.WaveParams_cpy.Duration_ms;
+                    double totalTime_ms = settings.stimulation.GetStimStep_ref(stimStepIndex).Stimulators_ref[stimulatorIndex].WaveParams_cpy.Duration_ms;
                     double measurementTime_ms = settings.DurationTotalMilliseconds;
 
                     repetitions = (int)(measurementTime_ms / totalTime_ms);
 
                     // avoid exact multiples of 128 due to apparent bug in API
-                    if (repetitions % 128 == 0) repetitions--;
+                    if (repetitions > 0 && repetitions % 128 == 0) repetitions--;
                 }
                 else
                 {
