@@ -100,7 +100,8 @@ namespace ZenbeLor.Mobius.AcquireMed64R2PacingData
         public object Clone()
         {
             StimulationSettings ss = new StimulationSettings();
-            ss.stimSteps = (StimStep[])stimSteps.Clone();
+            for (int i = 0; i < NumStimSteps; i++)
+                ss.stimSteps[i] = (StimStep)stimSteps[i].Clone();
             return ss;
         }
 
