@@ -40,6 +40,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2PacingData
 			newStimPattern.dirty = dirty;
 			newStimPattern.lastPulseLeadIn_ms = lastPulseLeadIn_ms;
 			newStimPattern.lastPulseOn = lastPulseOn;
+			newStimPattern.targetChannel = targetChannel;
 			return newStimPattern;
 		}
 
@@ -49,9 +50,10 @@ namespace ZenbeLor.Mobius.AcquireMed64R2PacingData
 			newStimPattern.waveParams = (WaveParams)waveParams.Clone();
 			newStimPattern.daqWaveform_V = daqWaveform_V == null ? null : (double[])daqWaveform_V.Clone();
 			newStimPattern.enabled = enabled;
-			newStimPattern.dirty = dirty;
+			newStimPattern.dirty = dirty || variableStim != variable;
 			newStimPattern.lastPulseLeadIn_ms = lastPulseLeadIn_ms;
 			newStimPattern.lastPulseOn = lastPulseOn;
+			newStimPattern.targetChannel = targetChannel;
 			return newStimPattern;
 		}
 
