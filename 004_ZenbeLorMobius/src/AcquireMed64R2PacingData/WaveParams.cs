@@ -164,7 +164,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2PacingData
                 if (Double.IsNaN(value))
                     throw PDebug.Ex(this, "SamplingFreq_Hz cannot be set to NaN");
 
-                if (value <= 1.0)
+                if (value < 1.0)
                     throw PDebug.Ex(this, "SamplingFreq_Hz must be >= 1");
 
                 samplingFreq_Hz = value;
@@ -268,7 +268,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2PacingData
         public void DeleteAllSegments()
         {
             segments = null;
-            duration_ms = 0.0;
+            UpdateDuration();
         }
 
         /// <summary>
@@ -595,9 +595,9 @@ namespace ZenbeLor.Mobius.AcquireMed64R2PacingData
 
             for (int i = 0; i < reps; i++)
             {
-                AppendSegment(segments[0]);
-                AppendSegment(segments[1]);
-                AppendSegment(segments[2]);
+                AppendSegment((WaveSegment) segments[0].Clone());
+                AppendSegment((WaveSegment) segments[1].Clone());
+                AppendSegment((WaveSegment) segments[2].Clone());
             }
         }
 
@@ -614,7 +614,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2PacingData
 
             AppendSegment(first);                 //final ISI segment
             AppendSegment(segments[1].Clone() as WaveSegment);  //final no-stim segment
-            AppendSegment(first);                 //final DC pulse
+            AppendSegment(segments[2].Clone() as WaveSegment);  //final DC pulse
         }
 
         [TestFixture]
