@@ -43,12 +43,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2PacingData
 
         public object	Clone() 
 		{
-			return new WaveSegment
-			(
-				this.type,
-				this.duration_ms,
-				this.amplitude_uA
-				);
+			return this.MemberwiseClone();
 		}
 
             //
