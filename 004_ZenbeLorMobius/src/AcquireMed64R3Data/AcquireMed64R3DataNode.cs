@@ -456,8 +456,9 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data
                         protocol.settings.WorkflowBaseName, null, null, null, "1", "analysis", null,
                         "moflo");
 
-                    protocol.SaveAnalysisWorkflow(longDataFilename, settings.ActiveChannels_cpy, settings.NumTraces,
-                        settings.DurationTotalMilliseconds, analysisPath);
+                    if (settings.EnableStorageAcquireNode)
+                        protocol.SaveAnalysisWorkflow(longDataFilename, settings.ActiveChannels_cpy, settings.NumTraces,
+                            settings.DurationTotalMilliseconds, analysisPath);
 
                     if (settings.EnableStorageAcquireNode && !protocol.DoNotSaveHash)
                     {
@@ -487,7 +488,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data
             asyncDataAcqThread.Start();
 
             // Make sure the thread is up
-            while (!asyncDataAcqThread.IsAlive)
+            while (!asyncDataAcqThread.IsAlive && (asyncDataAcqThread.ThreadState & System.Threading.ThreadState.Stopped) == 0)
             {
                 Thread.Sleep(100);
             }
@@ -1015,12 +1016,12 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data
             if (snapshotSettings.stimulationSettings.GetStimStep_ref(stimStepIndex).ContinuousOutput == true)
             {
                 double pulseDurationMs = snapshotSettings.stimulationSettings.GetStimStep_ref(stimStepIndex)
-                    .SelectedStimulator_ref
+                    .Stimulators_ref[stimulatorIndex]
                     .WaveParams_cpy.Duration_ms;
                 double traceDurationMs = snapshotSettings.DurationTotalMilliseconds;
                 numReps = (int) (traceDurationMs/pulseDurationMs); // floor
 
-                if (numReps%128 == 0)
+                if (numReps > 0 && numReps%128 == 0)
                 {
                     numReps--;
                 }
