@@ -99,6 +99,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data
 		public override object Clone()
 		{
 			AcquireMed64R3DataSettings s = new AcquireMed64R3DataSettings();		
+			s.numChannels = numChannels;
             s.stimulationSettings = (StimulationSettings)stimulationSettings.Clone();
             s.filenameModifier = filenameModifier;
             s.enableStorageAcquireNode = enableStorageAcquireNode;
