@@ -54,7 +54,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data
 		public int GetMaxLength()
 		{
 			int stimLength = 0;
-			for (int i = 0; i < 4; ++i)
+			for (int i = 0; i < this.numStimulators; ++i)
 				if (stimulators[i].Enabled)
 					stimLength = Math.Max(stimLength, stimulators[i].Length);
 
@@ -90,7 +90,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data
 		/// Get stimulator by index (0..3)
 		public StimulatorPattern GetStimulator_ref(int index)
 		{
-			if ((index < 0) || (index >= 4))
+			if ((index < 0) || (index >= this.numStimulators))
 				return null;
 
 			return this.stimulators[index];
@@ -151,7 +151,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data
 					daqData0[1, i] = resultWave[i];
 			}
 
-			if (this.stimulators[2].Enabled)
+			if (this.numStimulators > 2 && this.stimulators[2].Enabled)
 			{
 				stimLength = this.stimulators[2].Length;
 				double[] resultWave = this.stimulators[2].GetIncrementedContinuousDaqWaveform_V(loopNumber);
@@ -159,7 +159,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data
 					daqData1[0, i] = resultWave[i];
 			}
 
-			if (this.stimulators[3].Enabled)
+			if (this.numStimulators > 3 && this.stimulators[3].Enabled)
 			{
 				stimLength = this.stimulators[3].Length;
 				double[] resultWave = this.stimulators[3].GetIncrementedContinuousDaqWaveform_V(loopNumber);
