@@ -161,7 +161,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data
 				{
 					throw PDebug.Ex(this, "SamplingFreq_Hz cannot be set to NaN");
 				}
-				if (value <= 1)
+				if (value < 1)
 				{
 					throw PDebug.Ex(this, "SamplingFreq_Hz must be >= 1");
 				}
@@ -297,7 +297,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data
         public void DeleteAllSegments()
         {
             this.segments = null;
-            this.duration_ms = 0;
+            UpdateDuration();
         }
 
 		#endregion
@@ -611,9 +611,9 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data
 
             for (int i = 0; i < reps; i++)
             {
-                AppendSegment(segments[0]);
-                AppendSegment(segments[1]);
-                AppendSegment(segments[2]);
+                AppendSegment(segments[0].Clone() as WaveSegment);
+                AppendSegment(segments[1].Clone() as WaveSegment);
+                AppendSegment(segments[2].Clone() as WaveSegment);
             }
         }
 
