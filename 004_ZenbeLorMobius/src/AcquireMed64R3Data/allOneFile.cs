@@ -34,11 +34,11 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data {
         }
 
         public object Clone() {
-            if (waveParams == null || daqWaveform_V == null)
+            if (waveParams == null)
                 return null;
             StimulatorPattern sp = new StimulatorPattern();
             sp.waveParams = (WaveParams)waveParams.Clone();
-            sp.daqWaveform_V = (double[])daqWaveform_V.Clone();
+            sp.daqWaveform_V = daqWaveform_V == null ? null : (double[])daqWaveform_V.Clone();
             sp.enabled = enabled;
             sp.dirty = dirty;
             sp.amplitudeIncrement_uA = amplitudeIncrement_uA;
@@ -46,7 +46,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data {
             sp.numStimTargets = numStimTargets;
             sp.targetChannels = new int[64];
             for(int i=0;i<sp.targetChannels.Length;i++)
-                sp.targetChannels[i] = -1;
+                sp.targetChannels[i] = (targetChannels != null && i < targetChannels.Length) ? targetChannels[i] : -1;
             return sp;
         }
 
