@@ -91,7 +91,7 @@ namespace ZenbeLor.Mobius.DisplayFieldPotentialMapping
             }
 
             // Reset the buffer limit
-            double xMaximum_ms = Math.Floor(xMax / 500.0);
+            double xMaximum_ms = Math.Floor(xMax / med64DataIncoming.BlockInfo.BlockDuration_ms);
             fifo.BufferLimit = (xMaximum_ms == 0.0) ? 1 : (uint)xMaximum_ms;
 
             // Add data to FIFO
