@@ -103,6 +103,14 @@ namespace ZenbeLor.Mobius.GridDisplay2x4
             GridDisplay2x4Settings v = new GridDisplay2x4Settings();
 
             v.yMaxRange_uV = this.yMaxRange_uV;
+            v.xMaxRange_ms = this.xMaxRange_ms;
+            v.samplingFreq_Hz = this.samplingFreq_Hz;
+            v.blockDuration_ms = this.blockDuration_ms;
+            v.autoScale = this.autoScale;
+            v.minorDivisions = this.minorDivisions;
+            v.autoScaleOnce = this.autoScaleOnce;
+            v.initialChannel = this.initialChannel;
+            v.activeChannels = this.activeChannels == null ? null : (Boolean[])this.activeChannels.Clone();
             return v;
         }
 
