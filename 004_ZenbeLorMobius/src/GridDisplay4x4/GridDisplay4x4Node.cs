@@ -66,7 +66,7 @@ namespace ZenbeLor.Mobius.GridDisplay4x4
             }
 
             if (med64DataIncoming.BlockInfo.IsFirstBlockOfTrace) fifo.Clear();
-            var fifoLimit_blocks = Math.Floor(traceDuration_ms/500.0);
+            var fifoLimit_blocks = Math.Floor(traceDuration_ms/med64DataIncoming.BlockInfo.BlockDuration_ms);
             fifo.BufferLimit = fifoLimit_blocks == 0 ? 1 : (uint) fifoLimit_blocks;
             
             lock (incomingDataLock)
