@@ -77,6 +77,14 @@ namespace ZenbeLor.Mobius.GridDisplay4x4
         {
             GridDisplay4x4Settings n = new GridDisplay4x4Settings();
             n.yMaxRange_uV = yMaxRange_uV;
+            n.xMaxRange_ms = xMaxRange_ms;
+            n.samplingFreq_Hz = samplingFreq_Hz;
+            n.blockDuration_ms = blockDuration_ms;
+            n.autoScale = autoScale;
+            n.minorDivisions = minorDivisions;
+            n.autoScaleOnce = autoScaleOnce;
+            n.activeChannels = activeChannels == null ? null : (bool[])activeChannels.Clone();
+            n.initialChannel = initialChannel;
             return n;
         }
 
