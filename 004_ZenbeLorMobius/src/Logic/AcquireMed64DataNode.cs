@@ -539,10 +539,8 @@ namespace ZenbeLor.Mobius.Logic
         {
             // Reads one block from the FIFO, builds its time axis and block info, sends it
             // downstream, updates the output counters and asks for a stop after the last block of
-            // the final trace; this local copy of the live settings hides the run snapshot field.
-            AcquireMed64DataSettings snapshotSettings;
-
-            lock( ssLock ) { snapshotSettings = (AcquireMed64DataSettings)settings.Clone(); }
+            // the final trace; this local reference reads the run snapshot field.
+            AcquireMed64DataSettings snapshotSettings = this.snapshotSettings;
 
             // Only called after HasBlockReady is true, so a block is waiting.
             NativeDataFileBlock block = fbFifo.ReadBlock();
@@ -999,30 +997,42 @@ namespace ZenbeLor.Mobius.Logic
                         outputTask2.Timing.ConfigureSampleClock(null, // External sample clock source
                                                         20000.0, SampleClockActiveEdge.Rising, SampleQuantityMode.FiniteSamples, 4);
 
+                        // the zero output must not wait for the stopped input start trigger
+                        outputTask1.Triggers.StartTrigger.ConfigureNone();
+                        outputTask2.Triggers.StartTrigger.ConfigureNone();
+
                         // now write the zeros
                         writer1.WriteMultiSample(false, new double[2, 4]);
                         writer2.WriteMultiSample(false, new double[2, 4]);
 
                         // verify and start
                         outputTask1.Control(TaskAction.Verify);
-                        // The zero output is verified, started and then stopped, leaving the tasks
-                        // stopped for the next trace.
+                        // The zero output is verified, started, allowed to finish and then stopped,
+                        // leaving the tasks stopped for the next trace.
                         outputTask2.Control(TaskAction.Verify);
                         outputTask1.Start();
                         outputTask2.Start();
+                        outputTask1.WaitUntilDone();
+                        outputTask2.WaitUntilDone();
 
                         // stop to achieve clean restart
                         outputTask1.Stop();
                         outputTask2.Stop();
+
+                        // restore the shared start trigger for the next trace
+                        outputTask1.Triggers.StartTrigger.ConfigureDigitalEdgeTrigger( "/Dev1/ai/StartTrigger", // External start trigger source
+                                                                                       DigitalEdgeStartTriggerEdge.Rising );
+                        outputTask2.Triggers.StartTrigger.ConfigureDigitalEdgeTrigger( "/Dev1/ai/StartTrigger", // External start trigger source
+                                                                                       DigitalEdgeStartTriggerEdge.Rising );
                     }
+
+                    // Records the finished trace so a later pause can resume after it.
+                    lastTraceNumber = traceNum;
 
                     // if we have reached the specified number of traces we are done (there are NumTraces in all)
                     if ((traceNum == snapshotSettings.NumTraces - 1) || 
                         ((daqMode == DaqModeEnum.Stop) && IsLastStepIndex(snapshotSettings))) 
                         break;
-
-                    // Records the finished trace so a later pause can resume after it.
-                    lastTraceNumber = traceNum;
 
                     // wait until the next interval to start a new trace
                     int absoluteIntervalFractionMs = (int)(1000 * (snapshotSettings.IntervalEverySeconds - (int)snapshotSettings.IntervalEverySeconds));
@@ -1105,9 +1115,10 @@ namespace ZenbeLor.Mobius.Logic
             catch( Exception ex )
             {
                 iNodeUi.WarningMessageBox( "DAQ operation failed" );
-                // Any other failure is shown and then thrown from the acquisition thread.
-                throw PDebug.Ex( this, String.Format( "DAQ failed: {0}, Message {1}", 
+                // Any other failure is shown, logged and ends the run with a stop request.
+                PDebug.Ex( this, String.Format( "DAQ failed: {0}, Message {1}", 
                     ex.ToString(), ex.Message ) );
+                RequestStop();
             }
             finally
             {
