@@ -309,8 +309,8 @@ namespace ZenbeLor.Mobius.Logic
 			sw.WriteLine(@"            <node_settings>") ;
 
 			s = "filename" ;
-			// The modifier is written as given, so an empty one produces an element with no text.
-			sw.WriteLine(string.Format(@"                <{0}>{1}</{0}>", s, filenameModifier)) ;
+			// The modifier is written with XML special characters escaped, so an empty one produces an element with no text.
+			sw.WriteLine(string.Format(@"                <{0}>{1}</{0}>", s, System.Security.SecurityElement.Escape(filenameModifier))) ;
 			s = "low_cut_filter_Hz" ;
 			sw.WriteLine(string.Format(@"                <{0}>{1}</{0}>", s, lowCutFilter_Hz)) ;
 			s = "daq_voltage_range_uV" ;
