@@ -492,6 +492,7 @@ namespace ZenbeLor.Mobius.Logic
             // the amplifier callbacks while the UI thread is busy.
             asyncDataAcqThread = new Thread(new System.Threading.ThreadStart(DataAcqEntryPointR2));
             asyncDataAcqThread.Priority = ThreadPriority.AboveNormal;
+            daqActive = true;
             asyncDataAcqThread.Start();
             while (!asyncDataAcqThread.IsAlive)
                 Thread.Sleep(100);
@@ -1010,7 +1011,7 @@ namespace ZenbeLor.Mobius.Logic
             // can produce different pulses on different loops.
             waveParams = snapshotSettings.stimulation.GetStimStep_ref(stimStepIndex).GetWaveParams(stimLoopIndex, stimulatorIndex);
             CovertToTecellaFormat(waveParams, out durations_ms, out amplitudes, out nSegments);
-            int stimChannel = settings.stimulation.GetStimStep_ref(stimStepIndex).Stimulators_ref[stimulatorIndex].SelectedTargetChannel;
+            int stimChannel = snapshotSettings.stimulation.GetStimStep_ref(stimStepIndex).Stimulators_ref[stimulatorIndex].SelectedTargetChannel;
             // A missing waveform is sent as one repetition of the default segment produced by
             // CovertToTecellaFormat.
             API.SetStimulus(stimulatorIndex, 1, waveParams == null ? 1 : waveParams.Repetitions, nSegments, durations_ms, amplitudes, stimChannel);
