@@ -336,7 +336,10 @@ namespace ZenbeLor.Mobius.Logic
                     {
                         lock (pollingLock)
                         {
-                            asyncExecFlags = AsyncExecFlagsEnum.Pause;
+                            if (asyncExecFlags != AsyncExecFlagsEnum.Start)
+                            {
+                                asyncExecFlags = AsyncExecFlagsEnum.Pause;
+                            }
                             safeAsyncExecFlags = AsyncExecFlagsEnum.Pause;
                         }
                     }
