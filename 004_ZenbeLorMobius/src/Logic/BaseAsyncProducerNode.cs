@@ -352,8 +352,16 @@ namespace ZenbeLor.Mobius.Logic
 				{
 					lock ( pollingLock )
 					{
-						asyncExecFlags = AsyncExecFlagsEnum.Pause;
-						safeAsyncExecFlags = AsyncExecFlagsEnum.Pause;
+						if ( asyncExecFlags == AsyncExecFlagsEnum.Stop ||
+							asyncExecFlags == AsyncExecFlagsEnum.Exit )
+						{
+							safeAsyncExecFlags = asyncExecFlags;
+						}
+						else
+						{
+							asyncExecFlags = AsyncExecFlagsEnum.Pause;
+							safeAsyncExecFlags = AsyncExecFlagsEnum.Pause;
+						}
 					}
 				}
 
