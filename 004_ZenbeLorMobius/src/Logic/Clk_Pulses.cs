@@ -64,7 +64,7 @@ namespace ZenbeLor.Mobius.Logic
                }
             }
          }
-         catch (Exception ex) { PDebug.Tag(ex.Message); }
+         catch (Exception ex) { PDebug.Tag(ex.Message); throw; }
       }
       public CumulativeMeasuresData(TypeCumulativeSpikeFrequencyData freqs)
       {
@@ -167,9 +167,9 @@ namespace ZenbeLor.Mobius.Logic
          {
             PDebug.Tag(ex.Message);
             PDebug.Tag("1st dimension length = " + this.measures.GetLength(0));
-            PDebug.Tag("2nd dimension length = " + this.measures.GetLength(1));
-            PDebug.Tag("3rd dimension length = " + this.measures.GetLength(2));
-            throw ex;
+            PDebug.Tag("channel index = " + channel);
+            PDebug.Tag("measure index = " + selectedMeasure);
+            throw;
          }
       }
       //   Accessing
@@ -369,7 +369,7 @@ namespace ZenbeLor.Mobius.Logic
          return answer;
       }
       public bool SettingsDirty { get { return this.settingsDirty; } }
-      public CumulativeMeasuresData MeasuresData { get { return new CumulativeMeasuresData(this); } }
+      public CumulativeMeasuresData MeasuresData { get { return this.data == null ? null : new CumulativeMeasuresData(this); } }
       public PhaseMarkers PhaseMarkerList { get { return this.phaseMarkers; } }
       public DateTime SessionStartTime { get { return this.sessionStartTime; } }
       public string FileNamePrefix { get { return this.fileNamePrefix; } }
