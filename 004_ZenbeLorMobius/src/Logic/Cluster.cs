@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Globalization;
 using ZenbeLor.Tools.Diagnostics;
 
 namespace ZenbeLor.Mobius.Logic
@@ -184,7 +185,7 @@ namespace ZenbeLor.Mobius.Logic
 		/// <param name="newValues"></param>
 		public void Update(double[] newValues, int maxNj)
 		{
-			if (newValues == null)
+			if ((values == null) || (newValues == null))
 				return; // top-level dummy cluster
 			int normNj = (nWins < maxNj ? nWins : maxNj);
 			double w2 = (double)(1.0 / normNj);
@@ -294,7 +295,7 @@ namespace ZenbeLor.Mobius.Logic
 			sw.WriteLine("                <{0}>{1}</{0}>", "mappedTo", mappedTo);
 
 			sw.Write("                <values>");
-			int num_values = values.Length;
+			int num_values = (values == null) ? 0 : values.Length;
 			for (int i = 0; i < num_values; i++)
 			{
 				if (i < (num_values - 1))
@@ -317,7 +318,7 @@ namespace ZenbeLor.Mobius.Logic
 			bw.Write(nWins);
 			bw.Write(age);
 			bw.Write(mappedTo);
-			int num_values = values.Length;
+			int num_values = (values == null) ? 0 : values.Length;
 			bw.Write(num_values);
 			for (int i = 0; i < num_values; i++)
 				bw.Write(values[i]);
@@ -351,7 +352,7 @@ namespace ZenbeLor.Mobius.Logic
 			sw.Write(",nWins, " + nWins);
 			sw.Write(",age, " + age);
 			sw.Write(",mappedTo, " + mappedTo);
-			int num_values = values.Length;
+			int num_values = (values == null) ? 0 : values.Length;
 			sw.Write(",num_values, " + num_values);
 			sw.WriteLine();
 			sw.WriteLine("ms,mV");
@@ -359,7 +360,7 @@ namespace ZenbeLor.Mobius.Logic
 			for (int i = 0; i < num_values; i++)
 			{
 				time_ms = i * samplingPeriod_ms;
-				sw.WriteLine(time_ms + "," + String.Format("{0:0.0000}", values[i]));
+				sw.WriteLine(time_ms.ToString(CultureInfo.InvariantCulture) + "," + String.Format(CultureInfo.InvariantCulture, "{0:0.0000}", values[i]));
 			}
 		}
 
@@ -384,7 +385,7 @@ namespace ZenbeLor.Mobius.Logic
 				{
 					line = sr.ReadLine();
 					string[] parts2 = line.Split(',');
-					values[i] = Convert.ToDouble(parts2[1]);
+					values[i] = Convert.ToDouble(parts2[1], CultureInfo.InvariantCulture);
 				}
 			}
 			Cluster c = new Cluster(values, sign);
