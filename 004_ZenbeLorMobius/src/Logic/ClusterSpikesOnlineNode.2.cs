@@ -511,8 +511,10 @@ namespace ZenbeLor.Mobius.Logic {
                         fd = OpenOutputFile(((ITypeSaveSpikeData)dpea.Data).SessionStartTime,
                                             ((ITypeSaveSpikeData)dpea.Data).FileNamePrefix);
                         sw = null;
-                        if (fd != null)
+                        if (fd != null) {
+                            fd.SetLength(0);
                             sw = new StreamWriter(fd);
+                        }
 
                         if (sw != null) {
                             state.ClustersAllChannels.SaveToCSV(sw);
