@@ -185,7 +185,7 @@ namespace ZenbeLor.Mobius.Logic
 
         public bool CentroidsEmpty(int channel)
         {
-            if(channel < 0 || channel > nChannels)
+            if(channel < 0 || channel >= nChannels)
                 return true;
             return centroidsEmpty[channel];
         }
@@ -640,7 +640,10 @@ namespace ZenbeLor.Mobius.Logic
                                             ((ITypeSaveSpikeData) dpea.Data).FileNamePrefix);
 
                         if(stream != null)
+                        {
+                            stream.SetLength(0);
                             sw = new StreamWriter(stream);
+                        }
 
 
                         if(sw != null)
