@@ -239,7 +239,7 @@ namespace ZenbeLor.Mobius.Logic
 			// A null filename concatenates as an empty element, which reads back as no text and
 			// leaves the field unchanged.
 			sw.WriteLine( @"                <filename>"
-						+ this.filename
+						+ System.Security.SecurityElement.Escape( this.filename)
 						+ @"</filename>");
 			// The format overload writes an element of the form
 			// <filename_enabled>true</filename_enabled>.
