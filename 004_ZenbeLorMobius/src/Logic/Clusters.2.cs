@@ -196,7 +196,7 @@ namespace ZenbeLor.Mobius.Logic
                 return mapTarget;
 
             int numIrrelevant = 0;
-            for (int i = 0; i <= mapTarget; i++)
+            for (int i = 0; (i <= mapTarget + numIrrelevant) && (i < NumClusters); i++)
             {
                 if (!clus[i].IsRelevant(minWins))
                     numIrrelevant++;
