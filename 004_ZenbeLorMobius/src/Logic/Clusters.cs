@@ -266,9 +266,9 @@ namespace ZenbeLor.Mobius.Logic
             if (mapTarget < 0)
                 return mapTarget;
             delta = 0;
-            // Counts the clusters at indexes 0 through mapTarget that are not relevant and adds
-            // that count to mapTarget.
-            for (int i = 0; i <= mapTarget; i++)
+            // Counts the clusters that are not relevant up to the raw position of the target and
+            // adds that count to mapTarget.
+            for (int i = 0; i <= mapTarget + delta && i < this.NumClusters; i++)
             {
                 if (!this.clus[i].IsRelevant(minWins))
                 {
