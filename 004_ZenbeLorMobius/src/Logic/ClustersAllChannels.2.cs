@@ -209,6 +209,7 @@ namespace ZenbeLor.Mobius.Logic
         public void LoadFromCSV(StreamReader sr)
         {
             sr.BaseStream.Seek(0, SeekOrigin.Begin);
+            sr.DiscardBufferedData();
 
             for (int i = 0; i < nChannels; i++)
             {
