@@ -140,6 +140,9 @@ namespace ZenbeLor.Mobius.Logic {
 				if(spikeData.BlockInfo.IsLastBlockOfTrace) {
 					// and if so, add new frequency data point for all active channels
 					for(int channel=0; channel<numChannels; channel++) {
+						if(spikeData.BlockInfo.ActiveChannels_ref[channel] == false) {
+							continue;
+						}
 						AddNewFreqPoint(spikeData, channel);					
 					}
 				}
