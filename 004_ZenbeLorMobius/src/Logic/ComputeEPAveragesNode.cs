@@ -258,7 +258,7 @@ namespace ZenbeLor.Mobius.Logic
 		private int FindEndPosition( double timeStamp,
 									 double[] times)
 		{
-			// Returns the index before the first time at or after timeStamp, 0 if that is the
+			// Returns the index before the first time at or after timeStamp, -1 if that is the
 			// first entry, or the last index if none qualifies; e.g. times {0.5,1.2,2.0} give 0
 			// for 1.0 and 2 for 3.0. Callers add 1 to get an exclusive end.
 			int retval = times.Length - 1;
@@ -266,7 +266,7 @@ namespace ZenbeLor.Mobius.Logic
             {
 				if( times[i] >= timeStamp)
                 {
-					retval = (i == 0) ? 0 : i - 1;
+					retval = i - 1;
 					break;
 				}
 			}
