@@ -121,6 +121,33 @@ namespace ZenbeLor.Mobius.Logic
 
             exportNow = false;
 
+            // accumulate inter spike intervals across blocks
+            for (int i = 0; i < spikeData.BlockInfo.ActiveChannels_ref.Length; i++)
+            {
+                if (spikeData.BlockInfo.ActiveChannels_ref[i])
+                {
+                    AddInterspikeIntervals(i, spikeData);
+                }
+            }
+
+            // for now, compute FPD values here, since we already have the pos/neg spike info.
+            // and because it's a continuous list.  If we want averages per block, then we
+            // would need to do things a little differently. 
+            foreach (Spike s in spikes)
+            {
+                if (settings.ActiveChannels_ref[s.Channel])
+                {
+                    // get the x and y values of the two peaks, 
+                    // as well as the y value of the negative peak.
+                    double leftPeakTime_ms, leftSideMax_uV, leftSideMin_uV, rightPeakTime_ms;
+
+                    GetPeakTimesAndAmplitudes(s, out leftPeakTime_ms, out leftSideMax_uV, out leftSideMin_uV, out rightPeakTime_ms);
+
+                    UpdateFirstPeakValues(s, leftPeakTime_ms, leftSideMax_uV, leftSideMin_uV);
+                    UpdateFPDValues(s, leftPeakTime_ms, leftSideMax_uV, leftSideMin_uV, rightPeakTime_ms);
+                }
+            }
+
             // if we reached the end of a computation cycle
             if (((!spikeData.BlockInfo.IsFirstBlockOfTrace) && (((spikeData.BlockInfo.BlockNumber + 1) % blocksPerComputation) == 0)) || 
                 spikeData.BlockInfo.IsLastBlockOfTrace)
@@ -158,34 +185,6 @@ namespace ZenbeLor.Mobius.Logic
 
                 exportCount++;
             }
-
-            // accumulate inter spike intervals across blocks
-            for (int i = 0; i < spikeData.BlockInfo.ActiveChannels_ref.Length; i++)
-            {
-                if (spikeData.BlockInfo.ActiveChannels_ref[i])
-                {
-                    AddInterspikeIntervals(i, spikeData);    
-                }                        
-            }
-            
-
-            // for now, compute FPD values here, since we already have the pos/neg spike info.
-            // and because it's a continuous list.  If we want averages per block, then we
-            // would need to do things a little differently. 
-            foreach (Spike s in spikes)
-            {
-                if (settings.ActiveChannels_ref[s.Channel])
-                {
-                    // get the x and y values of the two peaks, 
-                    // as well as the y value of the negative peak.
-                    double leftPeakTime_ms, leftSideMax_uV, leftSideMin_uV, rightPeakTime_ms;
-
-                    GetPeakTimesAndAmplitudes(s, out leftPeakTime_ms, out leftSideMax_uV, out leftSideMin_uV, out rightPeakTime_ms);                        
-
-                    UpdateFirstPeakValues(s, leftPeakTime_ms, leftSideMax_uV, leftSideMin_uV);
-                    UpdateFPDValues(s, leftPeakTime_ms, leftSideMax_uV, leftSideMin_uV, rightPeakTime_ms);
-                }
-            }
         }
 
         private void ComputeCFPDMeasures(int channel)
@@ -196,8 +195,9 @@ namespace ZenbeLor.Mobius.Logic
 
             int fpdLast = settings.FPD.FpdValues_ms[channel].Count - 1;
             int isiLast = settings.FPD.InterspikeIntervals_ms[channel].Count;
+            int isiOffset = isiLast - fpdLast;
 
-            if (fpdLast == 0 || isiLast == 0 || fpdLast != isiLast)
+            if (fpdLast == 0 || isiLast == 0 || (isiOffset != 0 && isiOffset != 1))
             {
                 PDebug.Tag(this, "Problem.");
                 return;
@@ -215,7 +215,7 @@ namespace ZenbeLor.Mobius.Logic
             for (int i = 0; i < cfpds.Length; i++)
             {
                 double fpd = settings.FPD.FpdValues_ms[channel][i+1];               
-                double isi_s = settings.FPD.InterspikeIntervals_ms[channel][i] / 1000.0;
+                double isi_s = settings.FPD.InterspikeIntervals_ms[channel][i + isiOffset] / 1000.0;
 
                 if (settings.BrcFpdComputeMethod == "Bazett")
                 {
