@@ -58,6 +58,11 @@ namespace ZenbeLor.Mobius.Logic
             ComputeFPDMeasuresSettings o = new ComputeFPDMeasuresSettings();
             o.channel = this.channel;
             o.traceDuration_ms = this.traceDuration_ms;
+            o.splitterPosition = this.splitterPosition;
+            o.computeForValue_mins = this.computeForValue_mins;
+            o.firstPeakComputeMethod = this.firstPeakComputeMethod;
+            o.brcFpdComputeMethod = this.brcFpdComputeMethod;
+            o.cursorPosition_ms = (double[])this.cursorPosition_ms.Clone();
             return o;
         }
 
