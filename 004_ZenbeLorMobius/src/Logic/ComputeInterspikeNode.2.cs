@@ -197,6 +197,8 @@ namespace ZenbeLor.Mobius.Logic
                 spikeISIs = new CumulativeSpikeFrequencyData(numChannels, spikeData.NumClusters(), snapshotSettings.BinningWindowSize_ms);
                 settingsDirty = true;
                 requestResetSumSpikes = false;
+                isiCount = 0;
+                isiSum = 0.0d;
             }
 
             if (numChannels != spikeISIs.NumChannels)
