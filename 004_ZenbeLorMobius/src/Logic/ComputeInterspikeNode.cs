@@ -202,6 +202,7 @@ namespace ZenbeLor.Mobius.Logic
                 spikeFrequencies = new CumulativeSpikeFrequencyData(numCh, spikeData.NumClusters(),
                     snapshotSettings.BinningWindowSize_ms);
                 settingsDirty = true;
+                requestResetSumSpikes = false;
             }
             #endregion
 
