@@ -110,7 +110,7 @@ namespace ZenbeLor.Mobius.Logic
             bool isNalFile = dsp.IsMedExportFile;
             long oneShotSize = dsp.FragmentSize;
 
-            if (!(endTime_ms < IndexToTime_Ms(oneShotSize, dsp.SamplingFreq_Hz)))
+            if (!(TimeToIndex(endTime_ms, dsp.SamplingFreq_Hz) < oneShotSize))
             {
                 return; //we will not get any data from this file
             }
@@ -160,7 +160,7 @@ namespace ZenbeLor.Mobius.Logic
             int numAllChannels = dsp.NumChannels;
             int numActiveChannels = dsp.NumActiveChannels;
             int oneRecordSize = dsp.OneRecordSize * numActiveChannels;
-            long fileOffset = traceNum * oneRecordSize;
+            long fileOffset = (long)traceNum * oneRecordSize;
         
             //we can't guarantee that the offsets start at the 1st data point (but they usually do)
             long indexIntoTrace = TimeToIndex(offsetInToTrace_ms, dsp.SamplingFreq_Hz) * numActiveChannels;
@@ -179,7 +179,7 @@ namespace ZenbeLor.Mobius.Logic
                     {
                         byte[] sByteAry = br.ReadBytes(2);
                         //If array is empty there is an symbol to look for at the end of the reads
-                        short s = (sByteAry.Length == 0) ? (short)0 : BitConverter.ToInt16(sByteAry, 0);
+                        short s = (sByteAry.Length < 2) ? (short)0 : BitConverter.ToInt16(sByteAry, 0);
                         data[pointInMed, channel + 1] = maxVoltage_mV * s;
                     }
                     else
@@ -219,7 +219,7 @@ namespace ZenbeLor.Mobius.Logic
                         int channel = offsetIntoColumns + boardChannel;
 
                         //If array is empty there is an symbol to look for at the end of the reads
-                        short s = (sByteAry.Length == 0) ? (short)0 : BitConverter.ToInt16(sByteAry, 2 * boardChannel);
+                        short s = (sByteAry.Length < 2 * boardChannel + 2) ? (short)0 : BitConverter.ToInt16(sByteAry, 2 * boardChannel);
                         data[queryPoint, channel + 1] = maxVoltage_mV * s;
                     }//loop next channel
                     indexIntoTrace++;
