@@ -148,7 +148,7 @@ namespace ZenbeLor.Mobius.Logic
 			// Only ranges ending inside the first FragmentSize samples are read: with FragmentSize
 			// 1000 at 10 kHz the limit is 100 ms, and an end time of 100 ms or more leaves data
 			// null.
-			if (endTime_ms < IndexToTime_Ms(fragmentSize, dsp.SamplingFreq_Hz))
+			if (TimeToIndex(endTime_ms, dsp.SamplingFreq_Hz) < fragmentSize)
 			{
 				// Both ends are included: start 10 ms and end 20 ms at 10 kHz are indexes 100 and
 				// 200, which gives 101 rows.
@@ -184,7 +184,7 @@ namespace ZenbeLor.Mobius.Logic
 			// spans OneRecordSize * NumActiveChannels samples. The byte offset is (trace * that
 			// span + startIndex * NumActiveChannels) * 2.
 			int oneRecordSize = dsp.OneRecordSize * dsp.NumActiveChannels; // size in samples, of oneRecord
-			long currentTraceOffset = traceNum * oneRecordSize;
+			long currentTraceOffset = (long) traceNum * oneRecordSize;
 			long offsetIntoTrace = TimeToIndex(offsetInToTrace_ms, dsp.SamplingFreq_Hz) * dsp.NumActiveChannels;
 			long nChannelsToRead = currentTraceOffset + offsetIntoTrace;
 			long totalOffset = nChannelsToRead * sizeof(Int16);
@@ -200,7 +200,7 @@ namespace ZenbeLor.Mobius.Logic
 						byte[] temp = br.ReadBytes(sizeof(Int16));
 						// An empty read at the end of the file gives 0 rather than an exception,
 						// so a range past the data yields zeros.
-						short value = (temp.Length == 0 ? (short) 0 : BitConverter.ToInt16(temp, 0));
+						short value = (temp.Length < sizeof(Int16) ? (short) 0 : BitConverter.ToInt16(temp, 0));
 						data[t, x + 1] = maxV * value;
 					}
 		}
@@ -233,7 +233,7 @@ namespace ZenbeLor.Mobius.Logic
 					for	(int x = 0; x < onBoardChannels; x++)
 					{   	
 						int column = currentColumn + x;
-						short value = (tempBytes.Length == 0 ? (short) 0 : BitConverter.ToInt16(tempBytes, sizeof(Int16) * x));
+						short value = (tempBytes.Length < sizeof(Int16) * (x + 1) ? (short) 0 : BitConverter.ToInt16(tempBytes, sizeof(Int16) * x));
 						data[t, column + 1] = maxV * value;
 					}
 
