@@ -99,7 +99,7 @@ namespace ZenbeLor.Mobius.Logic
                get
                {
                   int activeChannelCount = 0;
-                  for (int i = 0; i < activeChannels.Length; i++)
+                  for (int i = 0; activeChannels != null && i < activeChannels.Length; i++)
                   {
                      if (activeChannels[i]) activeChannelCount++;
                   }
@@ -327,7 +327,7 @@ namespace ZenbeLor.Mobius.Logic
                string stringDaqChannels = null;
                GetParameter(daqChannelsLabel , typeof(string)   , out o, out statusOk);
                  stringDaqChannels = statusOk?(string)o:null;
-               string[] boardCounts = stringDaqChannels.Split(new char[]{','});
+               string[] boardCounts = statusOk ? stringDaqChannels.Split(new char[]{','}) : new string[0];
                  numDaqBoards = boardCounts.Length;
                cumulativeStatusOk = (cumulativeStatusOk?statusOk:false);
 
