@@ -50,6 +50,11 @@ namespace ZenbeLor.Mobius.Logic
                 return false;
             }
 
+            if (spikeList == null)
+            {
+                spikeList = new List<Spike>();
+            }
+
             if(!spikeData.AppendSpikeArray(spikeData, spikeList))
             {
                 medBlocks = null;
@@ -159,7 +164,7 @@ namespace ZenbeLor.Mobius.Logic
             double start = (spikeList[centerSpike].PeakTime_ms-binHalf) < 0 ? 0 : (spikeList[centerSpike].PeakTime_ms-binHalf);
             int pos;
 
-            for (pos = centerSpike; pos >= 0; pos--)
+            for (pos = centerSpike - 1; pos >= 0; pos--)
             {
                 if( (pos != centerSpike && spikeList[pos].PeakTime_ms >= start) )
                 {
