@@ -136,8 +136,8 @@ namespace ZenbeLor.Mobius.Logic
             } catch (IndexOutOfRangeException ex) {
                 PDebug.Tag(ex.Message);
                 PDebug.Tag("1st dimension length = " + this.measures.GetLength(0));
-                PDebug.Tag("2nd dimension length = " + this.measures.GetLength(1));
-                PDebug.Tag("3rd dimension length = " + this.measures.GetLength(2));
+                PDebug.Tag("2nd dimension length = " + this.numMeasures);
+                PDebug.Tag("requested channel = " + channel + ", measure = " + selectedMeasure);
                 throw ex;
             }
         }
@@ -255,6 +255,8 @@ namespace ZenbeLor.Mobius.Logic
             if (numChannels < 1) {
                 throw PDebug.Ex(this, "numChannels: " + numChannels);
             }            
+            this.numChannels = numChannels;
+            this.numMeasures = numMeasures;
             // alloc the space for the measures
             measures = new double[numChannels][][];
             measureTimes = new double[numChannels][][];
