@@ -176,7 +176,8 @@ namespace ZenbeLor.Mobius.Logic
 				return null;
 			double[] freqs = new double[numPoints[channel]];
 			int i = cluster + 1;
-			spikeFreqs[channel][i].CopyTo(freqs, 0);
+			if (spikeFreqs[channel][i] != null)
+				spikeFreqs[channel][i].CopyTo(freqs, 0);
 			return freqs;
 		}
 
@@ -204,7 +205,8 @@ namespace ZenbeLor.Mobius.Logic
 				return null;
 			double[] freqsTime = new double[numPoints[channel]];
 			int i = cluster + 1;
-			spikeFreqsTime[channel][i].CopyTo(freqsTime, 0);
+			if (spikeFreqsTime[channel][i] != null)
+				spikeFreqsTime[channel][i].CopyTo(freqsTime, 0);
 			return freqsTime;
 		}
 
@@ -215,7 +217,7 @@ namespace ZenbeLor.Mobius.Logic
 			double[] freqsTime = new double[numPoints[channel]];
 			for (int k = 0; k < numPoints[channel]; k++)
 			{
-				for (int i = 0; i < numClusters[channel]; i++)
+				for (int i = 0; i < numClusters[channel] + 1; i++)
 				{
 					freqsTime[k] += spikeFreqsTime[channel][i][k];
 				}
