@@ -214,7 +214,8 @@ namespace ZenbeLor.Mobius.Logic
 
 			double[] freqs = new double[numPoints[channel]];
 			int c = cluster + 1; // the 0th spot is reserved for outliers
-			spikeFreqs[channel][c].CopyTo(freqs, 0);
+			if (spikeFreqs[channel][c] != null)
+				spikeFreqs[channel][c].CopyTo(freqs, 0);
 
 			return freqs;
 		}
@@ -256,7 +257,8 @@ namespace ZenbeLor.Mobius.Logic
 			// A cluster of -1 selects the outlier slot, and the returned array is a copy.
 			double[] times = new double[numPoints[channel]];
 			int c = cluster + 1; // the 0th spot is reserved for outliers
-			spikeFreqsTime[channel][c].CopyTo(times, 0);
+			if (spikeFreqsTime[channel][c] != null)
+				spikeFreqsTime[channel][c].CopyTo(times, 0);
 
 			return times;
 		}
@@ -274,7 +276,7 @@ namespace ZenbeLor.Mobius.Logic
 			double[] times = new double[numPoints[channel]];
 			for (int k = 0; k < numPoints[channel]; k++) 
 			{
-				for (int j = 0; j < numClusters[channel]; j++) 
+				for (int j = 0; j <= numClusters[channel]; j++) 
 				{
 					times[k] += spikeFreqsTime[channel][j][k];
 				}
