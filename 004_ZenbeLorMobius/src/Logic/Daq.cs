@@ -82,7 +82,7 @@ namespace ZenbeLor.Mobius.Logic
                 return;
 
             bool[] digBitsLSBtoMSB = new bool[5];
-            digBitsLSBtoMSB[0] = false;
+            digBitsLSBtoMSB[0] = true;
             digBitsLSBtoMSB[1] = true;
             digBitsLSBtoMSB[2] = true;
             digBitsLSBtoMSB[3] = false;
@@ -96,7 +96,7 @@ namespace ZenbeLor.Mobius.Logic
             }
             {
                 bool[] digBitsLSBtoMSB2 = new bool[5];
-                digBitsLSBtoMSB2[0] = false;
+                digBitsLSBtoMSB2[0] = true;
                 digBitsLSBtoMSB2[1] = true;
                 digBitsLSBtoMSB2[2] = true;
                 digBitsLSBtoMSB2[3] = false;
