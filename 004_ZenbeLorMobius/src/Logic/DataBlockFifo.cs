@@ -484,7 +484,7 @@ namespace ZenbeLor.Mobius.Logic
         #region "Constructors"
         public DataBlockFifo()
         {
-
+            buffer = new List<TypeMed64Data>();
         }
         /// <summary>
         /// Constructor
@@ -535,6 +535,9 @@ namespace ZenbeLor.Mobius.Logic
         {
             try
             {
+                if (buffer.Count >= bufferLimit && bufferLimit > 1 && block.DataMatrix.GetLength(1) != nChans)
+                    throw new Exception("New block data is wrong size!");
+
                 while (buffer.Count >= bufferLimit)
                 {
                     if (buffer.Count == bufferLimit && bufferLimit == 0)
@@ -584,8 +587,16 @@ namespace ZenbeLor.Mobius.Logic
         {
             try
             {
-                if (buffer.Count == bufferLimit)
+                if (buffer.Count >= bufferLimit && bufferLimit > 1 && block.DataMatrix.GetLength(1) != nChans)
+                    throw new Exception("New block data is wrong size!");
+
+                while (buffer.Count >= bufferLimit)
+                {
+                    if (bufferLimit == 0)
+                        return;
+
                     buffer.RemoveAt(buffer.Count - 1);
+                }
 
                 if (buffer.Count > 0)
                 {
