@@ -126,7 +126,7 @@ namespace ZenbeLor.Mobius.Logic
 			this.isLastBlockOfTrace = isLastBlockOfTrace;
 			this.isFirstBlockOfTrace = isFirstBlockOfTrace;
 			this.blockType = blockType;
-			this.activeChannels = (bool[]) activeChannels.Clone();
+			this.activeChannels = (activeChannels == null) ? null : (bool[]) activeChannels.Clone();
 			this.samplingFreq_Hz = samplingFreq_Hz;
 			this.blockDuration_ms = blockDuration_ms;
 			this.traceDuration_ms = traceDuration_ms;
