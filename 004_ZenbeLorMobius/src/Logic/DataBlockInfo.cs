@@ -142,6 +142,9 @@ namespace ZenbeLor.Mobius.Logic
         /// <returns> A copy of this </returns>
         public object Clone()
         {
+            // Without a mask there is nothing to share, so a member-wise copy is returned.
+            if (activeChannels == null)
+                return MemberwiseClone();
             // The mask goes through the constructor, which copies it again, so the clone shares no
             // array with this instance.
             return new DataBlockInfo(blockNumber, traceNumber, storageNamePrefix, sessionStartTime,
