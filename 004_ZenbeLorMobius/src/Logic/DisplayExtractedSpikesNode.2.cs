@@ -67,9 +67,12 @@ namespace ZenbeLor.Mobius.Logic
         {
             if (dpea.Data is TypeMed64Data)
             {
-                med64Data = (TypeMed64Data)dpea.Data;
+                lock (dataLock)
+                {
+                    med64Data = (TypeMed64Data)dpea.Data;
 
-                UpdateMed64BlockFIFO(snapshotSettings);
+                    UpdateMed64BlockFIFO(snapshotSettings);
+                }
             }
             else if (dpea.Data is TypeSpikeData)
             { 
@@ -332,25 +335,28 @@ namespace ZenbeLor.Mobius.Logic
         public double ComputeRMS(int channel)
         {
             double retVal = double.NaN;
-            if (med64DataFifo == null || med64DataFifo.Length == 0)
+            lock (dataLock)
             {
-                return retVal;
-            }
+                if (med64DataFifo == null || med64DataFifo.Length == 0 || med64Data == null)
+                {
+                    return retVal;
+                }
 
-            double cumSum = 0;
-            int i;
-            for (i = 0; i < med64Data.Length; i++)
-            {
-                cumSum += med64Data.DataMatrix[i, channel];
+                double cumSum = 0;
+                int i;
+                for (i = 0; i < med64Data.Length; i++)
+                {
+                    cumSum += med64Data.DataMatrix[i, channel];
+                }
+                double avg = cumSum / med64Data.Length;
+                cumSum = 0;
+                for (int j = 0; j < med64Data.Length; j++)
+                {
+                    double tmp = med64Data.DataMatrix[j, channel] - avg;
+                    cumSum += tmp * tmp;
+                }
+                retVal = System.Math.Sqrt(cumSum / med64Data.Length);
             }
-            double avg = cumSum / med64Data.Length;
-            cumSum = 0;
-            for (int j = 0; j < med64Data.Length; j++)
-            {
-                double tmp = med64Data.DataMatrix[j, channel] - avg;
-                cumSum += tmp * tmp;
-            }
-            retVal = System.Math.Sqrt(cumSum / med64Data.Length);
 
             return retVal;
         }
