@@ -27,6 +27,8 @@ namespace ZenbeLor.Mobius.Logic
             o.yAxisMin_mV = this.yAxisMin_mV;
             o.yAxisMaxSpikes_mV = this.yAxisMaxSpikes_mV;
             o.yAxisMinSpikes_mV = this.yAxisMinSpikes_mV;
+            o.cursorPosition_ms = this.cursorPosition_ms;
+            o.samplingFreq_Hz = this.samplingFreq_Hz;
             return o;
         }
 
