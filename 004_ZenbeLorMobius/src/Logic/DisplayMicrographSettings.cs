@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Security;
 using System.Xml;
 
 namespace ZenbeLor.Mobius.Logic
@@ -32,6 +33,7 @@ namespace ZenbeLor.Mobius.Logic
             {
                 tempSettings.MicrographFile = micrographFile;
                 tempSettings.RotationCount = rotationCount;
+                tempSettings.AspectRatioLock = aspectRatioLock;
             }
 
             return tempSettings;
@@ -50,7 +52,7 @@ namespace ZenbeLor.Mobius.Logic
 
             lock (this)
             {
-                sw.WriteLine("                <micrographFile>" + micrographFile + "</micrographFile>");
+                sw.WriteLine("                <micrographFile>" + SecurityElement.Escape(micrographFile) + "</micrographFile>");
                 sw.WriteLine("                <rotationCount>" + rotationCount + "</rotationCount>");
                 sw.WriteLine("                <aspectLock>" + aspectRatioLock + "</aspectLock>");
             }
