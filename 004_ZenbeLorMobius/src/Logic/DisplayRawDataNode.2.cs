@@ -79,6 +79,8 @@ namespace ZenbeLor.Mobius.Logic
             if (med64Data.BlockInfo.NumActiveChannels == 0)
             {
                 PDebug.Tag(this, "No active channels.");
+                lock (dataLock)
+                { med64Data = null; }
                 return;
             }
 
