@@ -44,7 +44,7 @@ namespace ZenbeLor.Mobius.Logic
 		{
 			sw.WriteLine("            <node_settings>");
 			sw.WriteLine(string.Format("                <{0}>{1}</{0}>",	//start
-					"filename", filename));
+					"filename", System.Security.SecurityElement.Escape(filename)));
 			// A bool is formatted as True or False, which Convert.ToBoolean in ReadFromXml parses
 			// back.
 			sw.WriteLine(string.Format("                <{0}>{1}</{0}>",	//start
