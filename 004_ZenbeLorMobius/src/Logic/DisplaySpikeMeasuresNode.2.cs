@@ -124,23 +124,29 @@ namespace ZenbeLor.Mobius.Logic
 		{
 			if (dpea.Data is TypeMed64Data)
 			{
-				med64Data = (TypeMed64Data)dpea.Data;
-				UpdateMed64BlockFIFO(snapshotSettings);
-				lock (ssLock)
+				lock (dataLock)
 				{
-					settings.ActiveChannels_cpy = med64Data.BlockInfo.ActiveChannels_cpy;
+					med64Data = (TypeMed64Data)dpea.Data;
+					UpdateMed64BlockFIFO(snapshotSettings);
+					lock (ssLock)
+					{
+						settings.ActiveChannels_cpy = med64Data.BlockInfo.ActiveChannels_cpy;
+					}
+					med64DataPresent = true;
 				}
-				med64DataPresent = true;
 			}
 			else if (dpea.Data is TypeSpikeData)
 			{
-				spikeData = (TypeSpikeData) dpea.Data;
-				UpdateSpikeBlockFIFO(snapshotSettings);
-				lock (ssLock)
+				lock (dataLock)
 				{
-					settings.ActiveChannels_cpy = spikeData.BlockInfo.ActiveChannels_cpy;
+					spikeData = (TypeSpikeData) dpea.Data;
+					UpdateSpikeBlockFIFO(snapshotSettings);
+					lock (ssLock)
+					{
+						settings.ActiveChannels_cpy = spikeData.BlockInfo.ActiveChannels_cpy;
+					}
+					spikeDataPresent = true;
 				}
-				spikeDataPresent = true;
 			}
 			else if (dpea.Data is TypeSortedSpikeData)
 			{
