@@ -227,18 +227,24 @@ namespace ZenbeLor.Mobius.Logic
 			// respective DAQ channels, then we can store all in the block for this protocol.
 			if (dpea.Data is TypeMed64Data)
 			{
+				lock (dataLock)
+				{
 				// Replaces any raw block still waiting for its partners.
 				med64Data = (TypeMed64Data)dpea.Data ;
 				med64DataPresent = true ;
+				}
 			}
 			else if (dpea.Data is TypeSpikeData)
 			{
+				lock (dataLock)
+				{
 				spikeData = (TypeSpikeData)dpea.Data ;
 				spikeDataPresent = true ;
 				// The block's channel mask is copied into the live settings rather than the
 				// snapshot, so later packets and the display see it.
 				lock (ssLock)
 					settings.ActiveChannels_cpy = spikeData.BlockInfo.ActiveChannels_cpy ;
+				}
 			}
 			else if (dpea.Data is TypeSortedSpikeData)
 			{
