@@ -326,13 +326,13 @@ namespace ZenbeLor.Mobius.Logic
                         case EPMeasures.MeasureTypes.TimeFromMaximumToHalfMaximum:
                             ComputeTimeFromMaximumToHalfMaximum(med64Data, settingsSnapshot, measure, measuresData, 0, null);
                             if (settingsSnapshot.Shift_ms != 0)
-                                ComputeTimeOfAmplitudeAbsoluteMaximum(med64Data, settingsSnapshot, measure, shiftedMeasuresData, settingsSnapshot.Shift_ms, null);
+                                ComputeTimeFromMaximumToHalfMaximum(med64Data, settingsSnapshot, measure, shiftedMeasuresData, settingsSnapshot.Shift_ms, null);
                             break;
 
                         case EPMeasures.MeasureTypes.TimeFromMinimumToHalfMinimum:
                             ComputeTimeFromMinimumToHalfMinimum(med64Data, settingsSnapshot, measure, measuresData, 0, null);
                             if (settingsSnapshot.Shift_ms != 0)
-                                ComputeTimeOfAmplitudeAbsoluteMinimum(med64Data, settingsSnapshot, measure, shiftedMeasuresData, settingsSnapshot.Shift_ms, null);
+                                ComputeTimeFromMinimumToHalfMinimum(med64Data, settingsSnapshot, measure, shiftedMeasuresData, settingsSnapshot.Shift_ms, null);
                             break;
 
                         case EPMeasures.MeasureTypes.AreaAbsolute:
@@ -897,7 +897,7 @@ namespace ZenbeLor.Mobius.Logic
                             int dataSize = med64Data.DataMatrix.GetLength(0);
                             CheckIndexLimits(dataSize, ref kStart, ref kEnd, ref kEnd2);
 
-                            double max = med64Data.DataMatrix[kStart, channel] * 1000;
+                            double max = med64Data.DataMatrix[kEnd, channel] * 1000;
                             double min = max;
                             int maxIndex = kEnd;
 
@@ -956,7 +956,7 @@ namespace ZenbeLor.Mobius.Logic
 
                             double max = med64Data.DataMatrix[kStart, channel] * 1000;
                             double min = max;
-                            int maxIndex = kEnd;
+                            int maxIndex = kStart;
 
                             for (int k = kStart; k < kEnd && k < dataSize; k++)
                             {
@@ -1033,7 +1033,7 @@ namespace ZenbeLor.Mobius.Logic
 
                             double max = med64Data.DataMatrix[kStart, channel] * 1000;
                             double min = max;
-                            int minIndex = kEnd;
+                            int minIndex = kStart;
 
                             for (int k = kStart; k < kEnd && k < dataSize; k++)
                             {
