@@ -285,10 +285,13 @@ namespace ZenbeLor.Mobius.Logic
             }
             // The combined mask is written into the live settings before cloning, so the snapshot
             // carries the same mask that goes into the payload.
-            settings.ActiveChannels_cpy = tmpActiveChannels;
-            // Extraction, display and the payload all use this one clone, so they work from the
-            // same settings for this packet.
-            snapshotSettings = (ExtractEPMeasuresSettings)settings.Clone();
+            lock (ssLock)
+            {
+                settings.ActiveChannels_cpy = tmpActiveChannels;
+                // Extraction, display and the payload all use this one clone, so they work from the
+                // same settings for this packet.
+                snapshotSettings = (ExtractEPMeasuresSettings)settings.Clone();
+            }
 
             // Only Data blocks are measured; other block types still update markers and the
             // display and still produce a downstream packet.
@@ -537,12 +540,12 @@ namespace ZenbeLor.Mobius.Logic
                         case EPMeasures.MeasureTypes.TimeFromMaximumToHalfMaximum:
                             ComputeTimeFromMaximumToHalfMaximum(med64Data, settingsSnapshot, selectedMeasure, measuresData, 0, null);
                             if (settingsSnapshot.Shift_ms != 0)
-                                ComputeTimeOfAmplitudeAbsoluteMaximum(med64Data, settingsSnapshot, selectedMeasure, shiftedMeasuresData, settingsSnapshot.Shift_ms, null);
+                                ComputeTimeFromMaximumToHalfMaximum(med64Data, settingsSnapshot, selectedMeasure, shiftedMeasuresData, settingsSnapshot.Shift_ms, null);
                             break;
                         case EPMeasures.MeasureTypes.TimeFromMinimumToHalfMinimum:
                             ComputeTimeFromMinimumToHalfMinimum(med64Data, settingsSnapshot, selectedMeasure, measuresData, 0, null);
                             if (settingsSnapshot.Shift_ms != 0)
-                                ComputeTimeOfAmplitudeAbsoluteMinimum(med64Data, settingsSnapshot, selectedMeasure, shiftedMeasuresData, settingsSnapshot.Shift_ms, null);
+                                ComputeTimeFromMinimumToHalfMinimum(med64Data, settingsSnapshot, selectedMeasure, shiftedMeasuresData, settingsSnapshot.Shift_ms, null);
                             break;
 
                         // 2 Area Measurements
@@ -1264,7 +1267,7 @@ namespace ZenbeLor.Mobius.Logic
                         start_ms = settingsSnapshot.MyMeasures.GetMeasure_ref(selectedMeasure).GetCursor(channel, 1) + shift_ms;
                         end_ms = settingsSnapshot.MyMeasures.GetMeasure_ref(selectedMeasure).GetCursor(channel, 2) + shift_ms;
                         middle_ms = settingsSnapshot.MyMeasures.GetMeasure_ref(selectedMeasure).GetCursor(channel, 3) + shift_ms;
-                        if (double.IsNaN(start_ms) || double.IsNaN(end_ms))
+                        if (double.IsNaN(start_ms) || double.IsNaN(end_ms) || double.IsNaN(middle_ms))
                             continue;
 
                         kStart = (int)System.Math.Floor(start_ms * SampleFreq_PerMillisec);
@@ -1275,7 +1278,7 @@ namespace ZenbeLor.Mobius.Logic
                         CheckIndexLimits(dataMatrixSize, ref kStart, ref kMid, ref kEnd);
 
                         // find the maximum between the second and third cursors
-                        max = med64Data.DataMatrix[kStart, channel] * 1000;
+                        max = med64Data.DataMatrix[kMid, channel] * 1000;
                         min = max;
                         // posMax defaults to kMid, so if no sample in the window exceeds the
                         // starting max, the reported time is kMid's time.
@@ -1351,7 +1354,7 @@ namespace ZenbeLor.Mobius.Logic
                         // find the maximum of the AP energy (i.e., the Maximum measure)
                         max = med64Data.DataMatrix[kStart, channel] * 1000;
                         min = max;
-                        posMax = kMid;
+                        posMax = kStart;
 
                         // This search runs from kStart up to kMid, excluding kMid.
                         // double.NaN.Equals is true only for NaN samples, so those samples are
@@ -1460,8 +1463,8 @@ namespace ZenbeLor.Mobius.Logic
                         // find the minimum of the AP energy (i.e., the Minimum measure)
                         max = med64Data.DataMatrix[kStart, channel] * 1000;
                         min = max;
-                        // posMin defaults to kMid if no sample drops below the starting value.
-                        posMin = kMid;
+                        // posMin defaults to kStart if no sample drops below the starting value.
+                        posMin = kStart;
 
                         for (pos = kStart; pos < kMid && pos < dataMatrixSize; pos++)
                         {
