@@ -77,6 +77,10 @@ namespace ZenbeLor.Mobius.Logic
             s.updateDownstream = this.updateDownstream;
             s.averagingOn = this.averagingOn;
             s.numTracesAveraged = this.numTracesAveraged;
+            s.xMinAxis = this.xMinAxis;
+            s.xMaxAxis = this.xMaxAxis;
+            s.yMinAxis = this.yMinAxis;
+            s.yMaxAxis = this.yMaxAxis;
 
             return s;
         }
@@ -268,7 +272,7 @@ namespace ZenbeLor.Mobius.Logic
             get { return channel; }
             set
             {
-                if (channel < 0 || channel >= nChannels)
+                if (value < 0 || value >= nChannels)
                     throw PDebug.Ex(this, "Invalid channel number");
 
                 channel = value;
