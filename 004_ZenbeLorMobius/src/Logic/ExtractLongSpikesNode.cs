@@ -99,7 +99,7 @@ namespace ZenbeLor.Mobius.Logic
             med64Data = (TypeMed64Data)med64Data.Clone();
 
             // We don't do anything with aux data on this node.
-            if (med64Data.BlockInfo.TypeOfBlock != BlockType.AuxData)
+            if (med64Data.BlockInfo.TypeOfBlock == BlockType.AuxData)
             {
                 return;
             }
@@ -590,9 +590,9 @@ namespace ZenbeLor.Mobius.Logic
 
         /// <summary>
         /// Copies preSize + postSize + 1 samples so that startIndex lands at position preSize, and
-        /// gives 0 for both x and y where an index falls outside the arrays. With startIndex 5,
+        /// gives 0 for x and NaN for y where an index falls outside the arrays. With startIndex 5,
         /// preSize 2 and postSize 3 in a 7-sample array it reads indices 3 to 8, so positions 4 and
-        /// 5 of the result, indices 7 and 8, are 0.
+        /// 5 of the result, indices 7 and 8, are NaN.
         /// </summary>
         private Trace GetSpikeTrace(double[] yvals, double[] xvals, int startIndex, int preSize, int postSize, double samplingFrequency_Hz)
         {
@@ -612,7 +612,7 @@ namespace ZenbeLor.Mobius.Logic
                 if (ptIndex < 0 || ptIndex >= yvals.GetLength(0))
                 {
                     spikeXVals[indx] = 0;
-                    spikeYVals[indx] = 0;
+                    spikeYVals[indx] = double.NaN;
                 }
                 else
                 {
