@@ -655,7 +655,7 @@ namespace ZenbeLor.Mobius.Logic
 
         /// <summary>
         /// Cuts preSize + postSize + 1 samples centred on startIndex. Positions that fall outside
-        /// the buffer get 0 in both x and y, so the trace length never changes. Either array being
+        /// the buffer get 0 in x and NaN in y, so the trace length never changes. Either array being
         /// null yields null.
         /// </summary>
         private Trace GetSpikeTrace(double[] yvals, double[] xvals, int startIndex, int preSize, int postSize,
@@ -677,7 +677,7 @@ namespace ZenbeLor.Mobius.Logic
                 if ((index < 0) || (index >= yvals.GetLength(0)))
                 {
                     x[ii] = 0;
-                    y[ii] = 0;
+                    y[ii] = double.NaN;
                 }
                 else
                 {
