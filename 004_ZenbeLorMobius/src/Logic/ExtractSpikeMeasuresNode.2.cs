@@ -225,9 +225,9 @@ namespace ZenbeLor.Mobius.Logic
                         }
                         DataPacketEventArgs dpArgs = new DataPacketEventArgs(typeMeasuresData);
                         FirePacketReady(dpArgs);
-
-                        blockCount++;
                     }
+
+                    blockCount++;
                 }
             }
             catch (Exception e)
@@ -1071,7 +1071,7 @@ namespace ZenbeLor.Mobius.Logic
                         t1End = settingsSnapshot.MyMeasures.GetMeasure_ref(selectedMeasure).GetXCursor(j, 2) + shift_ms;
                         t2End = settingsSnapshot.MyMeasures.GetMeasure_ref(selectedMeasure).GetXCursor(j, 3) + shift_ms;
 
-                        if (!(double.IsNaN(t1Start) || double.IsNaN(t1End)))
+                        if (!(double.IsNaN(t1Start) || double.IsNaN(t1End) || double.IsNaN(t2End)))
                         {
                             int t1StartIndex = (int)Math.Floor(t1Start * sampleFreq_kHz);
                             int t1EndIndex = (int)Math.Ceiling(t1End * sampleFreq_kHz);
