@@ -124,6 +124,13 @@ namespace ZenbeLor.Mobius.Logic
 			cloned.averagingOn = this.averagingOn;
 			cloned.numTracesAveraged = this.numTracesAveraged;
 
+			cloned.synchThreshold_perc = this.synchThreshold_perc;
+			cloned.windowSize_ms = this.windowSize_ms;
+			cloned.xMinAxis = this.xMinAxis;
+			cloned.xMaxAxis = this.xMaxAxis;
+			cloned.yMinAxis = this.yMinAxis;
+			cloned.yMaxAxis = this.yMaxAxis;
+
 			return cloned;
 		}
 
@@ -310,7 +317,7 @@ namespace ZenbeLor.Mobius.Logic
 			get { return channel; }
 			set
 			{
-				if (channel<0 || channel>=nChannels)
+				if (value<0 || value>=nChannels)
 					throw PDebug.Ex(this, "Invalid channel number");
 				channel = value;
 			}
