@@ -140,6 +140,8 @@ namespace ZenbeLor.Mobius.Logic
 			cloneSettings.updateDownstream = this.updateDownstream;
 			cloneSettings.averagingOn = this.averagingOn;
 			cloneSettings.numTracesAveraged = this.numTracesAveraged;
+			cloneSettings.synchThreshold_perc = this.synchThreshold_perc;
+			cloneSettings.windowSize_ms = this.windowSize_ms;
 			return cloneSettings;
 		}
 		
@@ -443,7 +445,7 @@ namespace ZenbeLor.Mobius.Logic
 	        	return channel;
         	}
         	set{
-				if (channel < 0 || channel >= nChannels)
+				if (value < 0 || value >= nChannels)
 					throw PDebug.Ex(this, "Invalid channel number");
 				channel = value;
 			}
@@ -826,11 +828,11 @@ namespace ZenbeLor.Mobius.Logic
 				try
 				{
 					yMax = Convert.ToDouble(tr.Value);
+					haveYMaxFlag = true;
 				}
 				catch(Exception e)
 				{
 					PDebug.Tag(this, e.Message);
-					haveYMaxFlag = true;
 				}
 			}
 			if (insideTagYMinState)
@@ -838,11 +840,11 @@ namespace ZenbeLor.Mobius.Logic
 				try
 				{
 					yMin = Convert.ToDouble(tr.Value);
+					haveYMinFlag = true;
 				}
 				catch(Exception e)
 				{
 					PDebug.Tag(this, e.Message);
-					haveYMinFlag = true;
 				}
 			}
 			
