@@ -397,8 +397,8 @@ namespace ZenbeLor.Mobius.Logic
 
         /// <summary>
         /// The copy comes from the constructor, so its arrays already have length 64 for CopyTo to
-        /// fill, and they are separate arrays from this instance's. MaxSpikes and DisableExtraction
-        /// on the copy are the constructor values, 100 and false.
+        /// fill, and they are separate arrays from this instance's. MaxSpikes is copied, while
+        /// DisableExtraction on the copy is the constructor value, false.
         /// </summary>
         public override object Clone()
         {
@@ -408,6 +408,7 @@ namespace ZenbeLor.Mobius.Logic
             this.negThresholds_mV.CopyTo(nss.negThresholds_mV, 0);
             this.pre_ms.CopyTo(nss.pre_ms, 0);
             this.post_ms.CopyTo(nss.post_ms, 0);
+            nss.maxSpikes = this.maxSpikes;
 
             return nss;
         }
