@@ -116,6 +116,10 @@ namespace ZenbeLor.Mobius.Logic
 
                 int blockLocation = writenLocations.Dequeue();
                 NativeDataFileBlock block = dataFile.ReadBlock(blockLocation);
+                if (!permanent)
+                {
+                    vacatedLocations.Enqueue(blockLocation);
+                }
                 return block;
             }
         }
