@@ -30,7 +30,7 @@ namespace ZenbeLor.Mobius.Logic
                 var sr = new StreamReader(hashcodeFile);
                 string line = sr.ReadLine();
                 
-                oldHash = line.Split(' ');
+                oldHash = (line ?? string.Empty).Split(' ');
 
                 // we have to remove as many elements as too many (=strip off empty array elements at the end of the array)
                 if (oldHash.Length > 32) for (; oldHash.Length > 32; oldHash = oldHash.Take(oldHash.Count() - 1).ToArray()) { }
@@ -41,6 +41,23 @@ namespace ZenbeLor.Mobius.Logic
             {
                 MessageBox.Show("Verify hash code problem: Cannot find hash code file: " + ex.FileName);
                 return false;
+            }
+            catch (IOException ex)
+            {
+                MessageBox.Show("Verify hash code problem: " + ex.Message);
+                return false;
+            }
+            catch (UnauthorizedAccessException ex)
+            {
+                MessageBox.Show("Verify hash code problem: " + ex.Message);
+                return false;
+            }
+            finally
+            {
+                if (hashcodeFile != null)
+                {
+                    hashcodeFile.Close();
+                }
             }
 
             try
@@ -53,6 +70,16 @@ namespace ZenbeLor.Mobius.Logic
             catch (FileNotFoundException ex)
             {
                 MessageBox.Show("Verify hash code problem: Cannot find data file" + ex.FileName);
+                return false;
+            }
+            catch (IOException ex)
+            {
+                MessageBox.Show("Verify hash code problem: " + ex.Message);
+                return false;
+            }
+            catch (UnauthorizedAccessException ex)
+            {
+                MessageBox.Show("Verify hash code problem: " + ex.Message);
                 return false;
             }
 
