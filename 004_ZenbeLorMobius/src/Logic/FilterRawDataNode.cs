@@ -208,8 +208,8 @@ namespace ZenbeLor.Mobius.Logic
 			if (cutoffFreq_Hz >= 0.5 * rawData.BlockInfo.SamplingFreq_Hz) {
                 cutoffFreq_Hz = 0.5 * rawData.BlockInfo.SamplingFreq_Hz-1;	//max filter cutoff
 			}
-			// One filter, built from this block's sampling rate, is used for all active channels
-			// of the block.
+			// A fresh filter, built from this block's sampling rate, is used for each active
+			// channel of the block.
 			BesselHighpassFilter filter = new BesselHighpassFilter(poles,
 				rawData.BlockInfo.SamplingFreq_Hz, cutoffFreq_Hz);
 			//filter all channels
@@ -219,6 +219,8 @@ namespace ZenbeLor.Mobius.Logic
 						channelBefore[rowIndex] = dataMatrix[rowIndex, channelIndex];	//one channel
 					// The array returned by FilterData replaces channelAfter and is copied back
 					// into this channel's column.
+					filter = new BesselHighpassFilter(poles,
+						rawData.BlockInfo.SamplingFreq_Hz, cutoffFreq_Hz);
 					channelAfter = filter.FilterData(channelBefore);
 					for (uint rowIndex = 0; rowIndex < numRows; rowIndex++)
 						dataMatrix[rowIndex, channelIndex] = channelAfter[rowIndex];	//store into data matrix
@@ -270,6 +272,8 @@ namespace ZenbeLor.Mobius.Logic
 				if (activeChannels[channelIndex]) {	//only measured channels
 					for (uint rowIndex = 0; rowIndex < numRows; rowIndex++)
 						channelBefore[rowIndex] = dataMatrix[rowIndex, channelIndex];	//one channel
+					filter = new BesselLowpassFilter(poles,
+						rawData.BlockInfo.SamplingFreq_Hz, cutoffFreq_Hz);
 					channelAfter = filter.FilterData(channelBefore);
 					for (uint rowIndex = 0; rowIndex < numRows; rowIndex++)
 						dataMatrix[rowIndex, channelIndex] = channelAfter[rowIndex];	//store into data matrix
@@ -378,7 +382,7 @@ namespace ZenbeLor.Mobius.Logic
 			//settings for the new DataBlockInfo
 			DataBlockInfo BlkInfo = rawData.BlockInfo;
 			// Every block property is carried over except the sampling rate, which becomes the
-			// target rate so that later stages see the new rate.
+			// rate of the kept rows (original rate / step) so that later stages see the new rate.
 			DataBlockInfo newBlkInfo = new DataBlockInfo(
 				BlkInfo.BlockNumber,
 				BlkInfo.TraceNumber,
@@ -390,7 +394,7 @@ namespace ZenbeLor.Mobius.Logic
 				BlkInfo.IsFirstBlockOfTrace,
 				BlkInfo.TypeOfBlock,
 				BlkInfo.ActiveChannels_cpy,
-				subSamplingFreq_Hz,
+				originalSamplingFreq_Hz / step,
 				BlkInfo.BlockDuration_ms,
 				BlkInfo.TraceDuration_ms,
 				BlkInfo.StimulationLoop,
