@@ -126,6 +126,7 @@ namespace ZenbeLor.Mobius.Logic
         foreach (Spike spike in spikeData.SpikesInAllChannels[activeChannel])
         {
           yRawArray = spike.Trace.YValues;
+          highpass.Reset();
           yFilteredArray = highpass.FilterData(yRawArray);
           spike.Trace.YValues = yFilteredArray;
         }
@@ -168,6 +169,7 @@ namespace ZenbeLor.Mobius.Logic
         foreach (Spike spike in spikeData.SpikesInAllChannels[activeChannel])
         {
           yRawArray = spike.Trace.YValues;
+          lowpass.Reset();
           yFilteredArray = lowpass.FilterData(yRawArray);
           spike.Trace.YValues = yFilteredArray;
         }
