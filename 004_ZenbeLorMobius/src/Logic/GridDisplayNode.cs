@@ -19,7 +19,7 @@ namespace ZenbeLor.Mobius.Logic {
 
     /// <summary>
     /// One block is the starting FIFO limit, and also the limit used when the view window is
-    /// shorter than 500 ms.
+    /// shorter than one block.
     /// </summary>
     private const int fifoLimit_blocks = 1;
     
@@ -85,9 +85,10 @@ namespace ZenbeLor.Mobius.Logic {
             fifo.Clear();
         }
 
-        // The limit is one block per whole 500 ms of view window: a 1200 ms window gives a limit
-        // of 2, and a 300 ms window gives 0, which falls back to fifoLimit_blocks.
-        double clearCount = Math.Floor(viewWindow_ms / 500);
+        // The limit is one block per whole block duration of view window: with 500 ms blocks a
+        // 1200 ms window gives a limit of 2, and a 300 ms window gives 0, which falls back to
+        // fifoLimit_blocks.
+        double clearCount = Math.Floor(viewWindow_ms / med64DataIncoming.BlockInfo.BlockDuration_ms);
         fifo.BufferLimit = clearCount == 0 ? fifoLimit_blocks : (uint)clearCount;
 
         // Insert data at end of FIFO
@@ -114,7 +115,7 @@ namespace ZenbeLor.Mobius.Logic {
             iNodeUi.SetSettings();
         }
         if (iNodeUi == null) {
-            PDebug.Ex(this, "iNodeGui is null");
+            throw PDebug.Ex(this, "iNodeGui is null");
         }
         iNodeUi.UpdateDisplay();
     }
