@@ -75,6 +75,13 @@ namespace ZenbeLor.Mobius.Logic
         {
             GridDisplaySettings newGDS = new GridDisplaySettings();
             newGDS.yMaxRange_uV = yMaxRange_uV;
+            newGDS.xMaxRange_ms = xMaxRange_ms;
+            newGDS.samplingFreq_Hz = samplingFreq_Hz;
+            newGDS.blockDuration_ms = blockDuration_ms;
+            newGDS.autoScale = autoScale;
+            newGDS.minorDivisions = minorDivisions;
+            newGDS.autoScaleOnce = autoScaleOnce;
+            newGDS.activeChannels = activeChannels == null ? null : (bool[])activeChannels.Clone();
             return newGDS;
         }
 
