@@ -113,11 +113,18 @@ namespace ZenbeLor.Mobius.Logic {
     #region ICloneable fields
 
     /// <summary>
-    /// The copy starts from the field defaults and takes over only the vertical range.
+    /// The copy takes over all ranges, flags and a separate copy of the active channel array.
     /// </summary>
     public override object Clone() {
       GridDisplaySettings settings = new GridDisplaySettings();
       settings.yMaxRange_uV = this.yMaxRange_uV;
+      settings.xMaxRange_ms = this.xMaxRange_ms;
+      settings.samplingFreq_Hz = this.samplingFreq_Hz;
+      settings.blockDuration_ms = this.blockDuration_ms;
+      settings.autoScale = this.autoScale;
+      settings.minorDivisions = this.minorDivisions;
+      settings.autoScaleOnce = this.autoScaleOnce;
+      settings.activeChannels = this.activeChannels == null ? null : (bool[])this.activeChannels.Clone();
       return settings;
     }
     #endregion
