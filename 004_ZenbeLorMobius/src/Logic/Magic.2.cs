@@ -145,8 +145,8 @@ namespace ZenbeLor.Mobius.Logic
             public abstract class OneWell {
                 public const int NumWells = 1;
                 public const int StimTargetsPerWell = NumElectrodes/NumWells;
-                public const int RowsPerWell = NumRows/2;
-                public const int ColsPerWell = NumCols/2;
+                public const int RowsPerWell = NumRows;
+                public const int ColsPerWell = NumCols;
                 public enum Wells {well1=0};
              }
 
