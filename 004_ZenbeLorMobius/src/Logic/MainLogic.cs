@@ -462,16 +462,18 @@ namespace ZenbeLor.Mobius.Logic
                 executionState = ExecutionState.Stopped;
             }
 
+            string message;
+            // Taken and cleared together, so an old error is not shown on the next stop.
+            lock (propertiesLock)
+            {
+                message = errorString;
+                errorString = null;
+            }
             if (NodeLogicStopped != null)
             {
                 // errorString is null after a normal stop and holds the node's message after an
                 // error stop.
-                NodeLogicStopped(errorString);
-            }
-            // Cleared after reporting, so an old error is not shown on the next stop.
-            lock (propertiesLock)
-            {
-                errorString = null;
+                NodeLogicStopped(message);
             }
         }
 
