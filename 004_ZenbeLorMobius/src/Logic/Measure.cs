@@ -151,6 +151,12 @@ namespace ZenbeLor.Mobius.Logic
                     double s_ms1_ = s_ms1;
                     s_ms1 = s_ms0;
                     s_ms0 = s_ms1_;
+                    // exchange t and s0 again if the moved cursor is now to the left of t.
+                    if (t_ms > s_ms0)
+                    {
+                        s_ms0 = t_ms;
+                        t_ms = s_ms1_;
+                    }
                 }
             }
 
