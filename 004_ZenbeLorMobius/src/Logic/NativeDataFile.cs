@@ -79,8 +79,8 @@ namespace ZenbeLor.Mobius.Logic
 
         /// <summary>
         /// Start offset of each block, indexed by block number, growing by one entry for each block
-        /// written or scanned. Nothing in this class clears it, so OpenReadOnly scans the file only
-        /// when no position has been recorded yet on this instance.
+        /// written or scanned. Each Open method clears it, so the table always describes the file
+        /// opened last on this instance.
         /// </summary>
         long[] blockSeekPos;
 
@@ -169,8 +169,20 @@ namespace ZenbeLor.Mobius.Logic
 			BinaryReader br = new BinaryReader( streamAllReadOnly );
 			// Reading the header leaves the stream at the first block, which is where the scan
 			// below starts.
-			gh = NativeGlobalHeader.Read( br );
+			try
+			{
+				gh = NativeGlobalHeader.Read( br );
+			}
+			catch (Exception)
+			{
+				string errMsg = "Failed to read header of file: " + filename;
+				PDebug.Tag( this, errMsg );
+				Close();
+				gh = null;
+				return errMsg;
+			}
 
+			blockSeekPos = null;
 			if ( blockSeekPos == null )
 			{
                 PDebug.Tag(this, "The blocks seek position array is null");
@@ -223,8 +235,9 @@ namespace ZenbeLor.Mobius.Logic
 			globalConversionFactor = conversionFactor;
 			globalPreAmpGain = preAmpGain;
 
-            // Block numbering restarts for each file; blockSeekPos is not reset here.
+            // Block numbering restarts for each file, and so does the offset table.
             totalNumBlocks = 0;
+            blockSeekPos = null;
 
             // if this is not a permanent file, then generate a temp filename
             if (!permanent)
