@@ -1148,10 +1148,10 @@ namespace ZenbeLor.Mobius.Logic
             finally
             {
                 // Disposal runs after success and after either exception.
-                aiTask1.Dispose();
-                aiTask2.Dispose();
-                aoTask1.Dispose();
-                aoTask2.Dispose();
+                if (aiTask1 != null) aiTask1.Dispose();
+                if (aiTask2 != null) aiTask2.Dispose();
+                if (aoTask1 != null) aoTask1.Dispose();
+                if (aoTask2 != null) aoTask2.Dispose();
             }
 
             // From here the producer loop can finish as soon as the FIFO is empty.
