@@ -208,7 +208,7 @@ namespace ZenbeLor.Mobius.Logic
 				// Takes the fractional seconds and truncates them to whole milliseconds. For
 				// example, 1.2345 s gives 234 ms and 1 whole second, so the total is 1234 ms and
 				// any finer fraction is lost.
-				int milliseconds = (int)(1000.0 * (this.durationSeconds - ((int)this.durationSeconds)));
+				int milliseconds = (int)(1000m * ((decimal)this.durationSeconds - ((int)this.durationSeconds)));
 				// TimeSpan carries overflow into the next unit, so 90 minutes is accepted and
 				// counts as 1 h 30 min.
 				TimeSpan ts = new TimeSpan(0,this.durationHours,this.durationMinutes,(int)this.durationSeconds,milliseconds);
@@ -290,7 +290,7 @@ namespace ZenbeLor.Mobius.Logic
 			sw.WriteLine("            <node_settings>");
 			{
 				string nodeName = "filename";
-				sw.WriteLine(String.Format("                <{0}>{1}</{0}>", nodeName, filename));
+				sw.WriteLine(String.Format("                <{0}>{1}</{0}>", nodeName, System.Security.SecurityElement.Escape(filename)));
 			}
 			{
 				string nodeName = "low_cut_filter_Hz";
