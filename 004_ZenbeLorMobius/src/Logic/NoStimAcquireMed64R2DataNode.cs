@@ -798,11 +798,12 @@ namespace ZenbeLor.Mobius.Logic
                 nTotalPoints = (long)(snapshotSettings.DurationTotalMilliseconds / 1000.0 * 20000.0);  // 20 kHz
             }
 
-            // Reopens the amplifier on this thread; if initialization fails, the method returns
-            // quietly and the trace loop below still runs.
+            // Reopens the amplifier on this thread; if initialization fails, the mode becomes
+            // Abort and the trace loop below does not run.
             InitializeTecellaAmplifier();
+            daqMode = DaqMode;
 
-            bool isIncrementStimIndex = true;
+            bool isIncrementStimIndex = stimStepIndex == -1;
 
             // Loop to the specified number of traces
             for (int traceIndex = initialTraceNumber + snapshotSettings.NumTraces, currentTrace = initialTraceNumber;
@@ -812,10 +813,13 @@ namespace ZenbeLor.Mobius.Logic
                 // the same name; traceIndex is the exclusive end, initialTraceNumber + NumTraces.
                 Console.WriteLine("Begin trace# " + currentTrace);
 
-                // Always true here, so the stimulation index advances at the start of every trace,
-                // in addition to the advance before each inter-trace wait.
+                // True only while no step is chosen, so the first trace selects a step; later
+                // traces use the advance made before each inter-trace wait.
                 if (isIncrementStimIndex)
+                {
                     IncrementStimIndex(snapshotSettings);
+                    isIncrementStimIndex = false;
+                }
 
                 bool isFirstBofT = true;
                 bool isLastBofT = false;
@@ -1045,7 +1049,12 @@ namespace ZenbeLor.Mobius.Logic
             // A failed initialize returns before calibration, filter and gain setup.
             bool success = TecellaAmplifier.API.TecellaInitializeUsingFile();
             if (!success)
+            {
+                PDebug.Tag(this, "Problem initializing amplifier from file; acquisition not started.");
+                DaqMode = DaqModeEnum.Abort;
+                FireStopRequested();
                 return;
+            }
 
             TecellaAmplifier.API.AcquireWithCallbackSetup();
 
