@@ -316,7 +316,7 @@ namespace ZenbeLor.Mobius.Logic
             sw.WriteLine("            <node_settings>"); // Tab 4
 
             string tag = "filename";
-            sw.WriteLine("                <{0}>{1}</{0}>", tag, filenameModifier);
+            sw.WriteLine("                <{0}>{1}</{0}>", tag, System.Security.SecurityElement.Escape(filenameModifier));
             tag = "low_cut_filter_Hz";
             sw.WriteLine("                <{0}>{1}</{0}>", tag, lowCutFilter_Hz);
             tag = "high_cut_filter_Hz";
