@@ -115,6 +115,7 @@ namespace ZenbeLor.Mobius.Logic
             newNode.id = Id;
             newNode.category = this.category;
             newNode.name = this.name;
+            newNode.customName = this.customName;
 
             if (this.prereqs == null)
                 newNode.prereqs = null; // No prereqs
