@@ -134,6 +134,8 @@ namespace ZenbeLor.Mobius.Logic
 
             bool isRootElement = false;
 
+            try
+            {
             while (reader.Read())
             {
                 if ((reader.NodeType == XmlNodeType.Element) ||
@@ -332,7 +334,11 @@ namespace ZenbeLor.Mobius.Logic
                 }
             }
 
-            reader.Close();
+            }
+            finally
+            {
+                reader.Close();
+            }
             return null;
         }
 
