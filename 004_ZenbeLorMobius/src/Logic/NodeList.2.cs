@@ -26,7 +26,7 @@ namespace ZenbeLor.Mobius.Logic
 		/// <returns>new object reference.</returns>
 		public object Clone() {
 			NodeList newList = new NodeList();
-			newList.nodes = new Node[this.nodes.Length];
+			if (this.nodes != null) newList.nodes = new Node[this.nodes.Length];
             for(int i=0; i < newList.Length;i++) {
                 newList.nodes[i] = (Node) this.nodes[i].Clone();
             }
@@ -306,7 +306,7 @@ namespace ZenbeLor.Mobius.Logic
 			NodeList list = new NodeList();
 			for(int i = 0; i < this.Length; i++) {
 				for(int j = 0; j < datatypes.Length; j++) {
-					if (this.nodes[i].HasProductDatatype(datatypes[j])) list.Append(this.nodes[i]);
+					if (this.nodes[i].HasProductDatatype(datatypes[j])) { list.Append(this.nodes[i]); break; }
 				}
 			}
 			return list;
