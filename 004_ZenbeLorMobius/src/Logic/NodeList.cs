@@ -302,7 +302,10 @@ namespace ZenbeLor.Mobius.Logic
 
             // First insert then delete
 
-            InsertAtIndex(toIndex, nodes[fromIndex]);
+            if (fromIndex < toIndex)
+                InsertAfterIndex(toIndex, nodes[fromIndex]);
+            else
+                InsertAtIndex(toIndex, nodes[fromIndex]);
 
             // Inserting first shifts every element at or after toIndex up by one, so a source that
             // lay after the target is now at fromIndex + 1. Example: moving [A,B,C] from 2 to 0
@@ -453,7 +456,10 @@ namespace ZenbeLor.Mobius.Logic
             for (int i = 0; i < this.Length; i++)
                 for (int j = 0; j < datatypes.Length; j++)
                     if (nodes[i].HasProductDatatype(datatypes[j]))
+                    {
                         newList.Append(nodes[i]);
+                        break;
+                    }
 
             return newList;
         }
