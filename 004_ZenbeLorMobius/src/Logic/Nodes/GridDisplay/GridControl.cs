@@ -231,6 +231,10 @@ namespace ZenbeLor.Mobius.Logic.Nodes.GridDisplay {
 
             GRControl grControl = sender as GRControl;
 
+            if (gr == null) {
+                return;
+            }
+
             int clientWidth;
             int clientHeight;
             float red, green, blue, alpha;
@@ -436,7 +440,7 @@ namespace ZenbeLor.Mobius.Logic.Nodes.GridDisplay {
         /// samples per column: 1000 displayed points over a 100 pixel plot give 10.
         /// </summary>
         private void PlotDataSinglePane(double xOrigin, double yOrigin, double width, double height, double[] data, Color plotLineColor) {
-            if ((width == 0) || (data == null)) {
+            if ((width <= 0) || (data == null)) {
                 return;
             }
 
