@@ -49,6 +49,7 @@ namespace ZenbeLor.Mobius.Logic.Nodes.Gui
 
             width = (int)sizeF.Width+50;
 			height = 100;
+			gfx.Dispose();
 		}
 
 		/// <summary>
