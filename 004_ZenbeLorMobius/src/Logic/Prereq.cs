@@ -126,7 +126,7 @@ namespace ZenbeLor.Mobius.Logic
 
 			if (datatypes.Length == 0)
 			{
-				Console.Write(" --empty--");
+				Console.WriteLine(" --empty--");
 				return;
 			}
 
