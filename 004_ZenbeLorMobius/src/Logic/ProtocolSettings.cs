@@ -107,11 +107,11 @@ namespace ZenbeLor.Mobius.Logic
 		public void SaveToStream(System.IO.StreamWriter sw)
 		{
 			sw.WriteLine("    <protocol_settings>");
-			sw.WriteLine("        <{0}>{1}</{0}>", "mobius_version", mobiusVersion);
+			sw.WriteLine("        <{0}>{1}</{0}>", "mobius_version", System.Security.SecurityElement.Escape(mobiusVersion));
 			sw.WriteLine("        <{0}>{1}</{0}>", "workflow_format", workflowFileFormat);
 			sw.WriteLine("        <{0}>{1}</{0}>", "output_enabled", outputEnabled);
 			sw.WriteLine("        <{0}>{1}</{0}>", "output_version", outputVersion);
-			sw.WriteLine("        <{0}>{1}</{0}>", "workflow_basename", workflowBaseName);
+			sw.WriteLine("        <{0}>{1}</{0}>", "workflow_basename", System.Security.SecurityElement.Escape(workflowBaseName));
 			sw.WriteLine("        <{0}>{1}</{0}>", "chart_backcolor", chartBackColor.ToArgb().ToString());
 			sw.WriteLine("    </protocol_settings>\n");
 		}
