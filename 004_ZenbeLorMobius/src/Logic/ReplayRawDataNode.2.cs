@@ -522,6 +522,12 @@ namespace ZenbeLor.Mobius.Logic
 
             dataFileFormat = DataFileFormat.Native;
 
+            if (conductorDataFile != null)
+            {
+                conductorDataFile.Dispose();
+                conductorDataFile = null;
+            }
+
             if (nativeDataFile != null)
             {
                 nativeDataFile.Close();
@@ -579,6 +585,12 @@ namespace ZenbeLor.Mobius.Logic
             }
 
             dataFileFormat = DataFileFormat.Conductor;
+
+            if (nativeDataFile != null)
+            {
+                nativeDataFile.Close();
+                nativeDataFile = null;
+            }
 
             /************
              * Create parameter file object
