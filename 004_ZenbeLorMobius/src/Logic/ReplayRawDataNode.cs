@@ -469,9 +469,9 @@ namespace ZenbeLor.Mobius.Logic
             {
                 if (dataFileFormat == DataFileFormat.Conductor)
                 {
-                    double num = ((double)conductorParameterFile.OneRecordSize / conductorParameterFile.SamplingFreq_Hz * 1000);
                     if (conductorParameterFile != null)
                     {
+                        double num = ((double)conductorParameterFile.OneRecordSize / conductorParameterFile.SamplingFreq_Hz * 1000);
                         return Math.Floor(num);
                     }
                     return double.NaN;
@@ -678,6 +678,11 @@ namespace ZenbeLor.Mobius.Logic
             {
                 nativeDataFile.Close();
             }
+            if (conductorDataFile != null)
+            {
+                conductorDataFile.Dispose();
+                conductorDataFile = null;
+            }
             nativeDataFile = new NativeDataFile();
             string sErr = nativeDataFile.OpenReadOnly(filename);
             if (sErr != null)
@@ -720,6 +725,11 @@ namespace ZenbeLor.Mobius.Logic
                 return false;
             }
             dataFileFormat = DataFileFormat.Conductor;
+            if (nativeDataFile != null)
+            {
+                nativeDataFile.Close();
+                nativeDataFile = null;
+            }
 
             bool parametersAreValid;
             lock (propertiesLock)
