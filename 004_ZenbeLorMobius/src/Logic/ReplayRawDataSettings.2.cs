@@ -130,6 +130,7 @@ namespace ZenbeLor.Mobius.Logic
             newRRD.timeFrom_ms = timeFrom_ms;
             newRRD.timeTo_ms = timeTo_ms;
             newRRD.currentDataDirectory = currentDataDirectory;
+            newRRD.delay_ms = delay_ms;
             newRRD.activeChannels = (bool[])activeChannels.Clone();
             return newRRD;
         }
@@ -145,7 +146,7 @@ namespace ZenbeLor.Mobius.Logic
             sw.WriteLine("                <{0}>{1}</{0}>", timeToTag, timeTo_ms);
             sw.WriteLine("                <{0}>{1}</{0}>", activeChannelsTag, StringDefinedBoolArray.ArrayToString(this.activeChannels));
             sw.WriteLine("                <{0}>{1}</{0}>", delayTag, delay_ms);
-            sw.WriteLine("                <{0}>{1}</{0}>", currentDataDirectoryTag, currentDataDirectory);
+            sw.WriteLine("                <{0}>{1}</{0}>", currentDataDirectoryTag, StringAids.CleanXmlString(currentDataDirectory));
             sw.WriteLine("            </{0}>", nodeSettingsTag);
         }
 
