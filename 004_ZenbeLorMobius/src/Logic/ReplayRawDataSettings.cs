@@ -153,7 +153,7 @@ namespace ZenbeLor.Mobius.Logic
         public override void SaveToStream(StreamWriter sw)
         {
             sw.WriteLine("            <{0}>", nodeSettingsTag);
-            sw.WriteLine("                <{0}>{1}</{0}>", filenameTag, filename);
+            sw.WriteLine("                <{0}>{1}</{0}>", filenameTag, System.Security.SecurityElement.Escape(filename));
             // Trace numbers are written one-based: an internal traceFrom of 0 is saved as 1.
             sw.WriteLine("                <{0}>{1}</{0}>", traceFromTag, traceFrom + 1);
             sw.WriteLine("                <{0}>{1}</{0}>", traceToTag, traceTo + 1);
@@ -164,7 +164,7 @@ namespace ZenbeLor.Mobius.Logic
             sw.WriteLine("                <{0}>{1}</{0}>", activeChannelsTag,
                 ZenbeLor.Tools.String.StringDefinedBoolArray.ArrayToString(activeChannels));
             sw.WriteLine("                <{0}>{1}</{0}>", delayTag, delay_ms);
-            sw.WriteLine("                <{0}>{1}</{0}>", currentDataDirectoryTag, currentDataDirectory);
+            sw.WriteLine("                <{0}>{1}</{0}>", currentDataDirectoryTag, System.Security.SecurityElement.Escape(currentDataDirectory));
             sw.WriteLine("            </{0}>", nodeSettingsTag);
         }
 
