@@ -99,7 +99,7 @@ namespace ZenbeLor.Mobius.Logic
 
             blocksPerTrace = (int)Math.Ceiling(traceDuration_ms / blockDuration_ms);
             totalTracesToAcquire = ((toTrace == fromTrace) ? 1 : (toTrace - fromTrace + 1));
-            blocksPerTraceToAcquire = (double.IsNaN(blockDuration_ms) ? (0) : Convert.ToInt32(Math.Ceiling((toTime_ms - fromTime_ms) / blockDuration_ms)));
+            blocksPerTraceToAcquire = (double.IsNaN(blockDuration_ms) ? (0) : Convert.ToInt32(Math.Ceiling(toTime_ms / blockDuration_ms) - Math.Floor(fromTime_ms / blockDuration_ms)));
             totalBlocksToAcquire = totalTracesToAcquire * blocksPerTraceToAcquire;
 
             // Initial block iteration state.
@@ -110,7 +110,7 @@ namespace ZenbeLor.Mobius.Logic
             // blocksPerTraceToAcquire == 1 is the case where the block contains the entire requested trace
             if (blocksPerTraceToAcquire == 1)
             {
-                currentBlockEndTime_ms = toTime_ms - oneTimeTick_ms;
+                currentBlockEndTime_ms = toTime_ms - (Math.Floor(currentTime_ms / blockDuration_ms) * blockDuration_ms) - oneTimeTick_ms;
             }
             else
             {
@@ -133,7 +133,7 @@ namespace ZenbeLor.Mobius.Logic
                     currentBlockInTrace = (int)Math.Floor(fromTime_ms / blockDuration_ms);
 
                     currentBlockStartTime_ms = fromTime_ms - (Math.Floor(fromTime_ms / blockDuration_ms) * blockDuration_ms);
-                    currentBlockEndTime_ms = (blocksPerTraceToAcquire == 1) ? (toTime_ms - oneTimeTick_ms) : (blockDuration_ms - oneTimeTick_ms);
+                    currentBlockEndTime_ms = (blocksPerTraceToAcquire == 1) ? (toTime_ms - (Math.Floor(fromTime_ms / blockDuration_ms) * blockDuration_ms) - oneTimeTick_ms) : (blockDuration_ms - oneTimeTick_ms);
                 }
                 else if (LastBlockOfTrace)
                 {
@@ -163,7 +163,7 @@ namespace ZenbeLor.Mobius.Logic
                     double tempRemainder = toTime_ms - (Math.Floor(toTime_ms / blockDuration_ms) * blockDuration_ms);
                     currentBlockInTrace = (tempRemainder == 0.0) ? ((int)(toTime_ms / blockDuration_ms) - 1) : ((int)(toTime_ms / blockDuration_ms));
 
-                    currentBlockStartTime_ms = (blocksPerTraceToAcquire == 1) ? (fromTime_ms) : (0.0);
+                    currentBlockStartTime_ms = (blocksPerTraceToAcquire == 1) ? (fromTime_ms - (Math.Floor(fromTime_ms / blockDuration_ms) * blockDuration_ms)) : (0.0);
                     currentBlockEndTime_ms = (tempRemainder == 0.0) ? (blockDuration_ms - oneTimeTick_ms) : (tempRemainder - oneTimeTick_ms);
                 }
                 else if (FirstBlockOfTrace)
