@@ -193,7 +193,7 @@ namespace ZenbeLor.Mobius.Logic
                 }
 
                 // Just to be extra safe...
-                if (stream != null)
+                if (stream != null && ss_copy.StorageEnabled)
                 {
                     // save data...
                     ((ITypeSaveAsciiData)dpea.Data).SaveAsciiToStream(stream, newFile);
