@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Threading;
+using System.Globalization;
 using System.Windows.Forms;
 using System.Diagnostics;
 using NationalInstruments.UI;
@@ -45,6 +46,9 @@ namespace ZenbeLor.Mobius.Logic
 		private FileBasedFifo fbFifo;
 
 		private int prevTraceNumber = -1;
+
+		// set when the native-format fifo could not be opened; cleared when file resources are released
+		private bool nativeOpenFailed;
 		
 		/// <summary>
 		/// Locking structure for the file system objects.
@@ -199,6 +203,9 @@ namespace ZenbeLor.Mobius.Logic
         {
             String s = null;
 
+            if (nativeOpenFailed)
+                return;
+
             if (firstBlockInTheFile)
             {
                 string baseDataFilename = String.Empty;
@@ -251,7 +258,9 @@ namespace ZenbeLor.Mobius.Logic
                 if (s != null)
 				{
 					fileIsOpen = false;
+                    nativeOpenFailed = true;
                     FireError("Export raw data: Problem opening file for mobius format data streaming.");
+                    return;
 				}
 				else
 					fileIsOpen = true;				
@@ -705,7 +714,8 @@ namespace ZenbeLor.Mobius.Logic
                     // once the headerFS is closed, we move her adios
                     if (this.streamHeader != null)
                     	this.streamHeader.Close();
-                	MoveFile(this.srcHeaderFileName, this.destHeaderFileName);
+                    if (this.srcHeaderFileName != this.destHeaderFileName)
+                	    MoveFile(this.srcHeaderFileName, this.destHeaderFileName);
                 }
 
                 // and, the file
@@ -808,6 +818,7 @@ namespace ZenbeLor.Mobius.Logic
 
         private void ReleaseFileResources()
 		{
+            this.nativeOpenFailed = false;
 			lock (this.openFileLock)
 			{
 				if (stream != null) stream.Close();
@@ -944,7 +955,7 @@ namespace ZenbeLor.Mobius.Logic
             StreamWriter sw = new StreamWriter(stream);
             sw.NewLine = "\n";
 
-            if (firstBlockInTheFile)
+            if (stream.Position == 0)
             {
                 stream.SetLength(0);
                 sw.WriteLine("File Format Version, " + fileFormatVersionNumber);
@@ -961,10 +972,10 @@ namespace ZenbeLor.Mobius.Logic
             {
                 if (double.IsNaN(xValues[t]))
                     continue;
-                sw.Write("{0}", xValues[t]);
+                sw.Write(xValues[t].ToString(CultureInfo.InvariantCulture));
                 for (int c = 0; c < medData.BlockInfo.NumChannels; c++)
                     if (activeChannelsArray[c] == true)
-                        sw.Write(", " + (double.IsNaN(dataMatrix[t, c]) ? "" : dataMatrix[t, c].ToString()));
+                        sw.Write(", " + (double.IsNaN(dataMatrix[t, c]) ? "" : dataMatrix[t, c].ToString(CultureInfo.InvariantCulture)));
                 sw.WriteLine();
             }
             sw.Flush();
