@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Xml;
+using System.Globalization;
 
 using ZenbeLor.Mobius.Logic.Tools;
 using ZenbeLor.Tools.Diagnostics;
@@ -156,6 +157,9 @@ namespace ZenbeLor.Mobius.Logic
             // Being the thing that saves a packet into the actual output file.
             lock (openFileLock)
             {
+                if (snapshotSettings.StorageEnabled != true)
+                    return;
+
                 // Use this to remember that the output file hasn't been created yet.
                 bool firstBlockInTheFile = false;
 
@@ -191,7 +195,7 @@ namespace ZenbeLor.Mobius.Logic
 
         private void SaveAsciiToStream(TypeMed64Data medData, bool firstBlockInTheFile, SaveRawDataSettings snapshotSettings)
         {
-            if (firstBlockInTheFile == true)
+            if (firstBlockInTheFile == true && medData.BlockInfo.TypeOfBlock == ROBlockTypes.RawData)
                 OpenAsciiOutputFile(snapshotSettings, medData.BlockInfo.SessionStartTime,
                     medData.BlockInfo.StorageNamePrefix);
 
@@ -234,11 +238,11 @@ namespace ZenbeLor.Mobius.Logic
                     continue;
 
                 // Print one row of the table per time stamp.
-                sw.Write("{0}", xValues[c]);
+                sw.Write(xValues[c].ToString(CultureInfo.InvariantCulture));
 
                 for (int col = 0; col < medData.BlockInfo.NumChannels; col++)
                     if (activeChannels[col])
-                        sw.Write(", " + (double.IsNaN(dataMatrix[c, col]) ? "" : dataMatrix[c, col].ToString()));
+                        sw.Write(", " + (double.IsNaN(dataMatrix[c, col]) ? "" : dataMatrix[c, col].ToString(CultureInfo.InvariantCulture)));
 
                 // Finish the line and push to disk.
                 sw.WriteLine();
@@ -261,7 +265,8 @@ namespace ZenbeLor.Mobius.Logic
 
             double[] xValues = medData.XValues;
             double[,] dataMatrix = medData.DataMatrix;
-            if (stream == null || xValues == null || dataMatrix == null)
+            if (stream == null || xValues == null || dataMatrix == null
+                || medData.BlockInfo.TypeOfBlock != ROBlockTypes.RawData)
                 return;
 
             BinaryWriter bw = new BinaryWriter(stream);
@@ -282,7 +287,11 @@ namespace ZenbeLor.Mobius.Logic
                             // Convert from voltage to scaled short.  Make sure that it is scaled to fit within 65536 bits.
                             // We also add/subtract 0.5 so that we round properly (e.g. 1.5 --> 2, -1.5 --> -2)
                             // Rounding correctly makes this scheme accurate to within one bit.
-                            short ranged_val = (short)((voltage / medData.DaqVoltageRange_V * 32767.0) + (voltage < 0 ? -0.5 : 0.5));
+                            double scaled = voltage / medData.DaqVoltageRange_V * 32767.0;
+                            if (double.IsNaN(scaled))
+                                scaled = 0;
+                            scaled = Math.Max(-32767.0, Math.Min(32767.0, scaled));
+                            short ranged_val = (short)(scaled + (scaled < 0 ? -0.5 : 0.5));
                             bw.Write(ranged_val);
                         }
                     }
