@@ -27,6 +27,11 @@ namespace ZenbeLor.Mobius.Logic
             retVal.storageEnabled = storageEnabled;
             retVal.format = this.format;
             retVal.allInOneFile = this.allInOneFile;
+            retVal.protocol_ref = this.protocol_ref;
+            retVal.exportDirectory = this.exportDirectory;
+            retVal.stepFilter = this.stepFilter;
+            retVal.oneFilePerTrace = this.oneFilePerTrace;
+            retVal.selectedStep = this.selectedStep;
 
             return retVal;
         }
@@ -86,7 +91,7 @@ namespace ZenbeLor.Mobius.Logic
         {
             sw.WriteLine("            <node_settings>");
             string tag = "filename";
-            sw.WriteLine(String.Format("                <{0}>{1}</{0}>", tag, this.filename));
+            sw.WriteLine(String.Format("                <{0}>{1}</{0}>", tag, System.Security.SecurityElement.Escape(this.filename)));
             tag = "storageEnabled";
             sw.WriteLine(String.Format("                <{0}>{1}</{0}>", tag, this.storageEnabled));
             tag = "format";
@@ -94,7 +99,7 @@ namespace ZenbeLor.Mobius.Logic
             tag = "all_in_one_file";
             sw.WriteLine(String.Format("                <{0}>{1}</{0}>", tag, this.allInOneFile ? "true" : "false"));
             tag = "exportDirectory";
-            sw.WriteLine(String.Format("                <{0}>{1}</{0}>", tag, this.exportDirectory));
+            sw.WriteLine(String.Format("                <{0}>{1}</{0}>", tag, System.Security.SecurityElement.Escape(this.exportDirectory)));
            
             tag = "stepFilter";
             sw.WriteLine(String.Format("                <{0}>{1}</{0}>", tag, this.stepFilter));
