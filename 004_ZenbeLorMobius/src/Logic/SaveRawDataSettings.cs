@@ -7,6 +7,7 @@
  */
 using System;
 using System.IO;
+using System.Security;
 using System.Xml;
 namespace ZenbeLor.Mobius.Logic
 {
@@ -60,7 +61,7 @@ namespace ZenbeLor.Mobius.Logic
 		#endregion Properties
 		#region Methods
 		/// <summary>
-		/// Writes the block at a fixed indent. Values are inserted without escaping, and
+		/// Writes the block at a fixed indent. The filename is escaped for XML, and
 		/// storageEnabled is written through bool.ToString as "True" or "False".
 		/// </summary>
 		public override void SaveToStream (StreamWriter sw)
@@ -68,7 +69,7 @@ namespace ZenbeLor.Mobius.Logic
 			sw.WriteLine("            <node_settings>");
 			{
 				string nodeName = "filename";
-				sw.WriteLine(String.Format("                <{0}>{1}</{0}>", nodeName, filename));
+				sw.WriteLine(String.Format("                <{0}>{1}</{0}>", nodeName, SecurityElement.Escape(filename)));
 			}
 			{
 				string nodeName = "storageEnabled";
