@@ -103,7 +103,7 @@ namespace ZenbeLor.Mobius.Logic {
                     firstWriteToNewFile = true;
                 }
 
-                if (stream != null) {
+                if ((stream != null) && (snapshotSettings.StorageEnabled)) {
 
                     bool timeStampsOnly;
                     int downsampleRate;
