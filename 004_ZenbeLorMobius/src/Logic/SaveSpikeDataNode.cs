@@ -137,7 +137,7 @@ namespace ZenbeLor.Mobius.Logic
                 }
 
                 // write out data
-                if (stream != null)
+                if (stream != null && ss.StorageEnabled)
                 {
                     bool timeStampsOnly;
                     int downSampleRate;
