@@ -51,6 +51,7 @@ namespace ZenbeLor.Mobius.Logic
         public  object  Clone()
         {
             StimulatorPattern sp   =  new StimulatorPattern(variable);
+            sp.targetChannel       =  this.targetChannel;
 
             sp.waveParams          =  (WaveParams) waveParams.Clone();
             sp.daqWaveform_V       =  daqWaveform_V == null ? null : (double[]) daqWaveform_V.Clone();
@@ -69,11 +70,12 @@ namespace ZenbeLor.Mobius.Logic
         public  object  Clone(bool variableStim)
         {
             StimulatorPattern sp   =  new StimulatorPattern(variableStim);
+            sp.targetChannel       =  this.targetChannel;
 
             sp.waveParams          =  (WaveParams) waveParams.Clone();
             sp.daqWaveform_V       =  daqWaveform_V == null ? null : (double[]) daqWaveform_V.Clone();
             sp.enabled             =  this.enabled;	
-            sp.dirty               =  this.dirty;		
+            sp.dirty               =  this.dirty || variableStim != variable;		
             sp.amplitudeIncrement_uA = this.amplitudeIncrement_uA;		
             sp.autoIncrementOn     =  this.autoIncrementOn;
 
