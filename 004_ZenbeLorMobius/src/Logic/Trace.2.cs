@@ -48,7 +48,7 @@ namespace ZenbeLor.Mobius.Logic
 		}
 		public double Duration_ms
 		{
-			get { return 1000 * (xValues.Length-1)/samplingFrequency_Hz; }
+			get { return 1000.0 * (xValues.Length-1)/samplingFrequency_Hz; }
 		}
 	}
 }
