@@ -91,7 +91,7 @@ namespace ZenbeLor.Mobius.Logic
 			if ((this.centroids == null) || (this.centroids[channel] == null)) return 1;
 			for(int c = 0; c < this.centroids[channel].Length; c++) {
 				if (this.GetCentroid(channel, c) == null) {
-					if ((c-1) >= 1) return (c-1); else return 1;
+					if (c >= 1) return c; else return 1;
 				}
 			}
 			return this.centroids[channel].Length;
