@@ -207,7 +207,7 @@ namespace ZenbeLor.Mobius.Logic {
                 epAveragesStream.Write(String.Format("{0,1:0.000}, ", data.EPAveragesData[chanNum][i][j]));
               }
               else {
-                epAveragesStream.Write("\t");
+                epAveragesStream.Write(", ");
               }
               if (!Double.IsNaN(data.EPStdDevsData[chanNum][i][j])) {
                 epAveragesStream.Write(String.Format("{0,1:0.000}, ", data.EPStdDevsData[chanNum][i][j]));
