@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using ZenbeLor.Tools.Diagnostics;
 
@@ -111,13 +112,13 @@ namespace ZenbeLor.Mobius.Logic
                 SaveAsciiHeaderToStreamShort(writer, measureName);
             }
 
-            writer.Write("{0:#.000}," , Math.Round(data.TimeStamp_mins, 3));
+            writer.Write(string.Format(CultureInfo.InvariantCulture, "{0:#.000},", Math.Round(data.TimeStamp_mins, 3)));
 
             for (int c = 0; c < values.Length; c++)
             {
                 if (activeChannels[c])
                 {
-                    writer.Write("{0:#.000}," ,  Math.Round(values[c], 3));
+                    writer.Write(string.Format(CultureInfo.InvariantCulture, "{0:#.000},", Math.Round(values[c], 3)));
                 }
             }
             writer.Write("\n");
@@ -147,13 +148,13 @@ namespace ZenbeLor.Mobius.Logic
                 SaveAsciiHeaderToStream(writer,measureName);
             }
 
-            writer.Write("{0:#.000}," , Math.Round(data.TimeStamp_mins, 3));
+            writer.Write(string.Format(CultureInfo.InvariantCulture, "{0:#.000},", Math.Round(data.TimeStamp_mins, 3)));
 
             for (int c = 0; c < values1.Length; c++)
             {
                 if (activeChannels[c])
                 {
-                    writer.Write("{0:#.000},{1:#.000},{2:#.000},{3:#.000},", Math.Round(values0[c], 3), Math.Round(values1[c], 3), Math.Round(values2[c], 3), Math.Round(values3[c], 3));
+                    writer.Write(string.Format(CultureInfo.InvariantCulture, "{0:#.000},{1:#.000},{2:#.000},{3:#.000},", Math.Round(values0[c], 3), Math.Round(values1[c], 3), Math.Round(values2[c], 3), Math.Round(values3[c], 3)));
                 }
             }
             writer.Write("\n");
