@@ -3,6 +3,7 @@ using System.IO;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Collections;
+using System.Globalization;
 using ZenbeLor.Tools.Diagnostics;
 using NUnit.Framework;
 
@@ -176,7 +177,7 @@ namespace ZenbeLor.Mobius.Logic
         public void SetPosThresholds_mV(double[] newThresholds_mV)
         {
             if (newThresholds_mV.Length != posThresholds_mV.Length)
-                PDebug.Ex(this, "length mismatch");
+                throw PDebug.Ex(this, "length mismatch");
             newThresholds_mV.CopyTo(posThresholds_mV, 0);
         }
         public double GetNegThreshold_mV(int channel)
@@ -187,7 +188,7 @@ namespace ZenbeLor.Mobius.Logic
         public void SetNegThresholds_mV(double[] newThresholds_mV)
         {
             if (newThresholds_mV.Length != negThresholds_mV.Length)
-                PDebug.Ex(this, "length mismatch");
+                throw PDebug.Ex(this, "length mismatch");
             newThresholds_mV.CopyTo(negThresholds_mV, 0);
         }
         public void SetNumClusters(int channel, int count)
@@ -304,7 +305,7 @@ namespace ZenbeLor.Mobius.Logic
             
             sw.WriteLine("File Format Version, " + fileFormatVersionNumber);
             sw.WriteLine("Session Start Time," + blockInfo.SessionStartTime.ToString("yyyy/MMM/dd HH:mm:ss zzz"));
-            sw.WriteLine("Trace Duration (ms)," + blockInfo.TraceDuration_ms);
+            sw.WriteLine("Trace Duration (ms)," + blockInfo.TraceDuration_ms.ToString(CultureInfo.InvariantCulture));
             sw.WriteLine();
             sw.WriteLine("channel, time_of_day, within_session_time, within_session_time_ms, within_trace_time_ms, cluster_id, trace_num, pre_ms, post_ms, y0_mV, y1_mV, etc");
             sw.Flush();
@@ -342,7 +343,7 @@ namespace ZenbeLor.Mobius.Logic
                     if (!double.IsNaN(spike.PeakTime_ms))
                     {
                         // Peak time within trace
-                        TimeSpan tsPeak = new TimeSpan(0, 0, 0, 0, (int)(spike.PeakTime_ms));
+                        TimeSpan tsPeak = new TimeSpan((long)(spike.PeakTime_ms * TimeSpan.TicksPerMillisecond));
                         DateTime dtPeak = blockInfo.SessionStartTime + blockInfo.TraceStartOffset + tsPeak;
                         peakTOD = dtPeak.ToString("HH:mm:ss.FFFFF");
                         TimeSpan peakTime = dtPeak - blockInfo.SessionStartTime;
@@ -350,8 +351,8 @@ namespace ZenbeLor.Mobius.Logic
                         int peakDayWithinSession = peakTimeWithinSessionDT.DayOfYear;
                         peakSessionTimeClock = peakTimeWithinSessionDT.ToString("HH:mm:ss.FFFFF");
                         peakSessionTimeDay = String.Format("{0}d:{1}", peakDayWithinSession - 1, peakSessionTimeClock);
-                        peakSessionTime_ms = Convert.ToString(spike.PeakTime_ms + blockInfo.TraceStartOffset.Ticks / 10000.0);
-                        peakTraceTime_ms = Convert.ToString(spike.PeakTime_ms);
+                        peakSessionTime_ms = Convert.ToString(spike.PeakTime_ms + blockInfo.TraceStartOffset.Ticks / 10000.0, CultureInfo.InvariantCulture);
+                        peakTraceTime_ms = Convert.ToString(spike.PeakTime_ms, CultureInfo.InvariantCulture);
                     }
 
                     sw.Write("{0}, {1}, {2}, {3}, {4}, {5}, {6}, {7}, {8}",
@@ -362,8 +363,8 @@ namespace ZenbeLor.Mobius.Logic
                         (peakTraceTime_ms),
                         (spike.Cluster < 0 ? "none" : (spike.Cluster + 1).ToString()),
                         (blockInfo.TraceNumber + 1),
-                        (pre_ms[ch]),
-                        (post_ms[ch]));
+                        (pre_ms[ch].ToString(CultureInfo.InvariantCulture)),
+                        (post_ms[ch].ToString(CultureInfo.InvariantCulture)));
 
 
                     double[] yValues = spike.Trace.YValues;
@@ -372,7 +373,7 @@ namespace ZenbeLor.Mobius.Logic
                         for (int i = 0; i < yValues.Length; i++)
                         {
                             if ((i % downSampleRate) == 0)
-                                sw.Write(", {0}", (Double.IsNaN(yValues[i]) ? "" : yValues[i].ToString()));
+                                sw.Write(", {0}", (Double.IsNaN(yValues[i]) ? "" : yValues[i].ToString(CultureInfo.InvariantCulture)));
                         }
                     }
                     sw.Write("\n");
@@ -618,9 +619,9 @@ namespace ZenbeLor.Mobius.Logic
 			int counter = 0;
 
 			// caputure the spikes from all channels store it to spikeList
-			for (int chan = 0; chan < SpikesInAllChannels.Length; chan++)
+			for (int chan = 0; chan < spikeData.SpikesInAllChannels.Length; chan++)
 			{
-				foreach (Spike spike in SpikesInAllChannels[chan])
+				foreach (Spike spike in spikeData.SpikesInAllChannels[chan])
 				{
 					spikeList.Add(spike);
 					counter++;
@@ -639,9 +640,9 @@ namespace ZenbeLor.Mobius.Logic
 
 			// caputure the spikes from all channels store it to spikeList
 			int counter = 0;
-			for (int chan = 0; chan < SpikesInAllChannels.Length; chan++)
+			for (int chan = 0; chan < spikeData.SpikesInAllChannels.Length; chan++)
 			{
-				foreach (Spike spike in SpikesInAllChannels[chan])
+				foreach (Spike spike in spikeData.SpikesInAllChannels[chan])
 				{
 					spikeList.Add(spike);
 					counter++;
