@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using System.Threading;
 using System.IO;
 using System.Media;
+using System.Globalization;
 
 using ZenbeLor.Mobius.Logic;
 using ZenbeLor.Mobius.Logic.Tools;
@@ -281,7 +282,7 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64Data
         {
             double freqHz;
 
-            if (double.TryParse(LowCutComboBox.Text, out freqHz))
+            if (double.TryParse(LowCutComboBox.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out freqHz))
             {
                 double cutoff;
                 lock (logic.ssLock)
@@ -737,6 +738,7 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64Data
                 logic.Protocol.MarkPhase(dlg.PhaseName);
                 FireSettingsChanged();
             }
+            dlg.Dispose();
         }
 
         #region Component Designer generated code
