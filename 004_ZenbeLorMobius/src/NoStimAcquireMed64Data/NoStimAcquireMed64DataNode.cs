@@ -309,8 +309,9 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64Data
                         protocol.settings.WorkflowBaseName, null, null, null, "1",
                         "analysis", null, "moflo");
 
-                    protocol.SaveAnalysisWorkflow(longDataFilename, settings.ActiveChannels_cpy, settings.NumTraces,
-                        settings.DurationTotalMilliseconds, analysisWorkflowFN);
+                    if (settings.EnableStorageAcquireNode)
+                        protocol.SaveAnalysisWorkflow(longDataFilename, settings.ActiveChannels_cpy, settings.NumTraces,
+                            settings.DurationTotalMilliseconds, analysisWorkflowFN);
 
                     if (settings.EnableStorageAcquireNode && !protocol.DoNotSaveHash)
                     {
@@ -342,7 +343,7 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64Data
             asyncDataAcqThread.Start();
 
             // Don't want to return until we're sure the worker thread is good:
-            while (!asyncDataAcqThread.IsAlive)
+            while (!asyncDataAcqThread.IsAlive && (asyncDataAcqThread.ThreadState & System.Threading.ThreadState.Stopped) == 0)
             {
                 Thread.Sleep(100);
             }
@@ -715,7 +716,7 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64Data
                     // We want to be quick about stopping, or else the middleman might
                     // think we died unexpectedly:
                     daqModePreviousLoop = DaqMode;
-                    if (DaqModeEnum.Stop == daqModePreviousLoop || traceNumber == settings.NumTraces - 1 || AbortRequested)
+                    if (DaqModeEnum.Stop == daqModePreviousLoop || traceNumber == snapshotSettings.NumTraces - 1 || AbortRequested)
                     {
                         break; // Multiple traces are done
                     }
@@ -809,15 +810,16 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64Data
             catch (Exception ex)
             {
                 iNodeUi.WarningMessageBox("DAQ operation failed");
-                throw PDebug.Ex(this, "DAQ failed: "
+                PDebug.Ex(this, "DAQ failed: "
                     + ex.ToString() + ", Message " + ex.Message);
+                RequestStop();
             }
             finally
             {
-                analogInTask1.Dispose();
-                analogInTask2.Dispose();
-                analogOutTask1.Dispose();
-                analogOutTask2.Dispose();
+                if (analogInTask1 != null) analogInTask1.Dispose();
+                if (analogInTask2 != null) analogInTask2.Dispose();
+                if (analogOutTask1 != null) analogOutTask1.Dispose();
+                if (analogOutTask2 != null) analogOutTask2.Dispose();
             }
 
             daqActive = false;
