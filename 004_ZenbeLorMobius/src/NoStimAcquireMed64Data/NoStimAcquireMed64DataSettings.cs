@@ -182,6 +182,7 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64Data
             clone.intervalEverySeconds = this.intervalEverySeconds;
             clone.enableStorageAcquireNode = this.enableStorageAcquireNode;
             clone.autoPause = this.autoPause;
+            clone.doingInterval = this.doingInterval;
             return clone;
         }
 
