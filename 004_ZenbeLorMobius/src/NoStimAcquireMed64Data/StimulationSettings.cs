@@ -73,7 +73,8 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64Data
         public object Clone()
         {
             StimulationSettings aClone = new StimulationSettings();
-            aClone.stimSteps = (StimStep[])this.stimSteps.Clone();
+            for (int i = 0; i < NumStimSteps; i++)
+                aClone.stimSteps[i] = (StimStep)this.stimSteps[i].Clone();
             return aClone;
         }
 
