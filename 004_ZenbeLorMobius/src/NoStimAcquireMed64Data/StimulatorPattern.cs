@@ -36,6 +36,7 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64Data
         public object Clone()
         {
             StimulatorPattern clone = new StimulatorPattern(this.variable);
+            clone.targetChannel = this.targetChannel;
             
             clone.waveParams = (WaveParams)this.waveParams.Clone();
             
@@ -57,6 +58,7 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64Data
         public object Clone(bool variableStim)
         {
             StimulatorPattern clone = new StimulatorPattern(variableStim);
+            clone.targetChannel = this.targetChannel;
             
             clone.waveParams = (WaveParams)this.waveParams.Clone();
             
@@ -65,7 +67,7 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64Data
 
             // Primitive types
             clone.enabled = this.enabled;
-            clone.dirty = this.dirty;
+            clone.dirty = this.dirty || variableStim != this.variable;
             clone.amplitudeIncrement_uA = this.amplitudeIncrement_uA;
             clone.autoIncrementOn = this.autoIncrementOn;
 
