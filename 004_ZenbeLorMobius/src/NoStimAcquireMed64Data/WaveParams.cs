@@ -114,7 +114,7 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64Data
             {
                 if (Double.IsNaN(value))
                     throw PDebug.Ex(this, "SamplingFreq_Hz cannot be set to NaN");
-                else if (value <= 1)
+                else if (value < 1)
                     throw PDebug.Ex(this, "SamplingFreq_Hz must be >= 1");
                 this.samplingFreq_Hz = value;
                 UpdateDuration();
@@ -216,7 +216,7 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64Data
         public void DeleteAllSegments()
         {
             this.segments = null;
-            duration_ms = 0.0;
+            UpdateDuration();
         }
 
         /// <summary>
@@ -520,9 +520,9 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64Data
 
             for (int j = 0; j < reps; j++)
             {
-                this.AppendSegment(segments[0]);
-                this.AppendSegment(segments[1]);
-                this.AppendSegment(segments[2]);
+                this.AppendSegment(segments[0].Clone() as WaveSegment);
+                this.AppendSegment(segments[1].Clone() as WaveSegment);
+                this.AppendSegment(segments[2].Clone() as WaveSegment);
             }
         }
 
