@@ -541,12 +541,13 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64R2Data
                         null,
                         "moflo");
 
-                    protocol.SaveAnalysisWorkflow(
-                        longDataFilename, 
-                        this.settings.ActiveChannels_cpy, 
-                        this.settings.NumTraces,
-                        this.settings.DurationTotalMilliseconds,
-                        analysisFileName);
+                    if (settings.EnableStorageAcquireNode)
+                        protocol.SaveAnalysisWorkflow(
+                            longDataFilename, 
+                            this.settings.ActiveChannels_cpy, 
+                            this.settings.NumTraces,
+                            this.settings.DurationTotalMilliseconds,
+                            analysisFileName);
 
                     // Added for hash-code generation
                     
@@ -571,7 +572,8 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64R2Data
             daqActive = true;
             asyncDataAcqThread.Start();
 
-            while (!asyncDataAcqThread.IsAlive)
+            while (!asyncDataAcqThread.IsAlive &&
+                (asyncDataAcqThread.ThreadState & System.Threading.ThreadState.Stopped) == 0)
                 System.Threading.Thread.Sleep(100); // wait for it to start
         }
 
@@ -613,7 +615,7 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64R2Data
                 numBlocksPerTrace = settings.NumBlocksPerTrace;
             }
 
-            double traceDuration_ms = numBlocksPerTrace * currentPacketDuration_ms;   // duration of one trace
+            double traceDuration_ms = settings.DurationTotalMilliseconds;   // duration of one trace
 
             // ###########################################################################
             double preAmpGainValue = 0;
@@ -1292,7 +1294,9 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64R2Data
         {
             this.head = head;
             CheckAmplifierConnection();
-            InitializeTecellaAmplifierFromFile(settings, ampConfigFilePath);
+            InitializeTecellaAmplifierFromFile(settings, ampConfigFilePath, head, headSwitchDelay);
+            RunAmplifierCalibration();
+            HaveRunTecellaAmpCalibration = true;
             FinalizeTecellaAmplifierToFile();
         }
 
