@@ -49,6 +49,7 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64R2Data
             newSP.dirty = dirty;
             newSP.amplitudeIncrement_uA = amplitudeIncrement_uA;
             newSP.autoIncrementOn = autoIncrementOn;
+            newSP.targetChannel = targetChannel;
             return newSP;
         }
 
@@ -58,9 +59,10 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64R2Data
             newSP.waveParams = (WaveParams)waveParams.Clone();
             newSP.daqWaveform_V = daqWaveform_V != null ? (double[])daqWaveform_V.Clone() : null;
             newSP.enabled = enabled;
-            newSP.dirty = dirty;
+            newSP.dirty = dirty || variableStim != variable;
             newSP.amplitudeIncrement_uA = amplitudeIncrement_uA;
             newSP.autoIncrementOn = autoIncrementOn;
+            newSP.targetChannel = targetChannel;
             return newSP;   
         }
 
