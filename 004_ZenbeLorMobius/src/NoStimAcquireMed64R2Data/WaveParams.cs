@@ -203,7 +203,7 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64R2Data
 				if( Double.IsNaN( value ) )
 					throw PDebug.Ex( this, "SamplingFreq_Hz cannot be set to NaN" );
 
-				if( value <= 1 )
+				if( value < 1 )
 					throw PDebug.Ex( this, "SamplingFreq_Hz must be >= 1" );
 
 				samplingFreq_Hz = value;
@@ -340,7 +340,7 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64R2Data
         public void DeleteAllSegments()
 		{
 			this.segments = null;
-			this.duration_ms = 0.0;
+			UpdateDuration();
 		}
 		// End method DeleteAllSegments --------------------
 
@@ -847,9 +847,9 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64R2Data
 
 			for( int idx = 0; idx < reps; idx++ )
 			{
-				AppendSegment( segments[ 0 ] );
-				AppendSegment( segments[ 1 ] );
-				AppendSegment( segments[ 2 ] );
+				AppendSegment( segments[ 0 ].Clone() as WaveSegment );
+				AppendSegment( segments[ 1 ].Clone() as WaveSegment );
+				AppendSegment( segments[ 2 ].Clone() as WaveSegment );
 			}
 		}
 		// End method AppendRepeatPulses -------------
