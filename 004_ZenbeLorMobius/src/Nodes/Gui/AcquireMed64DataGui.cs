@@ -158,6 +158,7 @@ namespace ZenbeLor.Mobius.AcquireMed64Data
 
             // A new dialog is made for each stop request, and the field keeps it so
             // CloseAbortMessageBox can reach the same instance.
+            CloseAbortMessageBox();
             abortWarningDialog = new AbortWarningDialog();
             abortWarningDialog.ShowDialog();
             if (abortWarningDialog != null && abortWarningDialog.DialogResult == DialogResult.Abort)
@@ -278,6 +279,9 @@ namespace ZenbeLor.Mobius.AcquireMed64Data
             ActiveChannelsBrowseButton.Enabled = true;
             StimPatternEnabledCheckBox.Enabled = true;
             AutoIncrementCheckBox.Enabled = true;
+            PlusButton.Enabled = true;
+            MinusButton.Enabled = true;
+            StimulatorEnabledCheckBox.Enabled = true;
             UpdateStimControlsEnabledState();
         }
 
@@ -308,6 +312,9 @@ namespace ZenbeLor.Mobius.AcquireMed64Data
             StimWaveformParamsGridView.BackgroundColor = SystemColors.Control;
             ContinuousCheckBox.Enabled = false;
             AutoIncrementCheckBox.Enabled = false;
+            PlusButton.Enabled = false;
+            MinusButton.Enabled = false;
+            StimulatorEnabledCheckBox.Enabled = false;
         }
 
         /// <summary>
@@ -656,7 +663,7 @@ namespace ZenbeLor.Mobius.AcquireMed64Data
         private void LowCutComboBox_SelectedIndexChanged(object sender, EventArgs e)
         {
             double f;
-            if (double.TryParse(LowCutComboBox.Text, out f))
+            if (double.TryParse(LowCutComboBox.Text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out f))
             {
                 double lcf;
                 lock (logic.ssLock)
@@ -1164,7 +1171,7 @@ namespace ZenbeLor.Mobius.AcquireMed64Data
             bool fireChanged = false;
             lock (logic.ssLock)
             {
-                if (t != logic.settings.FilenameModifier)
+                if (t != Path.GetFileName(logic.settings.FilenameModifier))
                 {
                     logic.settings.FilenameModifier = t;
                     fireChanged = true;
@@ -1404,6 +1411,7 @@ namespace ZenbeLor.Mobius.AcquireMed64Data
                 StimRepetitionsComboBox.Text = logic.settings.stimulation.GetStimStep_ref(selectedStimStep).SelectedStimulator_ref.Repetitions.ToString();
                 IncrementComboBox.Text = logic.settings.stimulation.GetStimStep_ref(selectedStimStep).SelectedStimulator_ref.AmplitudeIncrement_uA.ToString();
                 StimulatorEnabledCheckBox.Checked = logic.settings.stimulation.GetStimStep_ref(selectedStimStep).Stimulators_ref[n].Enabled;
+                AutoIncrementCheckBox.Checked = logic.settings.stimulation.GetStimStep_ref(selectedStimStep).Stimulators_ref[n].AutoIncrementOn;
             }
             UpdateDataGrid();
             UpdateStimDisplay();
@@ -1623,9 +1631,13 @@ namespace ZenbeLor.Mobius.AcquireMed64Data
                     logic.settings.stimulation.GetStimStep_ref(selectedStimStep).SelectedStimulator_ref.AutoIncrementOn = logic.settings.stimulation.GetStimStep_ref(copyAndPasteSelectedStimStep).Stimulators_ref[copyAndPasteSelectedStimulator].AutoIncrementOn;
                 }
             }
-            // CheckedChanged fires only when the box was unchecked. In that case its handler
-            // enables the selected stimulator and redraws the graph.
-            StimulatorEnabledCheckBox.Checked = true;
+            // StimulatorEnabledCheckBox_CheckedChanged enables the pasted stimulator and redraws;
+            // it is raised by checking the box, or called directly when the box is already checked.
+            if (StimulatorEnabledCheckBox.Checked)
+                StimulatorEnabledCheckBox_CheckedChanged(this, EventArgs.Empty);
+            else
+                StimulatorEnabledCheckBox.Checked = true;
+            UpdateDurationLabels();
         }
 
         /// <summary>
