@@ -712,7 +712,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
         protected virtual void LowCutComboBox_SelectedIndexChanged(object sender, EventArgs e)
         {
             double val;
-            if (double.TryParse(LowCutComboBox.Text, out val))
+            if (double.TryParse(LowCutComboBox.Text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out val))
             {
                 double cur;
                 lock (logic.ssLock)
@@ -1214,7 +1214,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
             bool changed = false;
             lock (logic.ssLock)
             {
-                if (n != logic.settings.FilenameModifier)
+                if (n != logic.settings.FilenameModifier && n != Path.GetFileName(logic.settings.FilenameModifier))
                 {
                     logic.settings.FilenameModifier = n;
                     changed = true;
@@ -1467,6 +1467,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
                 stimChannelReentryOK = true;
                 IncrementComboBox.Text = logic.settings.stimulation.GetStimStep_ref(selectedStimStep).SelectedStimulator_ref.AmplitudeIncrement_uA.ToString();
                 StimulatorEnabledCheckBox.Checked = logic.settings.stimulation.GetStimStep_ref(selectedStimStep).Stimulators_ref[newStimulator].Enabled;
+                AutoIncrementCheckBox.Checked = logic.settings.stimulation.GetStimStep_ref(selectedStimStep).Stimulators_ref[newStimulator].AutoIncrementOn;
             }
             UpdateDataGrid();
             UpdateStimDisplay();
@@ -1721,9 +1722,12 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
                         logic.settings.stimulation.GetStimStep_ref(copyAndPasteSelectedStimStep).Stimulators_ref[copyAndPasteSelectedStimulator].AutoIncrementOn;
                 }
             }
-            // Checking the box raises StimulatorEnabledCheckBox_CheckedChanged, which enables the
-            // pasted stimulator and redraws, but only if the box was unchecked before.
-            StimulatorEnabledCheckBox.Checked = true;
+            // StimulatorEnabledCheckBox_CheckedChanged enables the pasted stimulator and redraws;
+            // it is raised by checking the box, or called directly when the box is already checked.
+            if (StimulatorEnabledCheckBox.Checked)
+                StimulatorEnabledCheckBox_CheckedChanged(this, EventArgs.Empty);
+            else
+                StimulatorEnabledCheckBox.Checked = true;
         }
 
         /// <summary>
