@@ -1083,8 +1083,8 @@ namespace ZenbeLor.Mobius.Nodes.Gui
         /// </summary>
         private void BaseNodeGui_MouseMove(object sender, MouseEventArgs mea)
         {
-            // Moves without the left button held are ignored entirely.
-            if (mea.Button != MouseButtons.Left)
+            // During a press, moves without the left button held are ignored.
+            if (isMouseDown && mea.Button != MouseButtons.Left)
                 return;
 
             // Before a press this move only sets the cursor for the south-east corner zone; after
