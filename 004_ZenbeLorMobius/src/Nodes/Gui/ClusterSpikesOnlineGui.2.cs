@@ -223,7 +223,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                 }
                 else // mapped to another cluster
                 {
-                    color = ZenbeLor.Mobius.Logic.Magic.Display.LineColors[mapping[i] + 1];
+                    color = ZenbeLor.Mobius.Logic.Magic.Display.LineColors[(mapping[i] + 1) % ZenbeLor.Mobius.Logic.Magic.Display.LineColors.Length];
                     mapTo = mapping[i] + 1;
                 }
 
@@ -252,7 +252,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             {
                 tmp = (ClusterDataGridView.Rows[e.RowIndex].Cells[2].Value == null) ? null : ClusterDataGridView.Rows[e.RowIndex].Cells[2].Value.ToString();
                 channel = logic.settings.Channel;
-                numclusters = logic.state.ClustersAllChannels.NumClusters(channel);
+                numclusters = logic.state.ClustersAllChannels.GetRelevantClusters_cpy(channel, logic.settings.MinNumSpikes).NumClusters;
                 rawindex = logic.state.ClustersAllChannels.GetClusters_ref(channel).Relevant2Raw(e.RowIndex, logic.settings.MinNumSpikes);
 
                 bool blank;
@@ -270,7 +270,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                 }
 
                 // Was it a valid value?
-                if ((!blank) || (num <= 0) || (num >= numclusters))
+                if ((!blank) || (num <= 0) || (num > numclusters))
                 {
                     // No, so let's just reset it by using our mapping
                     // but note that we have to skip over our own cluster
