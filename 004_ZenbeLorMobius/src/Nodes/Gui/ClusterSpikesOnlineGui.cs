@@ -792,7 +792,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                 }
                 else
                 {
-                    color = Magic.Display.LineColors[mapping[i] + 1];
+                    color = Magic.Display.LineColors[(mapping[i] + 1) % Magic.Display.LineColors.Length];
                     mapTo = mapping[i] + 1;
                 }
 
@@ -850,11 +850,11 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                     b = Int32.TryParse(toCell, out checkedCell);
                     cell = checkedCell;
                 }
-                // Accepts 1 to numClusters - 1, where numClusters counts all of the channel's
-                // clusters. Example: with 5 clusters, "1" to "4" pass, while "5", "0" or "x"
+                // Accepts 1 to numRows, the number of grid rows. Example: with 5 rows, "1" to "5"
+                // pass, while "6", "0" or "x"
                 // restore the previous number. That number is worked out from MappedTo through
                 // Raw2Relevant, plus 1.
-                if (b == false || checkedCell <= 0 || checkedCell >= numClusters)
+                if (b == false || checkedCell <= 0 || checkedCell > numRows)
                 {
                     int mapTo = this.logic.state.ClustersAllChannels.GetClusters_ref(channel)
                                     .GetCluster_ref(rawIndex).MappedTo;
