@@ -130,7 +130,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
         {
             radioButtonTrace.Enabled  = true;
             radioButtonArbitrary.Enabled      = true;
-            comboBoxBinningWindowSize.Enabled = true;
+            comboBoxBinningWindowSize.Enabled = radioButtonArbitrary.Checked;
         }
 
         private void radioButtonArbitrary_CheckedChanged(object sender, EventArgs e)
@@ -147,7 +147,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
         private void comboBoxBinningWindowSize_SelectionChangeCommitted(object sender, EventArgs e)
         {
             double val = double.NaN;
-            bool valid = double.TryParse(comboBoxBinningWindowSize.Text, out val);
+            bool valid = double.TryParse(Convert.ToString(comboBoxBinningWindowSize.SelectedItem), out val);
 
             if (! valid) { return; }
 
