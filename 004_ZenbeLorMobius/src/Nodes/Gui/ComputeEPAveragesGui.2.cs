@@ -452,7 +452,10 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                 this.EPAveragesScatterGraph.YAxes[0],
                 this.EPAveragesScatterGraph.XAxes[0].Range.Maximum,
                 this.EPAveragesScatterGraph.YAxes[0].Range.Maximum);
-            legendItem.Caption = "Shifted " + this.logic.settings.MeasureNames[measure];
+            lock (this.logic.ssLock)
+            {
+                legendItem.Caption = "Shifted " + this.logic.settings.MeasureNames[this.logic.settings.Channel][measure];
+            }
             legendItem.CaptionForeColor = plotColor;
             legendItem.ArrowVisible = false;
             legendItem.CaptionVisible = true;
@@ -473,7 +476,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
         {
             lock (this.logic.dataLock)
             {
-                if (this.logic.epData == null)
+                if (epData == null)
                 {
                     PDebug.Tag(this, "logic.epData is null");
                     return null;
