@@ -1042,7 +1042,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             XYPointAnnotation p1Name = new XYPointAnnotation(EPAveragesScatterGraph.XAxes[0], EPAveragesScatterGraph.YAxes[0],
                                                              EPAveragesScatterGraph.XAxes[0].Range.Maximum,
                                                              EPAveragesScatterGraph.YAxes[0].Range.Maximum);
-            p1Name.Caption = "Shifted " + logic.settings.MeasureNames[measure];
+            p1Name.Caption = "Shifted " + logic.settings.MeasureNames[logic.settings.Channel][measure];
             p1Name.CaptionForeColor = plotColor;
             p1Name.ArrowVisible = false;
             p1Name.CaptionVisible = true;
@@ -1063,7 +1063,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                 // Only the null check is done here; the reads below take dataLock again.
                 lock (logic.dataLock)
                 {
-                    if (logic.epData == null)
+                    if (epData == null)
                     {
                         PDebug.Tag(this, "logic.epData is null");
                         return null;
