@@ -43,7 +43,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             {
                 // Milliseconds are converted to the seconds that the list shows, so 500 ms appears
                 // as "0.5".
-                comboBoxBinningWindowSize.Text = (logic.settings.BinningWindowSize_ms / 1000).ToString();
+                comboBoxBinningWindowSize.Text = (logic.settings.BinningWindowSize_ms / 1000).ToString(System.Globalization.CultureInfo.InvariantCulture);
                 radioButtonTrace.Checked = logic.settings.BinningByTrace;
             }
         }
@@ -56,7 +56,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
         {
             radioButtonTrace.Enabled = true;
             radioButtonArbitrary.Enabled = true;
-            comboBoxBinningWindowSize.Enabled = true;
+            comboBoxBinningWindowSize.Enabled = radioButtonArbitrary.Checked;
         }
 
         /// <summary>
@@ -78,7 +78,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
         {
             double binningWindowSize_s = Double.NaN;
             // If parsing fails, the stored window is kept.
-            bool success = Double.TryParse(comboBoxBinningWindowSize.Text, out binningWindowSize_s);
+            bool success = Double.TryParse(Convert.ToString(comboBoxBinningWindowSize.SelectedItem), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out binningWindowSize_s);
 
             if (!success)
                 return;
