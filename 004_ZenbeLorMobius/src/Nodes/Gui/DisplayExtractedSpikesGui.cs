@@ -90,7 +90,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                 }
                 else
                 {
-                    traceDurationComboBox.Text = (logic.settings.TraceDuration_ms / 1000.0).ToString();
+                    traceDurationComboBox.Text = (logic.settings.TraceDuration_ms / 1000.0).ToString(System.Globalization.CultureInfo.InvariantCulture);
                 }
 
                 Plot1ScatterGraph.YAxes[0].Mode = AxisMode.Fixed;
@@ -385,6 +385,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                     if ((xa != null) && (ta != null)) Plot2ScatterGraph.Plots[spikeNum].PlotXY(xa, ta);
                     // Cluster centroid is plotted in PlotCentroids()
                 }
+                else Plot2ScatterGraph.Plots[spikeNum].ClearData();
             }
         }
 
@@ -403,7 +404,15 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             if (numClusters < 1)
                 return;
 
-            for (int n = 0; n < numClusters; n++)
+            int requiredNumPlots = numSpikes + numClusters;
+            while (Plot2ScatterGraph.Plots.Count > requiredNumPlots)
+            {
+                ScatterPlot lastPlot =
+                    Plot2ScatterGraph.Plots[Plot2ScatterGraph.Plots.Count - 1];
+                Plot2ScatterGraph.Plots.Remove(lastPlot);
+                lastPlot.Dispose();
+            }
+            while (Plot2ScatterGraph.Plots.Count < requiredNumPlots)
             {
                 ScatterPlot newPlot = new ScatterPlot();
                 newPlot.XAxis = xAxis2;
@@ -434,7 +443,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                         if (cluster == -1)
                             color = Magic.Display.LineColors[(i + 1) % Magic.Display.LineColors.Length];
                         else
-                            color = Magic.Display.LineColors[cluster + 1];
+                            color = Magic.Display.LineColors[(cluster + 1) % Magic.Display.LineColors.Length];
                         Plot2ScatterGraph.Plots[plotNum].LineColor = color;
                         Plot2ScatterGraph.Plots[plotNum].LineStyle = LineStyle.Solid;
 
@@ -443,6 +452,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                         MathAids.CropNans(xVector, s, out xC, out sC);
                         if ((xC != null) && (sC != null)) Plot2ScatterGraph.Plots[plotNum].PlotXY(xC, sC);
                     }
+                    else Plot2ScatterGraph.Plots[plotNum].ClearData();
                 }
             }
         }
@@ -562,7 +572,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             else
             {
                 double value;
-                bool success = double.TryParse(traceDurationComboBox.Text, out value);
+                bool success = double.TryParse(traceDurationComboBox.Text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out value);
                 if (!success)
                     return;
                 lock (logic.ssLock) logic.settings.TraceDuration_ms = (int)(value * 1000.0);
