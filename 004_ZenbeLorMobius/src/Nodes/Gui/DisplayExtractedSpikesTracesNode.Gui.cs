@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using System.Windows.Forms;
 using NationalInstruments.UI;
 using NationalInstruments.UI.WindowsForms;
@@ -690,7 +691,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                     this.traceDurationComboBox.SelectedIndex = 0;
                 }
                 else {
-                    this.traceDurationComboBox.Text = (this.logic.settings.TraceDuration_ms / 1000.0).ToString();
+                    this.traceDurationComboBox.Text = (this.logic.settings.TraceDuration_ms / 1000.0).ToString(CultureInfo.InvariantCulture);
                 }
 
                 // Fix the y axes of the raw data and spikes graphs to the stored ranges
@@ -1307,7 +1308,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             }
             else {
                 double newDuration;
-                bool validCast = double.TryParse(this.traceDurationComboBox.Text, out newDuration);
+                bool validCast = double.TryParse(this.traceDurationComboBox.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out newDuration);
                 if (!validCast) {
                     return;
                 }
