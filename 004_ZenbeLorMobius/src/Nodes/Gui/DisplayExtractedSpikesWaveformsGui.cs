@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using ZenbeLor.Mobius.Logic;
 using System.Drawing;
+using System.Globalization;
 using NationalInstruments.UI;
 using static ZenbeLor.Mobius.Logic.Magic;
 using ZenbeLor.Mobius.Logic.Tools;
@@ -114,7 +115,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                 if (logic.settings.TraceDuration_ms == -1)
                     traceDurationComboBox.SelectedIndex = 0;
                 else
-                    this.traceDurationComboBox.Text = (logic.settings.TraceDuration_ms / 1000.0).ToString();
+                    this.traceDurationComboBox.Text = (logic.settings.TraceDuration_ms / 1000.0).ToString(CultureInfo.InvariantCulture);
 
                 this.Plot1ScatterGraph.YAxes[0].Mode = AxisMode.Fixed;
                 this.Plot1ScatterGraph.YAxes[0].Range =
@@ -264,6 +265,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                 Spike spike = (Spike)totalSpikesToDisplay[spikeIdx];
                 if (spike.Cluster == -2)
                 {
+                        Plot2ScatterGraph.Plots[spikeIdx].ClearData();
                         continue;
                 }
                 
@@ -316,7 +318,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             
             // We need a number of plots equal to the sum of clusters and number of not
             // labeled spikes.
-            for (int i = 0; i < numClusters; ++i)
+            for (int i = Plot2ScatterGraph.Plots.Count; i < numSpikes + numClusters; ++i)
             {
                 ScatterPlot newPlot = new ScatterPlot();
                 newPlot.XAxis = xAxis2;
@@ -348,7 +350,10 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                     // Adjustable colors issue
                     int cluser = clusterMeans.ClusterMapping[channel][clIdx];
                     if (cluser == -2)
+                    {
+                        Plot2ScatterGraph.Plots[graphPlotIdx].ClearData();
                         continue;
+                    }
                     System.Drawing.Color lineColor;
                     if (cluser == -1)
                     {
@@ -357,7 +362,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                     }   // if (cluser == -1)
                     else
                     {
-                        lineColor = Display.LineColors[cluser + 1];
+                        lineColor = Display.LineColors[(cluser + 1) % Display.LineColors.Length];
                     }
 
                     Plot2ScatterGraph.Plots[graphPlotIdx].LineColor = lineColor;
@@ -455,7 +460,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             lock (ChannelSelectionComboBox)
             {
                 bool changed = false;
-                for (int idx = 0; idx < actChannels.Length; ++idx)
+                for (int idx = firstChannel; idx < actChannels.Length && idx < lastChannel; ++idx)
                 {
                     if (actChannels[idx] == false)
                     {
@@ -518,7 +523,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             else
             {                    // Do not accept wrong input.
                 double durationSec;
-                bool successConverted = double.TryParse(traceDurationComboBox.Text, out durationSec);
+                bool successConverted = double.TryParse(traceDurationComboBox.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out durationSec);
                 if (!successConverted)
                     return;
                 lock (logic.ssLock)
