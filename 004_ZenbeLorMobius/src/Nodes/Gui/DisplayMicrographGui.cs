@@ -193,7 +193,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                 bool success = UpdateMicrographFile(filePath);
                 if(success)
                 {
-                    lock(logic.ssLock) { logic.settings.MicrographFile = filePath; }
+                    lock(logic.ssLock) { logic.settings.MicrographFile = filePath; logic.settings.RotationCount = 0; }
                     FireSettingsChanged();
                 }
             }
@@ -201,6 +201,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 
         private bool UpdateMicrographFile(string filePath)
         {
+            string problem = null;
             lock(logic.ssLock)
             {
                 if(String.IsNullOrEmpty(filePath)) { return false; }
@@ -215,10 +216,11 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                 }
                 catch(Exception ex)
                 {
-                    MessageBox.Show("Problem opening micrograph image: " + ex.Message);
-                    return false;
+                    problem = ex.Message;
                 }
             }
+            MessageBox.Show("Problem opening micrograph image: " + problem);
+            return false;
         }
 
         private void RotateButton_Click(object sender, EventArgs e)
