@@ -12,6 +12,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
+using System.Globalization;
 using System.Windows.Forms;
 
 using NationalInstruments;
@@ -124,7 +125,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                 else
                 {
                     //'Logic'.'settings' values are in milliseconds
-                    traceDurationComboBox.Text = (((double)logic.settings.TraceDuration_ms) / 1000).ToString();
+                    traceDurationComboBox.Text = (((double)logic.settings.TraceDuration_ms) / 1000).ToString(CultureInfo.InvariantCulture);
                 }
             }
         }
@@ -189,7 +190,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                             lock (logic.ssLock)
                             {
                                 localChannelIndex = (int)ChannelSelectionComboBox.Items[0] - 1;
-                                logic.settings.Channel = localChannelIndex;
+                                logic.settings.Channel = localChannelIndex + 1;
                             }
                             // Setting SelectedIndex raises SelectedIndexChanged, so
                             // ProcessNewChannel runs and stores the number now shown in the box.
@@ -541,7 +542,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                 }
                 else
                 {
-                    bool parsed = double.TryParse(traceDurationComboBox.Text, out num_s);
+                    bool parsed = double.TryParse(traceDurationComboBox.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out num_s);
                     if (!parsed)
                         return;
                     // Seconds become whole milliseconds, truncated, e.g. "0.5" gives 500;
