@@ -106,7 +106,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                 if (logic.settings.TraceDuration_ms == -1)
                     traceDurationComboBox.SelectedIndex = 0;
                 else
-                    traceDurationComboBox.Text = (logic.settings.TraceDuration_ms / 1000.0).ToString();
+                    traceDurationComboBox.Text = (logic.settings.TraceDuration_ms / 1000.0).ToString(System.Globalization.CultureInfo.InvariantCulture);
                 // Fixed mode keeps the stored Y range in place when new data is plotted.
                 Plot1ScatterGraph.YAxes[0].Mode = AxisMode.Fixed;
                 Plot1ScatterGraph.YAxes[0].Range = new Range(logic.settings.YAxisMinimum_mv, logic.settings.YAxisMaximum_mv);
@@ -361,7 +361,8 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             }
 
             // Plot the trigger levels
-            TypeSpikeData sd = spikeDataFifo.GetElementAt(0);
+            TypeSpikeData sd = (spikeDataFifo != null && spikeDataFifo.Length != 0) ? spikeDataFifo.GetElementAt(0) : null;
+            if (sd != null)
             {
                 // Cursors 0 and 1 are the designer's positive and negative threshold lines. The
                 // thresholds come from the first buffered spike block only, and a threshold of
@@ -795,7 +796,8 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                 // Each marker's time in seconds positions both its line and its caption. The
                 // caption sits at the top of the current Y range, and its leading spaces keep it
                 // off the line.
-                for (int i = 0; i < numPhases; ++i)
+                lock (logic.ssLock)
+                for (int i = 0; i < logic.settings.PhaseMarkersList.List.Count; ++i)
                 {
                     // Update cursor
                     lineCursor.XPosition = logic.settings.PhaseMarkersList.List[i].TimeStamp_secs;
@@ -990,7 +992,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             }
             else
             {
-                bool parsed = double.TryParse(traceDurationComboBox.Text, out newTraceDuration);
+                bool parsed = double.TryParse(traceDurationComboBox.Text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out newTraceDuration);
                 if (!parsed)
                     return;
 
