@@ -290,9 +290,10 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                 }
 
                 //create plot cursors with markers from file
-                for (int i = 0; i < markersCount; i++)
+                lock (logic.ssLock)
+                for (int i = 0; i < logic.settings.PhaseMarkersList.List.Count; i++)
                 {
-                    double time = xunits == "seconds" ? logic.settings.PhaseMarkersList.List[i].TimeStamp_secs : logic.settings.PhaseMarkersList.List[i].TimeStamp_secs/60;
+                    double time = xunits == "seconds" ? logic.settings.PhaseMarkersList.List[i].TimeStamp_secs : xunits == "milliseconds" ? logic.settings.PhaseMarkersList.List[i].TimeStamp_secs * 1000 : logic.settings.PhaseMarkersList.List[i].TimeStamp_secs/60;
                     markerCursor.XPosition = time;
                     plot.Cursors.Add((XYCursor)markerCursor.Clone());
 
@@ -347,7 +348,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                 for (int i = 0; i < plot.Cursors.Count; i++)
                 {
                     double time = logic.settings.PhaseMarkersList.List[i].TimeStamp_secs;
-                    double xPos = xunits == "seconds" ? plot.Cursors[i].XPosition : plot.Cursors[i].XPosition * 60;
+                    double xPos = xunits == "seconds" ? plot.Cursors[i].XPosition : xunits == "milliseconds" ? plot.Cursors[i].XPosition / 1000 : plot.Cursors[i].XPosition * 60;
 
                     if (time != (xPos))
                     {
@@ -533,6 +534,8 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                 activeChannels = logic.settings.ActiveChannels_cpy;
                 channel = logic.settings.Channel;
             }
+            if (activeChannels == null)
+                return;
 
             int neededChannelUp = channel;
             int neededChannelDown = channel;
