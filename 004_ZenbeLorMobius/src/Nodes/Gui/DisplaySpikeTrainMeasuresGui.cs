@@ -286,6 +286,9 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                 }
                 #endregion
 
+                lock (logic.ssLock)
+                {
+                numMarkers = logic.settings.PhaseMarkersList.List.Count;
                 for (int phase = 0; phase < numMarkers; phase++)
                 {
                     // Marker time in seconds divided by 60 matches the minute-based X axis: 150 s
@@ -299,6 +302,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                     phaseLabel.SetPosition((logic.settings.PhaseMarkersList.List[phase].TimeStamp_secs / 60), gui.YAxes[0].Range.Maximum);
                     phaseLabel.Caption = "  " + logic.settings.PhaseMarkersList.List[phase].PhaseName;
                     gui.Annotations.Add((XYAnnotation)phaseLabel.Clone());
+                }
                 }
                 //if this is a new marker and if there is a maker that can be moved, make space for phase name on new marker
                 lock (logic.ssLock)
@@ -728,7 +732,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             {
                 lock (logic.ssLock)
                 {
-                    ChannelSelectionComboBox.Text = channel.ToString();//reset channel selector box
+                    ChannelSelectionComboBox.Text = (channel + 1).ToString();//reset channel selector box
                 }
                 return;//return if can't parse to int
             }
@@ -809,14 +813,14 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                         }
                     }
                 }
-                if (!ChannelSelectionComboBox.Items.Contains(channel + 1))
+                if ((ChannelSelectionComboBox.Items.Count > 0) && !ChannelSelectionComboBox.Items.Contains(channel + 1))
                 {
                     lock (logic.ssLock)
                     {
                         // The first listed item becomes the channel, stored 0-based (item 3 gives
                         // Channel 2). Setting SelectedIndex then raises SelectedIndexChanged, and
                         // ProcessNewChannel sees no change because settings were updated first.
-                        logic.settings.Channel = (int)ChannelSelectionComboBox.Items[0] - 1;//change settings to a good channel
+                        logic.settings.Channel = Convert.ToInt32(ChannelSelectionComboBox.Items[0]) - 1;//change settings to a good channel
                         channel = logic.settings.Channel;
                     }
                     ChannelSelectionComboBox.SelectedIndex = 0;
