@@ -318,7 +318,6 @@ namespace ZenbeLor.Mobius.Nodes.Gui {
         private void AutoScaleCheckBox_CheckedChanged(object sender, EventArgs e) {
             lock (logic.ssLock) {
                 logic.settings.AutoScaleMeasures = AutoScaleCheckBox.Checked;
-            }
 
             if (!AutoScaleCheckBox.Checked) { //if auto-scale is NOT checked, pass ranges
                 // Chart position in Panel1 is taken as the measure index, so chart order must
@@ -328,6 +327,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui {
                     logic.settings.MyMeasures.GetMeasure_ref(ii).YMin = tempRange.Minimum;
                     logic.settings.MyMeasures.GetMeasure_ref(ii).YMax = tempRange.Maximum;
                 }
+            }
             }
 
             FireSettingsChanged();
@@ -384,14 +384,16 @@ namespace ZenbeLor.Mobius.Nodes.Gui {
 
 				// gather the values
 				int count = 0;
+				double firstTime = 0;
                 for (int elementIndex = 0; elementIndex < med64DataFifo.Length; elementIndex++) {
 					xValues = med64DataFifo.GetElementAt(elementIndex).XValues;
 					yValues = med64DataFifo.GetElementAt(elementIndex).DataMatrix;
 
 					for (int pointIndex = 0; pointIndex < xValues.Length; pointIndex++) {
-						// Times are taken relative to the first x value of the same block, so each
-						// block in the FIFO starts at zero.
-						time[count] = (xValues[pointIndex]-xValues[0]);
+						// Times are taken relative to the first x value of the first block, so the
+						// joined trace starts at zero.
+						if (count == 0) firstTime = xValues[0];
+						time[count] = (xValues[pointIndex]-firstTime);
 						// Samples are multiplied by 1000 before plotting. The clipboard export
 						// writes them unscaled.
 						measureData[count] = yValues[pointIndex, channel] * 1000;
