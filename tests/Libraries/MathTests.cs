@@ -47,6 +47,18 @@ namespace ZenbeLor.Tests.Libraries
 		}
 
 		[Test]
+		public void CreateWave_FirstRampStartsAtTheBaseline()
+		{
+			WaveSegment ramp;
+			WaveSegment.Create( WaveSegment.SegmentType.Ramp, 4, 4, 0, out ramp );
+			WaveParams wp;
+			WaveParams.Create( 1, -1, 10, 0, new WaveSegment[] { ramp }, 1000, out wp );
+			double[] wave;
+			Assert.IsNull( wp.GetContinuousWaveform( out wave ) );
+			Assert.AreEqual( 10, wave[0] );                 // ramp from the baseline, not from twice it
+		}
+
+		[Test]
 		public void Sampling_ConvertsBetweenTimeAndIndex()
 		{
 			Assert.AreEqual( 257u, Sampling.TimeToIndex( 77.12, 3333.33 ) );
