@@ -85,7 +85,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
         /// <returns></returns>
         public object Clone()
         {
-            return new WaveSegment(type, duration_ms, amplitude_uA);
+            return this.MemberwiseClone();
         }
 
         [TestFixture]
