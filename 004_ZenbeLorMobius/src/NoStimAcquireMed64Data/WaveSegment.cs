@@ -30,7 +30,7 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64Data
         #region ICloneable Members
         public object Clone()
         {
-            return new WaveSegment(type, duration_ms, amplitude_uA);
+            return this.MemberwiseClone();
         }
         #endregion
         #region Unit tests
