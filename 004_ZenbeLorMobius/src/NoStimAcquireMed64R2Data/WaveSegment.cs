@@ -86,7 +86,7 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64R2Data
         #region ICloneable
         public object Clone()
         {
-            return new WaveSegment(type, duration_ms, amplitude_uA);
+            return this.MemberwiseClone();
         }
         #endregion
 
