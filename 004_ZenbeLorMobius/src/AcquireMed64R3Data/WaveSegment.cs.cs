@@ -44,7 +44,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data
 
         public object Clone()
         {
-            return new WaveSegment(type, duration_ms, amplitude_uA);
+            return this.MemberwiseClone();
         }
 
         // *****************************************************************
