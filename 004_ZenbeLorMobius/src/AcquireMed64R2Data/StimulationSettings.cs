@@ -70,7 +70,8 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
         public object Clone()
         {
             StimulationSettings temp = new StimulationSettings();
-            temp.stimSteps = (StimStep[])(this.stimSteps.Clone());
+            for (int i = 0; i < NumStimSteps; i++)
+                temp.stimSteps[i] = (StimStep)this.stimSteps[i].Clone();
             return temp;
         }
 
