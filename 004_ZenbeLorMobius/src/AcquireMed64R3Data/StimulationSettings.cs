@@ -31,6 +31,8 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data
         {
             StimulationSettings clone = new StimulationSettings(this.numChannels, this.numStimSteps, this.numWells, this.numStimulators);
             clone.stimSteps = (StimStep[]) stimSteps.Clone();
+            for (int i = 0; i < stimSteps.Length; i++)
+                clone.stimSteps[i] = (StimStep) stimSteps[i].Clone();
             clone.stimChannelSelectorVisible = this.stimChannelSelectorVisible;
             clone.numChannels = this.numChannels;
             clone.numStimSteps = this.numStimSteps;
