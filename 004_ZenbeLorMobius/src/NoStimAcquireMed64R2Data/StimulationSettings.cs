@@ -73,7 +73,8 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64R2Data
         public object Clone()
         {
             StimulationSettings retVal = new StimulationSettings();
-            retVal.stimSteps = (StimStep[])this.stimSteps.Clone();
+            for (int i = 0; i < NumStimSteps; i++)
+                retVal.stimSteps[i] = (StimStep)this.stimSteps[i].Clone();
 
             return retVal;
         }
