@@ -198,6 +198,34 @@ namespace ZenbeLor.Tests.Mobius
 		}
 
 		[Test]
+		public void AcquirePacing_LastPulseEndsWithTheDcPulse()
+		{
+			Acquire( "acquire_med64r2_w_pacing", 1, 0.5, NewDir() );
+			BaseNodeLogic node = ProgramHarness.Node( 0 );
+			ProgramHarness.OnUi( delegate
+			{
+				ZenbeLor.Mobius.AcquireMed64R2PacingData.StimStep step = ( (ZenbeLor.Mobius.AcquireMed64R2PacingData.AcquireMed64R2PacingSettings)node.GetType().GetField( "settings" ).GetValue( node ) ).stimulation.GetStimStep_ref( 0 );
+				ZenbeLor.Mobius.AcquireMed64R2PacingData.StimulatorPattern p = step.GetStimulator_ref( 0 );
+				step.Enabled = true;
+				p.Enabled = true;
+				p.DeleteAllSegments();
+				// stimulus 0-2 ms, no stimulus 2-5 ms, DC pulse 5-7 ms; last pulse: stimulus 7-11, no stimulus 11-14, DC pulse 14-16
+				p.AddSegment( new ZenbeLor.Mobius.AcquireMed64R2PacingData.WaveSegment( ZenbeLor.Mobius.AcquireMed64R2PacingData.WaveSegment.SegmentType.Pulse, 2, 0.02 ) );
+				p.AddSegment( new ZenbeLor.Mobius.AcquireMed64R2PacingData.WaveSegment( ZenbeLor.Mobius.AcquireMed64R2PacingData.WaveSegment.SegmentType.Const, 3, 0 ) );
+				p.AddSegment( new ZenbeLor.Mobius.AcquireMed64R2PacingData.WaveSegment( ZenbeLor.Mobius.AcquireMed64R2PacingData.WaveSegment.SegmentType.Const, 2, 0.008 ) );
+				p.LastPulseOn = true;
+				p.LastPulseLeadIn_ms = 4;
+				p.WaveParams_ref.UpdateStimulusRepsAndLastPulse( p.Appendings, p.LastPulseOn, p.LastPulseLeadIn_ms );   // as the screen does
+				( (ZenbeLor.Mobius.Nodes.Gui.BaseNodeGui)node.NodeUiInterface ).SetSettings();
+			} );
+			List<TypeMed64Data> blocks = Listen( 0 );
+			ProgramHarness.RunUntilStopped( "toolStripButtonStartWithOutput_Click", 60 );
+			double[,] d = blocks[0].DataMatrix;
+			Assert.AreNotEqual( d[400, 0], d[120, 0] );          // the DC pulse shows on the steered electrode
+			Assert.AreEqual( d[120, 0], d[300, 0], 1e-9 );       // the last pulse ends with the same DC pulse
+		}
+
+		[Test]
 		public void Recording_AnalysisWorkflowReplaysTheRecordedFile()
 		{
 			List<TypeMed64Data> recorded, replayed;
