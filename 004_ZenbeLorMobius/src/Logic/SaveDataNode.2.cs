@@ -153,7 +153,7 @@ namespace ZenbeLor.Mobius.Logic
                     lastStream = true;
                 }
 
-                if (stream != null)
+                if (stream != null && snapshotSettings.StorageEnabled)
                 {
                     ((ITypeSaveAsciiData)dpea.Data).SaveAsciiToStream(stream, lastStream);
                 }
