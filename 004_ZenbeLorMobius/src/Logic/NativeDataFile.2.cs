@@ -304,8 +304,20 @@ namespace ZenbeLor.Mobius.Logic
          } // end lock
          BinaryReader br = new BinaryReader ( streamAllReadOnly ) ;
 
-         gh = NativeGlobalHeader.Read ( br ) ;
+         try
+         {
+            gh = NativeGlobalHeader.Read ( br ) ;
+         }
+         catch ( Exception )
+         {
+            string msg = "Failed to read header of file: "+filename ;
+            PDebug.Tag ( this , msg ) ;
+            Close () ;
+            gh = null ;
+            return msg ;
+         }
 
+         blockSeekPos = null ;
          if ( blockSeekPos == null ) 
          {
             PDebug.Tag ( this , "The blocks seek position array is null" ) ;
@@ -352,6 +364,7 @@ namespace ZenbeLor.Mobius.Logic
          globalConversionFactor = conversionFactor ;
          globalPreAmpGain = preAmpGain ;
          totalNumBlocks = 0 ;
+         blockSeekPos = null ;
 
          if ( !permanent )
          {
