@@ -310,6 +310,25 @@ namespace ZenbeLor.Tests.Mobius
 			Assert.AreEqual( 1, blocks[2].BlockInfo.TraceNumber );
 		}
 
+		[Test]
+		public void Replay_TimeRangeAcrossABlockBoundary()
+		{
+			// 400..600 ms touches both 500-ms blocks of each trace: the end of the first, the start of the second
+			List<TypeMed64Data> blocks;
+			Replay( 2, 2, out blocks );
+			ProgramHarness.OnUi( delegate { Type( 0, "TimeFromTextBox", "400" ); Type( 0, "TimeToTextBox", "600" ); } );
+			Press( "runToolStripMenuItem_Click", MainLogic.ExecutionState.Paused, 20 );
+			Press( "stopToolStripMenuItem_Click", MainLogic.ExecutionState.Stopped, 20 );
+			Assert.AreEqual( 4, blocks.Count );
+			for ( int k = 0; k < 4; k++ )
+			{
+				Assert.AreEqual( k / 2, blocks[k].BlockInfo.TraceNumber );
+				Assert.AreEqual( 100, blocks[k].Length );
+				Assert.AreEqual( 400.0 + ( k % 2 ) * 100, blocks[k].XValues[0], 1e-6 );
+				Assert.AreEqual( k / 2 + 0.01 * 5 + blocks[k].XValues[0] * 0.001, blocks[k].DataMatrix[0, 5], RawDataFiles.Quantum );
+			}
+		}
+
 		/// <summary>Presses a step button and waits until count blocks arrived (or a moment passed).</summary>
 		static void Step( string handler, List<TypeMed64Data> blocks, int count )
 		{
