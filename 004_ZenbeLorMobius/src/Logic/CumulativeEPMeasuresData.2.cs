@@ -96,8 +96,8 @@ namespace ZenbeLor.Mobius.Logic
             {
                 PDebug.Tag(ex.Message);
                 PDebug.Tag("1st dimension length = "+this.measures.GetLength(0));
-                PDebug.Tag("2nd dimension length = "+this.measures.GetLength(1));
-                PDebug.Tag("3rd dimension length = "+this.measures.GetLength(2));
+                PDebug.Tag("2nd dimension length = "+this.numMeasures);
+                PDebug.Tag("requested channel = "+channel+", measure = "+selectedMeasure);
                 throw ex;
             }
         }
