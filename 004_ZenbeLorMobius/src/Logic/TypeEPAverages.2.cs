@@ -175,7 +175,7 @@ namespace ZenbeLor.Mobius.Logic {
 							if (!Double.IsNaN(data.EPAveragesData[chan][measure][phase])) {
 								writer.Write("{0,1:0.000}, ", data.EPAveragesData[chan][measure][phase]);
 							} else {
-								writer.Write("\t");
+								writer.Write(", ");
 							}
 							// the sd/adjusted sd (the adjusted std dev is an output type that does not generate an std deviation)
 							if (!Double.IsNaN(data.EPStdDevsData[chan][measure][phase])) {
