@@ -48,8 +48,8 @@ namespace ZenbeLor.Mobius.Logic
         }
 
         /// <summary>
-        /// Counts up to the first null centroid: if slot 3 is the first null one the result is 2,
-        /// and a first null in slot 0, 1 or 2 gives 1. No centroids at all gives 1, an empty
+        /// Counts up to the first null centroid: if slot 3 is the first null one the result is 3,
+        /// and a first null in slot 0 gives 1. No centroids at all gives 1, an empty
         /// channel array gives 0, and with no nulls the full length is returned.
         /// </summary>
         public int NumClusters(int channel)
@@ -59,7 +59,7 @@ namespace ZenbeLor.Mobius.Logic
             {
                 if (GetCentroid(channel, c) == null)
                 {
-                    if (c - 1 >= 1) { return c - 1; }
+                    if (c >= 1) { return c; }
                     return 1;
                 }
             }
