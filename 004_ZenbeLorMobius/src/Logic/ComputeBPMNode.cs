@@ -284,7 +284,8 @@ namespace ZenbeLor.Mobius.Logic
                 if (spikeData.BlockInfo.IsLastBlockOfTrace)
                 {
                     for (n = 0; n < numClusters; n++)
-                        AddNewFreqPoint(spikeData, n);
+                        if (spikeData.BlockInfo.ActiveChannels_ref[n])
+                            AddNewFreqPoint(spikeData, n);
                 }
             }
             else
