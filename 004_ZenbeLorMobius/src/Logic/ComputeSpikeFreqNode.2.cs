@@ -209,7 +209,8 @@ namespace ZenbeLor.Mobius.Logic
 				{
 					for (channel = 0; channel < numChannels; channel++) 
 					{
-						this.AddNewFreqPoint(spikeData, channel);
+						if (spikeData.BlockInfo.ActiveChannels_ref[channel])
+							this.AddNewFreqPoint(spikeData, channel);
 					}
 				}
 			}
