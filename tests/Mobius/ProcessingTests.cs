@@ -329,6 +329,22 @@ namespace ZenbeLor.Tests.Mobius
 			Assert.AreEqual( 120, fpd.BeatsPerMinAverages[3], 0.1 );
 		}
 
+		[Test]
+		public void ComputeFpdMeasures_CorrectsTheDurationInEveryCycle()
+		{
+			// beats from 1 s on: the first cycle holds one beat, the second three
+			Run( ( t, c, s ) => s >= 10000 ? Known( t, c, s ) : 0, 1, 8, delegate( BaseNodeLogic[] n )
+			{
+				LongSpikeWindow( ( (ExtractLongSpikesNode)n[0] ).settings );
+				ComputeFPDMeasuresSettings st = ( (ComputeFPDMeasuresNode)n[1] ).settings;
+				for ( int g = 0; g < 8; g++ ) st.CursorPosition_ms[g] = 100;
+				st.ComputeForValue_mins = 1.5 / 60; // a cycle of three 500 ms blocks
+			}, "extract_long_spikes", "compute_fpd_measures" );
+			FPDData fpd = ( (ComputeFPDMeasuresNode)ProgramHarness.Node( 2 ) ).settings.FPD;
+			// Bazett: 300 ms / sqrt( 0.5 s )
+			Assert.AreEqual( 300 / Math.Sqrt( 0.5 ), fpd.CfpdAverage_ms[3], 0.5 );
+		}
+
 		/// <summary>Channel 0 alternates spikes of 1 mV and 3 mV every 100 ms.</summary>
 		static double TwoUnits( int t, int c, int s )
 		{
