@@ -403,6 +403,28 @@ namespace ZenbeLor.Tests.Mobius
 			Assert.AreEqual( 2, Last<TypeSortedSpikeData>( got ).SpikeData.NumClusters( 0 ) );
 		}
 
+		[Test]
+		public void ClusterSpikes_SavedCentroidsFileHoldsOnlyTheLastRun()
+		{
+			string dir = Path.Combine( Path.GetTempPath(), "proc_" + Guid.NewGuid().ToString( "N" ) );
+			Directory.CreateDirectory( dir );
+			ClusterSpikesOnlineNode node = null;
+			// two units, then one unit: the second file is shorter than the first
+			foreach ( Signal sig in new Signal[] { TwoUnits, ( t, c, s ) => c == 0 ? Known( t, c, s ) : 0 } )
+				Run( sig, 1, 4, delegate( BaseNodeLogic[] n )
+				{
+					ProgramHarness.Logic.Protocol.settings.BaseDirectory = dir;
+					ProgramHarness.Logic.Protocol.settings.OutputEnabled = true;
+					node = (ClusterSpikesOnlineNode)n[1];
+					node.settings.FilenameEnabled = true;
+				}, "extract_spikes", "cluster_spikes" );
+			MemoryStream expected = new MemoryStream();
+			StreamWriter sw = new StreamWriter( expected );
+			node.state.ClustersAllChannels.SaveToCSV( sw );
+			sw.Flush();
+			Assert.AreEqual( new StreamReader( new MemoryStream( expected.ToArray() ) ).ReadToEnd(), File.ReadAllText( Directory.GetFiles( dir, "*.csv" )[0] ) );
+		}
+
 		// ---- the rules the jobs rest on ----
 
 		/// <summary>Channel 0: spikes of 0.49 and 0.51 mV, a 0.51 mV one in the last 1 ms of the first block
