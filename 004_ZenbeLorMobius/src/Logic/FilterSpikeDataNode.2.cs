@@ -112,6 +112,7 @@ namespace ZenbeLor.Mobius.Logic
 						foreach(Spike spike in spikeData.SpikesInAllChannels[ch])
 						{
 							double[] yvals = spike.Trace.YValues;
+							hpFilter.Reset();
 							double[] yFiltered = hpFilter.FilterData(yvals);
 							spike.Trace.YValues = yFiltered;
 						}
@@ -158,6 +159,7 @@ namespace ZenbeLor.Mobius.Logic
 						foreach(Spike spike in spikeData.SpikesInAllChannels[ch])
 						{
 							double[] yvals = spike.Trace.YValues;
+							lpFilter.Reset();
 							double[] yFiltered = lpFilter.FilterData(yvals);
 							spike.Trace.YValues = yFiltered;
 						}
