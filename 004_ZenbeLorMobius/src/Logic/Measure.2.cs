@@ -97,6 +97,12 @@ namespace ZenbeLor.Mobius.Logic
                     double temp = c3;
                     c3 = c2;
                     c2 = temp;
+                    // Rearrange C1 and C2 again if the moved cursor is now to the left of C1
+                    if (c1 > c2)
+                    {
+                        c2 = c1;
+                        c1 = temp;
+                    }
                 }
             }
 
