@@ -138,13 +138,15 @@ namespace ZenbeLor.Mobius.Logic
 				executionState = ExecutionState.Stopped;
 			}
 
-			if (NodeLogicStopped != null)
-				NodeLogicStopped(errorString);
-
+			string message;
 			lock (propertiesLock)
 			{
+				message = errorString;
 				errorString = null;
 			}
+
+			if (NodeLogicStopped != null)
+				NodeLogicStopped(message);
 		}
 
 		private void NodeLogic_Exited(object sender, EventArgs e)
