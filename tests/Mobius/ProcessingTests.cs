@@ -262,6 +262,22 @@ namespace ZenbeLor.Tests.Mobius
 		}
 
 		[Test]
+		public void ExtractEPMeasures_TimeOfMaximumIgnoresAStimulusUnderCursor1()
+		{
+			int first = 0;
+			List<object> got = Run( Known, 2, 1, delegate( BaseNodeLogic[] n )
+			{
+				ExtractEPMeasuresSettings st = ( (ExtractEPMeasuresNode)n[0] ).settings;
+				first = st.MyMeasures.NumMeasures;
+				Measure m = AddMeasure( st.MyMeasures, EPMeasures.MeasureTypes.TimeOfAmplitudeMaximum, 100, 300 );
+				for ( int c = 0; c < 64; c++ ) m.SetXCursor( c, 3, 450 );
+			}, "extract_ep_measures" );
+			// channel 3: the 1 mV depolarisation at cursor 1 is larger than the 0.3 mV wave peaking at 400 ms
+			double[] t = Last<TypeCumulativeEPMeasuresData>( got ).PrimaryMeasures.Measures[3][first];
+			Assert.That( t, Is.EqualTo( new double[] { 300, 300 } ).Within( 1e-6 ) );
+		}
+
+		[Test]
 		public void ComputeEPAverages_AveragesEachMeasurePerPhase()
 		{
 			int first = 0;
