@@ -184,6 +184,16 @@ namespace ZenbeLor.Tests.Mobius
 			Assert.AreEqual( 5.0 / 11, peak, 0.01 );
 		}
 
+		[Test]
+		public void FilterSpikeData_BesselFiltersEachSpikeAlike()
+		{
+			List<object> got = Run( Known, 1, 1, delegate( BaseNodeLogic[] n ) { SetFilter( n[1], FilterSpikeDataSettings.FilterTypeEnum.BesselLowPass2, 100 ); },
+				"extract_spikes", "filter_spike_data" );
+			TypeSpikeData d = Last<TypeSpikeData>( got );
+			// channel 0's spikes are identical, so their filtered traces must be too
+			Assert.That( d.GetSpike( 0, 1 ).Trace.YValues, Is.EqualTo( d.GetSpike( 0, 0 ).Trace.YValues ).Within( 1e-9 ) );
+		}
+
 		static void LongSpikeWindow( ExtractLongSpikesSettings st )
 		{
 			for ( int c = 0; c < 64; c++ )
