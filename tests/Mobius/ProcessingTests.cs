@@ -410,6 +410,27 @@ namespace ZenbeLor.Tests.Mobius
 			Assert.That( peaks, Is.EqualTo( new double[] { 1000, 3000, 1000, 3000, 1000, 3000, 1000, 3000, 1000, 3000 } ).Within( 0.5 ) );
 		}
 
+		static double Staggered( int t, int c, int s )
+		{
+			// channels 0, 1 and 2 fire 1 mV spikes 0.5 ms wide at 50, 52 and 54 ms
+			return c < 3 && s >= 500 + 20 * c && s < 505 + 20 * c ? 1 : 0;
+		}
+
+		[Test]
+		public void ExtractSpikeMeasures_FindsAnEventOfSpikesOnBothSidesOfItsCentre()
+		{
+			int first = 0;
+			List<object> got = Run( Staggered, 1, 1, delegate( BaseNodeLogic[] n )
+			{
+				ExtractSpikeMeasuresSettings st = ( (ExtractSpikeMeasuresNode)n[1] ).settings;
+				st.SynchThreshold_perc = 4; // 3 of the 64 channels
+				st.WindowSize_ms = 5;
+				first = st.MyMeasures.NumMeasures;
+				AddMeasure( st.MyMeasures, EPMeasures.MeasureTypes.AmplitudeMaximum, 0, 3 );
+			}, "extract_spikes", "extract_spike_measures" );
+			Assert.AreEqual( 1, Last<TypeCumulativeEPMeasuresData>( got ).PrimaryMeasures.Measures[0][first].Length );
+		}
+
 		[Test]
 		public void ClusterSpikes_SavesItsCentroidsAndReadsThemBack()
 		{
