@@ -82,7 +82,7 @@ namespace ZenbeLor.Mobius.Logic
 			
 			// Compute how many blocks are to be displayed
 			double blocksOfData;
-			blocksOfData = Math.Floor(ms_to_be_displayed/500.0);
+			blocksOfData = Math.Floor(ms_to_be_displayed/med64DataIncoming.BlockInfo.BlockDuration_ms);
 			fifo.BufferLimit = (blocksOfData == 0) ? 1 : (uint)blocksOfData;
 
 			lock (incomingDataLock)
