@@ -69,7 +69,7 @@ namespace ZenbeLor.Mobius.GridDisplay2x8
                 fifo.Clear();
             }
 
-            double temp = Math.Floor(windowSizeMS / 500d);
+            double temp = Math.Floor(windowSizeMS / med64DataIncoming.BlockInfo.BlockDuration_ms);
 
             fifo.BufferLimit = (temp == 0d ? 1u : (uint) temp);
 
