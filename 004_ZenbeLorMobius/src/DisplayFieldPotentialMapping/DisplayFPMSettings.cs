@@ -75,6 +75,11 @@ namespace ZenbeLor.Mobius.DisplayFieldPotentialMapping
             n.yMaxRange_uV = yMaxRange_uV;
             n.xMaxRange_ms = xMaxRange_ms;
             n.minorDivisions = minorDivisions;
+            n.samplingFreq_Hz = samplingFreq_Hz;
+            n.blockDuration_ms = blockDuration_ms;
+            n.autoScale = autoScale;
+            n.autoScaleOnce = autoScaleOnce;
+            n.activeChannels = activeChannels == null ? null : (bool[])activeChannels.Clone();
             return n;
         }
 
