@@ -44,7 +44,7 @@ namespace ZenbeLor.Mobius.Logic
         public override void SaveToStream(StreamWriter sw)
         {
             sw.WriteLine("            <node_settings>");
-            sw.WriteLine(String.Format("                <{0}>{1}</{0}>", Tags.filename, filename));
+            sw.WriteLine(String.Format("                <{0}>{1}</{0}>", Tags.filename, System.Security.SecurityElement.Escape(filename)));
             sw.WriteLine(string.Format("                <{0}>{1}</{0}>", Tags.storageEnabled, storageEnabled));
             sw.WriteLine("            </node_settings>");
         }
