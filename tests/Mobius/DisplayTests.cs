@@ -216,5 +216,23 @@ namespace ZenbeLor.Tests.Mobius
 			Assert.AreEqual( new Size( 2, 4 ), box.Image.Size );
 			Assert.AreEqual( "m.png", ( (TextBox)DisplayAids.Get( DisplayAids.Gui( 0 ), "MicrographTextBox" ) ).Text );
 		}
+
+		/// <summary>An image in a folder named "R&amp;D" is still shown after the workflow is saved and opened again.</summary>
+		[Test]
+		public void Micrograph_KeepsAnImageFromAFolderWithAnAmpersand()
+		{
+			string path = Path.Combine( Directory.CreateDirectory( Path.Combine( DisplayAids.NewDir(), "R&D" ) ).FullName, "m.png" );
+			using ( Bitmap b = new Bitmap( 4, 2 ) )
+				b.Save( path, System.Drawing.Imaging.ImageFormat.Png );
+			ProgramHarness.Chain( "display_micrograph" );
+			ProgramHarness.OnUi( delegate
+			{
+				DisplayAids.Call( DisplayAids.Gui( 0 ), "UpdateMicrographFile", path );
+				( (DisplayMicrographNode)ProgramHarness.Node( 0 ) ).settings.MicrographFile = path;
+			} );
+			DisplayAids.Reload();
+			Assert.AreEqual( path, ( (DisplayMicrographNode)ProgramHarness.Node( 0 ) ).settings.MicrographFile );
+			Assert.AreEqual( new Size( 4, 2 ), ( (PictureBox)DisplayAids.Get( DisplayAids.Gui( 0 ), "MicrographPictureBox" ) ).Image.Size );
+		}
 	}
 }
