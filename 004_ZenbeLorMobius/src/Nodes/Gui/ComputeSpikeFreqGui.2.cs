@@ -31,7 +31,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
         {
             lock(logic.ssLock)
             {
-                comboBoxBinningWindowSize.Text = (logic.settings.BinningWindowSize_ms / 1000.0).ToString();
+                comboBoxBinningWindowSize.Text = (logic.settings.BinningWindowSize_ms / 1000.0).ToString(System.Globalization.CultureInfo.InvariantCulture);
                 radioButtonTrace.Checked = logic.settings.BinningByTrace;
             }
         }
@@ -44,7 +44,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
         {
             radioButtonTrace.Enabled = true;
             radioButtonArbitrary.Enabled = true;
-            comboBoxBinningWindowSize.Enabled = true;
+            comboBoxBinningWindowSize.Enabled = radioButtonArbitrary.Checked;
         }
 
         void radioButtonArbitrary_CheckedChanged(object sender, EventArgs e)
@@ -61,7 +61,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
         void comboBoxBinningWindowSize_SelectionChangeCommitted(object sender, EventArgs e)
         {
             double ws = double.NaN;
-            bool isDouble = double.TryParse(comboBoxBinningWindowSize.Text, out ws);
+            bool isDouble = double.TryParse(Convert.ToString(comboBoxBinningWindowSize.SelectedItem), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out ws);
             if(!isDouble) { return; }
             lock(logic.ssLock)
             {
