@@ -377,7 +377,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                     traceDurationComboBox.SelectedIndex = 0;
                 else
                 {
-                    traceDurationComboBox.Text = (logic.settings.TraceDuration_ms / 1000.0).ToString();
+                    traceDurationComboBox.Text = (logic.settings.TraceDuration_ms / 1000.0).ToString(System.Globalization.CultureInfo.InvariantCulture);
 
                     // Initialize x-axis to defaults
                     logic.settings.XMaxAxisOffset_s = logic.settings.TraceDuration_ms / 1000.0;
@@ -668,7 +668,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                 else
                 {
                     // Make sure that the value is between the bounds
-                    bool bOk = double.TryParse(traceDurationComboBox.Text, out val);
+                    bool bOk = double.TryParse(traceDurationComboBox.Text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out val);
                     if (!bOk)
                     {
                         // Quitely ignore parsing error
