@@ -135,7 +135,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                 }
                 else
                 {
-                    traceDurationComboBox.Text = (logic.settings.TraceDuration_ms / 1000.0).ToString();
+                    traceDurationComboBox.Text = (logic.settings.TraceDuration_ms / 1000.0).ToString(System.Globalization.CultureInfo.InvariantCulture);
                 }
 
                 Plot1ScatterGraph.YAxes[0].Mode = AxisMode.Fixed;
@@ -741,7 +741,8 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                 }
 
                 // rebuild annotations and cursors from logic PhaseMarkers
-                for (int i = 0; i < markerCount; ++i)
+                lock (logic.ssLock)
+                for (int i = 0; i < logic.settings.PhaseMarkersList.List.Count; ++i)
                 {
                     cursor.XPosition = logic.settings.PhaseMarkersList.List[i].TimeStamp_secs;
                     graph.Cursors.Add((XYCursor)cursor.Clone());
@@ -924,7 +925,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             else
             {
                 double dur_sec;
-                bool success = double.TryParse(traceDurationComboBox.Text, out dur_sec);
+                bool success = double.TryParse(traceDurationComboBox.Text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out dur_sec);
                 if (!success)
                     return;
                 lock (logic.ssLock)
