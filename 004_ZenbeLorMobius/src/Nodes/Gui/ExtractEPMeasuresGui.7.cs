@@ -424,6 +424,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 
             if (!AutoScaleCheckBox.Checked)
             {
+                lock (logic.ssLock)
                 for (int i = 0; i < MeasuresSplitContainer.Panel1.Controls.Count; i++)
                 {
                     Range newYrange = (((ScatterGraph)MeasuresSplitContainer.Panel1.Controls[i]).YAxes[0]).Range;
@@ -506,7 +507,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 
                     for (int j = 0; j < times.Length; j++)
                     {
-                        tValues[valIndex] = times[j] - times[0];
+                        tValues[valIndex] = times[j] - med64DataFifo.GetElementAt(0).XValues[0];
                         epValues[valIndex] = epData[j, channel] * 1000; //mV
                         valIndex++;
                     }
