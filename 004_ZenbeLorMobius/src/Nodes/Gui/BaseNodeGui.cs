@@ -776,7 +776,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 		private void BaseNodeGui_MouseMove(object sender, MouseEventArgs mea) 
 		{
 			// only track drag
-			if (mea.Button != MouseButtons.Left)
+			if (isMouseDown && mea.Button != MouseButtons.Left)
 				return;
 
 			if (!isMouseDown) 
