@@ -134,6 +134,15 @@ namespace ZenbeLor.Tests.Mobius
 		[Test]
 		public void Bpm_ShowsTheBeatRate() { AssertTrainMeasure( "compute_bpm", "display_bpm", new[] { 600.0 } ); }
 
+		[Test]
+		public void SpikeFrequencies_WheelOverTheGraphBeforeAnyDataKeepsTheChannel()
+		{
+			ProgramHarness.Chain( "display_spike_frequencies" );
+			ProgramHarness.OnUi( delegate { DisplayAids.Call( DisplayAids.Gui( 0 ), "Plot3ScatterGraph_PlotAreaMouseWheel", null, new MouseEventArgs( MouseButtons.None, 0, 10, 10, 120 ) ); } );
+			DisplayAids.Reload();
+			Assert.AreEqual( 0, DisplayAids.Setting( 0, "Channel" ) );
+		}
+
 		/// <summary>The grid holds every channel of the block in microvolts; a new range is drawn and saved.</summary>
 		static void AssertGrid( string key )
 		{
