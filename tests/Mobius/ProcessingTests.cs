@@ -395,6 +395,26 @@ namespace ZenbeLor.Tests.Mobius
 		}
 
 		[Test]
+		public void ClusterSpikes_ScreenMapsAClusterOntoTheLastOne()
+		{
+			Run( TwoUnits, 1, 4, null, "extract_spikes", "cluster_spikes" );
+			ClusterSpikesOnlineNode node = (ClusterSpikesOnlineNode)ProgramHarness.Node( 2 );
+			Clusters clusters = node.state.ClustersAllChannels.GetClusters_ref( 0 );
+			int last = clusters.GetRelevantClusters_cpy( node.settings.MinNumSpikes ).NumClusters;
+			Assert.AreEqual( 2, last );
+			ProgramHarness.Click( "toolStrip1_MouseEnter" );	// the pointer reaches the toolbar: the screen learns it is shown
+			ProgramHarness.OnUi( delegate
+			{
+				ZenbeLor.Mobius.Nodes.Gui.BaseNodeGui gui = (ZenbeLor.Mobius.Nodes.Gui.BaseNodeGui)node.NodeUiInterface;
+				gui.UpdateDisplay();
+				System.Windows.Forms.DataGridView grid = (System.Windows.Forms.DataGridView)Walk( gui, "ClusterDataGridView", null );
+				grid.Rows[0].Cells[2].Value = last.ToString();	// the user types the last cluster's number in the first row
+				DisplayAids.Call( gui, "ClusterDataGridView_CellEndEdit", grid, new System.Windows.Forms.DataGridViewCellEventArgs( 2, 0 ) );
+			} );
+			Assert.AreEqual( clusters.Relevant2Raw( last - 1, node.settings.MinNumSpikes ), clusters.GetCluster_ref( clusters.Relevant2Raw( 0, node.settings.MinNumSpikes ) ).MappedTo );
+		}
+
+		[Test]
 		public void ExtractSpikeMeasures_MeasuresEachSpikeBetweenCursors()
 		{
 			int first = 0;
