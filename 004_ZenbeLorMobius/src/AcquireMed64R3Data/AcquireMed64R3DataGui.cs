@@ -398,7 +398,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data
         protected override void LowCutComboBox_SelectedIndexChanged(object sender, EventArgs e)
         {
             double val;
-            if (double.TryParse(LowCutComboBox.Text, out val))
+            if (double.TryParse(LowCutComboBox.Text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out val))
             {
                 double cur;
                 lock (logic.ssLock)
