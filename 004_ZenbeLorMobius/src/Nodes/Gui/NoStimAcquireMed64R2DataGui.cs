@@ -736,7 +736,7 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64R2Data
         private void LowCutComboBox_SelectedIndexChanged(object sender, EventArgs e)
         {
             double newVal;
-            if (Double.TryParse(LowCutComboBox.Text, out newVal))
+            if (Double.TryParse(LowCutComboBox.Text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out newVal))
             {
                 double oldVal;
                 lock (logic.ssLock)
