@@ -398,7 +398,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             // setting changes first, then FireSettingsChanged is raised, then
             // logic.SetLowCutFilter is called, outside the lock.
             double cutOffFreq;
-            if (double.TryParse(LowCutComboBox.Text, out cutOffFreq))
+            if (double.TryParse(LowCutComboBox.Text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out cutOffFreq))
             {
                 double oldCutOff;
                 lock (logic.ssLock)
