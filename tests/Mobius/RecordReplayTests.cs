@@ -151,6 +151,24 @@ namespace ZenbeLor.Tests.Mobius
 			file.Close();
 		}
 
+		[TestCase( "acquire_med64_data" )]
+		[TestCase( "acquire_med64_data_w_stim" )]
+		public void Acquire_WithoutStorageSavesNoAnalysisWorkflowForAMissingFile( string key )
+		{
+			string dir = NewDir();
+			Acquire( key, 1, 0.5, dir );
+			BaseNodeLogic node = ProgramHarness.Node( 0 );
+			ProgramHarness.OnUi( delegate
+			{
+				Set( node.GetType().GetField( "settings" ).GetValue( node ), "EnableStorageAcquireNode", false );
+				( (ZenbeLor.Mobius.Nodes.Gui.BaseNodeGui)node.NodeUiInterface ).SetSettings();
+			} );
+			ProgramHarness.RunUntilStopped( "toolStripButtonStartWithOutput_Click", 60 );
+			Assert.AreEqual( 0, Directory.GetFiles( dir, "*.modat" ).Length );
+			Assert.AreEqual( 1, Directory.GetFiles( dir, "*+acquisition.moflo" ).Length );
+			Assert.AreEqual( 0, Directory.GetFiles( dir, "*+analysis1.moflo" ).Length );
+		}
+
 		[Test]
 		public void ReplayData_DeliversTheFileBlocksInOrderWithTheirInfo()
 		{
