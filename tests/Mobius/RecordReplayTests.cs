@@ -170,6 +170,28 @@ namespace ZenbeLor.Tests.Mobius
 		}
 
 		[Test]
+		public void Acquire_LowCutChoiceIsReadAlikeInACommaDecimalCulture()
+		{
+			ProgramHarness.Chain( "acquire_med64_data" );
+			ProgramHarness.OnUi( delegate
+			{
+				System.Globalization.CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+				Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo( "de-DE" );
+				try
+				{
+					System.Windows.Forms.ComboBox box = (System.Windows.Forms.ComboBox)DisplayAids.Get( ProgramHarness.Node( 0 ).NodeUiInterface, "LowCutComboBox" );
+					box.SelectedItem = "10";
+					box.SelectedItem = "0.1";
+				}
+				finally
+				{
+					Thread.CurrentThread.CurrentCulture = culture;
+				}
+			} );
+			Assert.AreEqual( 0.1, (double)DisplayAids.Setting( 0, "LowCutFilter_Hz" ), 1e-9 );
+		}
+
+		[Test]
 		public void ReplayData_DeliversTheFileBlocksInOrderWithTheirInfo()
 		{
 			List<TypeMed64Data> blocks;
