@@ -1099,7 +1099,10 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data
                         logic.settings.stimulationSettings.GetStimStep_ref(copyAndPasteSelectedStimStep).Stimulators_ref[copyAndPasteSelectedStimulator].AutoIncrementOn;
                 }
             }
-            StimulatorEnabledCheckBox.Checked = true;
+            if (StimulatorEnabledCheckBox.Checked)
+                StimulatorEnabledCheckBox_CheckedChanged(this, EventArgs.Empty);
+            else
+                StimulatorEnabledCheckBox.Checked = true;
         }
 
         protected override void insertAboveSelectedRowToolStripMenuItem_Click(object sender, EventArgs e)
