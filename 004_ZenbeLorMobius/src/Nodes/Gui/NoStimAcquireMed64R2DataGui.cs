@@ -1773,7 +1773,10 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64R2Data
 
             // This raises StimulatorEnabledCheckBox_CheckedChanged only if the box was unchecked.
             // That handler enables the target stimulator, fires a change and replots.
-            StimulatorEnabledCheckBox.Checked = true;
+            if (StimulatorEnabledCheckBox.Checked)
+                StimulatorEnabledCheckBox_CheckedChanged(this, EventArgs.Empty);
+            else
+                StimulatorEnabledCheckBox.Checked = true;
         }
 
         /// <summary>
