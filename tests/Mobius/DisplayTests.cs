@@ -134,6 +134,15 @@ namespace ZenbeLor.Tests.Mobius
 		[Test]
 		public void Bpm_ShowsTheBeatRate() { AssertTrainMeasure( "compute_bpm", "display_bpm", new[] { 600.0 } ); }
 
+		[Test]
+		public void SpikeFrequencies_WheelOverTheGraphBeforeAnyDataKeepsTheChannel()
+		{
+			ProgramHarness.Chain( "display_spike_frequencies" );
+			ProgramHarness.OnUi( delegate { DisplayAids.Call( DisplayAids.Gui( 0 ), "Plot3ScatterGraph_PlotAreaMouseWheel", null, new MouseEventArgs( MouseButtons.None, 0, 10, 10, 120 ) ); } );
+			DisplayAids.Reload();
+			Assert.AreEqual( 0, DisplayAids.Setting( 0, "Channel" ) );
+		}
+
 		/// <summary>The grid holds every channel of the block in microvolts; a new range is drawn and saved.</summary>
 		static void AssertGrid( string key )
 		{
@@ -215,6 +224,24 @@ namespace ZenbeLor.Tests.Mobius
 			box = (PictureBox)DisplayAids.Get( DisplayAids.Gui( 0 ), "MicrographPictureBox" );
 			Assert.AreEqual( new Size( 2, 4 ), box.Image.Size );
 			Assert.AreEqual( "m.png", ( (TextBox)DisplayAids.Get( DisplayAids.Gui( 0 ), "MicrographTextBox" ) ).Text );
+		}
+
+		/// <summary>An image in a folder named "R&amp;D" is still shown after the workflow is saved and opened again.</summary>
+		[Test]
+		public void Micrograph_KeepsAnImageFromAFolderWithAnAmpersand()
+		{
+			string path = Path.Combine( Directory.CreateDirectory( Path.Combine( DisplayAids.NewDir(), "R&D" ) ).FullName, "m.png" );
+			using ( Bitmap b = new Bitmap( 4, 2 ) )
+				b.Save( path, System.Drawing.Imaging.ImageFormat.Png );
+			ProgramHarness.Chain( "display_micrograph" );
+			ProgramHarness.OnUi( delegate
+			{
+				DisplayAids.Call( DisplayAids.Gui( 0 ), "UpdateMicrographFile", path );
+				( (DisplayMicrographNode)ProgramHarness.Node( 0 ) ).settings.MicrographFile = path;
+			} );
+			DisplayAids.Reload();
+			Assert.AreEqual( path, ( (DisplayMicrographNode)ProgramHarness.Node( 0 ) ).settings.MicrographFile );
+			Assert.AreEqual( new Size( 4, 2 ), ( (PictureBox)DisplayAids.Get( DisplayAids.Gui( 0 ), "MicrographPictureBox" ) ).Image.Size );
 		}
 	}
 }

@@ -184,6 +184,16 @@ namespace ZenbeLor.Tests.Mobius
 			Assert.AreEqual( 5.0 / 11, peak, 0.01 );
 		}
 
+		[Test]
+		public void FilterSpikeData_BesselFiltersEachSpikeAlike()
+		{
+			List<object> got = Run( Known, 1, 1, delegate( BaseNodeLogic[] n ) { SetFilter( n[1], FilterSpikeDataSettings.FilterTypeEnum.BesselLowPass2, 100 ); },
+				"extract_spikes", "filter_spike_data" );
+			TypeSpikeData d = Last<TypeSpikeData>( got );
+			// channel 0's spikes are identical, so their filtered traces must be too
+			Assert.That( d.GetSpike( 0, 1 ).Trace.YValues, Is.EqualTo( d.GetSpike( 0, 0 ).Trace.YValues ).Within( 1e-9 ) );
+		}
+
 		static void LongSpikeWindow( ExtractLongSpikesSettings st )
 		{
 			for ( int c = 0; c < 64; c++ )
@@ -262,6 +272,22 @@ namespace ZenbeLor.Tests.Mobius
 		}
 
 		[Test]
+		public void ExtractEPMeasures_TimeOfMaximumIgnoresAStimulusUnderCursor1()
+		{
+			int first = 0;
+			List<object> got = Run( Known, 2, 1, delegate( BaseNodeLogic[] n )
+			{
+				ExtractEPMeasuresSettings st = ( (ExtractEPMeasuresNode)n[0] ).settings;
+				first = st.MyMeasures.NumMeasures;
+				Measure m = AddMeasure( st.MyMeasures, EPMeasures.MeasureTypes.TimeOfAmplitudeMaximum, 100, 300 );
+				for ( int c = 0; c < 64; c++ ) m.SetXCursor( c, 3, 450 );
+			}, "extract_ep_measures" );
+			// channel 3: the 1 mV depolarisation at cursor 1 is larger than the 0.3 mV wave peaking at 400 ms
+			double[] t = Last<TypeCumulativeEPMeasuresData>( got ).PrimaryMeasures.Measures[3][first];
+			Assert.That( t, Is.EqualTo( new double[] { 300, 300 } ).Within( 1e-6 ) );
+		}
+
+		[Test]
 		public void ComputeEPAverages_AveragesEachMeasurePerPhase()
 		{
 			int first = 0;
@@ -329,6 +355,22 @@ namespace ZenbeLor.Tests.Mobius
 			Assert.AreEqual( 120, fpd.BeatsPerMinAverages[3], 0.1 );
 		}
 
+		[Test]
+		public void ComputeFpdMeasures_CorrectsTheDurationInEveryCycle()
+		{
+			// beats from 1 s on: the first cycle holds one beat, the second three
+			Run( ( t, c, s ) => s >= 10000 ? Known( t, c, s ) : 0, 1, 8, delegate( BaseNodeLogic[] n )
+			{
+				LongSpikeWindow( ( (ExtractLongSpikesNode)n[0] ).settings );
+				ComputeFPDMeasuresSettings st = ( (ComputeFPDMeasuresNode)n[1] ).settings;
+				for ( int g = 0; g < 8; g++ ) st.CursorPosition_ms[g] = 100;
+				st.ComputeForValue_mins = 1.5 / 60; // a cycle of three 500 ms blocks
+			}, "extract_long_spikes", "compute_fpd_measures" );
+			FPDData fpd = ( (ComputeFPDMeasuresNode)ProgramHarness.Node( 2 ) ).settings.FPD;
+			// Bazett: 300 ms / sqrt( 0.5 s )
+			Assert.AreEqual( 300 / Math.Sqrt( 0.5 ), fpd.CfpdAverage_ms[3], 0.5 );
+		}
+
 		/// <summary>Channel 0 alternates spikes of 1 mV and 3 mV every 100 ms.</summary>
 		static double TwoUnits( int t, int c, int s )
 		{
@@ -353,6 +395,26 @@ namespace ZenbeLor.Tests.Mobius
 		}
 
 		[Test]
+		public void ClusterSpikes_ScreenMapsAClusterOntoTheLastOne()
+		{
+			Run( TwoUnits, 1, 4, null, "extract_spikes", "cluster_spikes" );
+			ClusterSpikesOnlineNode node = (ClusterSpikesOnlineNode)ProgramHarness.Node( 2 );
+			Clusters clusters = node.state.ClustersAllChannels.GetClusters_ref( 0 );
+			int last = clusters.GetRelevantClusters_cpy( node.settings.MinNumSpikes ).NumClusters;
+			Assert.AreEqual( 2, last );
+			ProgramHarness.Click( "toolStrip1_MouseEnter" );	// the pointer reaches the toolbar: the screen learns it is shown
+			ProgramHarness.OnUi( delegate
+			{
+				ZenbeLor.Mobius.Nodes.Gui.BaseNodeGui gui = (ZenbeLor.Mobius.Nodes.Gui.BaseNodeGui)node.NodeUiInterface;
+				gui.UpdateDisplay();
+				System.Windows.Forms.DataGridView grid = (System.Windows.Forms.DataGridView)Walk( gui, "ClusterDataGridView", null );
+				grid.Rows[0].Cells[2].Value = last.ToString();	// the user types the last cluster's number in the first row
+				DisplayAids.Call( gui, "ClusterDataGridView_CellEndEdit", grid, new System.Windows.Forms.DataGridViewCellEventArgs( 2, 0 ) );
+			} );
+			Assert.AreEqual( clusters.Relevant2Raw( last - 1, node.settings.MinNumSpikes ), clusters.GetCluster_ref( clusters.Relevant2Raw( 0, node.settings.MinNumSpikes ) ).MappedTo );
+		}
+
+		[Test]
 		public void ExtractSpikeMeasures_MeasuresEachSpikeBetweenCursors()
 		{
 			int first = 0;
@@ -366,6 +428,27 @@ namespace ZenbeLor.Tests.Mobius
 			}, "extract_spikes", "extract_spike_measures" );
 			double[] peaks = Last<TypeCumulativeEPMeasuresData>( got ).PrimaryMeasures.Measures[0][first];
 			Assert.That( peaks, Is.EqualTo( new double[] { 1000, 3000, 1000, 3000, 1000, 3000, 1000, 3000, 1000, 3000 } ).Within( 0.5 ) );
+		}
+
+		static double Staggered( int t, int c, int s )
+		{
+			// channels 0, 1 and 2 fire 1 mV spikes 0.5 ms wide at 50, 52 and 54 ms
+			return c < 3 && s >= 500 + 20 * c && s < 505 + 20 * c ? 1 : 0;
+		}
+
+		[Test]
+		public void ExtractSpikeMeasures_FindsAnEventOfSpikesOnBothSidesOfItsCentre()
+		{
+			int first = 0;
+			List<object> got = Run( Staggered, 1, 1, delegate( BaseNodeLogic[] n )
+			{
+				ExtractSpikeMeasuresSettings st = ( (ExtractSpikeMeasuresNode)n[1] ).settings;
+				st.SynchThreshold_perc = 4; // 3 of the 64 channels
+				st.WindowSize_ms = 5;
+				first = st.MyMeasures.NumMeasures;
+				AddMeasure( st.MyMeasures, EPMeasures.MeasureTypes.AmplitudeMaximum, 0, 3 );
+			}, "extract_spikes", "extract_spike_measures" );
+			Assert.AreEqual( 1, Last<TypeCumulativeEPMeasuresData>( got ).PrimaryMeasures.Measures[0][first].Length );
 		}
 
 		[Test]
@@ -385,6 +468,28 @@ namespace ZenbeLor.Tests.Mobius
 			Assert.AreEqual( 1, Directory.GetFiles( dir, "*.csv" ).Length );
 			// frozen, the second run (one unit only) learns nothing: its two clusters are the ones read from the file
 			Assert.AreEqual( 2, Last<TypeSortedSpikeData>( got ).SpikeData.NumClusters( 0 ) );
+		}
+
+		[Test]
+		public void ClusterSpikes_SavedCentroidsFileHoldsOnlyTheLastRun()
+		{
+			string dir = Path.Combine( Path.GetTempPath(), "proc_" + Guid.NewGuid().ToString( "N" ) );
+			Directory.CreateDirectory( dir );
+			ClusterSpikesOnlineNode node = null;
+			// two units, then one unit: the second file is shorter than the first
+			foreach ( Signal sig in new Signal[] { TwoUnits, ( t, c, s ) => c == 0 ? Known( t, c, s ) : 0 } )
+				Run( sig, 1, 4, delegate( BaseNodeLogic[] n )
+				{
+					ProgramHarness.Logic.Protocol.settings.BaseDirectory = dir;
+					ProgramHarness.Logic.Protocol.settings.OutputEnabled = true;
+					node = (ClusterSpikesOnlineNode)n[1];
+					node.settings.FilenameEnabled = true;
+				}, "extract_spikes", "cluster_spikes" );
+			MemoryStream expected = new MemoryStream();
+			StreamWriter sw = new StreamWriter( expected );
+			node.state.ClustersAllChannels.SaveToCSV( sw );
+			sw.Flush();
+			Assert.AreEqual( new StreamReader( new MemoryStream( expected.ToArray() ) ).ReadToEnd(), File.ReadAllText( Directory.GetFiles( dir, "*.csv" )[0] ) );
 		}
 
 		// ---- the rules the jobs rest on ----

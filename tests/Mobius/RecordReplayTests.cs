@@ -151,6 +151,46 @@ namespace ZenbeLor.Tests.Mobius
 			file.Close();
 		}
 
+		[TestCase( "acquire_med64_data" )]
+		[TestCase( "acquire_med64_data_w_stim" )]
+		public void Acquire_WithoutStorageSavesNoAnalysisWorkflowForAMissingFile( string key )
+		{
+			string dir = NewDir();
+			Acquire( key, 1, 0.5, dir );
+			BaseNodeLogic node = ProgramHarness.Node( 0 );
+			ProgramHarness.OnUi( delegate
+			{
+				Set( node.GetType().GetField( "settings" ).GetValue( node ), "EnableStorageAcquireNode", false );
+				( (ZenbeLor.Mobius.Nodes.Gui.BaseNodeGui)node.NodeUiInterface ).SetSettings();
+			} );
+			ProgramHarness.RunUntilStopped( "toolStripButtonStartWithOutput_Click", 60 );
+			Assert.AreEqual( 0, Directory.GetFiles( dir, "*.modat" ).Length );
+			Assert.AreEqual( 1, Directory.GetFiles( dir, "*+acquisition.moflo" ).Length );
+			Assert.AreEqual( 0, Directory.GetFiles( dir, "*+analysis1.moflo" ).Length );
+		}
+
+		[Test]
+		public void Acquire_LowCutChoiceIsReadAlikeInACommaDecimalCulture()
+		{
+			ProgramHarness.Chain( "acquire_med64_data" );
+			ProgramHarness.OnUi( delegate
+			{
+				System.Globalization.CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+				Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo( "de-DE" );
+				try
+				{
+					System.Windows.Forms.ComboBox box = (System.Windows.Forms.ComboBox)DisplayAids.Get( ProgramHarness.Node( 0 ).NodeUiInterface, "LowCutComboBox" );
+					box.SelectedItem = "10";
+					box.SelectedItem = "0.1";
+				}
+				finally
+				{
+					Thread.CurrentThread.CurrentCulture = culture;
+				}
+			} );
+			Assert.AreEqual( 0.1, (double)DisplayAids.Setting( 0, "LowCutFilter_Hz" ), 1e-9 );
+		}
+
 		[Test]
 		public void ReplayData_DeliversTheFileBlocksInOrderWithTheirInfo()
 		{
@@ -195,6 +235,34 @@ namespace ZenbeLor.Tests.Mobius
 			Press( "stopToolStripMenuItem_Click", MainLogic.ExecutionState.Stopped, 10 );
 			Assert.Greater( blocks.Count, paused );
 			Assert.Less( blocks.Count, 5 );
+		}
+
+		[Test]
+		public void AcquirePacing_LastPulseEndsWithTheDcPulse()
+		{
+			Acquire( "acquire_med64r2_w_pacing", 1, 0.5, NewDir() );
+			BaseNodeLogic node = ProgramHarness.Node( 0 );
+			ProgramHarness.OnUi( delegate
+			{
+				ZenbeLor.Mobius.AcquireMed64R2PacingData.StimStep step = ( (ZenbeLor.Mobius.AcquireMed64R2PacingData.AcquireMed64R2PacingSettings)node.GetType().GetField( "settings" ).GetValue( node ) ).stimulation.GetStimStep_ref( 0 );
+				ZenbeLor.Mobius.AcquireMed64R2PacingData.StimulatorPattern p = step.GetStimulator_ref( 0 );
+				step.Enabled = true;
+				p.Enabled = true;
+				p.DeleteAllSegments();
+				// stimulus 0-2 ms, no stimulus 2-5 ms, DC pulse 5-7 ms; last pulse: stimulus 7-11, no stimulus 11-14, DC pulse 14-16
+				p.AddSegment( new ZenbeLor.Mobius.AcquireMed64R2PacingData.WaveSegment( ZenbeLor.Mobius.AcquireMed64R2PacingData.WaveSegment.SegmentType.Pulse, 2, 0.02 ) );
+				p.AddSegment( new ZenbeLor.Mobius.AcquireMed64R2PacingData.WaveSegment( ZenbeLor.Mobius.AcquireMed64R2PacingData.WaveSegment.SegmentType.Const, 3, 0 ) );
+				p.AddSegment( new ZenbeLor.Mobius.AcquireMed64R2PacingData.WaveSegment( ZenbeLor.Mobius.AcquireMed64R2PacingData.WaveSegment.SegmentType.Const, 2, 0.008 ) );
+				p.LastPulseOn = true;
+				p.LastPulseLeadIn_ms = 4;
+				p.WaveParams_ref.UpdateStimulusRepsAndLastPulse( p.Appendings, p.LastPulseOn, p.LastPulseLeadIn_ms );   // as the screen does
+				( (ZenbeLor.Mobius.Nodes.Gui.BaseNodeGui)node.NodeUiInterface ).SetSettings();
+			} );
+			List<TypeMed64Data> blocks = Listen( 0 );
+			ProgramHarness.RunUntilStopped( "toolStripButtonStartWithOutput_Click", 60 );
+			double[,] d = blocks[0].DataMatrix;
+			Assert.AreNotEqual( d[400, 0], d[120, 0] );          // the DC pulse shows on the steered electrode
+			Assert.AreEqual( d[120, 0], d[300, 0], 1e-9 );       // the last pulse ends with the same DC pulse
 		}
 
 		[Test]
@@ -280,6 +348,25 @@ namespace ZenbeLor.Tests.Mobius
 			Press( "stopToolStripMenuItem_Click", MainLogic.ExecutionState.Stopped, 20 );
 			Assert.AreEqual( 3, blocks.Count );
 			Assert.AreEqual( 1, blocks[2].BlockInfo.TraceNumber );
+		}
+
+		[Test]
+		public void Replay_TimeRangeAcrossABlockBoundary()
+		{
+			// 400..600 ms touches both 500-ms blocks of each trace: the end of the first, the start of the second
+			List<TypeMed64Data> blocks;
+			Replay( 2, 2, out blocks );
+			ProgramHarness.OnUi( delegate { Type( 0, "TimeFromTextBox", "400" ); Type( 0, "TimeToTextBox", "600" ); } );
+			Press( "runToolStripMenuItem_Click", MainLogic.ExecutionState.Paused, 20 );
+			Press( "stopToolStripMenuItem_Click", MainLogic.ExecutionState.Stopped, 20 );
+			Assert.AreEqual( 4, blocks.Count );
+			for ( int k = 0; k < 4; k++ )
+			{
+				Assert.AreEqual( k / 2, blocks[k].BlockInfo.TraceNumber );
+				Assert.AreEqual( 100, blocks[k].Length );
+				Assert.AreEqual( 400.0 + ( k % 2 ) * 100, blocks[k].XValues[0], 1e-6 );
+				Assert.AreEqual( k / 2 + 0.01 * 5 + blocks[k].XValues[0] * 0.001, blocks[k].DataMatrix[0, 5], RawDataFiles.Quantum );
+			}
 		}
 
 		/// <summary>Presses a step button and waits until count blocks arrived (or a moment passed).</summary>

@@ -398,7 +398,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data
         protected override void LowCutComboBox_SelectedIndexChanged(object sender, EventArgs e)
         {
             double val;
-            if (double.TryParse(LowCutComboBox.Text, out val))
+            if (double.TryParse(LowCutComboBox.Text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out val))
             {
                 double cur;
                 lock (logic.ssLock)
@@ -1099,7 +1099,10 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data
                         logic.settings.stimulationSettings.GetStimStep_ref(copyAndPasteSelectedStimStep).Stimulators_ref[copyAndPasteSelectedStimulator].AutoIncrementOn;
                 }
             }
-            StimulatorEnabledCheckBox.Checked = true;
+            if (StimulatorEnabledCheckBox.Checked)
+                StimulatorEnabledCheckBox_CheckedChanged(this, EventArgs.Empty);
+            else
+                StimulatorEnabledCheckBox.Checked = true;
         }
 
         protected override void insertAboveSelectedRowToolStripMenuItem_Click(object sender, EventArgs e)

@@ -736,7 +736,7 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64R2Data
         private void LowCutComboBox_SelectedIndexChanged(object sender, EventArgs e)
         {
             double newVal;
-            if (Double.TryParse(LowCutComboBox.Text, out newVal))
+            if (Double.TryParse(LowCutComboBox.Text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out newVal))
             {
                 double oldVal;
                 lock (logic.ssLock)
@@ -1773,7 +1773,10 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64R2Data
 
             // This raises StimulatorEnabledCheckBox_CheckedChanged only if the box was unchecked.
             // That handler enables the target stimulator, fires a change and replots.
-            StimulatorEnabledCheckBox.Checked = true;
+            if (StimulatorEnabledCheckBox.Checked)
+                StimulatorEnabledCheckBox_CheckedChanged(this, EventArgs.Empty);
+            else
+                StimulatorEnabledCheckBox.Checked = true;
         }
 
         /// <summary>
