@@ -208,7 +208,7 @@ namespace ZenbeLor.Mobius.Logic
 			if (cutoffFreq_Hz >= 0.5 * rawData.BlockInfo.SamplingFreq_Hz) {
                 cutoffFreq_Hz = 0.5 * rawData.BlockInfo.SamplingFreq_Hz-1;	//max filter cutoff
 			}
-			// A fresh filter, built from this block's sampling rate, is used for each active
+			// One filter, built from this block's sampling rate, is reset before each active
 			// channel of the block.
 			BesselHighpassFilter filter = new BesselHighpassFilter(poles,
 				rawData.BlockInfo.SamplingFreq_Hz, cutoffFreq_Hz);
@@ -219,8 +219,7 @@ namespace ZenbeLor.Mobius.Logic
 						channelBefore[rowIndex] = dataMatrix[rowIndex, channelIndex];	//one channel
 					// The array returned by FilterData replaces channelAfter and is copied back
 					// into this channel's column.
-					filter = new BesselHighpassFilter(poles,
-						rawData.BlockInfo.SamplingFreq_Hz, cutoffFreq_Hz);
+					filter.Reset();
 					channelAfter = filter.FilterData(channelBefore);
 					for (uint rowIndex = 0; rowIndex < numRows; rowIndex++)
 						dataMatrix[rowIndex, channelIndex] = channelAfter[rowIndex];	//store into data matrix
@@ -272,8 +271,7 @@ namespace ZenbeLor.Mobius.Logic
 				if (activeChannels[channelIndex]) {	//only measured channels
 					for (uint rowIndex = 0; rowIndex < numRows; rowIndex++)
 						channelBefore[rowIndex] = dataMatrix[rowIndex, channelIndex];	//one channel
-					filter = new BesselLowpassFilter(poles,
-						rawData.BlockInfo.SamplingFreq_Hz, cutoffFreq_Hz);
+					filter.Reset();
 					channelAfter = filter.FilterData(channelBefore);
 					for (uint rowIndex = 0; rowIndex < numRows; rowIndex++)
 						dataMatrix[rowIndex, channelIndex] = channelAfter[rowIndex];	//store into data matrix

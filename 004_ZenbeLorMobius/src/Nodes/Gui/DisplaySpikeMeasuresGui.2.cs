@@ -714,17 +714,6 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 
                 ScatterGraph graph = Plot3ScatterGraph;
 
-                // need use count for PhaseMarkers ONLY, so that we don't
-                // list with an Enumerator while we also subtract from it --
-                // leaving count as an integer copy eliminates this, though
-                // once we're operating on this integer copy, the count on the
-                // actual PhaseMarkers object might be somewhat incorrect
-                int markerCount;
-                lock (logic.ssLock)
-                {
-                    markerCount = logic.settings.PhaseMarkersList.List.Count;
-                }
-
                 // clear all annotations and cursors
                 int graphCursorCount = graph.Cursors.Count;
                 for (int i = 0; i < graphCursorCount; ++i)

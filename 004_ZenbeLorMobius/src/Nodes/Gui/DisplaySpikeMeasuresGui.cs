@@ -772,10 +772,6 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                 // Remove all existing markers/annotations
                 ScatterGraph graph = Plot3ScatterGraph;
 
-                int numPhases = 0;
-                lock (logic.ssLock)
-                   numPhases = logic.settings.PhaseMarkersList.List.Count;
-
                 // The frequency graph gets no cursors from the designer, and this method adds one
                 // annotation per cursor. Removing both in pairs from index 0 therefore clears them
                 // together.

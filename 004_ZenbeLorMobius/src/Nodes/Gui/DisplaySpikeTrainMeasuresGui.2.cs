@@ -269,12 +269,6 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 
                 ScatterGraph plot = Plot3ScatterGraph;
 
-                int markersCount = 0;
-                lock (logic.ssLock)
-                {
-                    markersCount = logic.settings.PhaseMarkersList.List.Count;
-                }
-
                 //clear old plot cursors and annotations --> strange workaround
                 for (int ii = plot.Cursors.Count, i = 0; i < ii; i++)
                 {

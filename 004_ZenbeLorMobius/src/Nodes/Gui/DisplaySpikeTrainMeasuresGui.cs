@@ -263,10 +263,6 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 
                 #region clear old phase markers
                 int numMarkers = 0;
-                lock (logic.ssLock)
-                {
-                    numMarkers = logic.settings.PhaseMarkersList.List.Count;
-                }
 
                 // The count is captured first because it shrinks during removal; index 0 is taken
                 // each time, and each cursor is assumed to be paired with the annotation at the

@@ -1771,8 +1771,8 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64R2Data
                 }
             }
 
-            // This raises StimulatorEnabledCheckBox_CheckedChanged only if the box was unchecked.
-            // That handler enables the target stimulator, fires a change and replots.
+            // StimulatorEnabledCheckBox_CheckedChanged enables the target stimulator, fires a change
+            // and replots; it is raised by checking the box, or called directly when already checked.
             if (StimulatorEnabledCheckBox.Checked)
                 StimulatorEnabledCheckBox_CheckedChanged(this, EventArgs.Empty);
             else
