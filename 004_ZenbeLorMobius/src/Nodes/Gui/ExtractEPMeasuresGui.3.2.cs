@@ -106,7 +106,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 							case EPMeasures.MeasureTypes.PPRAmplitudePeakToPeak:
 								lock (logic.ssLock)
 								{
-									if (logic.settings.Shift_ms == 0) { MessageBox.Show(msg); EPMeasureGridView.Rows[row].Cells[2].Value = m.Type.ToString(); return; }
+									if (logic.settings.Shift_ms == 0) { break; }
 								}
 								logic.settings.MyMeasures.GetMeasure_ref(row).Type = EPMeasures.MeasureTypes.PPRAmplitudePeakToPeak;
 								units = "(%)";
@@ -114,7 +114,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 							case EPMeasures.MeasureTypes.PPRAmplitudeMinimum:
 								lock (logic.ssLock)
 								{
-									if (logic.settings.Shift_ms == 0) { MessageBox.Show(msg); EPMeasureGridView.Rows[row].Cells[2].Value = m.Type.ToString(); return; }
+									if (logic.settings.Shift_ms == 0) { break; }
 								}
 								logic.settings.MyMeasures.GetMeasure_ref(row).Type = EPMeasures.MeasureTypes.PPRAmplitudeMinimum;
 								units = "(%)";
@@ -122,7 +122,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 							case EPMeasures.MeasureTypes.PPRAmplitudeMaximum:
 								lock (logic.ssLock)
 								{
-									if (logic.settings.Shift_ms == 0) { MessageBox.Show(msg); EPMeasureGridView.Rows[row].Cells[2].Value = m.Type.ToString(); return; }
+									if (logic.settings.Shift_ms == 0) { break; }
 								}
 								logic.settings.MyMeasures.GetMeasure_ref(row).Type = EPMeasures.MeasureTypes.PPRAmplitudeMaximum;
 								units = "(%)";
@@ -130,7 +130,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 							case EPMeasures.MeasureTypes.PPRTimeOfAmplitudeMinimum:
 								lock (logic.ssLock)
 								{
-									if (logic.settings.Shift_ms == 0) { MessageBox.Show(msg); EPMeasureGridView.Rows[row].Cells[2].Value = m.Type.ToString(); return; }
+									if (logic.settings.Shift_ms == 0) { break; }
 								}
 								logic.settings.MyMeasures.GetMeasure_ref(row).Type = EPMeasures.MeasureTypes.PPRTimeOfAmplitudeMinimum;
 								units = "(%)";
@@ -138,7 +138,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 							case EPMeasures.MeasureTypes.PPRTimeOfAmplitudeMaximum:
 								lock (logic.ssLock)
 								{
-									if (logic.settings.Shift_ms == 0) { MessageBox.Show(msg); EPMeasureGridView.Rows[row].Cells[2].Value = m.Type.ToString(); return; }
+									if (logic.settings.Shift_ms == 0) { break; }
 								}
 								logic.settings.MyMeasures.GetMeasure_ref(row).Type = EPMeasures.MeasureTypes.PPRTimeOfAmplitudeMaximum;
 								units = "(%)";
@@ -146,7 +146,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 							case EPMeasures.MeasureTypes.PPRSlopeLinearFit:
 								lock (logic.ssLock)
 								{
-									if (logic.settings.Shift_ms == 0) { MessageBox.Show(msg); EPMeasureGridView.Rows[row].Cells[2].Value = m.Type.ToString(); return; }
+									if (logic.settings.Shift_ms == 0) { break; }
 								}
 								logic.settings.MyMeasures.GetMeasure_ref(row).Type = EPMeasures.MeasureTypes.PPRSlopeLinearFit;
 								units = "(%)";
@@ -154,7 +154,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 							case EPMeasures.MeasureTypes.PPRSlope1040LinearFit:
 								lock (logic.ssLock)
 								{
-									if (logic.settings.Shift_ms == 0) { MessageBox.Show(msg); EPMeasureGridView.Rows[row].Cells[2].Value = m.Type.ToString(); return; }
+									if (logic.settings.Shift_ms == 0) { break; }
 								}
 								logic.settings.MyMeasures.GetMeasure_ref(row).Type = EPMeasures.MeasureTypes.PPRSlope1040LinearFit;
 								units = "(%)";
@@ -162,7 +162,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 							case EPMeasures.MeasureTypes.PPRSlope1090LinearFit:
 								lock (logic.ssLock)
 								{
-									if (logic.settings.Shift_ms == 0) { MessageBox.Show(msg); EPMeasureGridView.Rows[row].Cells[2].Value = m.Type.ToString(); return; }
+									if (logic.settings.Shift_ms == 0) { break; }
 								}
 								logic.settings.MyMeasures.GetMeasure_ref(row).Type = EPMeasures.MeasureTypes.PPRSlope1090LinearFit;
 								units = "(%)";
@@ -170,7 +170,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 							case EPMeasures.MeasureTypes.PPRAreaAbsolute:
 								lock (logic.ssLock)
 								{
-									if (logic.settings.Shift_ms == 0) { MessageBox.Show(msg); EPMeasureGridView.Rows[row].Cells[2].Value = m.Type.ToString(); return; }
+									if (logic.settings.Shift_ms == 0) { break; }
 								}
 								logic.settings.MyMeasures.GetMeasure_ref(row).Type = EPMeasures.MeasureTypes.PPRAreaAbsolute;
 								units = "(%)";
@@ -178,7 +178,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 							case EPMeasures.MeasureTypes.PPRAreaPopSpike:
 								lock (logic.ssLock)
 								{
-									if (logic.settings.Shift_ms == 0) { MessageBox.Show(msg); EPMeasureGridView.Rows[row].Cells[2].Value = m.Type.ToString(); return; }
+									if (logic.settings.Shift_ms == 0) { break; }
 								}
 								logic.settings.MyMeasures.GetMeasure_ref(row).Type = EPMeasures.MeasureTypes.PPRAreaPopSpike;
 								units = "(%)";
@@ -190,6 +190,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 						}
 					}
 					
+					if (units == null) { MessageBox.Show(msg); EPMeasureGridView.Rows[row].Cells[2].Value = m.Type.ToString(); return; }
 					EPMeasureGridView.Rows[row].Cells[1].Value = theString + units;
 					theString = theString + units;
 					((NIUI.WindowsForms.XYGraph)MeasuresSplitContainer.Panel1.Controls[row]).YAxes[0].Caption = theString;
