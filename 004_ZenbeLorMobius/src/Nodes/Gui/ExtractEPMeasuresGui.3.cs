@@ -574,6 +574,16 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                     Shift_Right = Shift_Mid;
                     mid = temp;
                     Shift_Mid = temp2;
+
+                    if (left > mid)
+                    {
+                        temp = mid;
+                        temp2 = Shift_Mid;
+                        mid = left;
+                        Shift_Mid = Shift_Left;
+                        left = temp;
+                        Shift_Left = temp2;
+                    }
                 }
             }
 
