@@ -233,8 +233,10 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 
             // Save the value that was right-clicked.
             double clickedDouble;
-            int rowIndex = EPCursorGridView.SelectedCells[0].RowIndex;
-            int columnIndex = EPCursorGridView.SelectedCells[0].ColumnIndex;
+            int rowIndex = e.RowIndex;
+            int columnIndex = e.ColumnIndex;
+            if (rowIndex < 0 || columnIndex < 0 || EPCursorGridView[columnIndex, rowIndex].Value == null)
+                return;
             string clickedString = EPCursorGridView[columnIndex, rowIndex].Value.ToString();
             bool parseable = double.TryParse(clickedString, out clickedDouble);
             if (!parseable)
@@ -247,6 +249,9 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 
         private void EPMeasureGridView_CellMouseDown(object sender, DataGridViewCellMouseEventArgs e)
         {
+            if (e.RowIndex < 0)
+                return;
+
             lock (logic.ssLock)
             {
                 logic.settings.SelectedMeasure = e.RowIndex;
@@ -577,8 +582,12 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                 EPCursorGridView.Visible = false;
             }
 
+            Control removedMain = MeasuresSplitContainer.Panel1.Controls[currSelMeasure];
+            Control removedShift = MeasuresSplitContainer.Panel2.Controls[currSelMeasure];
             MeasuresSplitContainer.Panel1.Controls.RemoveAt(currSelMeasure);
             MeasuresSplitContainer.Panel2.Controls.RemoveAt(currSelMeasure);
+            removedMain.Dispose();
+            removedShift.Dispose();
             ResizeMeasureCharts();
 
 
@@ -743,11 +752,11 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             using (ActiveChannelsDialog dialog = new ActiveChannelsDialog(selected))
             {
                 dialog.ShowDialog(this);
-                FireSettingsChanged();
             }
             
             lock (logic.ssLock)
             logic.settings.ActiveChannelExports = selected;
+            FireSettingsChanged();
         }
         
         private void addToolStripMenuItem_Click(object sender, EventArgs e)
