@@ -305,13 +305,13 @@ namespace ZenbeLor.Mobius.Nodes.Gui {
                     extension = " (ms)";
                     break;
                 case EPMeasures.MeasureTypes.SlopeLinearFit:
-                    extension = "(ms/uV)";
+                    extension = "(uV/ms)";
                     break;
                 case EPMeasures.MeasureTypes.Slope1090LinearFit:
-                    extension = "(ms/uV)";
+                    extension = "(uV/ms)";
                     break;
                 case EPMeasures.MeasureTypes.Slope1040LinearFit:
-                    extension = "(ms/uV)";
+                    extension = "(uV/ms)";
                     break;
                 case EPMeasures.MeasureTypes.AreaAbsolute:
                     extension = "(uV*ms)";
@@ -640,7 +640,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui {
                     // visible; for other types the hidden cell keeps whatever it held.
                     if ((type == EPMeasures.MeasureTypes.AreaPopSpike) || (type == EPMeasures.MeasureTypes.TimeOfAmplitudeMaximum)
                         || (type == EPMeasures.MeasureTypes.TimeOfAmplitudeMinimum) || (type == EPMeasures.MeasureTypes.PPRTimeOfAmplitudeMaximum)
-                        || (type == EPMeasures.MeasureTypes.PPRTimeOfAmplitudeMinimum))
+                        || (type == EPMeasures.MeasureTypes.PPRTimeOfAmplitudeMinimum) || (type == EPMeasures.MeasureTypes.PPRAreaPopSpike))
                         EPCursorGridView.Rows[j].Cells[3].Value = aMeasure.GetCursor(i, 3);
                     j++;
                 }
