@@ -167,7 +167,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                             graph.XAxes[0].Range =
                                     new Range(0, graph.XAxes[0].Range.Maximum + graph.XAxes[0].Range.Maximum * 0.2);
                             graphShifted.XAxes[0].Range =
-                                new Range(0, graph.XAxes[0].Range.Maximum + graph.XAxes[0].Range.Maximum * 0.2);
+                                new Range(0, graph.XAxes[0].Range.Maximum);
 
                             // indicate we showed a new marker so we don't keep adjusting axis
                             if (i == MeasuresSplitContainer.Panel1.Controls.Count - 1)
