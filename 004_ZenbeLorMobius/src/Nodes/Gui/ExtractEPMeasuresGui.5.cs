@@ -100,6 +100,8 @@ namespace ZenbeLor.Mobius.Nodes.Gui
         {
             // The clicked row becomes the selected measure, whose cursors the cursor grid then
             // edits.
+            if (e.RowIndex < 0)
+                return;
             lock (logic.ssLock)
                 logic.settings.SelectedMeasure = e.RowIndex;
         }
@@ -551,10 +553,10 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             using (ActiveChannelsDialog dialog = new ActiveChannelsDialog(activeChannelExports))
             {
                 dialog.ShowDialog(this);
-                FireSettingsChanged();
             }
             lock (logic.ssLock)
                 logic.settings.ActiveChannelExports = activeChannelExports;
+            FireSettingsChanged();
         }
 
         private void addToolStripMenuItem_Click(object sender, EventArgs e)
@@ -586,7 +588,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                 if (logic.settings.MyMeasures.NumMeasures == 0)
                     return;
 
-                var measure = logic.settings.MyMeasures.GetMeasure_cpy(selectedMeasure);
+                var measure = logic.settings.MyMeasures.GetMeasure_ref(selectedMeasure);
                 Range bounds = AcquiredScatterGraph.XAxes[0].Range;
                 double boundsRange = bounds.Maximum - bounds.Minimum;
                 for (int upCursNum = 0; upCursNum < 3; upCursNum++)
@@ -798,7 +800,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                             // A new marker widens the range by 20%, so a maximum of 10 becomes 12;
                             // the shifted chart again copies the main chart's new maximum.
                             cumChart.XAxes[0].Range = new NationalInstruments.UI.Range(0, cumChart.XAxes[0].Range.Maximum + cumChart.XAxes[0].Range.Maximum * 0.2);
-                            cumChartS.XAxes[0].Range = new NationalInstruments.UI.Range(0, cumChart.XAxes[0].Range.Maximum + cumChart.XAxes[0].Range.Maximum * 0.2);
+                            cumChartS.XAxes[0].Range = new NationalInstruments.UI.Range(0, cumChart.XAxes[0].Range.Maximum);
                             // The flag is cleared only after the last chart so every chart gets
                             // the wider range.
                             if (i == MeasuresSplitContainer.Panel1.Controls.Count - 1) //reset new marker flag on iteration of last loop
