@@ -174,14 +174,16 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             bool[] activeChannels_cpy;
 
             lock (logic.ssLock)
+            {
                 chan = logic.settings.Channel;
+                activeChannels_cpy = logic.settings.ActiveChannels_cpy;
+            }
 
             // The channel list is only checked once the data FIFO holds something.
             lock (logic.dataLock)
             {
                 if (logic.Med64DataFifo_ref.Length != 0)
                 {
-                    activeChannels_cpy = logic.settings.ActiveChannels_cpy;
                     bool comboChanDenied = false;
                     // The list must rebuild if an inactive channel is listed or an active one is
                     // missing. With active [T, F, T], the items {1, 3} pass. The items {1, 2, 3}
