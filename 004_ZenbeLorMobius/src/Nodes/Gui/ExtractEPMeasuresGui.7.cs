@@ -634,15 +634,18 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             double yMinPadded = Math.Floor(yCenter + 1.05 * (yMin - yCenter));
             double yMaxPadded = Math.Ceiling(yCenter + 1.05 * (yMax - yCenter));
 
-            if (NationalIntrumentsAids.SafeSetXRange(AcquiredScatterGraph, xMinPadded, xMaxPadded))
+            lock (logic.ssLock)
             {
-                logic.settings.XMinAxis = xMinPadded;
-                logic.settings.XMaxAxis = xMaxPadded;
-            }
-            if (NationalIntrumentsAids.SafeSetYRange(AcquiredScatterGraph, yMinPadded, yMaxPadded))
-            {
-                logic.settings.YMinAxis = yMinPadded;
-                logic.settings.YMaxAxis = yMaxPadded;
+                if (NationalIntrumentsAids.SafeSetXRange(AcquiredScatterGraph, xMinPadded, xMaxPadded))
+                {
+                    logic.settings.XMinAxis = xMinPadded;
+                    logic.settings.XMaxAxis = xMaxPadded;
+                }
+                if (NationalIntrumentsAids.SafeSetYRange(AcquiredScatterGraph, yMinPadded, yMaxPadded))
+                {
+                    logic.settings.YMinAxis = yMinPadded;
+                    logic.settings.YMaxAxis = yMaxPadded;
+                }
             }
 
             FireSettingsChanged();
