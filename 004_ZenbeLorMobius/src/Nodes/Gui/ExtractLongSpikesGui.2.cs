@@ -457,7 +457,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                     }
                     else if (applyToAllCol == (int) ExtractionParams.Checked)
                     {
-                        logic.settings.SetCheckedChannelState(i, (bool) applyToAllValue);
+                        logic.settings.SetCheckedChannelState(i, (bool) applyToAllValue && logic.settings.GetEnabledChannelState(i));
                     }
                 }
             }
