@@ -119,12 +119,12 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                 return;
             }
 
-            int channelIndex;
+            bool pairedPulseMeasures = false;
+            int channelIndex = 0;
             lock (logic.ssLock)
             {
                 if (shift_ms == 0.0)
                 {
-                    bool pairedPulseMeasures = false;
                     for (int j = 0; j < logic.settings.MyMeasures.NumMeasures; ++j)
                     {
                         Measure m = logic.settings.MyMeasures.GetMeasure_cpy(j);
@@ -135,15 +135,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                         }
                     }
                     if (pairedPulseMeasures)
-                    {
-                        MessageBox.Show("A zero 'Shift' setting will disable paired-pulse analysis.\n" +
-                            "Remove your paired-pulse ratio measures first.");
-
                         shift_ms = logic.settings.Shift_ms;
-                        ShiftComboBox.SelectedIndex = -1;
-                        ShiftComboBox.Text = shift_ms.ToString();
-                        return;
-                    }
                 }
 
                 if (logic.settings.Shift_ms != shift_ms)
@@ -158,8 +150,18 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                     }
                     channelIndex = logic.settings.Channel;
                 }
-                else
+                else if (!pairedPulseMeasures)
                     return;
+            }
+
+            if (pairedPulseMeasures)
+            {
+                MessageBox.Show("A zero 'Shift' setting will disable paired-pulse analysis.\n" +
+                    "Remove your paired-pulse ratio measures first.");
+
+                ShiftComboBox.SelectedIndex = -1;
+                ShiftComboBox.Text = shift_ms.ToString();
+                return;
             }
 
             FireSettingsChanged();
@@ -712,7 +714,8 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                 }
 
                 bool newExport;
-                int row;
+                bool hasRows;
+                int row = 0;
                 lock (logic.ssLock)
                 {
                     if (newChannel == (logic.settings.Channel + 1))
@@ -721,14 +724,20 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                     logic.settings.Channel = newChannel - 1;
 
                     newExport = logic.settings.ActiveChannelExports_ref[newChannel - 1];
-                    if ((logic.settings.MyMeasures.NumMeasures == 0) ||
-                        (EPCursorGridView.Rows.Count == 0))
-                        return;
+                    hasRows = (logic.settings.MyMeasures.NumMeasures != 0) &&
+                        (EPCursorGridView.Rows.Count != 0);
 
-                    row = logic.settings.GetRowNumberOfChannel(newChannel - 1);
+                    if (hasRows)
+                        row = logic.settings.GetRowNumberOfChannel(newChannel - 1);
                 }
 
                 ExportChannelCheckBox.Checked = newExport;
+
+                if (!hasRows)
+                {
+                    FireSettingsChanged();
+                    return;
+                }
 
                 EPCursorGridView.Rows[row].Cells[0].Selected = true;
                 UpdateDisplay_OnGuiThread();
