@@ -212,7 +212,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
         public void HideMeasureToolStripMenuItem_Click(object sender, EventArgs e)
         {
             int selectedIndex = -1;
-            lock (logic.settings)
+            lock (logic.ssLock)
             {
                 selectedIndex = logic.settings.SelectedMeasure;
             }
@@ -261,7 +261,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 
                 Size amplitude_controlsize;
                 Size amp_shifted_controlsize;
-                if (i != MeasuresSplitContainer.Panel1.Controls.Count - 1)
+                if (index != visable - 1)
                 {
                     amplitude_controlsize = new Size(MeasuresSplitContainer.Panel1.Size.Width, SplitContainerPanel1_Height);
                     amp_shifted_controlsize = new Size(MeasuresSplitContainer.Panel2.Size.Width, SplitContainerPanel1_Height);
@@ -278,7 +278,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                 MeasuresSplitContainer.Panel1.Controls[i].Location = amplitude_controlpoint;
                 MeasuresSplitContainer.Panel2.Controls[i].Location = amplitude_controlpoint;
 
-                if (i == MeasuresSplitContainer.Panel1.Controls.Count - 1)
+                if (index == visable - 1)
                 {
                     ((XYGraph)MeasuresSplitContainer.Panel1.Controls[i]).XAxes[0].Caption = "Time (minutes)";
                     ((XYGraph)MeasuresSplitContainer.Panel2.Controls[i]).XAxes[0].Caption = "Time (minutes)";
@@ -304,13 +304,13 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             {
                 MainSplitContainer.Panel2Collapsed = false;
                 EditEPMeasuresButton.Text = "Hide Measures";                
-                logic.settings.CursorTableVisible = true;
+                lock (logic.ssLock) logic.settings.CursorTableVisible = true;
             }
             else
             {
                 MainSplitContainer.Panel2Collapsed = true;
                 EditEPMeasuresButton.Text = "Edit Measures";
-                logic.settings.CursorTableVisible = false;                
+                lock (logic.ssLock) logic.settings.CursorTableVisible = false;                
             }
 
             FireSettingsChanged();
