@@ -91,6 +91,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 
                 const string uv = "(uV)";
                 const string ms = "(ms)";
+                bool shiftIsZero = false;
 
                 lock (logic.ssLock)
                 {
@@ -142,12 +143,11 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                             // With Shift_ms at zero, the user is warned, the cell is set back to
                             // the old type and the method returns before the type is stored, so
                             // settings, name and charts stay as they were. The message box is
-                            // shown while ssLock is held.
+                            // shown after ssLock is released.
                             if (logic.settings.Shift_ms == 0d)
                             {
-                                MessageBox.Show(ppralert);
-                                EPMeasureGridView.Rows[row].Cells[(int) CellColumns.Type].Value = m.Type.ToString();
-                                return;
+                                shiftIsZero = true;
+                                break;
                             }
                             units = "(%)";
                             break;
@@ -159,7 +159,15 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                             break;
                     }
                     // The type is stored inside the same lock in which Shift_ms was checked.
-                    logic.settings.MyMeasures.GetMeasure_ref(row).Type = type;
+                    if (!shiftIsZero)
+                        logic.settings.MyMeasures.GetMeasure_ref(row).Type = type;
+                }
+
+                if (shiftIsZero)
+                {
+                    MessageBox.Show(ppralert);
+                    EPMeasureGridView.Rows[row].Cells[(int) CellColumns.Type].Value = m.Type.ToString();
+                    return;
                 }
 
                 // Changing the type replaces any custom name, e.g. choosing AmplitudeMinimum gives
@@ -247,13 +255,13 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                     units = " (ms)";
                     break;
                 case EPMeasures.MeasureTypes.SlopeLinearFit:
-                    units = "(ms/uV)";
+                    units = "(uV/ms)";
                     break;
                 case EPMeasures.MeasureTypes.Slope1090LinearFit:
-                    units = "(ms/uV)";
+                    units = "(uV/ms)";
                     break;
                 case EPMeasures.MeasureTypes.Slope1040LinearFit:
-                    units = "(ms/uV)";
+                    units = "(uV/ms)";
                     break;
                 case EPMeasures.MeasureTypes.AreaAbsolute:
                     units = "(uV*ms)";
