@@ -40,6 +40,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui {
                 } else {
                     String shiftMessage = "This is a paired-pulse measure." + "\n" + "You must set 'Shift' to a non-zero value to analyze the second pulse.";
                     String unitsString = null;
+                    bool shiftRequired = false;
                     lock (logic.ssLock) {
                         EPMeasures.MeasureTypes em = EPMeasures.ToEPMeasure(nameStringTemp);
                         switch (em)
@@ -119,9 +120,9 @@ namespace ZenbeLor.Mobius.Nodes.Gui {
                             case EPMeasures.MeasureTypes.PPRAmplitudePeakToPeak:
                                 lock (logic.ssLock) {
                                     if (logic.settings.Shift_ms == 0) {
-                                        MessageBox.Show(shiftMessage);
+                                        shiftRequired = true;
                                         EPMeasureGridView.Rows[rowIndex].Cells[2].Value = tempMeasure.Type.ToString();
-                                        return;
+                                        break;
                                     }
                                 }
                                 logic.settings.MyMeasures.GetMeasure_ref(rowIndex).Type = EPMeasures.MeasureTypes.PPRAmplitudePeakToPeak;
@@ -130,9 +131,9 @@ namespace ZenbeLor.Mobius.Nodes.Gui {
                             case EPMeasures.MeasureTypes.PPRAmplitudeMinimum:
                                 lock (logic.ssLock) {
                                     if (logic.settings.Shift_ms == 0) {
-                                        MessageBox.Show(shiftMessage);
+                                        shiftRequired = true;
                                         EPMeasureGridView.Rows[rowIndex].Cells[2].Value = tempMeasure.Type.ToString();
-                                        return;
+                                        break;
                                     }
                                 }
                                 logic.settings.MyMeasures.GetMeasure_ref(rowIndex).Type = EPMeasures.MeasureTypes.PPRAmplitudeMinimum;
@@ -141,9 +142,9 @@ namespace ZenbeLor.Mobius.Nodes.Gui {
                             case EPMeasures.MeasureTypes.PPRAmplitudeMaximum:
                                 lock (logic.ssLock) {
                                     if (logic.settings.Shift_ms == 0) {
-                                        MessageBox.Show(shiftMessage);
+                                        shiftRequired = true;
                                         EPMeasureGridView.Rows[rowIndex].Cells[2].Value = tempMeasure.Type.ToString();
-                                        return;
+                                        break;
                                     }
                                 }
                                 logic.settings.MyMeasures.GetMeasure_ref(rowIndex).Type = EPMeasures.MeasureTypes.PPRAmplitudeMaximum;
@@ -152,9 +153,9 @@ namespace ZenbeLor.Mobius.Nodes.Gui {
                             case EPMeasures.MeasureTypes.PPRTimeOfAmplitudeMinimum:
                                 lock (logic.ssLock) {
                                     if (logic.settings.Shift_ms == 0) {
-                                        MessageBox.Show(shiftMessage);
+                                        shiftRequired = true;
                                         EPMeasureGridView.Rows[rowIndex].Cells[2].Value = tempMeasure.Type.ToString();
-                                        return;
+                                        break;
                                     }
                                 }
                                 logic.settings.MyMeasures.GetMeasure_ref(rowIndex).Type = EPMeasures.MeasureTypes.PPRTimeOfAmplitudeMinimum;
@@ -163,9 +164,9 @@ namespace ZenbeLor.Mobius.Nodes.Gui {
                             case EPMeasures.MeasureTypes.PPRTimeOfAmplitudeMaximum:
                                 lock (logic.ssLock) {
                                     if (logic.settings.Shift_ms == 0) {
-                                        MessageBox.Show(shiftMessage);
+                                        shiftRequired = true;
                                         EPMeasureGridView.Rows[rowIndex].Cells[2].Value = tempMeasure.Type.ToString();
-                                        return;
+                                        break;
                                     }
                                 }
                                 logic.settings.MyMeasures.GetMeasure_ref(rowIndex).Type = EPMeasures.MeasureTypes.PPRTimeOfAmplitudeMaximum;
@@ -174,9 +175,9 @@ namespace ZenbeLor.Mobius.Nodes.Gui {
                             case EPMeasures.MeasureTypes.PPRSlopeLinearFit:
                                 lock (logic.ssLock) {
                                     if (logic.settings.Shift_ms == 0) {
-                                        MessageBox.Show(shiftMessage);
+                                        shiftRequired = true;
                                         EPMeasureGridView.Rows[rowIndex].Cells[2].Value = tempMeasure.Type.ToString();
-                                        return;
+                                        break;
                                     }
                                 }
                                 logic.settings.MyMeasures.GetMeasure_ref(rowIndex).Type = EPMeasures.MeasureTypes.PPRSlopeLinearFit;
@@ -185,9 +186,9 @@ namespace ZenbeLor.Mobius.Nodes.Gui {
                             case EPMeasures.MeasureTypes.PPRSlope1040LinearFit:
                                 lock (logic.ssLock) {
                                     if (logic.settings.Shift_ms == 0) {
-                                        MessageBox.Show(shiftMessage);
+                                        shiftRequired = true;
                                         EPMeasureGridView.Rows[rowIndex].Cells[2].Value = tempMeasure.Type.ToString();
-                                        return;
+                                        break;
                                     }
                                 }
                                 logic.settings.MyMeasures.GetMeasure_ref(rowIndex).Type = EPMeasures.MeasureTypes.PPRSlope1040LinearFit;
@@ -196,9 +197,9 @@ namespace ZenbeLor.Mobius.Nodes.Gui {
                             case EPMeasures.MeasureTypes.PPRSlope1090LinearFit:
                                 lock (logic.ssLock) {
                                     if (logic.settings.Shift_ms == 0) {
-                                        MessageBox.Show(shiftMessage);
+                                        shiftRequired = true;
                                         EPMeasureGridView.Rows[rowIndex].Cells[2].Value = tempMeasure.Type.ToString();
-                                        return;
+                                        break;
                                     }
                                 }
                                 logic.settings.MyMeasures.GetMeasure_ref(rowIndex).Type = EPMeasures.MeasureTypes.PPRSlope1090LinearFit;
@@ -207,9 +208,9 @@ namespace ZenbeLor.Mobius.Nodes.Gui {
                             case EPMeasures.MeasureTypes.PPRAreaAbsolute:
                                 lock (logic.ssLock) {
                                     if (logic.settings.Shift_ms == 0) {
-                                        MessageBox.Show(shiftMessage);
+                                        shiftRequired = true;
                                         EPMeasureGridView.Rows[rowIndex].Cells[2].Value = tempMeasure.Type.ToString();
-                                        return;
+                                        break;
                                     }
                                 }
                                 logic.settings.MyMeasures.GetMeasure_ref(rowIndex).Type = EPMeasures.MeasureTypes.PPRAreaAbsolute;
@@ -218,9 +219,9 @@ namespace ZenbeLor.Mobius.Nodes.Gui {
                             case EPMeasures.MeasureTypes.PPRAreaPopSpike:
                                 lock (logic.ssLock) {
                                     if (logic.settings.Shift_ms == 0) {
-                                        MessageBox.Show(shiftMessage);
+                                        shiftRequired = true;
                                         EPMeasureGridView.Rows[rowIndex].Cells[2].Value = tempMeasure.Type.ToString();
-                                        return;
+                                        break;
                                     }
                                 }
                                 logic.settings.MyMeasures.GetMeasure_ref(rowIndex).Type = EPMeasures.MeasureTypes.PPRAreaPopSpike;
@@ -233,6 +234,10 @@ namespace ZenbeLor.Mobius.Nodes.Gui {
                         }
                     }
                         
+                    if (shiftRequired) {
+                        MessageBox.Show(shiftMessage);
+                        return;
+                    }
                     EPMeasureGridView.Rows[rowIndex].Cells[1].Value = nameStringTemp + unitsString;
                     string combinedString = nameStringTemp + unitsString;
                     ((Axis)((ScatterGraph)MeasuresSplitContainer.Panel1.Controls[rowIndex]).YAxes[0]).Caption = combinedString;
