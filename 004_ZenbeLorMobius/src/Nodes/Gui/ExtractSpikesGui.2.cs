@@ -361,6 +361,9 @@ namespace ZenbeLor.Mobius.Nodes.Gui
         private void SpikeDataGridView_CellMouseDown(object sender, 
                                                 DataGridViewCellMouseEventArgs e)
         {
+            if (e.Button == MouseButtons.Right)
+                applyToAllCol = 0;
+
             if (e.Button == MouseButtons.Right && e.ColumnIndex >= 0 && e.RowIndex >= 0)
             {
                 double value;
@@ -469,7 +472,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                 return;
 
             // if the key pressed is not a valid cell, exit
-            if (SpikeDataGridView.SelectedCells == null)
+            if (SpikeDataGridView.SelectedCells.Count == 0)
                 return;
 
             int i = SpikeDataGridView.SelectedCells[0].RowIndex;
@@ -492,7 +495,12 @@ namespace ZenbeLor.Mobius.Nodes.Gui
         private void DisableCheckBox_CheckedChanged(object sender, EventArgs e)
         {
             lock (logic.ssLock)
+            {
+                if (logic.settings.DisableExtraction == DisableCheckBox.Checked)
+                    return;
+
                 logic.settings.DisableExtraction = DisableCheckBox.Checked;
+            }
 
             FireSettingsChanged();
         }
