@@ -118,6 +118,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             lock (logic.ssLock)
             {
                 MaxSpikesComboBox.Text = logic.settings.MaxSpikes.ToString();
+                DisableCheckBox.Checked = logic.settings.DisableExtraction;
             }
         }
 
@@ -507,7 +508,11 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             lock (logic.ssLock)
             {
                 // Copies the checked state straight into settings under the lock.
-                logic.settings.DisableExtraction = DisableCheckBox.Checked;
+                if (logic.settings.DisableExtraction != DisableCheckBox.Checked)
+                {
+                    logic.settings.DisableExtraction = DisableCheckBox.Checked;
+                    FireSettingsChanged();
+                }
             }
         }
 
