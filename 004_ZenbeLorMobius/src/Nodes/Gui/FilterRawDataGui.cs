@@ -260,7 +260,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             // Positions follow the list order: 0 DC remove, 1 to 4 the Bessel filters, 5
             // Smoothing, 6 Down-sampling, 7 None.
             int index = this.FilterTypeComboBox.SelectedIndex;
-            if (index == 5 /*Smoothing*/)
+            if (index == 7 /*None*/)
             {
                 this.FilterParamLabel.Visible = false;
                 this.FilterParamComboBox.Visible = false;
