@@ -169,7 +169,10 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                     // dialog, so its result is not read and no abort is requested.
                     if (this.abortWarningDialog != null)
                     {
-                        if (this.abortWarningDialog.DialogResult == DialogResult.Abort)
+                        DialogResult result = this.abortWarningDialog.DialogResult;
+                        this.abortWarningDialog.Dispose();
+                        this.abortWarningDialog = null;
+                        if (result == DialogResult.Abort)
                         {
                             logic.RequestAbort();
                         }
@@ -684,11 +687,15 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             {
                 PDebug.Tag(this, "Data filename: " + fileWindow.FileName);
 
-                lock (logic.ssLock) logic.settings.Filename = fileWindow.FileName;
+                string oldFilename;
+                lock (logic.ssLock)
+                {
+                    oldFilename = logic.settings.Filename;
+                    logic.settings.Filename = fileWindow.FileName;
+                }
                 // The settings keep the full path, but the box shows only the file name. A change
-                // event is raised only when that displayed name differs, so choosing the same name
-                // in another folder raises none.
-                if (FilenameTextBox.Text != Path.GetFileName(fileWindow.FileName))
+                // event is raised whenever the stored full path differs.
+                if (oldFilename != fileWindow.FileName)
                     FireSettingsChanged();
 
                 FilenameTextBox.Text = Path.GetFileName(fileWindow.FileName);
