@@ -1752,7 +1752,7 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64R2Data
                         logic.settings.stimulation.GetStimStep_ref(copyAndPasteSelectedStimStep).
                         Stimulators_ref[copyAndPasteSelectedStimulator].Repetitions;
 
-                    StimChannelComboBox.Text = (logic.settings.stimulation.GetStimStep_ref(copyAndPasteSelectedStimStep).SelectedStimulator_ref.SelectedTargetChannel + 1).ToString();
+                    StimChannelComboBox.Text = (logic.settings.stimulation.GetStimStep_ref(copyAndPasteSelectedStimStep).Stimulators_ref[copyAndPasteSelectedStimulator].SelectedTargetChannel + 1).ToString();
                     logic.settings.stimulation.GetStimStep_ref(selectedStimStep).SelectedStimulator_ref.SelectedTargetChannel =
                         logic.settings.stimulation.GetStimStep_ref(copyAndPasteSelectedStimStep).
                         Stimulators_ref[copyAndPasteSelectedStimulator].SelectedTargetChannel;
@@ -1819,7 +1819,7 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64R2Data
                 {
                     // get the amplitude value from this row
                     double a = double.NaN;
-                    if (double.TryParse(StimWaveformParamsGridView[2, row].Value.ToString(), out a))
+                    if (StimWaveformParamsGridView[2, row].Value != null && double.TryParse(StimWaveformParamsGridView[2, row].Value.ToString(), out a))
                     {
                         if (a > 0)
                         {
@@ -1862,7 +1862,7 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64R2Data
                 {
                     // get the amplitude value from this row
                     double a = double.NaN;
-                    if (double.TryParse(StimWaveformParamsGridView[2, row].Value.ToString(), out a))
+                    if (StimWaveformParamsGridView[2, row].Value != null && double.TryParse(StimWaveformParamsGridView[2, row].Value.ToString(), out a))
                     {
                         if (a > 0)
                         {
