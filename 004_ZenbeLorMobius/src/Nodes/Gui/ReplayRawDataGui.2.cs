@@ -355,10 +355,13 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 				logic.OpenDataFile(logic.settings.Filename, false);
 			}
 
-			this.traceProgressBar.Minimum = 0;
-			this.traceProgressBar.Maximum = 1;
-			this.blockProgressBar.Minimum = 0;
-			this.blockProgressBar.Maximum = 1;
+			lock (logic.ssLock)
+			{
+				this.traceProgressBar.Minimum = 0;
+				this.traceProgressBar.Maximum = logic.settings.TraceTo + 1;
+				this.blockProgressBar.Maximum = (int)logic.settings.TimeTo_ms;
+				this.blockProgressBar.Minimum = (int)logic.settings.TimeFrom_ms;
+			}
 
 			// Update UI with the latest info from logic
 			UpdateDisplay();
@@ -825,6 +828,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 				{
 					logic.settings.TraceFrom = minLimit-1;
 					logic.settings.TraceTo = maxLimit-1;
+					traceProgressBar.Maximum = logic.settings.TraceTo + 1;
 				}
 
 				FireSettingsChanged();
