@@ -281,7 +281,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui {
 						time /= 1000.0d;
 						unit = "s";
 					}
-					displayString = String.Format(mask, modeString, timeStart, unit);
+					displayString = String.Format(mask, modeString, time, unit);
 				}
 			}
 
