@@ -181,9 +181,18 @@ namespace ZenbeLor.Mobius.Nodes.Gui
         {
             string filename = ExportDirectoryTextBox.Text;
 
-            if (filename != logic.settings.ExportDirectory)
+            bool changed = false;
+            lock (logic.ssLock)
             {
-                logic.settings.ExportDirectory = filename;
+                if (filename != logic.settings.ExportDirectory)
+                {
+                    logic.settings.ExportDirectory = filename;
+                    changed = true;
+                }
+            }
+
+            if (changed)
+            {
                 FireSettingsChanged();
             }
         }
@@ -245,7 +254,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 
         void EnableBasedOnCheckStates()
         {
-            if (StepFilterCheckBox.Checked && !OneFilePerTraceCheckBox.Checked)
+            if (StepFilterCheckBox.Checked && !OneFilePerTraceCheckBox.Checked && FormatComboBox.SelectedIndex != 0)
             {
                 StepFilterComboBox.Enabled = true;
             }
@@ -283,7 +292,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 
         private void StepFilterComboBox_SelectedIndexChanged(object sender, EventArgs e)
         {
-            lock (logic.settings)
+            lock (logic.ssLock)
             {
                 logic.settings.SelectedStep = StepFilterComboBox.SelectedIndex;
             }
