@@ -33,7 +33,7 @@ namespace ZenbeLor.Tools.String
             StringBuilder sb = new StringBuilder();
 
             int startIndex = 0, stopIndex = 0;
-            while (stopIndex < ba.Length - 1)
+            while (startIndex < ba.Length)
             {
                 string spanString = Span2String(ba, startIndex, out stopIndex);
                 startIndex = stopIndex + 1;
