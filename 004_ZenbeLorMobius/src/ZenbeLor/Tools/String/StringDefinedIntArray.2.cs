@@ -91,7 +91,7 @@ namespace ZenbeLor.Tools.String
         {
             Int32[] baIntArray = null;
 
-            if (String.IsNullOrEmpty(baString))
+            if (string.IsNullOrEmpty(baString))
             {
                 return baIntArray;
             }
@@ -108,7 +108,7 @@ namespace ZenbeLor.Tools.String
 
         private static void StringSpanToArray(ref Int32[] intArray, string spanString)
         {
-            if (String.IsNullOrEmpty(spanString))
+            if (string.IsNullOrEmpty(spanString))
             {
                 return;
             }
