@@ -2117,8 +2117,8 @@ namespace ZenbeLor.Mobius.Application
         delegate bool BoolReturnInvoker();
         /// <summary>
         /// Returns true when the caller must abandon its action. Yes saves first and returns false,
-        /// No returns false, and Cancel returns true; a clean or empty workflow returns false
-        /// without asking.
+        /// or true when the workflow is still unsaved (Save As cancelled); No returns false, and
+        /// Cancel returns true; a clean or empty workflow returns false without asking.
         /// </summary>
         bool WarnIfProtocolDirty()
         {
@@ -2138,6 +2138,10 @@ namespace ZenbeLor.Mobius.Application
                 if (r == DialogResult.Yes)
                 {
                     saveToolStripMenuItem_Click(null, null);
+                    if (protocolIsDirty)
+                    {
+                        return true;
+                    }
                 }
                 if (r == DialogResult.Cancel)
                 {
@@ -2316,6 +2320,7 @@ namespace ZenbeLor.Mobius.Application
                 {
                     tabName = dialog.TabName;
                 }
+                dialog.Dispose();
             }
             
             if (String.IsNullOrEmpty(tabName))
@@ -2391,6 +2396,7 @@ namespace ZenbeLor.Mobius.Application
                     UpdateSaveMenuItems();
                 }
             }
+            dialog.Dispose();
         }
 
         /// <summary>
@@ -2494,6 +2500,7 @@ namespace ZenbeLor.Mobius.Application
             // such as C:\My Data\run 1 reaches Explorer as one argument.
             prc.StartInfo.Arguments = "\"" + BaseDir.Replace("\"", "") + "\"";
             prc.Start();
+            prc.Dispose();
         }
 
         /// <summary>
@@ -2549,6 +2556,7 @@ namespace ZenbeLor.Mobius.Application
                 }
                 OpenProtocolFile(cloneDialog.DestinationPath + @"\" + protocolBaseName);
             }
+            cloneDialog.Dispose();
         }
 
         /// <summary>
@@ -2689,6 +2697,7 @@ namespace ZenbeLor.Mobius.Application
                 mainLogic.CopyProtection.ReadKeysFile();
                 UpdateEditorEnabledState(false);
             }
+            ad.Dispose();
         }
 
         /// <summary>
@@ -2725,6 +2734,7 @@ namespace ZenbeLor.Mobius.Application
                 mainLogic.Protocol.MarkPhase(dialog.PhaseName);
                 TabbedLayoutContainer_SettingsChanged(null, EventArgs.Empty);
             }
+            dialog.Dispose();
         }
 
         /// <summary>
@@ -2765,7 +2775,9 @@ namespace ZenbeLor.Mobius.Application
         /// <summary>
         /// Opens the folder browser at the current base directory, or at the persistent open path
         /// when none is set. On OK the folder becomes both the base directory and the persistent
-        /// path, but the path is not written to the registry here.
+        /// path, but the path is not written to the registry here. The workflow file does not store
+        /// the base directory (saving resets it to the file's folder), so the workflow is not
+        /// marked dirty.
         /// </summary>
         private void changeToolStripMenuItem_Click(object sender, EventArgs e)
         {
