@@ -833,6 +833,8 @@ namespace ZenbeLor.Mobius.Application
             {
                 Console.WriteLine(ex.Message);
                 toolStripStatusLabel4.Text = "Headnum = " + headNum + " " + ex.Message;
+                if (host != null)
+                    host.Abort();
                 // Any exception, whether from building the address, creating the host or opening
                 // it, is shown in the status label and retried on the next port.
                 OpenHost(port + 1, numFailedAttempts + 1);
@@ -2658,7 +2660,9 @@ namespace ZenbeLor.Mobius.Application
                 String dirPath = folderBrowserDialog.SelectedPath;
                 folderBrowserDialog.Dispose();
                 // The chosen folder becomes both the working folder and the start folder for later
-                // dialogs. An exception is reported under the open handler's name.
+                // dialogs. An exception is reported under the open handler's name. The workflow
+                // file does not store the working folder (saving resets it to the file's folder),
+                // so the workflow is not marked dirty.
                 this.persistentOpenPath = dirPath;
                 mainLogic.Protocol.settings.BaseDirectory = dirPath;
                 WorkingDirectoryToolStripDropDownButton.ToolTipText = dirPath;
