@@ -51,7 +51,7 @@ namespace ZenbeLor.Mobius.Application
 				treeViewProtocol.Nodes.Add(protocol.NodeList.Nodes[i].FullName);
 			}
 
-			if (this.selectedIndex < this.protocol.Length)
+			if (this.selectedIndex >= 0 && this.selectedIndex < this.protocol.Length)
 				this.treeViewProtocol.SelectedNode = this.treeViewProtocol.Nodes[this.selectedIndex];
 
 			this.RepaintColors();
