@@ -128,98 +128,69 @@ namespace ZenbeLor.Mobius.Nodes.Gui {
 						    selectedMeasureUnits = "(uV*ms)";
 						    break;
 
-					    // Paired-pulse cases first require Shift_ms to be non-zero; otherwise the
+					    // Paired-pulse cases first require Shift_ms to be non-zero; otherwise they
+					    // leave the switch with no units, and after the lock is released the
 					    // message is shown, the cell gets the previous type text back, and the
 					    // method returns before the type, name, captions or FireSettingsChanged
 					    // are touched.
 					    case EPMeasures.MeasureTypes.PPRAmplitudePeakToPeak:
-                            if (logic.settings.Shift_ms == 0) {
-                                MessageBox.Show(pprError);
-                                EPMeasureGridView.Rows[row].Cells[2].Value = aMeasure.Type.ToString();
-                                return;
-                            }
+                            if (logic.settings.Shift_ms == 0)
+                                break;
 						    logic.settings.MyMeasures.GetMeasure_ref(row).Type = EPMeasures.MeasureTypes.PPRAmplitudePeakToPeak;
 						    // All paired-pulse types use a percent suffix.
 						    selectedMeasureUnits = "(%)";
 						    break;
 					    case EPMeasures.MeasureTypes.PPRAmplitudeMinimum:
-                            if (logic.settings.Shift_ms == 0) {
-                                MessageBox.Show(pprError);
-                                EPMeasureGridView.Rows[row].Cells[2].Value = aMeasure.Type.ToString();
-                                return;
-                            }
+                            if (logic.settings.Shift_ms == 0)
+                                break;
 						    logic.settings.MyMeasures.GetMeasure_ref(row).Type = EPMeasures.MeasureTypes.PPRAmplitudeMinimum;
 						    selectedMeasureUnits = "(%)";
 						    break;
 					    case EPMeasures.MeasureTypes.PPRAmplitudeMaximum:
-                            if (logic.settings.Shift_ms == 0) {
-                                MessageBox.Show(pprError);
-                                EPMeasureGridView.Rows[row].Cells[2].Value = aMeasure.Type.ToString();
-                                return;
-                            }
+                            if (logic.settings.Shift_ms == 0)
+                                break;
 						    logic.settings.MyMeasures.GetMeasure_ref(row).Type = EPMeasures.MeasureTypes.PPRAmplitudeMaximum;
 						    selectedMeasureUnits = "(%)";
 						    break;
 					    case EPMeasures.MeasureTypes.PPRTimeOfAmplitudeMinimum:
-                            if (logic.settings.Shift_ms == 0) {
-                                MessageBox.Show(pprError);
-                                EPMeasureGridView.Rows[row].Cells[2].Value = aMeasure.Type.ToString();
-                                return;
-                            }
+                            if (logic.settings.Shift_ms == 0)
+                                break;
 						    logic.settings.MyMeasures.GetMeasure_ref(row).Type = EPMeasures.MeasureTypes.PPRTimeOfAmplitudeMinimum;
 						    selectedMeasureUnits = "(%)";
 						    break;
 					    case EPMeasures.MeasureTypes.PPRTimeOfAmplitudeMaximum:
-                            if (logic.settings.Shift_ms == 0) {
-                                MessageBox.Show(pprError);
-                                EPMeasureGridView.Rows[row].Cells[2].Value = aMeasure.Type.ToString();
-                                return;
-                            }
+                            if (logic.settings.Shift_ms == 0)
+                                break;
 						    logic.settings.MyMeasures.GetMeasure_ref(row).Type = EPMeasures.MeasureTypes.PPRTimeOfAmplitudeMaximum;
 						    selectedMeasureUnits = "(%)";
 						    break;
 					    case EPMeasures.MeasureTypes.PPRSlopeLinearFit:
-                            if (logic.settings.Shift_ms == 0) {
-                                MessageBox.Show(pprError);
-                                EPMeasureGridView.Rows[row].Cells[2].Value = aMeasure.Type.ToString();
-                                return;
-                            }
+                            if (logic.settings.Shift_ms == 0)
+                                break;
 						    logic.settings.MyMeasures.GetMeasure_ref(row).Type = EPMeasures.MeasureTypes.PPRSlopeLinearFit;
 						    selectedMeasureUnits = "(%)";
 						    break;
 					    case EPMeasures.MeasureTypes.PPRSlope1040LinearFit:
-                            if (logic.settings.Shift_ms == 0) {
-                                MessageBox.Show(pprError);
-                                EPMeasureGridView.Rows[row].Cells[2].Value = aMeasure.Type.ToString();
-                                return;
-                            }
+                            if (logic.settings.Shift_ms == 0)
+                                break;
 						    logic.settings.MyMeasures.GetMeasure_ref(row).Type = EPMeasures.MeasureTypes.PPRSlope1040LinearFit;
 						    selectedMeasureUnits = "(%)";
 						    break;
                         case EPMeasures.MeasureTypes.PPRSlope1090LinearFit:
-                            if (logic.settings.Shift_ms == 0) {
-                                MessageBox.Show(pprError);
-                                EPMeasureGridView.Rows[row].Cells[2].Value = aMeasure.Type.ToString();
-                                return;
-                            }
+                            if (logic.settings.Shift_ms == 0)
+                                break;
 						    logic.settings.MyMeasures.GetMeasure_ref(row).Type = EPMeasures.MeasureTypes.PPRSlope1090LinearFit;
 						    selectedMeasureUnits = "(%)";
 						    break;
 					    case EPMeasures.MeasureTypes.PPRAreaAbsolute:
-                            if (logic.settings.Shift_ms == 0) {
-                                MessageBox.Show(pprError);
-                                EPMeasureGridView.Rows[row].Cells[2].Value = aMeasure.Type.ToString();
-                                return;
-                            }
+                            if (logic.settings.Shift_ms == 0)
+                                break;
 						    logic.settings.MyMeasures.GetMeasure_ref(row).Type = EPMeasures.MeasureTypes.PPRAreaAbsolute;
 						    selectedMeasureUnits = "(%)";
 						    break;
 					    case EPMeasures.MeasureTypes.PPRAreaPopSpike:
-                            if (logic.settings.Shift_ms == 0) {
-                                MessageBox.Show(pprError);
-                                EPMeasureGridView.Rows[row].Cells[2].Value = aMeasure.Type.ToString();
-                                return;
-                            }
+                            if (logic.settings.Shift_ms == 0)
+                                break;
 						    logic.settings.MyMeasures.GetMeasure_ref(row).Type = EPMeasures.MeasureTypes.PPRAreaPopSpike;
 						    selectedMeasureUnits = "(%)";
 						    break;
@@ -230,6 +201,11 @@ namespace ZenbeLor.Mobius.Nodes.Gui {
 						    selectedMeasureUnits = string.Empty;
 						    break;
 				    }
+                }
+                if (selectedMeasureUnits == null) {
+                    MessageBox.Show(pprError);
+                    EPMeasureGridView.Rows[row].Cells[2].Value = aMeasure.Type.ToString();
+                    return;
                 }
                 // Changing the type replaces any custom name with type text plus suffix; for
                 // example, choosing AmplitudeMinimum sets the name to "AmplitudeMinimum(uV)".
