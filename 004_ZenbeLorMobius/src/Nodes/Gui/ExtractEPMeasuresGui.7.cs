@@ -225,12 +225,12 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             if (shiftval == 0)
             {
                 bool wasLocked = false;
+                bool foundPairedPulseRatioMeasure = false;
 
                 try
                 {
                     Monitor.Enter(logic.ssLock, ref wasLocked);
 
-                    bool foundPairedPulseRatioMeasure = false;
                     for (int i = 0; i < logic.settings.MyMeasures.NumMeasures; i++)
                     {
                         Measure measure = logic.settings.MyMeasures.GetMeasure_cpy(i);
@@ -243,12 +243,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 
                     if (foundPairedPulseRatioMeasure)
                     {
-                        MessageBox.Show("A zero 'Shift' setting will disable paired-pulse analysis.\n" +
-                            "Remove your paired-pulse ratio measures first.");
                         shiftval = logic.settings.Shift_ms;
-                        ShiftComboBox.SelectedIndex = -1;
-                        ShiftComboBox.Text = shiftval.ToString();
-                        return;
                     }
 
                 }
@@ -258,6 +253,15 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                     {
                         Monitor.Exit(logic.ssLock);
                     }
+                }
+
+                if (foundPairedPulseRatioMeasure)
+                {
+                    MessageBox.Show("A zero 'Shift' setting will disable paired-pulse analysis.\n" +
+                        "Remove your paired-pulse ratio measures first.");
+                    ShiftComboBox.SelectedIndex = -1;
+                    ShiftComboBox.Text = shiftval.ToString();
+                    return;
                 }
             }
 
