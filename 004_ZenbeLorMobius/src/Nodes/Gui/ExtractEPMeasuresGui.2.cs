@@ -150,8 +150,8 @@ namespace ZenbeLor.Mobius.Nodes.Gui {
             }
 
             if (shift_ms == 0) {
+                bool has_paired_pulse_ratio = false;
                 lock (logic.ssLock) {
-                    bool has_paired_pulse_ratio = false;
                     for (int rr = 0; rr < logic.settings.MyMeasures.NumMeasures; rr++) {
                         Measure m = logic.settings.MyMeasures.GetMeasure_cpy(rr);
                         // Any measure whose type value is 18 or more sets the flag that blocks a
@@ -163,14 +163,16 @@ namespace ZenbeLor.Mobius.Nodes.Gui {
                     }
 
                     if (has_paired_pulse_ratio) {
-                        MessageBox.Show("A zero 'Shift' setting will disable paired-pulse analysis.\nRemove your paired-pulse ratio measures first.");
                         shift_ms = logic.settings.Shift_ms;
-                        // Clears the list selection so that the restored previous value is shown
-                        // as free text instead of the chosen zero entry.
-                        ShiftComboBox.SelectedIndex = -1;
-                        ShiftComboBox.Text = shift_ms.ToString();
-                        return;
                     }
+                }
+                if (has_paired_pulse_ratio) {
+                    MessageBox.Show("A zero 'Shift' setting will disable paired-pulse analysis.\nRemove your paired-pulse ratio measures first.");
+                    // Clears the list selection so that the restored previous value is shown
+                    // as free text instead of the chosen zero entry.
+                    ShiftComboBox.SelectedIndex = -1;
+                    ShiftComboBox.Text = shift_ms.ToString();
+                    return;
                 }
             }
 
