@@ -614,6 +614,16 @@ namespace ZenbeLor.Mobius.Nodes.Gui
           s3 = s2;
           c2 = temp;
           s2 = tempS;
+
+          if (c1 > c2)
+          {
+            temp = c2;
+            tempS = s2;
+            c2 = c1;
+            s2 = s1;
+            c1 = temp;
+            s1 = tempS;
+          }
         }
       }
 
