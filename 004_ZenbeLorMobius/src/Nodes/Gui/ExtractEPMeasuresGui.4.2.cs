@@ -208,7 +208,8 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                     type == EPMeasures.MeasureTypes.TimeOfAmplitudeMaximum       ||
                     type == EPMeasures.MeasureTypes.TimeOfAmplitudeMinimum       ||
                     type == EPMeasures.MeasureTypes.PPRTimeOfAmplitudeMaximum    ||
-                    type == EPMeasures.MeasureTypes.PPRTimeOfAmplitudeMinimum     )
+                    type == EPMeasures.MeasureTypes.PPRTimeOfAmplitudeMinimum    ||
+                    type == EPMeasures.MeasureTypes.PPRAreaPopSpike                )
                 {
                     this.EPCursorGridView.Rows[rowI].Cells[3].Value = measure.GetXCursor(channel, 3);
                 }
