@@ -82,10 +82,11 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                 return;
 
             double value;
-            // The value is read from the first selected cell, while the column stored below comes
-            // from the clicked cell.
-            int curRow = EPCursorGridView.SelectedCells[0].RowIndex;
-            int curColumn = EPCursorGridView.SelectedCells[0].ColumnIndex;
+            // The value and the column stored below both come from the clicked cell.
+            int curRow = e.RowIndex;
+            int curColumn = e.ColumnIndex;
+            if (curRow < 0 || curColumn < 0 || EPCursorGridView[curColumn, curRow].Value == null)
+                return;
             string textValue = EPCursorGridView[curColumn, curRow].Value.ToString();
             bool success = Double.TryParse(textValue, out value);
             // An unparseable cell leaves the previously captured column and value untouched.
@@ -391,8 +392,12 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             if (numMeasures == 1)
                 EPCursorGridView.Visible = false;
 
+            Control removedMain = MeasuresSplitContainer.Panel1.Controls[selectedMeasure];
+            Control removedShift = MeasuresSplitContainer.Panel2.Controls[selectedMeasure];
             MeasuresSplitContainer.Panel1.Controls.RemoveAt(selectedMeasure);
             MeasuresSplitContainer.Panel2.Controls.RemoveAt(selectedMeasure);
+            removedMain.Dispose();
+            removedShift.Dispose();
             ResizeMeasureCharts();
 
             lock (logic.ssLock)
