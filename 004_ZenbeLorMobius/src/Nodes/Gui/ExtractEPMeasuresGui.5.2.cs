@@ -356,15 +356,18 @@ namespace ZenbeLor.Mobius.Nodes.Gui
         {
             // First, update the channel display, in case there is new stuff
             int channel;
+            bool[] activeChannels;
             lock (logic.ssLock)
+            {
                 channel = logic.settings.Channel;
+                activeChannels = logic.settings.ActiveChannels_cpy;
+            }
 
             // Update the channel combo box: add new channels. Note that we only add or remove
             // a channel if there is new data in the FIFO.
             lock (logic.dataLock)
                 if (logic.Med64DataFifo_ref.Length > 0)
                 {
-                    bool[] activeChannels = logic.settings.ActiveChannels_cpy;
                     bool resetNeeded = false;
                     for (int channelNumber = 0; channelNumber < activeChannels.Length; ++channelNumber)
                     {                        
