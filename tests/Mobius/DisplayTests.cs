@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using NUnit.Framework;
+using ZenbeLor.Mobius;
 using ZenbeLor.Mobius.Logic;
 using ZenbeLor.Mobius.Logic.Nodes.GridDisplay;
 
@@ -242,6 +243,31 @@ namespace ZenbeLor.Tests.Mobius
 			DisplayAids.Reload();
 			Assert.AreEqual( path, ( (DisplayMicrographNode)ProgramHarness.Node( 0 ) ).settings.MicrographFile );
 			Assert.AreEqual( new Size( 4, 2 ), ( (PictureBox)DisplayAids.Get( DisplayAids.Gui( 0 ), "MicrographPictureBox" ) ).Image.Size );
+		}
+
+		/// <summary>A lone extract_ep_measures screen with measures of the given types added as Add does; the last one is selected.</summary>
+		static ExtractEPMeasuresSettings EPScreen( params EPMeasures.MeasureTypes[] types )
+		{
+			ProgramHarness.Chain( "extract_ep_measures" );
+			ProgramHarness.OnUi( delegate { foreach ( EPMeasures.MeasureTypes t in types ) DisplayAids.Call( DisplayAids.Gui( 0 ), "AddMeasure", t ); } );
+			return ( (ExtractEPMeasuresNode)ProgramHarness.Node( 0 ) ).settings;
+		}
+
+		/// <summary>Dragging the third cursor (8 -> 1) below the first (2) stores the three cursors sorted: 1, 2, 5.</summary>
+		[Test]
+		public void EPMeasures_ThirdCursorDraggedBelowTheFirstIsStoredInOrder()
+		{
+			ExtractEPMeasuresSettings st = EPScreen( EPMeasures.MeasureTypes.TimeOfAmplitudeMaximum );
+			Measure m = st.MyMeasures.GetMeasure_ref( st.SelectedMeasure );
+			ProgramHarness.OnUi( delegate
+			{
+				NationalInstruments.UI.WindowsForms.ScatterGraph g = (NationalInstruments.UI.WindowsForms.ScatterGraph)DisplayAids.Get( DisplayAids.Gui( 0 ), "AcquiredScatterGraph" );
+				double[] x = { 2, 5, 1, 2, 5, 8 };
+				for ( int i = 0; i < 6; i++ ) g.Cursors[i].XPosition = x[i];
+				for ( int i = 1; i <= 3; i++ ) m.SetXCursor( 0, i, x[i + 2] );
+				DisplayAids.Call( DisplayAids.Gui( 0 ), "AcquiredScatterGraph_CursorChanged", null, EventArgs.Empty );
+			} );
+			Assert.AreEqual( new double[] { 1, 2, 5 }, new[] { m.GetXCursor( 0, 1 ), m.GetXCursor( 0, 2 ), m.GetXCursor( 0, 3 ) } );
 		}
 	}
 }
