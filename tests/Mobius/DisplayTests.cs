@@ -269,5 +269,23 @@ namespace ZenbeLor.Tests.Mobius
 			} );
 			Assert.AreEqual( new double[] { 1, 2, 5 }, new[] { m.GetXCursor( 0, 1 ), m.GetXCursor( 0, 2 ), m.GetXCursor( 0, 3 ) } );
 		}
+
+		/// <summary>Right-clicking cursor 2 of channel 2 (51) and Apply to all sets cursor 2 of every channel to 51, whichever cell was selected.</summary>
+		[Test]
+		public void EPMeasures_ApplyToAllTakesTheRightClickedCursor()
+		{
+			ExtractEPMeasuresSettings st = EPScreen( EPMeasures.MeasureTypes.AmplitudeMinimum );
+			Measure m = st.MyMeasures.GetMeasure_ref( st.SelectedMeasure );
+			ProgramHarness.OnUi( delegate
+			{
+				for ( int c = 0; c < 64; c++ ) { m.SetXCursor( c, 1, 10 + c ); m.SetXCursor( c, 2, 50 + c ); }
+				DisplayAids.Call( DisplayAids.Gui( 0 ), "UpdateMeasureTables" );
+				DataGridView grid = (DataGridView)DisplayAids.Get( DisplayAids.Gui( 0 ), "EPCursorGridView" );
+				grid[1, 0].Selected = true;
+				DisplayAids.Call( DisplayAids.Gui( 0 ), "EPCursorGridView_CellMouseDown", grid, new DataGridViewCellMouseEventArgs( 2, 1, 5, 5, new MouseEventArgs( MouseButtons.Right, 1, 5, 5, 0 ) ) );
+				DisplayAids.Call( DisplayAids.Gui( 0 ), "ApplyToAllToolStripMenuItem_Click", null, EventArgs.Empty );
+			} );
+			Assert.AreEqual( 51.0, m.GetXCursor( 7, 2 ) );
+		}
 	}
 }
