@@ -287,5 +287,30 @@ namespace ZenbeLor.Tests.Mobius
 			} );
 			Assert.AreEqual( 51.0, m.GetXCursor( 7, 2 ) );
 		}
+
+		/// <summary>The cursor table shows the third cursor of a PPRAreaPopSpike measure (300), not the 450 of the measure shown before.</summary>
+		[Test]
+		public void EPMeasures_CursorTableShowsThePopSpikeRatioThirdCursor()
+		{
+			ExtractEPMeasuresSettings st = EPScreen();
+			object shown = null;
+			ProgramHarness.OnUi( delegate
+			{
+				( (ComboBox)DisplayAids.Get( DisplayAids.Gui( 0 ), "ShiftComboBox" ) ).Text = "10";	// a paired-pulse measure needs a shift
+				DisplayAids.Call( DisplayAids.Gui( 0 ), "UpdateShiftComboBox" );
+				DisplayAids.Call( DisplayAids.Gui( 0 ), "AddMeasure", EPMeasures.MeasureTypes.TimeOfAmplitudeMaximum );
+				DisplayAids.Call( DisplayAids.Gui( 0 ), "AddMeasure", EPMeasures.MeasureTypes.PPRAreaPopSpike );
+				int n = st.MyMeasures.NumMeasures;
+				st.MyMeasures.GetMeasure_ref( n - 2 ).SetXCursor( 0, 3, 450 );
+				st.MyMeasures.GetMeasure_ref( n - 1 ).SetXCursor( 0, 3, 300 );
+				for ( int i = n - 2; i < n; i++ )
+				{
+					st.SelectedMeasure = i;
+					DisplayAids.Call( DisplayAids.Gui( 0 ), "UpdateMeasureTables" );
+				}
+				shown = ( (DataGridView)DisplayAids.Get( DisplayAids.Gui( 0 ), "EPCursorGridView" ) )[3, 0].Value;
+			} );
+			Assert.AreEqual( 300.0, shown );
+		}
 	}
 }
