@@ -312,5 +312,21 @@ namespace ZenbeLor.Tests.Mobius
 			} );
 			Assert.AreEqual( 300.0, shown );
 		}
+
+		/// <summary>A new phase marker widens the time axis of a measure's chart and of its shifted twin alike.</summary>
+		[Test]
+		public void EPMeasures_NewMarkerWidensTheShiftedChartAsTheMainChart()
+		{
+			ExtractEPMeasuresSettings st = EPScreen();
+			SplitContainer charts = (SplitContainer)DisplayAids.Get( DisplayAids.Gui( 0 ), "MeasuresSplitContainer" );
+			ProgramHarness.OnUi( delegate
+			{
+				st.PhaseMarkersList = new PhaseMarkers( new PhaseMarkers.PhaseMarker( 0, 0, 0, "Baseline" ) );
+				st.NewMarker = true;
+				DisplayAids.Call( DisplayAids.Gui( 0 ), "UpdatePhaseCursors" );
+			} );
+			Assert.AreEqual( ( (NationalInstruments.UI.WindowsForms.ScatterGraph)charts.Panel1.Controls[0] ).XAxes[0].Range.Maximum,
+				( (NationalInstruments.UI.WindowsForms.ScatterGraph)charts.Panel2.Controls[0] ).XAxes[0].Range.Maximum, 1e-9 );
+		}
 	}
 }
