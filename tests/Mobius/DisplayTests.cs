@@ -328,5 +328,27 @@ namespace ZenbeLor.Tests.Mobius
 			Assert.AreEqual( ( (NationalInstruments.UI.WindowsForms.ScatterGraph)charts.Panel1.Controls[0] ).XAxes[0].Range.Maximum,
 				( (NationalInstruments.UI.WindowsForms.ScatterGraph)charts.Panel2.Controls[0] ).XAxes[0].Range.Maximum, 1e-9 );
 		}
+
+		/// <summary>While the "set Shift first" box for a paired-pulse type is open, the node's settings stay free for its other threads.</summary>
+		[Test]
+		public void EPMeasures_PairedPulseTypeBoxLeavesTheSettingsUnlocked()
+		{
+			EPScreen();
+			object gui = DisplayAids.Gui( 0 ), ssLock = ( (ExtractEPMeasuresNode)ProgramHarness.Node( 0 ) ).ssLock;
+			bool free = false, asked = false;
+			DisplayAids.Answer( delegate
+			{
+				( (DataGridView)DisplayAids.Get( gui, "EPMeasureGridView" ) )[2, 0].Value = EPMeasures.MeasureTypes.PPRAmplitudeMinimum.ToString();
+				DisplayAids.Call( gui, "EPMeasureGridView_CellEndEdit", null, new DataGridViewCellEventArgs( 2, 0 ) );
+			}, delegate( Form box )
+			{
+				asked = true;
+				System.Threading.Thread t = new System.Threading.Thread( delegate() { free = System.Threading.Monitor.TryEnter( ssLock ); if ( free ) System.Threading.Monitor.Exit( ssLock ); } );
+				t.Start();
+				t.Join();
+			} );
+			Assert.IsTrue( asked );
+			Assert.IsTrue( free );
+		}
 	}
 }
