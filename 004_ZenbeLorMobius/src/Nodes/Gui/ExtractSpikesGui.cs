@@ -379,11 +379,15 @@ namespace ZenbeLor.Mobius.Nodes.Gui
         }
 
         /// <summary>
-        /// Right-clicks on headers report index -1 and are skipped. A captured value from the
-        /// Channel column is stored too, but Apply to All ignores column 0.
+        /// Every right-click first clears the captured column, so a right-click on a header
+        /// (index -1) leaves nothing for Apply to All. A captured value from the Channel column is
+        /// stored too, but Apply to All ignores column 0.
         /// </summary>
         private void SpikeDataGridView_CellMouseDown(object sender, DataGridViewCellMouseEventArgs e)
         {
+            if (e.Button == MouseButtons.Right)
+                applyToAllCol = 0;
+
             if (e.Button == MouseButtons.Right && e.ColumnIndex >= 0 && e.RowIndex >= 0)
             {
                 bool validValue;
@@ -403,8 +407,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                     validValue = Double.TryParse(cellValueS, out cellValue);
                 }
 
-                // A failed parse keeps whatever value and column the previous right-click
-                // captured.
+                // A failed parse leaves the column cleared, so Apply to All does nothing.
                 if (!validValue)
                 {
                     //Too big or small, or not a number
