@@ -387,6 +387,11 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 
         private void SpikeDataGridView_CellMouseDown(object sender, DataGridViewCellMouseEventArgs e)
         {
+            if (e.Button == MouseButtons.Right)
+            {
+                applyToAllCol = 0;
+            }
+
             if (e.Button != MouseButtons.Right
                 || e.ColumnIndex < 0 || e.RowIndex < 0)
             {
