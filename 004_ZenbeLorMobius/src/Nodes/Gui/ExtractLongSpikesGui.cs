@@ -402,6 +402,9 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 		/// </summary>
 		private void SpikeDataGridView_CellMouseDown(object sender, DataGridViewCellMouseEventArgs e)
 		{
+			if (e.Button == MouseButtons.Right)
+				applyToAllCol = 0;
+
 			// Copy to var for access.
 			if (e.Button == MouseButtons.Right && e.ColumnIndex >= 0 && e.RowIndex >= 0)
 			{
@@ -425,8 +428,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 				// Return if it fails
 				if (!parseSuccess)
 				{
-					// On a failed parse, the value and column captured earlier stay in place, and
-					// Apply to All uses those.
+					// On a failed parse the column stays cleared, and Apply to All does nothing.
 					return;
 				}
 
@@ -517,7 +519,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 				return;
 			}
 
-			if (SpikeDataGridView.SelectedCells == null)
+			if (SpikeDataGridView.SelectedCells.Count == 0)
 			{
 				return;
 			}
