@@ -50,6 +50,10 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 		protected override void SetSettings_OnGuiThread()
 		{
 			UpdateTableEntriesFromLogic();
+			lock (logic.ssLock)
+			{
+				DisableCheckBox.Checked = logic.settings.DisableExtraction;
+			}
 		}
 
 		protected override void UpdateDisplay_OnGuiThread()
@@ -543,10 +547,14 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 		{
 			lock (logic.ssLock)
 			{
-				// The flag is written straight to the settings, and no FireSettingsChanged is
-				// raised here.
+				// Only a change is stored and raised, so SetSettings does not raise one.
+				if (logic.settings.DisableExtraction == DisableCheckBox.Checked)
+				{
+					return;
+				}
 				logic.settings.DisableExtraction = DisableCheckBox.Checked;
 			}
+			FireSettingsChanged();
 		}
 
 		/// <summary>
