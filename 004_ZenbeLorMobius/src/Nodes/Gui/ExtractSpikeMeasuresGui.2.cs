@@ -170,7 +170,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
     public void HideMeasureToolStripMenuItem_Click(object sender, EventArgs e)
     {
       int selectedID;
-      lock (logic.settings)
+      lock (logic.ssLock)
       {
         selectedID = logic.settings.SelectedMeasure;
       }
@@ -236,9 +236,9 @@ namespace ZenbeLor.Mobius.Nodes.Gui
         {
           Size newChartSize;
           Size newChartSizeShifted;
-          // The chart at the last index gets the extra model rows; in the example above it is 103
+          // The last visible chart gets the extra model rows; in the example above it is 103
           // tall.
-          if (i != (MeasuresSplitContainer.Panel1.Controls.Count - 1))
+          if (j != numVisible - 1)
           {
             newChartSize = new Size(MeasuresSplitContainer.Panel1.Size.Width, heightDiv);
             newChartSizeShifted = new Size(MeasuresSplitContainer.Panel2.Size.Width, heightDiv);
@@ -255,9 +255,9 @@ namespace ZenbeLor.Mobius.Nodes.Gui
           MeasuresSplitContainer.Panel1.Controls[i].Location = position;
           MeasuresSplitContainer.Panel2.Controls[i].Location = position;
 
-          // Only the chart at the last index shows the time caption, so the stacked charts share
+          // Only the last visible chart shows the time caption, so the stacked charts share
           // one labelled axis.
-          if (i == MeasuresSplitContainer.Panel1.Controls.Count - 1)
+          if (j == numVisible - 1)
           {
             ((XYGraph)MeasuresSplitContainer.Panel1.Controls[i]).XAxes[0].Caption = "Time (minutes)";
             ((XYGraph)MeasuresSplitContainer.Panel2.Controls[i]).XAxes[0].Caption = "Time (minutes)";
@@ -292,13 +292,13 @@ namespace ZenbeLor.Mobius.Nodes.Gui
       {
         MainSplitContainer.Panel2Collapsed = false;
         EditEPMeasuresButton.Text = "Hide Measures";
-        logic.settings.CursorTableVisible = true;
+        lock (logic.ssLock) logic.settings.CursorTableVisible = true;
       }
       else
       {
         MainSplitContainer.Panel2Collapsed = true;
         EditEPMeasuresButton.Text = "Edit Measures";
-        logic.settings.CursorTableVisible = false;
+        lock (logic.ssLock) logic.settings.CursorTableVisible = false;
       }
       FireSettingsChanged();
     }
