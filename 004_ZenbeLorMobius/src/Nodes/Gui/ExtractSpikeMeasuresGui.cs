@@ -147,9 +147,9 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 			// if paired-pulse user chosen, don't allow user to turn off analysis by setting shift to zero, would leave a paired-pulse protocol in a state that's not self-consistent
 			if (val == 0.0)
 			{
+				bool userWantsToTurnOffAnalysis = false;
 				lock (logic.ssLock)
 				{
-					bool userWantsToTurnOffAnalysis = false;
 					for (int i = 0; i < logic.settings.MyMeasures.NumMeasures; i++)
 					{
 						Measure measure = logic.settings.MyMeasures.GetMeasure_cpy(i);
@@ -163,14 +163,18 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 					}
 					if (userWantsToTurnOffAnalysis)
 					{
-						MessageBox.Show("A zero 'Shift' setting will disable paired-pulse analysis.\nRemove your paired-pulse ratio measures first.");
 						val = logic.settings.Shift_ms;
-						// Clearing the selection first keeps the rejected zero from staying
-						// selected in the list while the old value is written back as text.
-						ShiftComboBox.SelectedIndex = -1;
-						ShiftComboBox.Text = val.ToString();
-						return;
 					}
+				}
+				// The message box is shown after ssLock is released.
+				if (userWantsToTurnOffAnalysis)
+				{
+					MessageBox.Show("A zero 'Shift' setting will disable paired-pulse analysis.\nRemove your paired-pulse ratio measures first.");
+					// Clearing the selection first keeps the rejected zero from staying
+					// selected in the list while the old value is written back as text.
+					ShiftComboBox.SelectedIndex = -1;
+					ShiftComboBox.Text = val.ToString();
+					return;
 				}
 			}
 
@@ -728,7 +732,8 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 					return;
 				}
 				bool export;
-				int index;
+				bool hasRows;
+				int index = 0;
 				lock (logic.ssLock)
 				{
 					if (value == logic.settings.Channel + 1) {
@@ -737,14 +742,19 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 					logic.settings.Channel = value - 1;
 					export = logic.settings.ActiveChannelExports_ref[value - 1]; // ref is ok since reading a bool
 					// With no measures or no cursor rows there is no table row to highlight, so
-					// the channel change is stored but nothing is redrawn here.
-					if (logic.settings.MyMeasures.NumMeasures == 0 || EPCursorGridView.Rows.Count == 0)
+					// the channel change is stored and raised but nothing is redrawn here.
+					hasRows = logic.settings.MyMeasures.NumMeasures != 0 && EPCursorGridView.Rows.Count != 0;
+					if (hasRows)
 					{
-						return;
+						index = logic.settings.GetRowNumberOfChannel(value - 1);
 					}
-					index = logic.settings.GetRowNumberOfChannel(value - 1);
 				}
 				ExportChannelCheckBox.Checked = export;
+				if (!hasRows)
+				{
+					FireSettingsChanged();
+					return;
+				}
 				EPCursorGridView.Rows[index].Cells[0].Selected = true; // update the right measuretable highlight, based on new channel
 				UpdateDisplay_OnGuiThread();
 				MeasureScatterGraph_Click(lastDoubleClicked, null); // event args are not used
