@@ -91,7 +91,10 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 
         private void EPCursorGridView_CellMouseDown(object sender, DataGridViewCellMouseEventArgs e)
         {
-            // A right click keeps the clicked value, so "Apply To All" can copy it down its column.
+            // A right click keeps the clicked value, so "Apply To All" can copy it down its column;
+            // it first drops the one an earlier click kept.
+            if (e.Button == MouseButtons.Right)
+                applyToAllCol = 0;
             if (e.Button != MouseButtons.Right || e.RowIndex < 0 || e.ColumnIndex < 0)
                 return;
 
