@@ -624,5 +624,26 @@ namespace ZenbeLor.Tests.Mobius
 					Assert.AreEqual( value.ToString(), shown.ToString(), "the reopened screen shows" );
 				} );
 		}
+
+		/// <summary>The user deletes every measure, then picks channel 5: the workflow learns it has changed.</summary>
+		[Test]
+		public void ExtractSpikeMeasures_ChannelChangeWithoutMeasuresFiresSettingsChanged()
+		{
+			ProgramHarness.Chain( "extract_spike_measures" );
+			ProgramHarness.OnUi( delegate
+			{
+				ExtractSpikeMeasuresNode node = (ExtractSpikeMeasuresNode)ProgramHarness.Node( 0 );
+				ZenbeLor.Mobius.Nodes.Gui.BaseNodeGui gui = (ZenbeLor.Mobius.Nodes.Gui.BaseNodeGui)node.NodeUiInterface;
+				for ( int i = node.settings.MyMeasures.NumMeasures; i > 0; i-- )
+					DisplayAids.Call( gui, "DeleteRowToolStripMenuItem_Click", null, EventArgs.Empty );
+				Assert.AreEqual( 0, node.settings.MyMeasures.NumMeasures );
+				int changes = 0;
+				gui.SettingsChanged += delegate { changes++; };
+				( (System.Windows.Forms.ComboBox)Walk( gui, "ChannelSelectionComboBox", null ) ).Text = "5";
+				DisplayAids.Call( gui, "ChannelSelectionComboBox_Leave", null, EventArgs.Empty );
+				Assert.AreEqual( 4, node.settings.Channel );
+				Assert.Greater( changes, 0, "no SettingsChanged" );
+			} );
+		}
 	}
 }
