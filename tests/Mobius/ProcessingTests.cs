@@ -645,5 +645,29 @@ namespace ZenbeLor.Tests.Mobius
 				Assert.Greater( changes, 0, "no SettingsChanged" );
 			} );
 		}
+
+		/// <summary>Shift is 0 and the user picks a paired-pulse type: while the warning is open, the node's settings stay free.</summary>
+		[Test]
+		public void ExtractSpikeMeasures_ShiftWarningLeavesTheSettingsFree()
+		{
+			ProgramHarness.Chain( "extract_spike_measures" );
+			ExtractSpikeMeasuresNode node = (ExtractSpikeMeasuresNode)ProgramHarness.Node( 0 );
+			object gui = node.NodeUiInterface;
+			EPMeasures.MeasureTypes before = node.settings.MyMeasures.GetMeasure_cpy( 0 ).Type;
+			bool free = false;
+			DisplayAids.Answer( delegate
+			{
+				System.Windows.Forms.DataGridView grid = (System.Windows.Forms.DataGridView)Walk( gui, "EPMeasureGridView", null );
+				grid.Rows[0].Cells[2].Value = EPMeasures.MeasureTypes.PPRAmplitudeMaximum.ToString();
+				DisplayAids.Call( gui, "EPMeasureGridView_CellEndEdit", grid, new System.Windows.Forms.DataGridViewCellEventArgs( 2, 0 ) );
+			}, delegate
+			{
+				System.Threading.Thread t = new System.Threading.Thread( delegate() { if ( free = System.Threading.Monitor.TryEnter( node.ssLock ) ) System.Threading.Monitor.Exit( node.ssLock ); } );
+				t.Start();
+				t.Join();
+			} );
+			Assert.IsTrue( free, "the settings stay locked while the warning is open" );
+			Assert.AreEqual( before, node.settings.MyMeasures.GetMeasure_cpy( 0 ).Type );
+		}
 	}
 }
