@@ -2024,9 +2024,10 @@ namespace ZenbeLor.Mobius.Application
         }
 
         /// <summary>
-        /// Returns true only when the user chose Cancel, meaning the caller must abort its action.
-        /// Yes saves first and returns false; No discards and returns false. A clean or empty
-        /// workflow returns false without asking.
+        /// Returns true when the user chose Cancel, meaning the caller must abort its action.
+        /// Yes saves first and returns false, or true when the workflow is still unsaved (Save As
+        /// cancelled); No discards and returns false. A clean or empty workflow returns false
+        /// without asking.
         /// </summary>
         private bool WarnIfProtocolDirty()
         {
@@ -2040,6 +2041,10 @@ namespace ZenbeLor.Mobius.Application
                 if (result == DialogResult.Yes)
                 {
                     saveToolStripMenuItem_Click(null, null);
+                    if (protocolIsDirty)
+                    {
+                        return true;
+                    }
                 }
                 if (result == DialogResult.Cancel)
                 {
@@ -2202,6 +2207,7 @@ namespace ZenbeLor.Mobius.Application
                 {
                     tabName = tabNameDialog.TabName;
                 }
+                tabNameDialog.Dispose();
             }
 
             if (string.IsNullOrEmpty(tabName))
@@ -2271,6 +2277,7 @@ namespace ZenbeLor.Mobius.Application
                     UpdateSaveMenuItems();
                 }
             }
+            tabNameDialog.Dispose();
         }
 
         private void deleteAllToolStripMenuItem_Click(object sender, EventArgs e)
@@ -2385,6 +2392,7 @@ namespace ZenbeLor.Mobius.Application
                 // No file browser on this system (no xdg-open): the folder is named instead.
                 MessageBox.Show(this, path + "\n\n" + ex.Message, "Working Directory", MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
+            process.Dispose();
         }
 
         /// <summary>
@@ -2444,6 +2452,7 @@ namespace ZenbeLor.Mobius.Application
                 }
                 OpenProtocolFile(Path.Combine(cloneDialog.DestinationPath, workflowFilename));
             }
+            cloneDialog.Dispose();
         }
 
         /// <summary>
@@ -2604,6 +2613,7 @@ namespace ZenbeLor.Mobius.Application
                 mainLogic.Protocol.MarkPhase(ad.PhaseName);
                 TabbedLayoutContainer_SettingsChanged(null, EventArgs.Empty);
             }
+            ad.Dispose();
         }
 
         private void deleteLastTerminatorToolStripMenuItem_Click(object sender, EventArgs e)
