@@ -209,5 +209,16 @@ namespace ZenbeLor.Tests.Mobius
 			DisplayAids.Reload();
 			Assert.AreEqual( new Rectangle( 70, 80, 300, 200 ), Layout( 0 ) );
 		}
+
+		[Test]
+		public void Close_YesThenCancelledSaveAsKeepsTheWorkflow()
+		{
+			ProgramHarness.Chain( "display_remaining_time" );	// no file yet: Save goes to Save As
+			Assert.IsTrue( Dirty );
+			int boxes = 0;
+			DisplayAids.Answer( "closeToolStripMenuItem_Click", box => box.DialogResult = boxes++ == 0 ? DialogResult.Yes : DialogResult.Cancel );
+			Assert.AreEqual( 2, boxes );
+			Assert.AreEqual( 1, ProgramHarness.Logic.Protocol.Length );
+		}
 	}
 }
