@@ -418,7 +418,12 @@ namespace ZenbeLor.Mobius.Nodes.Gui
         private void DisableCheckBox_CheckedChanged(object sender, EventArgs e)
         {
             lock (logic.ssLock)
+            {
+                if (logic.settings.DisableExtraction == DisableCheckBox.Checked)
+                    return;
+
                 logic.settings.DisableExtraction = DisableCheckBox.Checked;
+            }
             FireSettingsChanged();
 
         }
