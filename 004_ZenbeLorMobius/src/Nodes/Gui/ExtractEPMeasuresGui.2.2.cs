@@ -252,7 +252,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
     public void HideMeasureToolStripMenuItem_Click(object sender, EventArgs e)
     {
       int row;
-      lock (logic.settings)
+      lock (logic.ssLock)
       {
         row = logic.settings.SelectedMeasure;
 
@@ -307,7 +307,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
           Size size1;
           Size size2;
 
-          if (i != MeasuresSplitContainer.Panel1.Controls.Count - 1)
+          if (dummyVisCount != visCount - 1)
           {
             size1 = new Size(MeasuresSplitContainer.Panel1.Size.Width, height);
             size2 = new Size(MeasuresSplitContainer.Panel2.Size.Width, height);
@@ -327,7 +327,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
           MeasuresSplitContainer.Panel2.Controls[i].Location = point;
 
 
-          if (i == MeasuresSplitContainer.Panel1.Controls.Count - 1)
+          if (dummyVisCount == visCount - 1)
           {
             ((XYGraph)MeasuresSplitContainer.Panel1.Controls[i]).XAxes[0].Caption = "Time (minutes)";
             ((XYGraph)MeasuresSplitContainer.Panel2.Controls[i]).XAxes[0].Caption = "Time (minutes)";
