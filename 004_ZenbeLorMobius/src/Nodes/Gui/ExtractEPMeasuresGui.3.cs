@@ -134,7 +134,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
         public void HideMeasureToolStripMenuItem_Click(object sender, EventArgs e)
         {
             int selectedMeasure;
-            lock (logic.settings)
+            lock (logic.ssLock)
             {
                 selectedMeasure = logic.settings.SelectedMeasure;
             }
@@ -208,7 +208,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             {
                 if (MeasuresSplitContainer.Panel1.Controls[i].Visible)
                 {
-                    if (i != MeasuresSplitContainer.Panel1.Controls.Count - 1)
+                    if (index != numVisible - 1)
                     {
                         newSize = new Size(MeasuresSplitContainer.Panel1.Size.Width, newHeight);
                         newSizeShifted = new Size(MeasuresSplitContainer.Panel2.Size.Width, newHeight);
@@ -227,7 +227,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                     MeasuresSplitContainer.Panel1.Controls[i].Location = newLocation;
                     MeasuresSplitContainer.Panel2.Controls[i].Location = newLocation;
 
-                    if (i == MeasuresSplitContainer.Panel1.Controls.Count - 1)
+                    if (index == numVisible)
                     {
                         ((Axis)((XYGraph)MeasuresSplitContainer.Panel1.Controls[i]).XAxes[0]).Caption = "Time (minutes)";
                         ((Axis)((XYGraph)MeasuresSplitContainer.Panel2.Controls[i]).XAxes[0]).Caption = "Time (minutes)";
