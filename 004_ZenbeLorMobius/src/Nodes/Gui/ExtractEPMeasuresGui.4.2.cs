@@ -231,6 +231,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             // If it was not a right click on a cell, do nothing.
             if (e.Button != MouseButtons.Right)
                 return;
+            this.applyToAllCol = 0;
 
             // Save the value that was right-clicked.
             double clickedDouble;
