@@ -80,6 +80,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             // menu.
             if (e.Button != MouseButtons.Right)
                 return;
+            applyToAllCol = 0;
 
             double value;
             // The value and the column stored below both come from the clicked cell.
@@ -89,7 +90,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                 return;
             string textValue = EPCursorGridView[curColumn, curRow].Value.ToString();
             bool success = Double.TryParse(textValue, out value);
-            // An unparseable cell leaves the previously captured column and value untouched.
+            // An unparseable cell leaves the column cleared, so Apply to All does nothing.
             if (!success)
                 return;
 
