@@ -77,13 +77,13 @@ namespace ZenbeLor.Mobius.Nodes.Gui {
             lock(logic.ssLock)
 			    logic.OpenDataFile(logic.settings.Filename, false); // Sets Total NumBlocks
 			
-			// Resets both bars to 0..1 after SetSettings; they get real ranges again only when
-			// settings are pushed, or when a trace or time edit is applied or restored.
-			traceProgressBar.Minimum = 0;
-			traceProgressBar.Maximum = 1;
-
-			blockProgressBar.Minimum = 0;
-			blockProgressBar.Maximum = 1;
+			// Sets both bars to the trace and time ranges of the settings, as SetSettings does.
+			lock (logic.ssLock) {
+				traceProgressBar.Minimum = 0;
+				traceProgressBar.Maximum = logic.settings.TraceTo + 1;
+				blockProgressBar.Maximum = (int)logic.settings.TimeTo_ms;
+				blockProgressBar.Minimum = (int)logic.settings.TimeFrom_ms;
+			}
 
 			UpdateDisplay(); // Update NOW instead of waiting for user to click START.
 		}
@@ -450,7 +450,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui {
 			int maxLimit;
 			if (TraceTextBox__ValidatePair(out minLimit, out maxLimit)) {
 				TraceTextBox__Process(minLimit, maxLimit);
-			} else { // bad value, so restore good one and update ProgressBar (only on bad):
+			} else { // bad value, so restore good one and update ProgressBar:
 				lock (logic.ssLock) {
 					TraceFromTextBox.Text = (logic.settings.TraceFrom + 1).ToString();
 					TraceToTextBox.Text = (logic.settings.TraceTo + 1).ToString();
@@ -505,6 +505,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui {
 				lock (logic.ssLock) {
 					logic.settings.TraceFrom = (minLimit - 1);
 					logic.settings.TraceTo = (maxLimit - 1);
+					traceProgressBar.Maximum = logic.settings.TraceTo + 1;
 				}
 				FireSettingsChanged();
 			}
