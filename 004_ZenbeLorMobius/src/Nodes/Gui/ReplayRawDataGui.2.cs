@@ -574,7 +574,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 					}
 
 					returnString = string.Format(format,
-						modeString, startTime, msLabel);
+						modeString, endPlusDelay, msLabel);
 				}
 			}
 
