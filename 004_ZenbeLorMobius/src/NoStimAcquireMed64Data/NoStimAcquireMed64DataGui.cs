@@ -101,6 +101,7 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64Data
             {
                 logic.RequestAbort();
             }
+            CloseAbortMessageBox();
         }
 
         private void CloseAbortMessageBox()
@@ -569,12 +570,14 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64Data
             {
                 PDebug.Tag(this, "Data filename: " + dialog.FileName);
 
+                bool changed;
                 lock (logic.ssLock)
                 {
+                    changed = logic.settings.Filename != dialog.FileName;
                     logic.settings.Filename = dialog.FileName;
                 }
 
-                if (FilenameTextBox.Text != Path.GetFileName(dialog.FileName))
+                if (changed)
                 {
                     FireSettingsChanged();
                 }
