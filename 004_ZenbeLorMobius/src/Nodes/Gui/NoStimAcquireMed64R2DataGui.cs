@@ -164,6 +164,7 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64R2Data
             {
                 logic.RequestAbort();
             }
+            CloseAbortMessageBox();
         }
 
         /// <summary>
@@ -1204,11 +1205,13 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64R2Data
             if (fsd.ShowDialog() == DialogResult.OK)
             {
                 PDebug.Tag(this, "Data filename: " + fsd.FileName);
+                bool changed;
                 lock (logic.ssLock)
                 {
+                    changed = logic.settings.FilenameModifier != fsd.FileName;
                     logic.settings.FilenameModifier = fsd.FileName;
                 }
-                if (FilenameTextBox.Text != System.IO.Path.GetFileName(fsd.FileName))
+                if (changed)
                 {
                     FireSettingsChanged();
                 }
