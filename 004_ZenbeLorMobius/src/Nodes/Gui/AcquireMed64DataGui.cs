@@ -1133,11 +1133,13 @@ namespace ZenbeLor.Mobius.AcquireMed64Data
             if (dlg.ShowDialog() == DialogResult.OK)
             {
                 PDebug.Tag(this, "Data filename: " + dlg.FileName);
+                bool changed;
                 lock (logic.ssLock)
                 {
+                    changed = logic.settings.FilenameModifier != dlg.FileName;
                     logic.settings.FilenameModifier = dlg.FileName;
                 }
-                if (FilenameTextBox.Text != Path.GetFileName(dlg.FileName))
+                if (changed)
                 {
                     FireSettingsChanged();
                 }
