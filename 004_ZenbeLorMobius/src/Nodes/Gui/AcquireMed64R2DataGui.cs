@@ -134,6 +134,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
                 {
                     logic.RequestAbort();
                 }
+                CloseAbortMessageBox();
         }
 
         private void CloseAbortMessageBox()
@@ -1174,11 +1175,13 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
             if (dlg.ShowDialog() == DialogResult.OK)
             {
                 PDebug.Tag(this, "Data filename: " + dlg.FileName);
+                bool changed;
                 lock (logic.ssLock)
                 {
+                    changed = logic.settings.FilenameModifier != dlg.FileName;
                     logic.settings.FilenameModifier = dlg.FileName;
                 }
-                if (FilenameTextBox.Text != Path.GetFileName(dlg.FileName))
+                if (changed)
                 {
                     FireSettingsChanged();
                 }
