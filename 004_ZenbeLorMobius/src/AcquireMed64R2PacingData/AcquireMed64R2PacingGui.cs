@@ -213,6 +213,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2PacingData {
                 ) { // make sure not: OK because Close() fires "Cancel", should reconsider this
                 logic.RequestAbort();
             }
+            CloseAbortMessageBox();
         }
 
         void CloseAbortMessageBox() {
@@ -1047,10 +1048,12 @@ namespace ZenbeLor.Mobius.AcquireMed64R2PacingData {
             }
             if ( openFileDialog.ShowDialog() == DialogResult.OK ) {
                 PDebug.Tag(this, "Data filename: " + openFileDialog.FileName);
+                bool changed;
                 lock ( logic.ssLock ) {
+                    changed = logic.settings.FilenameModifier != openFileDialog.FileName;
                     logic.settings.FilenameModifier = openFileDialog.FileName;
                 }
-                if ( FilenameTextBox.Text != Path.GetFileName(openFileDialog.FileName) ) {
+                if ( changed ) {
                     FireSettingsChanged();
                 }
                 FilenameTextBox.Text = Path.GetFileName(openFileDialog.FileName);
@@ -1538,7 +1541,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2PacingData {
 
                 if ( typeStr != null && typeStr == "Pulse" ) {
                     double amplitude = double.NaN;
-                    if ( double.TryParse(StimWaveformParamsGridView[2, i].Value.ToString(), out amplitude) ) {
+                    if ( StimWaveformParamsGridView[2, i].Value != null && double.TryParse(StimWaveformParamsGridView[2, i].Value.ToString(), out amplitude) ) {
                         if ( amplitude > 0 ) {
                             amplitude = amplitude + interval;
                         }
@@ -1566,7 +1569,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2PacingData {
 
                 if ( typeStr != null && typeStr == "Pulse" ) {
                     double amplitude = double.NaN;
-                    if ( double.TryParse(StimWaveformParamsGridView[2, i].Value.ToString(), out amplitude) ) {
+                    if ( StimWaveformParamsGridView[2, i].Value != null && double.TryParse(StimWaveformParamsGridView[2, i].Value.ToString(), out amplitude) ) {
                         if ( amplitude > 0 ) {
                             amplitude = amplitude - interval;
                         }
