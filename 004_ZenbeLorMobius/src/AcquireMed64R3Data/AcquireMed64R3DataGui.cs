@@ -59,6 +59,11 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data
                 {
                     logic.RequestAbort();
                 }
+                if (abortWarningDialog != null)
+                {
+                    abortWarningDialog.Dispose();
+                    abortWarningDialog = null;
+                }
         }
 
         #endregion
