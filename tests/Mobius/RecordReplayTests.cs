@@ -496,5 +496,18 @@ namespace ZenbeLor.Tests.Mobius
 				Assert.AreEqual( ( k / 2 * 1000 + 30 + 7 ) * 5.0 / 2048, blocks[k].DataMatrix[7, 3], 1e-9 );
 			}
 		}
+
+		[Test]
+		public void Replay_TraceBarSpansAnEditedTraceRange()
+		{
+			List<TypeMed64Data> blocks;
+			Replay( 3, 1, out blocks );
+			ProgramHarness.OnUi( delegate
+			{
+				Type( 0, "TraceToTextBox", "2" );
+				DisplayAids.Call( DisplayAids.Gui( 0 ), "TraceToTextBox_Leave", null, EventArgs.Empty );
+				Assert.AreEqual( 2, ( (System.Windows.Forms.ProgressBar)Control( 0, "traceProgressBar" ) ).Maximum );	// traces 1..2 fill it
+			} );
+		}
 	}
 }
