@@ -833,6 +833,8 @@ namespace ZenbeLor.Mobius.Application
             {
                 Console.WriteLine(ex.Message);
                 toolStripStatusLabel4.Text = "Headnum = " + headNum + " " + ex.Message;
+                if (host != null)
+                    host.Abort();
                 // Any exception, whether from building the address, creating the host or opening
                 // it, is shown in the status label and retried on the next port.
                 OpenHost(port + 1, numFailedAttempts + 1);
@@ -2022,9 +2024,10 @@ namespace ZenbeLor.Mobius.Application
         }
 
         /// <summary>
-        /// Returns true only when the user chose Cancel, meaning the caller must abort its action.
-        /// Yes saves first and returns false; No discards and returns false. A clean or empty
-        /// workflow returns false without asking.
+        /// Returns true when the user chose Cancel, meaning the caller must abort its action.
+        /// Yes saves first and returns false, or true when the workflow is still unsaved (Save As
+        /// cancelled); No discards and returns false. A clean or empty workflow returns false
+        /// without asking.
         /// </summary>
         private bool WarnIfProtocolDirty()
         {
@@ -2038,6 +2041,10 @@ namespace ZenbeLor.Mobius.Application
                 if (result == DialogResult.Yes)
                 {
                     saveToolStripMenuItem_Click(null, null);
+                    if (protocolIsDirty)
+                    {
+                        return true;
+                    }
                 }
                 if (result == DialogResult.Cancel)
                 {
@@ -2200,6 +2207,7 @@ namespace ZenbeLor.Mobius.Application
                 {
                     tabName = tabNameDialog.TabName;
                 }
+                tabNameDialog.Dispose();
             }
 
             if (string.IsNullOrEmpty(tabName))
@@ -2269,6 +2277,7 @@ namespace ZenbeLor.Mobius.Application
                     UpdateSaveMenuItems();
                 }
             }
+            tabNameDialog.Dispose();
         }
 
         private void deleteAllToolStripMenuItem_Click(object sender, EventArgs e)
@@ -2383,6 +2392,7 @@ namespace ZenbeLor.Mobius.Application
                 // No file browser on this system (no xdg-open): the folder is named instead.
                 MessageBox.Show(this, path + "\n\n" + ex.Message, "Working Directory", MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
+            process.Dispose();
         }
 
         /// <summary>
@@ -2442,6 +2452,7 @@ namespace ZenbeLor.Mobius.Application
                 }
                 OpenProtocolFile(Path.Combine(cloneDialog.DestinationPath, workflowFilename));
             }
+            cloneDialog.Dispose();
         }
 
         /// <summary>
@@ -2602,6 +2613,7 @@ namespace ZenbeLor.Mobius.Application
                 mainLogic.Protocol.MarkPhase(ad.PhaseName);
                 TabbedLayoutContainer_SettingsChanged(null, EventArgs.Empty);
             }
+            ad.Dispose();
         }
 
         private void deleteLastTerminatorToolStripMenuItem_Click(object sender, EventArgs e)
@@ -2658,7 +2670,9 @@ namespace ZenbeLor.Mobius.Application
                 String dirPath = folderBrowserDialog.SelectedPath;
                 folderBrowserDialog.Dispose();
                 // The chosen folder becomes both the working folder and the start folder for later
-                // dialogs. An exception is reported under the open handler's name.
+                // dialogs. An exception is reported under the open handler's name. The workflow
+                // file does not store the working folder (saving resets it to the file's folder),
+                // so the workflow is not marked dirty.
                 this.persistentOpenPath = dirPath;
                 mainLogic.Protocol.settings.BaseDirectory = dirPath;
                 WorkingDirectoryToolStripDropDownButton.ToolTipText = dirPath;

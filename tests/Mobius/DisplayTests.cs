@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using NUnit.Framework;
+using ZenbeLor.Mobius;
 using ZenbeLor.Mobius.Logic;
 using ZenbeLor.Mobius.Logic.Nodes.GridDisplay;
 
@@ -242,6 +243,112 @@ namespace ZenbeLor.Tests.Mobius
 			DisplayAids.Reload();
 			Assert.AreEqual( path, ( (DisplayMicrographNode)ProgramHarness.Node( 0 ) ).settings.MicrographFile );
 			Assert.AreEqual( new Size( 4, 2 ), ( (PictureBox)DisplayAids.Get( DisplayAids.Gui( 0 ), "MicrographPictureBox" ) ).Image.Size );
+		}
+
+		/// <summary>A lone extract_ep_measures screen with measures of the given types added as Add does; the last one is selected.</summary>
+		static ExtractEPMeasuresSettings EPScreen( params EPMeasures.MeasureTypes[] types )
+		{
+			ProgramHarness.Chain( "extract_ep_measures" );
+			ProgramHarness.OnUi( delegate { foreach ( EPMeasures.MeasureTypes t in types ) DisplayAids.Call( DisplayAids.Gui( 0 ), "AddMeasure", t ); } );
+			return ( (ExtractEPMeasuresNode)ProgramHarness.Node( 0 ) ).settings;
+		}
+
+		/// <summary>Dragging the third cursor (8 -> 1) below the first (2) stores the three cursors sorted: 1, 2, 5.</summary>
+		[Test]
+		public void EPMeasures_ThirdCursorDraggedBelowTheFirstIsStoredInOrder()
+		{
+			ExtractEPMeasuresSettings st = EPScreen( EPMeasures.MeasureTypes.TimeOfAmplitudeMaximum );
+			Measure m = st.MyMeasures.GetMeasure_ref( st.SelectedMeasure );
+			ProgramHarness.OnUi( delegate
+			{
+				NationalInstruments.UI.WindowsForms.ScatterGraph g = (NationalInstruments.UI.WindowsForms.ScatterGraph)DisplayAids.Get( DisplayAids.Gui( 0 ), "AcquiredScatterGraph" );
+				double[] x = { 2, 5, 1, 2, 5, 8 };
+				for ( int i = 0; i < 6; i++ ) g.Cursors[i].XPosition = x[i];
+				for ( int i = 1; i <= 3; i++ ) m.SetXCursor( 0, i, x[i + 2] );
+				DisplayAids.Call( DisplayAids.Gui( 0 ), "AcquiredScatterGraph_CursorChanged", null, EventArgs.Empty );
+			} );
+			Assert.AreEqual( new double[] { 1, 2, 5 }, new[] { m.GetXCursor( 0, 1 ), m.GetXCursor( 0, 2 ), m.GetXCursor( 0, 3 ) } );
+		}
+
+		/// <summary>Right-clicking cursor 2 of channel 2 (51) and Apply to all sets cursor 2 of every channel to 51, whichever cell was selected.</summary>
+		[Test]
+		public void EPMeasures_ApplyToAllTakesTheRightClickedCursor()
+		{
+			ExtractEPMeasuresSettings st = EPScreen( EPMeasures.MeasureTypes.AmplitudeMinimum );
+			Measure m = st.MyMeasures.GetMeasure_ref( st.SelectedMeasure );
+			ProgramHarness.OnUi( delegate
+			{
+				for ( int c = 0; c < 64; c++ ) { m.SetXCursor( c, 1, 10 + c ); m.SetXCursor( c, 2, 50 + c ); }
+				DisplayAids.Call( DisplayAids.Gui( 0 ), "UpdateMeasureTables" );
+				DataGridView grid = (DataGridView)DisplayAids.Get( DisplayAids.Gui( 0 ), "EPCursorGridView" );
+				grid[1, 0].Selected = true;
+				DisplayAids.Call( DisplayAids.Gui( 0 ), "EPCursorGridView_CellMouseDown", grid, new DataGridViewCellMouseEventArgs( 2, 1, 5, 5, new MouseEventArgs( MouseButtons.Right, 1, 5, 5, 0 ) ) );
+				DisplayAids.Call( DisplayAids.Gui( 0 ), "ApplyToAllToolStripMenuItem_Click", null, EventArgs.Empty );
+			} );
+			Assert.AreEqual( 51.0, m.GetXCursor( 7, 2 ) );
+		}
+
+		/// <summary>The cursor table shows the third cursor of a PPRAreaPopSpike measure (300), not the 450 of the measure shown before.</summary>
+		[Test]
+		public void EPMeasures_CursorTableShowsThePopSpikeRatioThirdCursor()
+		{
+			ExtractEPMeasuresSettings st = EPScreen();
+			object shown = null;
+			ProgramHarness.OnUi( delegate
+			{
+				( (ComboBox)DisplayAids.Get( DisplayAids.Gui( 0 ), "ShiftComboBox" ) ).Text = "10";	// a paired-pulse measure needs a shift
+				DisplayAids.Call( DisplayAids.Gui( 0 ), "UpdateShiftComboBox" );
+				DisplayAids.Call( DisplayAids.Gui( 0 ), "AddMeasure", EPMeasures.MeasureTypes.TimeOfAmplitudeMaximum );
+				DisplayAids.Call( DisplayAids.Gui( 0 ), "AddMeasure", EPMeasures.MeasureTypes.PPRAreaPopSpike );
+				int n = st.MyMeasures.NumMeasures;
+				st.MyMeasures.GetMeasure_ref( n - 2 ).SetXCursor( 0, 3, 450 );
+				st.MyMeasures.GetMeasure_ref( n - 1 ).SetXCursor( 0, 3, 300 );
+				for ( int i = n - 2; i < n; i++ )
+				{
+					st.SelectedMeasure = i;
+					DisplayAids.Call( DisplayAids.Gui( 0 ), "UpdateMeasureTables" );
+				}
+				shown = ( (DataGridView)DisplayAids.Get( DisplayAids.Gui( 0 ), "EPCursorGridView" ) )[3, 0].Value;
+			} );
+			Assert.AreEqual( 300.0, shown );
+		}
+
+		/// <summary>A new phase marker widens the time axis of a measure's chart and of its shifted twin alike.</summary>
+		[Test]
+		public void EPMeasures_NewMarkerWidensTheShiftedChartAsTheMainChart()
+		{
+			ExtractEPMeasuresSettings st = EPScreen();
+			SplitContainer charts = (SplitContainer)DisplayAids.Get( DisplayAids.Gui( 0 ), "MeasuresSplitContainer" );
+			ProgramHarness.OnUi( delegate
+			{
+				st.PhaseMarkersList = new PhaseMarkers( new PhaseMarkers.PhaseMarker( 0, 0, 0, "Baseline" ) );
+				st.NewMarker = true;
+				DisplayAids.Call( DisplayAids.Gui( 0 ), "UpdatePhaseCursors" );
+			} );
+			Assert.AreEqual( ( (NationalInstruments.UI.WindowsForms.ScatterGraph)charts.Panel1.Controls[0] ).XAxes[0].Range.Maximum,
+				( (NationalInstruments.UI.WindowsForms.ScatterGraph)charts.Panel2.Controls[0] ).XAxes[0].Range.Maximum, 1e-9 );
+		}
+
+		/// <summary>While the "set Shift first" box for a paired-pulse type is open, the node's settings stay free for its other threads.</summary>
+		[Test]
+		public void EPMeasures_PairedPulseTypeBoxLeavesTheSettingsUnlocked()
+		{
+			EPScreen();
+			object gui = DisplayAids.Gui( 0 ), ssLock = ( (ExtractEPMeasuresNode)ProgramHarness.Node( 0 ) ).ssLock;
+			bool free = false, asked = false;
+			DisplayAids.Answer( delegate
+			{
+				( (DataGridView)DisplayAids.Get( gui, "EPMeasureGridView" ) )[2, 0].Value = EPMeasures.MeasureTypes.PPRAmplitudeMinimum.ToString();
+				DisplayAids.Call( gui, "EPMeasureGridView_CellEndEdit", null, new DataGridViewCellEventArgs( 2, 0 ) );
+			}, delegate( Form box )
+			{
+				asked = true;
+				System.Threading.Thread t = new System.Threading.Thread( delegate() { free = System.Threading.Monitor.TryEnter( ssLock ); if ( free ) System.Threading.Monitor.Exit( ssLock ); } );
+				t.Start();
+				t.Join();
+			} );
+			Assert.IsTrue( asked );
+			Assert.IsTrue( free );
 		}
 	}
 }

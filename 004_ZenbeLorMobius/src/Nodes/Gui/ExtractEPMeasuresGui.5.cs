@@ -80,15 +80,17 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             // menu.
             if (e.Button != MouseButtons.Right)
                 return;
+            applyToAllCol = 0;
 
             double value;
-            // The value is read from the first selected cell, while the column stored below comes
-            // from the clicked cell.
-            int curRow = EPCursorGridView.SelectedCells[0].RowIndex;
-            int curColumn = EPCursorGridView.SelectedCells[0].ColumnIndex;
+            // The value and the column stored below both come from the clicked cell.
+            int curRow = e.RowIndex;
+            int curColumn = e.ColumnIndex;
+            if (curRow < 0 || curColumn < 0 || EPCursorGridView[curColumn, curRow].Value == null)
+                return;
             string textValue = EPCursorGridView[curColumn, curRow].Value.ToString();
             bool success = Double.TryParse(textValue, out value);
-            // An unparseable cell leaves the previously captured column and value untouched.
+            // An unparseable cell leaves the column cleared, so Apply to All does nothing.
             if (!success)
                 return;
 
@@ -100,6 +102,8 @@ namespace ZenbeLor.Mobius.Nodes.Gui
         {
             // The clicked row becomes the selected measure, whose cursors the cursor grid then
             // edits.
+            if (e.RowIndex < 0)
+                return;
             lock (logic.ssLock)
                 logic.settings.SelectedMeasure = e.RowIndex;
         }
@@ -389,8 +393,12 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             if (numMeasures == 1)
                 EPCursorGridView.Visible = false;
 
+            Control removedMain = MeasuresSplitContainer.Panel1.Controls[selectedMeasure];
+            Control removedShift = MeasuresSplitContainer.Panel2.Controls[selectedMeasure];
             MeasuresSplitContainer.Panel1.Controls.RemoveAt(selectedMeasure);
             MeasuresSplitContainer.Panel2.Controls.RemoveAt(selectedMeasure);
+            removedMain.Dispose();
+            removedShift.Dispose();
             ResizeMeasureCharts();
 
             lock (logic.ssLock)
@@ -551,10 +559,10 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             using (ActiveChannelsDialog dialog = new ActiveChannelsDialog(activeChannelExports))
             {
                 dialog.ShowDialog(this);
-                FireSettingsChanged();
             }
             lock (logic.ssLock)
                 logic.settings.ActiveChannelExports = activeChannelExports;
+            FireSettingsChanged();
         }
 
         private void addToolStripMenuItem_Click(object sender, EventArgs e)
@@ -586,7 +594,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                 if (logic.settings.MyMeasures.NumMeasures == 0)
                     return;
 
-                var measure = logic.settings.MyMeasures.GetMeasure_cpy(selectedMeasure);
+                var measure = logic.settings.MyMeasures.GetMeasure_ref(selectedMeasure);
                 Range bounds = AcquiredScatterGraph.XAxes[0].Range;
                 double boundsRange = bounds.Maximum - bounds.Minimum;
                 for (int upCursNum = 0; upCursNum < 3; upCursNum++)
@@ -798,7 +806,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                             // A new marker widens the range by 20%, so a maximum of 10 becomes 12;
                             // the shifted chart again copies the main chart's new maximum.
                             cumChart.XAxes[0].Range = new NationalInstruments.UI.Range(0, cumChart.XAxes[0].Range.Maximum + cumChart.XAxes[0].Range.Maximum * 0.2);
-                            cumChartS.XAxes[0].Range = new NationalInstruments.UI.Range(0, cumChart.XAxes[0].Range.Maximum + cumChart.XAxes[0].Range.Maximum * 0.2);
+                            cumChartS.XAxes[0].Range = new NationalInstruments.UI.Range(0, cumChart.XAxes[0].Range.Maximum);
                             // The flag is cleared only after the last chart so every chart gets
                             // the wider range.
                             if (i == MeasuresSplitContainer.Panel1.Controls.Count - 1) //reset new marker flag on iteration of last loop

@@ -225,12 +225,12 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             if (shiftval == 0)
             {
                 bool wasLocked = false;
+                bool foundPairedPulseRatioMeasure = false;
 
                 try
                 {
                     Monitor.Enter(logic.ssLock, ref wasLocked);
 
-                    bool foundPairedPulseRatioMeasure = false;
                     for (int i = 0; i < logic.settings.MyMeasures.NumMeasures; i++)
                     {
                         Measure measure = logic.settings.MyMeasures.GetMeasure_cpy(i);
@@ -243,12 +243,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 
                     if (foundPairedPulseRatioMeasure)
                     {
-                        MessageBox.Show("A zero 'Shift' setting will disable paired-pulse analysis.\n" +
-                            "Remove your paired-pulse ratio measures first.");
                         shiftval = logic.settings.Shift_ms;
-                        ShiftComboBox.SelectedIndex = -1;
-                        ShiftComboBox.Text = shiftval.ToString();
-                        return;
                     }
 
                 }
@@ -258,6 +253,15 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                     {
                         Monitor.Exit(logic.ssLock);
                     }
+                }
+
+                if (foundPairedPulseRatioMeasure)
+                {
+                    MessageBox.Show("A zero 'Shift' setting will disable paired-pulse analysis.\n" +
+                        "Remove your paired-pulse ratio measures first.");
+                    ShiftComboBox.SelectedIndex = -1;
+                    ShiftComboBox.Text = shiftval.ToString();
+                    return;
                 }
             }
 
@@ -634,15 +638,18 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             double yMinPadded = Math.Floor(yCenter + 1.05 * (yMin - yCenter));
             double yMaxPadded = Math.Ceiling(yCenter + 1.05 * (yMax - yCenter));
 
-            if (NationalIntrumentsAids.SafeSetXRange(AcquiredScatterGraph, xMinPadded, xMaxPadded))
+            lock (logic.ssLock)
             {
-                logic.settings.XMinAxis = xMinPadded;
-                logic.settings.XMaxAxis = xMaxPadded;
-            }
-            if (NationalIntrumentsAids.SafeSetYRange(AcquiredScatterGraph, yMinPadded, yMaxPadded))
-            {
-                logic.settings.YMinAxis = yMinPadded;
-                logic.settings.YMaxAxis = yMaxPadded;
+                if (NationalIntrumentsAids.SafeSetXRange(AcquiredScatterGraph, xMinPadded, xMaxPadded))
+                {
+                    logic.settings.XMinAxis = xMinPadded;
+                    logic.settings.XMaxAxis = xMaxPadded;
+                }
+                if (NationalIntrumentsAids.SafeSetYRange(AcquiredScatterGraph, yMinPadded, yMaxPadded))
+                {
+                    logic.settings.YMinAxis = yMinPadded;
+                    logic.settings.YMaxAxis = yMaxPadded;
+                }
             }
 
             FireSettingsChanged();

@@ -387,6 +387,11 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 
         private void SpikeDataGridView_CellMouseDown(object sender, DataGridViewCellMouseEventArgs e)
         {
+            if (e.Button == MouseButtons.Right)
+            {
+                applyToAllCol = 0;
+            }
+
             if (e.Button != MouseButtons.Right
                 || e.ColumnIndex < 0 || e.RowIndex < 0)
             {
@@ -457,7 +462,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                     }
                     else if (applyToAllCol == (int) ExtractionParams.Checked)
                     {
-                        logic.settings.SetCheckedChannelState(i, (bool) applyToAllValue);
+                        logic.settings.SetCheckedChannelState(i, (bool) applyToAllValue && logic.settings.GetEnabledChannelState(i));
                     }
                 }
             }

@@ -50,6 +50,10 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 		protected override void SetSettings_OnGuiThread()
 		{
 			UpdateTableEntriesFromLogic();
+			lock (logic.ssLock)
+			{
+				DisableCheckBox.Checked = logic.settings.DisableExtraction;
+			}
 		}
 
 		protected override void UpdateDisplay_OnGuiThread()
@@ -402,6 +406,9 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 		/// </summary>
 		private void SpikeDataGridView_CellMouseDown(object sender, DataGridViewCellMouseEventArgs e)
 		{
+			if (e.Button == MouseButtons.Right)
+				applyToAllCol = 0;
+
 			// Copy to var for access.
 			if (e.Button == MouseButtons.Right && e.ColumnIndex >= 0 && e.RowIndex >= 0)
 			{
@@ -425,8 +432,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 				// Return if it fails
 				if (!parseSuccess)
 				{
-					// On a failed parse, the value and column captured earlier stay in place, and
-					// Apply to All uses those.
+					// On a failed parse the column stays cleared, and Apply to All does nothing.
 					return;
 				}
 
@@ -517,7 +523,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 				return;
 			}
 
-			if (SpikeDataGridView.SelectedCells == null)
+			if (SpikeDataGridView.SelectedCells.Count == 0)
 			{
 				return;
 			}
@@ -541,10 +547,14 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 		{
 			lock (logic.ssLock)
 			{
-				// The flag is written straight to the settings, and no FireSettingsChanged is
-				// raised here.
+				// Only a change is stored and raised, so SetSettings does not raise one.
+				if (logic.settings.DisableExtraction == DisableCheckBox.Checked)
+				{
+					return;
+				}
 				logic.settings.DisableExtraction = DisableCheckBox.Checked;
 			}
+			FireSettingsChanged();
 		}
 
 		/// <summary>
