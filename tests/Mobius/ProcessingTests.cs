@@ -458,7 +458,7 @@ namespace ZenbeLor.Tests.Mobius
 			Directory.CreateDirectory( dir );
 			List<object> got = null;
 			foreach ( bool frozen in new bool[] { false, true } )
-				got = Run( frozen ? (Signal)Known : TwoUnits, 1, 4, delegate( BaseNodeLogic[] n )
+				got = Run( frozen ? Known : TwoUnits, 1, 4, delegate( BaseNodeLogic[] n )
 				{
 					ProgramHarness.Logic.Protocol.settings.BaseDirectory = dir;
 					ProgramHarness.Logic.Protocol.settings.OutputEnabled = true;
