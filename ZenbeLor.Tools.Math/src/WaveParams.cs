@@ -82,8 +82,7 @@ namespace ZenbeLor.Tools.Math
 		public string GetContinuousWaveform(out double[] waveform)
 		{
 			// get waveform
-			string message = WaveGeneration.CreateWave(this, out waveform);
-			return message;
+			return WaveGeneration.CreateWave(this, out waveform);
 		}
 		/// <summary>
 		/// Each repetition is a step at +amplitude followed by a step at -amplitude, each lasting

@@ -698,20 +698,17 @@ namespace ZenbeLor.Tools.Math
         /// <returns>null if success, otherwise error string</returns>
         public static string CreateZeroArray(double duration_ms, double samplingFreq_Hz, out double[] wave)
         {
-            string errorString;
             // wave is set to null first so every early error return leaves the out parameter null.
             wave = null;
             // Zero and negative inputs return an error string instead of throwing, unlike
             // WaveSegment and Sampling.
             if (duration_ms <= 0)
             {
-                errorString = "duration_ms = " + duration_ms + " out of range";
-                return errorString;
+                return "duration_ms = " + duration_ms + " out of range";
             }
             if (samplingFreq_Hz <= 0)
             {
-                errorString = "samplingFreq_Hz = " + samplingFreq_Hz + " out of range";
-                return errorString;
+                return "samplingFreq_Hz = " + samplingFreq_Hz + " out of range";
             }
             double samplesPerMs = samplingFreq_Hz/1000;
             // Rounds up so a partial sample still gets a slot: 100 ms at 1000 Hz gives 100
@@ -739,17 +736,14 @@ namespace ZenbeLor.Tools.Math
         /// <returns>null if success, otherwise error string</returns>
         public static string CreateFalseArray(double duration_ms, double samplingFreq_Hz, out bool[] wave)
         {
-            string errorString;
             wave = null;
             if (duration_ms <= 0)
             {
-                errorString = "duration_ms = " + duration_ms + " out of range";
-                return errorString;
+                return "duration_ms = " + duration_ms + " out of range";
             }
             if (samplingFreq_Hz <= 0)
             {
-                errorString = "samplingFreq_Hz = " + samplingFreq_Hz + " out of range";
-                return errorString;
+                return "samplingFreq_Hz = " + samplingFreq_Hz + " out of range";
             }
             double samplesPerMs = samplingFreq_Hz/1000;
             // Same length formula as CreateZeroArray, so for equal duration and rate the mask has
@@ -1186,8 +1180,7 @@ namespace ZenbeLor.Tools.Math
             double slope = (xf - xi == 0) ? 0 : ((yf - yi) / (xf - xi));
             // x is an offset from xi, not an absolute index: with yi 0, yf 10, xi 15 and xf 34, x
             // 18 gives 0 + 18*10/19, about 9.47.
-            double calcY = yi + x * slope;
-            return calcY;
+            return yi + x * slope;
         }
 
         [NUnit.Framework.TestFixture]
