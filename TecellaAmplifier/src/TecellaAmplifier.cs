@@ -32,7 +32,7 @@ namespace AmadeusAmplifier
         /// </summary>
         public static unsafe void SetStimulationSourceAndHolding(int source)
         {
-            NativeApi.Error = NativeApi.tecella_chan_set_source(NativeApi.ampDevice, 32768, source);
+            NativeApi.Error = NativeApi.tecella_chan_set_source(NativeApi.ampDevice, NativeApi.AllChannels, source);
             if (NativeApi.Error != 0)
             {
                 NativeApi.wprintf(NativeApi.tecella_error_message(NativeApi.Error));
