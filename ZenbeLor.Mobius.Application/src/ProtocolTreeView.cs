@@ -193,32 +193,32 @@ namespace ZenbeLor.Mobius.Application
 			switch (type)
 			{
 				case IconType.Empty:
-					node.ImageIndex = 0;
-					node.SelectedImageIndex = 0;
+					node.ImageIndex = (int)IconType.Empty;
+					node.SelectedImageIndex = (int)IconType.Empty;
 
 					break;
 
 				case IconType.Incomming:
-					node.ImageIndex = 1;
-					node.SelectedImageIndex = 1;
+					node.ImageIndex = (int)IconType.Incomming;
+					node.SelectedImageIndex = (int)IconType.Incomming;
 
 					break;
 
 				case IconType.IncommingGray:
-					node.ImageIndex = 2;
-					node.SelectedImageIndex = 2;
+					node.ImageIndex = (int)IconType.IncommingGray;
+					node.SelectedImageIndex = (int)IconType.IncommingGray;
 
 					break;
 
 				case IconType.Outgoing:
-					node.ImageIndex = 3;
-					node.SelectedImageIndex = 3;
+					node.ImageIndex = (int)IconType.Outgoing;
+					node.SelectedImageIndex = (int)IconType.Outgoing;
 
 					break;
 
 				case IconType.OutgoingGray:
-					node.ImageIndex = 4;
-					node.SelectedImageIndex = 4;
+					node.ImageIndex = (int)IconType.OutgoingGray;
+					node.SelectedImageIndex = (int)IconType.OutgoingGray;
 
 					break;
 			}
