@@ -1910,8 +1910,7 @@ namespace ZenbeLor.Mobius.Application
                 // keeps the window open, and the service host closes only when the window really
                 // closes.
                 tabbedLayoutContainer.FlushModifications();
-                bool dirty = WarnIfProtocolDirty();
-                if (dirty)
+                if (WarnIfProtocolDirty())
                 {
                     e.Cancel = true;
                     return;
@@ -2308,8 +2307,7 @@ namespace ZenbeLor.Mobius.Application
                 protocolEditorForm.Close();
             }
             tabbedLayoutContainer.FlushModifications();
-            bool dirty = WarnIfProtocolDirty();
-            if (dirty)
+            if (WarnIfProtocolDirty())
             {
                 return;
             }
