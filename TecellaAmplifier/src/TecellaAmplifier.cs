@@ -21,9 +21,9 @@ namespace AmadeusAmplifier
 
         }
 
-        public static void AssignCallback(FuncPass2Matrix ip)
+        public static void AssignCallback(FuncPass2Matrix callback)
         {
-            ExportDataDelegate = ip;
+            ExportDataDelegate = callback;
         }
 
         /// <summary>
