@@ -2084,8 +2084,8 @@ namespace ZenbeLor.Mobius.Application
             // the argument "blank", and this window keeps its workflow.
             if (mainLogic.Protocol.Length != 0)
             {
-                string commandLine = Path.Combine(System.Windows.Forms.Application.StartupPath, "ZenbeLor.Mobius.Application.exe");
-                Process.Start(commandLine, "blank");
+                string exePath = Path.Combine(System.Windows.Forms.Application.StartupPath, "ZenbeLor.Mobius.Application.exe");
+                Process.Start(exePath, "blank");
                 return;
             }
 
@@ -2149,9 +2149,9 @@ namespace ZenbeLor.Mobius.Application
                 {
                     Process.Start(System.Environment.GetEnvironmentVariable("WINDIR") == null ? new ProcessStartInfo("xdg-open", "\"" + userGuideFile + "\"") : new ProcessStartInfo(userGuideFile));
                 }
-                catch (Exception is_errorInProcessStart)
+                catch (Exception ex)
                 {
-                    MessageBox.Show("Found User Guide file but failed to open it in browser: " + is_errorInProcessStart.Message);
+                    MessageBox.Show("Found User Guide file but failed to open it in browser: " + ex.Message);
                 }
             }
             else
@@ -2368,7 +2368,7 @@ namespace ZenbeLor.Mobius.Application
         private void BaseDirToolStripButton_Click(object sender, EventArgs e)
         {
             string path = null;
-            string explorerPath;
+            string windowsDir;
             lock (mainLogic.Protocol.settings)
             {
                 if (string.IsNullOrEmpty(mainLogic.Protocol.settings.BaseDirectory))
@@ -2377,9 +2377,9 @@ namespace ZenbeLor.Mobius.Application
                 }
                 path = mainLogic.Protocol.settings.BaseDirectory;
             }
-            explorerPath = System.Environment.GetEnvironmentVariable("WINDIR");
+            windowsDir = System.Environment.GetEnvironmentVariable("WINDIR");
             System.Diagnostics.Process process = new System.Diagnostics.Process();
-            process.StartInfo.FileName = (explorerPath == null) ? "xdg-open" : Path.Combine(explorerPath, "explorer.exe");
+            process.StartInfo.FileName = (windowsDir == null) ? "xdg-open" : Path.Combine(windowsDir, "explorer.exe");
             process.StartInfo.Arguments = "\"" + path + "\"";
             try
             {
