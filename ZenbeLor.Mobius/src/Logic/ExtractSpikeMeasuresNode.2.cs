@@ -631,7 +631,7 @@ namespace ZenbeLor.Mobius.Logic
                                     val = Double.NaN;
                             }
                             // dataLock - this ends in writes to measuresData, which is also used in another thread
-                            measuresData.Add(j, (int)selectedMeasure, val, med64Data.BlockInfo.TraceStartOffset.TotalSeconds);
+                            measuresData.Add(j, selectedMeasure, val, med64Data.BlockInfo.TraceStartOffset.TotalSeconds);
                         }
                     }
                 }
@@ -687,7 +687,7 @@ namespace ZenbeLor.Mobius.Logic
                                     val = Double.NaN;
                             }
                             // dataLock - this ends in writes to measuresData, which is also used in another thread
-                            measuresData.Add(j, (int)selectedMeasure, val, med64Data.BlockInfo.TraceStartOffset.TotalSeconds);
+                            measuresData.Add(j, selectedMeasure, val, med64Data.BlockInfo.TraceStartOffset.TotalSeconds);
                         }
                     }
                 }
@@ -746,7 +746,7 @@ namespace ZenbeLor.Mobius.Logic
                             }
 
                             // dataLock - this ends in writes to measuresData, which is also used in another thread
-                            measuresData.Add(j, (int)selectedMeasure, val, med64Data.BlockInfo.TraceStartOffset.TotalSeconds);
+                            measuresData.Add(j, selectedMeasure, val, med64Data.BlockInfo.TraceStartOffset.TotalSeconds);
                         }
                     }
                 }
@@ -836,7 +836,7 @@ namespace ZenbeLor.Mobius.Logic
                                     measureValue = double.NaN;
                             }
                             // dataLock - this ends in writes to measuresData, which is also used in another thread
-                            measuresData.Add(j, (int)selectedMeasure, measureValue, med64Data.BlockInfo.TraceStartOffset.TotalSeconds);
+                            measuresData.Add(j, selectedMeasure, measureValue, med64Data.BlockInfo.TraceStartOffset.TotalSeconds);
                         }
                     }
                 }
@@ -893,7 +893,7 @@ namespace ZenbeLor.Mobius.Logic
                                 if (!settings.ChannelsWithSpikes[j])
                                     measureValue = double.NaN;
                             }
-                            measuresData.Add(j, (int)selectedMeasure, measureValue, med64Data.BlockInfo.TraceStartOffset.TotalSeconds);
+                            measuresData.Add(j, selectedMeasure, measureValue, med64Data.BlockInfo.TraceStartOffset.TotalSeconds);
                         }
                     }
                 }
@@ -978,7 +978,7 @@ namespace ZenbeLor.Mobius.Logic
                                     val = Double.NaN;
                             }
                             //dataLock
-                            measuresData.Add(j, (int)selectedMeasure, val, med64Data.BlockInfo.TraceStartOffset.TotalSeconds);
+                            measuresData.Add(j, selectedMeasure, val, med64Data.BlockInfo.TraceStartOffset.TotalSeconds);
                         }
                     }
                 }
@@ -1045,7 +1045,7 @@ namespace ZenbeLor.Mobius.Logic
                                     measureValue = double.NaN;
                             }
                             // dataLock
-                            measuresData.Add(j, (int)selectedMeasure, measureValue, med64Data.BlockInfo.TraceStartOffset.TotalSeconds);
+                            measuresData.Add(j, selectedMeasure, measureValue, med64Data.BlockInfo.TraceStartOffset.TotalSeconds);
                         }
                     }
                 }
@@ -1112,7 +1112,7 @@ namespace ZenbeLor.Mobius.Logic
                                     measureValue = double.NaN;
                             }
                             // dataLock
-                            measuresData.Add(j, (int)selectedMeasure, measureValue, med64Data.BlockInfo.TraceStartOffset.TotalSeconds);
+                            measuresData.Add(j, selectedMeasure, measureValue, med64Data.BlockInfo.TraceStartOffset.TotalSeconds);
                         }
                     }
                 }
@@ -1144,7 +1144,7 @@ namespace ZenbeLor.Mobius.Logic
                             int t1EndIndex = (int)Math.Ceiling(t1End * sampleFreq_kHz);
                             int t2EndIndex = (int)Math.Ceiling(t2End * sampleFreq_kHz);
                             // dataLock - reading this on another thread now...
-                            int dataSize = (int)med64Data.DataMatrix.GetLength(0);
+                            int dataSize = med64Data.DataMatrix.GetLength(0);
 
                             CheckIndexLimits(dataSize, ref t1StartIndex, ref t1EndIndex, ref t2EndIndex);
 
@@ -1172,7 +1172,7 @@ namespace ZenbeLor.Mobius.Logic
                                     measureValue = double.NaN;
                             }
                             // dataLock - this ends in writes to measuresData, which is also used in another thread
-                            measuresData.Add(j, (int)selectedMeasure, measureValue, med64Data.BlockInfo.TraceStartOffset.TotalSeconds);
+                            measuresData.Add(j, selectedMeasure, measureValue, med64Data.BlockInfo.TraceStartOffset.TotalSeconds);
                         }
                     }
                 }
@@ -1233,7 +1233,7 @@ namespace ZenbeLor.Mobius.Logic
                                     measureValue = double.NaN;
                             }
                             // dataLock - this ends in writes to measuresData, which is also used in another thread
-                            measuresData.Add(j, (int)selectedMeasure, measureValue, med64Data.BlockInfo.TraceStartOffset.TotalSeconds);
+                            measuresData.Add(j, selectedMeasure, measureValue, med64Data.BlockInfo.TraceStartOffset.TotalSeconds);
                         }
                     }
                 }
@@ -1294,7 +1294,7 @@ namespace ZenbeLor.Mobius.Logic
                                     measureValue = double.NaN;
                             }
                             // dataLock - this ends in writes to measuresData, which is also used in another thread
-                            measuresData.Add(j, (int)selectedMeasure, measureValue, med64Data.BlockInfo.TraceStartOffset.TotalSeconds);
+                            measuresData.Add(j, selectedMeasure, measureValue, med64Data.BlockInfo.TraceStartOffset.TotalSeconds);
                         }
                     }
                 }
@@ -1354,7 +1354,7 @@ namespace ZenbeLor.Mobius.Logic
                                     measureValue = double.NaN;
                             }
                             // dataLock - this ends in writes to measuresData, which is also used in another thread
-                            measuresData.Add(j, (int)selectedMeasure, measureValue, med64Data.BlockInfo.TraceStartOffset.TotalSeconds);
+                            measuresData.Add(j, selectedMeasure, measureValue, med64Data.BlockInfo.TraceStartOffset.TotalSeconds);
                         }
                     }
                 }
@@ -1466,7 +1466,7 @@ namespace ZenbeLor.Mobius.Logic
                                     measureValue = double.NaN;
                             }
                             // dataLock - this ends in writes to measuresData, which is also used in another thread
-                            measuresData.Add(j, (int)selectedMeasure, measureValue, med64Data.BlockInfo.TraceStartOffset.TotalSeconds);
+                            measuresData.Add(j, selectedMeasure, measureValue, med64Data.BlockInfo.TraceStartOffset.TotalSeconds);
                         }
                     }
                 }
@@ -1552,7 +1552,7 @@ namespace ZenbeLor.Mobius.Logic
                                     measureValue = double.NaN;
                             }
                             // dataLock - this ends in writes to measuresData, which is also used in another thread
-                            measuresData.Add(j, (int)selectedMeasure, measureValue, med64Data.BlockInfo.TraceStartOffset.TotalSeconds);
+                            measuresData.Add(j, selectedMeasure, measureValue, med64Data.BlockInfo.TraceStartOffset.TotalSeconds);
                         }
                     }
                 }
@@ -1622,7 +1622,7 @@ namespace ZenbeLor.Mobius.Logic
                                     measureValue = double.NaN;
                             }
                             // dataLock - this ends in writes to measuresData, which is also used in another thread
-                            measuresData.Add(j, (int)selectedMeasure, measureValue, med64Data.BlockInfo.TraceStartOffset.TotalSeconds);
+                            measuresData.Add(j, selectedMeasure, measureValue, med64Data.BlockInfo.TraceStartOffset.TotalSeconds);
                         }
                     }
                 }
@@ -1734,7 +1734,7 @@ namespace ZenbeLor.Mobius.Logic
                                     measureValue = double.NaN;
                             }
                             // dataLock - this ends in writes to measuresData, which is also used in another thread
-                            measuresData.Add(j, (int)selectedMeasure, measureValue, med64Data.BlockInfo.TraceStartOffset.TotalSeconds);
+                            measuresData.Add(j, selectedMeasure, measureValue, med64Data.BlockInfo.TraceStartOffset.TotalSeconds);
                         }
                     }
                 }
@@ -1748,7 +1748,7 @@ namespace ZenbeLor.Mobius.Logic
             if (shift_ms != 0 && measuresForRatioCalc != null)
             {
                 double ppVal = measureValue;
-                int measuresQueueLength = (int)measuresForRatioCalc.Measures[channel][selectedMeasure].Length - 1;
+                int measuresQueueLength = measuresForRatioCalc.Measures[channel][selectedMeasure].Length - 1;
                 double prVal = measuresForRatioCalc.Measures[channel][selectedMeasure][measuresQueueLength];
                 if (prVal == 0)
                     val = Double.NaN;
@@ -1990,7 +1990,7 @@ namespace ZenbeLor.Mobius.Logic
             {
                 lock (dataLock)
                 {
-                    return (Med64DataFifo)med64DataFifo.Clone();
+                    return med64DataFifo.Clone();
                 }
             }
         }
