@@ -124,7 +124,7 @@ namespace ZenbeLor.Mobius.Logic {
 					// if this channel is gathering sorting data then we can
 					// update the number of spikes since the reset for this channel
 					ResetChannelIfNeeded(spikeData, channel);
-					this.sumDuration_ms[channel] += (double)Math.Round(spikeData.BlockInfo.BlockDuration_ms);
+					this.sumDuration_ms[channel] += Math.Round(spikeData.BlockInfo.BlockDuration_ms);
 					this.sumCenterOffset_ms[channel] = spikeData.BlockInfo.TraceStartOffset.TotalMilliseconds + spikeData.BlockInfo.BlockStartOffset.TotalMilliseconds + spikeData.BlockInfo.BlockDuration_ms;
 					this.sumBlocks[channel] ++;
 					for(int cluster=-1; cluster < spikeData.NumClusters(channel); cluster++) {
@@ -182,7 +182,7 @@ namespace ZenbeLor.Mobius.Logic {
 				// only give a frequency if more than 0 msec have elapsed
 				// otherwise we get an "infinity" value..
 				if(this.sumDuration_ms[channel] > 0) {
-					yValues[index] = (double)(1000 * this.sumSpikes[channel][index] ) / this.sumDuration_ms[channel];
+					yValues[index] = (1000 * this.sumSpikes[channel][index] ) / this.sumDuration_ms[channel];
 					yValues[index] = yValues[index] * 60.0;
 				} else {
 					yValues[index] = -1;

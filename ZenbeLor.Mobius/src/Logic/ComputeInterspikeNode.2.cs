@@ -217,7 +217,7 @@ namespace ZenbeLor.Mobius.Logic
             {
                 // Check if counts were active
                 if(spikeData.BlockInfo.ActiveChannels_ref[chan])
-                    AddInterspikeIntervals((int)chan, spikeData);
+                    AddInterspikeIntervals(chan, spikeData);
             }
         }
 

@@ -323,7 +323,7 @@ namespace ZenbeLor.Mobius.Logic
         //************************
         private double IndexToTime_Ms(long index, double samplingFreq_Hz)
         {
-            double retVal = (double)Double.NaN;
+            double retVal = Double.NaN;
             if (index < 0 || 
                 samplingFreq_Hz < 0 || Double.IsNaN(samplingFreq_Hz) || Double.IsInfinity(samplingFreq_Hz))
             {

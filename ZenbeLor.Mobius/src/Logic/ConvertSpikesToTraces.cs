@@ -238,7 +238,7 @@ namespace ZenbeLor.Mobius.Logic
                 theSum += eventSpikes[index].PeakTime_ms;
             }
 
-            double averagePeakTime = (theSum) / (double)eventSpikes.Count;
+            double averagePeakTime = (theSum) / eventSpikes.Count;
             return averagePeakTime;
         }
 

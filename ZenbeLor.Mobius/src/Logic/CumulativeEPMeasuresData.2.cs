@@ -62,7 +62,7 @@ namespace ZenbeLor.Mobius.Logic
             }
 
             // Return the object as type object
-            return((object)newCloned);
+            return(newCloned);
         }
 
         // Add

@@ -793,7 +793,7 @@ namespace ZenbeLor.Mobius.Logic
             {
                 for (int k = 0; k < avgBlock.DataMatrix.GetLength(1); k++)
                 {
-                    avgBlock.DataMatrix[j, k] /= (double)buffer.Count;
+                    avgBlock.DataMatrix[j, k] /= buffer.Count;
                 }
             }
 

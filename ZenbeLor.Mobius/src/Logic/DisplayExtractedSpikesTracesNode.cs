@@ -237,13 +237,13 @@ public override void ReadSettingsFromXml(XmlTextReader tr) {
          for (int i = 0; i < med64Data.Length; i++) {
             accumulator = accumulator + med64Data.DataMatrix[i, channel];
          }
-         mean = accumulator / (double)med64Data.Length;
+         mean = accumulator / med64Data.Length;
          accumulator = 0.0;
          for (int i = 0; i < med64Data.Length; i++) {
             double value = (med64Data.DataMatrix[i, channel] - mean);
             accumulator = accumulator + value * value;
          }
-         result = Math.Sqrt(accumulator / (double)med64Data.Length);
+         result = Math.Sqrt(accumulator / med64Data.Length);
       }
       #endregion
    }

@@ -656,7 +656,7 @@ namespace ZenbeLor.Mobius.Logic
                             {
                                 numVals++;
                                 dataVal = med64Data.DataMatrix[k, channel] * 1000;
-                                timeVal = (double)numVals * timeFactor;//in mSec
+                                timeVal = numVals * timeFactor;//in mSec
                                 XtimeSpan[index] = timeVal;
                                 YdataVals[index] = dataVal;
                                 index++;

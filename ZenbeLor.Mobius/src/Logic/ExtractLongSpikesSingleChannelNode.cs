@@ -193,7 +193,7 @@ namespace ZenbeLor.Mobius.Logic
             // leaves 1 of 2 slots filled and returns. The second block fills the FIFO and outputs
             // block 0. The third raises the limit to 3, fills it and outputs block 1, the second
             // block.
-            if (this.fifo.BufferLength < (long)this.fifo.BufferLimit)
+            if (this.fifo.BufferLength < this.fifo.BufferLimit)
             {
                  return;
             }
@@ -322,7 +322,7 @@ namespace ZenbeLor.Mobius.Logic
 
             // Returns null until the FIFO holds BufferLimit blocks, just as ReceiveDataPacket
             // returns without firing.
-            if (this.fifo.BufferLength < (long)this.fifo.BufferLimit)
+            if (this.fifo.BufferLength < this.fifo.BufferLimit)
             {
                 return null;
             }
