@@ -238,8 +238,7 @@ namespace ZenbeLor.Mobius.Logic
                 theSum += eventSpikes[index].PeakTime_ms;
             }
 
-            double averagePeakTime = (theSum) / eventSpikes.Count;
-            return averagePeakTime;
+            return (theSum) / eventSpikes.Count;
         }
 
         #region Sorting Functions

@@ -761,8 +761,7 @@ namespace ZenbeLor.Mobius.Logic
             if (buffer.Count == 0)
                 return null;
 
-            TypeMed64Data currentBlock = buffer.ToArray()[buffer.Count - 1];
-            return currentBlock;
+            return buffer.ToArray()[buffer.Count - 1];
         }
         /// <summary>
         /// Sums all blocks and divides by number of blocks
@@ -814,9 +813,7 @@ namespace ZenbeLor.Mobius.Logic
             double voltageRange = GetFirstBlock().DaqVoltageRange_V;
             DataBlockInfo bi = GetFirstBlock().BlockInfo;
 
-            TypeMed64Data concatenatedBlocks = new TypeMed64Data(xdata, ydata, voltageRange, bi);
-
-            return concatenatedBlocks;
+            return new TypeMed64Data(xdata, ydata, voltageRange, bi);
         }
         #endregion
 
@@ -849,8 +846,7 @@ namespace ZenbeLor.Mobius.Logic
             if (buffer[bufferIndex].DataMatrix == null)
                 return -1;
 
-            int npts = buffer[bufferIndex].DataMatrix.GetLength(0);
-            return npts;
+            return buffer[bufferIndex].DataMatrix.GetLength(0);
         }
         /// <summary>
         /// Computes the index of a channel vector, given a block number.  (This is needed because each the vectors are stacked end to end for plotting.)

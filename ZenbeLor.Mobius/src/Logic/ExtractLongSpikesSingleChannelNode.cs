@@ -686,8 +686,7 @@ namespace ZenbeLor.Mobius.Logic
                 }
             }
 
-            Trace newTrace = new Trace(x, y, samplingFrequency_Hz);
-            return newTrace;
+            return new Trace(x, y, samplingFrequency_Hz);
         }
 
         /// <summary>

@@ -244,8 +244,7 @@ namespace ZenbeLor.Mobius.Logic {
                     ys[i] = matrix[idx, chan];
                 }
             }
-            Trace trace = new Trace(xs, ys, samplingFrequency_Hz);
-            return trace;
+            return new Trace(xs, ys, samplingFrequency_Hz);
         }
 
 
