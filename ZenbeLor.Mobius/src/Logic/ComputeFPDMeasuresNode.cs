@@ -284,8 +284,7 @@ namespace ZenbeLor.Mobius.Logic
             // iterate through and total the values.
             foreach (double fpdValue in settings.FPD.FpdValues_ms[channel])
             {
-                double value = (double)fpdValue;
-                sum = sum + value;                
+                sum = sum + fpdValue;                
             }
 
             // divide by the number of elements to get the average.
@@ -298,8 +297,7 @@ namespace ZenbeLor.Mobius.Logic
             double sumOfDerivationSquared = 0;
             foreach (double fpdValue in settings.FPD.FpdValues_ms[channel])
             {
-                double tempValue = (double)fpdValue;
-                double derivation = tempValue - avg;
+                double derivation = fpdValue - avg;
 
                 sumOfDerivationSquared = sumOfDerivationSquared + (derivation * derivation);
             }
@@ -359,8 +357,7 @@ namespace ZenbeLor.Mobius.Logic
             // iterate through and total the values.
             foreach (double tempDouble in settings.FPD.FirstPeakValues_uV[channel])
             {
-                double value = (double)tempDouble;
-                sum = sum + value;                
+                sum = sum + tempDouble;                
             }
 
             // divide by the number of elements to get the average.
@@ -373,8 +370,7 @@ namespace ZenbeLor.Mobius.Logic
             double sumOfDerivationSquared = 0;
             foreach (double peakValue in settings.FPD.FirstPeakValues_uV[channel])
             {
-                double tempNumber = (double)peakValue;
-                double derivation = tempNumber - avg;
+                double derivation = peakValue - avg;
 
                 sumOfDerivationSquared = sumOfDerivationSquared + (derivation * derivation);
             }
@@ -424,8 +420,7 @@ namespace ZenbeLor.Mobius.Logic
             double sum = 0;            
             foreach (double intervalValue in settings.FPD.InterspikeIntervals_ms[channel])
             {
-                double value = (double)intervalValue;
-                sum = sum + value;
+                sum = sum + intervalValue;
             }
 
             settings.FPD.InterspikeAverages_ms[channel] = sum / count;
@@ -584,9 +579,7 @@ namespace ZenbeLor.Mobius.Logic
             // note: we assume 20 samples/ms.
             int samplesPerMs = 20;
 
-            int index = (int)(settings.CursorPosition_ms[group] * samplesPerMs);
-
-            return index;
+            return (int)(settings.CursorPosition_ms[group] * samplesPerMs);
         }
 
         public ProtocolSettings ProtocolSettings { get { return protocol.settings; } }

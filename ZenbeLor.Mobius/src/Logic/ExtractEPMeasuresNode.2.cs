@@ -543,9 +543,7 @@ namespace ZenbeLor.Mobius.Logic
                                 }
                             }//for
 
-                            double absMin = min;
-
-                            double perChange = CalcPercentageChange(selectedMeasure, shift_ms, measuresForRatioCalc, channel, absMin);
+                            double perChange = CalcPercentageChange(selectedMeasure, shift_ms, measuresForRatioCalc, channel, min);
 
                             measuresData.Add(channel, selectedMeasure, perChange, med64Data.BlockInfo.TraceStartOffset.TotalSeconds);
                             
@@ -595,9 +593,7 @@ namespace ZenbeLor.Mobius.Logic
                                 }
                             }//for
 
-                            double absMax = max;
-
-                            double perChange = CalcPercentageChange(selectedMeasure, shift_ms, measuresForRatioCalc, channel, absMax);
+                            double perChange = CalcPercentageChange(selectedMeasure, shift_ms, measuresForRatioCalc, channel, max);
 
                             measuresData.Add(channel, selectedMeasure, perChange, med64Data.BlockInfo.TraceStartOffset.TotalSeconds);
                         }
@@ -1096,10 +1092,7 @@ namespace ZenbeLor.Mobius.Logic
 
                 measuresForRatioCalc.Measures[channel][selectedMeasure][lastItem] = perChange;
 
-                double num2 = num;
-                double denom2 = denom;
-
-                perChange = (num2 == 0) ? double.NaN : 100 * denom2 / num2;
+                perChange = (num == 0) ? double.NaN : 100 * denom / num;
             }
             return perChange;
            

@@ -123,11 +123,9 @@ namespace ZenbeLor.Mobius.Logic
                 PDebug.Tag("med64data.BlockInfo.BlockDuration_ms == 0");
                 return null;
             }
-            double postNumerator_ms = postLength_ms;
-            postLength_blocks = (int) Math.Ceiling(postNumerator_ms / med64data.BlockInfo.BlockDuration_ms);
+            postLength_blocks = (int) Math.Ceiling(postLength_ms / med64data.BlockInfo.BlockDuration_ms);
 
-            double preNumerator_ms = preLength_ms;
-            preLength_blocks = (int) Math.Ceiling(preNumerator_ms / med64data.BlockInfo.BlockDuration_ms);
+            preLength_blocks = (int) Math.Ceiling(preLength_ms / med64data.BlockInfo.BlockDuration_ms);
 
             fifo.BufferLimit = (uint)(preLength_blocks + 1 + postLength_blocks);
 
@@ -465,9 +463,7 @@ namespace ZenbeLor.Mobius.Logic
                 }
             } // end loop across spike size
 
-            Trace resultingSpikeTrace = new Trace(xSet, ySet, samplingFrequency_Hz);
-
-            return resultingSpikeTrace;
+            return new Trace(xSet, ySet, samplingFrequency_Hz);
         }
 
 
