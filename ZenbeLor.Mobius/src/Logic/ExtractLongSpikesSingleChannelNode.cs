@@ -78,7 +78,7 @@ namespace ZenbeLor.Mobius.Logic
             : base(node, protocol)
         {
             this.fifo = new DataBlockFifo((uint)this.fifoLength_blocks);
-            this.lastSpikeIndex = new int[64];
+            this.lastSpikeIndex = new int[nChannels];
         }
 
         public override void ReceiveDataPacket(object sender, DataPacketEventArgs dpea)
@@ -626,7 +626,7 @@ namespace ZenbeLor.Mobius.Logic
                     }
 
                     Trace spikeTrace = this.GetSpikeTrace(yvals, xvals, maxPos, preSize, postSize, samplingFreqHz);
-                    Spike spike = new Spike(spikeTrace, -1, preSize, spikeSign, channel);
+                    Spike spike = new Spike(spikeTrace, defaultClusterNumber, preSize, spikeSign, channel);
                     allSpikes.Add(spike);
                     spikeCount++;
                     // Skips the rest of the post window so one waveform cannot be detected twice.
