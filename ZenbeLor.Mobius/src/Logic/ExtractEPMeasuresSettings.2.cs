@@ -10,7 +10,7 @@ namespace ZenbeLor.Mobius.Logic
         private int channel;
         private const int nChannels = 64;
         private int traceDuration_ms = 500;
-        private int whichToShow = 8;
+        private int whichToShow = EPhysStimSettings.StimStepTypes.All;
         private double yRange_uV = 500;
         private int selectedMeasure = 0;
         private bool[] activeChannels;
