@@ -74,7 +74,7 @@ namespace ZenbeLor.Mobius.Logic
                 if (med64Data.BlockInfo.IsFirstBlockOfTrace)
                 {
                     concatFifo.Clear();
-                    concatFifo.BufferLimit = (uint)Math.Ceiling(med64Data.BlockInfo.TraceDuration_ms / (double)500.0);   
+                    concatFifo.BufferLimit = (uint)Math.Ceiling(med64Data.BlockInfo.TraceDuration_ms / 500.0);   
                 }
                 concatFifo.InsertAtEnd(med64Data);
 
@@ -91,7 +91,7 @@ namespace ZenbeLor.Mobius.Logic
                 if (med64Data.BlockInfo.IsFirstBlockOfTrace)
                 {
                     concatFifo.Clear();
-                    concatFifo.BufferLimit = (uint)Math.Ceiling(med64Data.BlockInfo.TraceDuration_ms / (double)500.0);  
+                    concatFifo.BufferLimit = (uint)Math.Ceiling(med64Data.BlockInfo.TraceDuration_ms / 500.0);  
                 }
                 if (!concatFifo.BufferContainsBlock(med64Data))
                     concatFifo.InsertAtEnd(med64Data);
