@@ -805,12 +805,12 @@ namespace ZenbeLor.Mobius.Logic
         double[] beatsPerMinSTV;
 
         // sets in ComputeFirstPeakMeasures
-        List<double>[] firstPeakValues_mV;
+        List<double>[] firstPeakValues_uV;
 
-        double[] firstPeakAverage_mV;
-        double[] firstPeakSD_mv;
+        double[] firstPeakAverage_uV;
+        double[] firstPeakSD_uV;
         double[] firstPeakCV;
-        double[] firstPeakSTV_mV;
+        double[] firstPeakSTV_uV;
 
         // sets in ComputeFPDMeasures
         List<double>[] fpdValues_ms;
@@ -844,16 +844,16 @@ namespace ZenbeLor.Mobius.Logic
             beatsPerMinCV = new double[numChannels];
             beatsPerMinSTV = new double[numChannels];
 
-            firstPeakValues_mV = new List<double>[numChannels];
+            firstPeakValues_uV = new List<double>[numChannels];
             for (int i = 0; i < numChannels; i++)
             {
-                firstPeakValues_mV[i] = new List<double>();
+                firstPeakValues_uV[i] = new List<double>();
             }                        
 
-            firstPeakAverage_mV = new double[numChannels];
-            firstPeakSD_mv = new double[numChannels];
+            firstPeakAverage_uV = new double[numChannels];
+            firstPeakSD_uV = new double[numChannels];
             firstPeakCV = new double[numChannels];
-            firstPeakSTV_mV = new double[numChannels];
+            firstPeakSTV_uV = new double[numChannels];
 
             fpdValues_ms = new List<double>[numChannels];
             for (int i = 0; i < numChannels; i++)
@@ -898,16 +898,16 @@ namespace ZenbeLor.Mobius.Logic
             data.beatsPerMinCV = (double[])this.beatsPerMinCV.Clone();
             data.beatsPerMinSTV = (double[])this.beatsPerMinSTV.Clone();
 
-            data.firstPeakValues_mV = new List<double>[NumChannels];
+            data.firstPeakValues_uV = new List<double>[NumChannels];
             for (int i = 0; i < NumChannels; i++)
             {
-                data.firstPeakValues_mV[i] = this.firstPeakValues_mV[i];
+                data.firstPeakValues_uV[i] = this.firstPeakValues_uV[i];
             }
 
-            data.firstPeakAverage_mV = (double[])this.firstPeakAverage_mV.Clone();
-            data.firstPeakSD_mv = (double[])this.firstPeakSD_mv.Clone();
+            data.firstPeakAverage_uV = (double[])this.firstPeakAverage_uV.Clone();
+            data.firstPeakSD_uV = (double[])this.firstPeakSD_uV.Clone();
             data.firstPeakCV = (double[])this.firstPeakCV.Clone();
-            data.firstPeakSTV_mV = (double[])this.firstPeakSTV_mV.Clone();
+            data.firstPeakSTV_uV = (double[])this.firstPeakSTV_uV.Clone();
 
             data.fpdValues_ms = new List<double>[NumChannels];
             for (int i = 0; i < NumChannels; i++)
@@ -979,15 +979,15 @@ namespace ZenbeLor.Mobius.Logic
         // first peak
         public List<double>[] FirstPeakValues_uV
         {
-            get { return firstPeakValues_mV; }
+            get { return firstPeakValues_uV; }
         }
         public double[] FirstPeakAverage_uV
         {
-            get { return firstPeakAverage_mV; }
+            get { return firstPeakAverage_uV; }
         }
         public double[] FirstPeakSD_uV
         {
-            get { return firstPeakSD_mv; }
+            get { return firstPeakSD_uV; }
         }
         public double[] FirstPeakCV
         {
@@ -995,7 +995,7 @@ namespace ZenbeLor.Mobius.Logic
         }
         public double[] FirstPeakSTV_uV
         {
-            get { return firstPeakSTV_mV; }
+            get { return firstPeakSTV_uV; }
         }
         // interspike
         public double[] InterspikeAverages_ms
