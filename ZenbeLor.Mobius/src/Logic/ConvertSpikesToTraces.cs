@@ -208,10 +208,10 @@ namespace ZenbeLor.Mobius.Logic
             {
                 return false;
             }
-            double someAmount = ((100 * eventSpikes.Count) / numActiveChans);
+            double eventSpikes_perc = ((100 * eventSpikes.Count) / numActiveChans);
 
             // Original code compares (syncCounter >= #channels).  Updated to compare against percentage synchronized,
-            if (someAmount >= syncThresh_perc)
+            if (eventSpikes_perc >= syncThresh_perc)
             {
                 return true;
             }
