@@ -88,14 +88,14 @@ namespace ZenbeLor.Mobius.Logic {
             double pointsPerMS = Math.Round(med64Data.BlockInfo.SamplingFreq_Hz / 1000.0);
 
             for (int i = 0; i < nChannels; i++) {
-                double ppm = settingsSnapshot.GetPre_ms(i);
-                if (ppm < minTime_ms) ppm = minTime_ms;
-                double pom = settingsSnapshot.GetPost_ms(i);
-                if (pom < minTime_ms) pom = minTime_ms;
-                preNumPoints[i] = (int)Math.Round(pointsPerMS * ppm);
-                postNumPoints[i] = (int)Math.Round(pointsPerMS * pom);
-                preTime_ms[i] = ppm;
-                postTime_ms[i] = pom;
+                double pre_ms = settingsSnapshot.GetPre_ms(i);
+                if (pre_ms < minTime_ms) pre_ms = minTime_ms;
+                double post_ms = settingsSnapshot.GetPost_ms(i);
+                if (post_ms < minTime_ms) post_ms = minTime_ms;
+                preNumPoints[i] = (int)Math.Round(pointsPerMS * pre_ms);
+                postNumPoints[i] = (int)Math.Round(pointsPerMS * post_ms);
+                preTime_ms[i] = pre_ms;
+                postTime_ms[i] = post_ms;
             }
 
 
