@@ -158,11 +158,11 @@ namespace ZenbeLor.Mobius.Logic
                 settingsSnapshot = (ExtractLongSpikesSettings)settings.Clone();
             }
 
-            TypeMed64Data spikeeData = null;
+            TypeMed64Data med64Block = null;
 
             index = fifo.BufferLength - (postLength_blocks + 1) < 0 ? 0 : fifo.BufferLength - (postLength_blocks + 1);
-            spikeeData = fifo.GetBlock(index);
-            PDebug.Tag(this, "fifo length = " + fifo.BufferLength + " index = " + index + " block number = " + spikeeData.BlockInfo.BlockNumber);
+            med64Block = fifo.GetBlock(index);
+            PDebug.Tag(this, "fifo length = " + fifo.BufferLength + " index = " + index + " block number = " + med64Block.BlockInfo.BlockNumber);
 
             List<DataPacketEventArgs> spikeList = new List<DataPacketEventArgs>();
 
@@ -483,11 +483,11 @@ namespace ZenbeLor.Mobius.Logic
                 settingsSnapshot = (ExtractLongSpikesSettings)settings.Clone();
             }
 
-            TypeMed64Data spikeeData = null;
+            TypeMed64Data med64Block = null;
 
             int fifoIndex = fifo.BufferLength - (postLength_blocks + 1) < 0 ? 0 : fifo.BufferLength - (postLength_blocks + 1);
-            spikeeData = fifo.GetBlock(fifoIndex);
-            PDebug.Tag(this, "fifo length = " + fifo.BufferLength + " index = " + fifoIndex + " block number = " + spikeeData.BlockInfo.BlockNumber);
+            med64Block = fifo.GetBlock(fifoIndex);
+            PDebug.Tag(this, "fifo length = " + fifo.BufferLength + " index = " + fifoIndex + " block number = " + med64Block.BlockInfo.BlockNumber);
 
             List<DataPacketEventArgs> spikeList = new List<DataPacketEventArgs>();
 
@@ -523,11 +523,11 @@ namespace ZenbeLor.Mobius.Logic
                 settingsSnapshot = (ExtractLongSpikesSettings)settings.Clone();
             }
 
-            TypeMed64Data spikeeData = null;
+            TypeMed64Data med64Block = null;
 
             int fifoIndex = fifo.BufferLength - (postLength_blocks + 1) < 0 ? 0 : fifo.BufferLength - (postLength_blocks + 1);
-            spikeeData = fifo.GetBlock(fifoIndex);
-            PDebug.Tag(this, "fifo length = " + fifo.BufferLength + " index = " + fifoIndex + " block number = " + spikeeData.BlockInfo.BlockNumber);
+            med64Block = fifo.GetBlock(fifoIndex);
+            PDebug.Tag(this, "fifo length = " + fifo.BufferLength + " index = " + fifoIndex + " block number = " + med64Block.BlockInfo.BlockNumber);
 
             List<DataPacketEventArgs> spikeList = new List<DataPacketEventArgs>();
 
