@@ -97,15 +97,15 @@ namespace ZenbeLor.Mobius.Logic
 			spikeFreqs = new double[numChannels][][];
 			for (int i = 0; i < numChannels; i++) 
 			{
-				int numRegressionsPlusOine = numClusters[i] + 1; // needed so we store an extra spot for the outliers
-				spikeFreqs[i] = new double[numRegressionsPlusOine][];
+				int numClustersPlusOne = numClusters[i] + 1; // needed so we store an extra spot for the outliers
+				spikeFreqs[i] = new double[numClustersPlusOne][];
 			}
 
 			spikeFreqsTime = new double[numChannels][][];
 			for (int i = 0; i < numChannels; i++) 
 			{
-				int numRegressionsPlusOine = numClusters[i] + 1; // needed so we store an extra spot for the outliers
-				spikeFreqsTime[i] = new double[numRegressionsPlusOine][];
+				int numClustersPlusOne = numClusters[i] + 1; // needed so we store an extra spot for the outliers
+				spikeFreqsTime[i] = new double[numClustersPlusOne][];
 			}
 		}
 
@@ -296,9 +296,9 @@ namespace ZenbeLor.Mobius.Logic
 			// different point counts.
 			numClusters[channel] = nClusters;
 
-			int numRegressionsPlusOine = numClusters[channel] + 1; // needed so we store an extra spot for the outliers
-			spikeFreqs[channel] = new double[numRegressionsPlusOine][];
-			spikeFreqsTime[channel] = new double[numRegressionsPlusOine][];
+			int numClustersPlusOne = numClusters[channel] + 1; // needed so we store an extra spot for the outliers
+			spikeFreqs[channel] = new double[numClustersPlusOne][];
+			spikeFreqsTime[channel] = new double[numClustersPlusOne][];
 			numPoints[channel] = 0;
 		}
 	}
