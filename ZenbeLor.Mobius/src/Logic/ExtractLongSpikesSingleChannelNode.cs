@@ -408,13 +408,13 @@ namespace ZenbeLor.Mobius.Logic
             {
                 clusterNumbers[ii] = 0;
             }
-            int[] spikesPerChannelInt = new int[nChannels];
-            int[] spikesPerChannelPre = new int[nChannels];
+            int[] preNumPoints = new int[nChannels];
+            int[] postNumPoints = new int[nChannels];
             double[] spikesPreTime = new double[nChannels];
             double[] spikesPostTime = new double[nChannels];
             // Floor for the pre and post windows, equal to two sample periods in ms. At 20000 Hz
             // it is 2000 / 20000 = 0.1 ms.
-            double dataReduceThreshold = (2000.0 / med64Data.BlockInfo.SamplingFreq_Hz);
+            double minTime_ms = (2000.0 / med64Data.BlockInfo.SamplingFreq_Hz);
             // Rounded to whole kHz: 20000 Hz gives 20 and 22050 Hz gives 22. All ms-to-sample
             // conversions below use this rounded rate.
             double sampFreqKHz = Math.Round(med64Data.BlockInfo.SamplingFreq_Hz / 1000);
@@ -426,22 +426,21 @@ namespace ZenbeLor.Mobius.Logic
                 if (med64Data.BlockInfo.IsActiveChannel(i) && (channel == i))
                 {
                     double spikesPre_ms = settingsSnapshot.GetPre_ms(i);
-                    if (spikesPre_ms < dataReduceThreshold)
+                    if (spikesPre_ms < minTime_ms)
                     {
-                        spikesPre_ms = dataReduceThreshold;
+                        spikesPre_ms = minTime_ms;
                     }
                     double spikesPost_ms = settingsSnapshot.GetPost_ms(i);
-                    if (spikesPost_ms < dataReduceThreshold)
+                    if (spikesPost_ms < minTime_ms)
                     {
-                        spikesPost_ms = dataReduceThreshold;
+                        spikesPost_ms = minTime_ms;
                     }
 
-                    // spikesPerChannelInt receives the pre-window sample count and
-                    // spikesPerChannelPre the post-window count. They are passed as preSize and
+                    // preNumPoints and postNumPoints are passed as preSize and
                     // postSize below. Example: 1.25 ms at 20 kHz gives 25 samples.
-                    spikesPerChannelInt[i] = (int)Math.Round(sampFreqKHz * spikesPre_ms);
+                    preNumPoints[i] = (int)Math.Round(sampFreqKHz * spikesPre_ms);
 
-                    spikesPerChannelPre[i] = (int)Math.Round(sampFreqKHz * spikesPost_ms);
+                    postNumPoints[i] = (int)Math.Round(sampFreqKHz * spikesPost_ms);
 
                     spikesPreTime[i] = spikesPre_ms;
                     spikesPostTime[i] = spikesPost_ms;
@@ -452,7 +451,7 @@ namespace ZenbeLor.Mobius.Logic
                   false,
                   settingsSnapshot.PosThresholds_mV_ref,
                   settingsSnapshot.NegThresholds_mV_ref,
-                  spikesPerChannelInt, spikesPreTime, spikesPostTime, med64Data.DaqVoltageRange_V);
+                  preNumPoints, spikesPreTime, spikesPostTime, med64Data.DaqVoltageRange_V);
 
             // At a trace start each channel's search resumes at 1. Once the FIFO holds at least
             // three blocks and two blocks have been output, each stored position moves back by one
@@ -492,8 +491,8 @@ namespace ZenbeLor.Mobius.Logic
                             yVals,
                             xVals,
                             med64Data.BlockInfo.SamplingFreq_Hz,
-                            spikesPerChannelInt[i],
-                            spikesPerChannelPre[i],
+                            preNumPoints[i],
+                            postNumPoints[i],
                             settingsSnapshot.GetPosThreshold_mV(i),
                             settingsSnapshot.GetNegThreshold_mV(i),
                             blockSize_pts,
