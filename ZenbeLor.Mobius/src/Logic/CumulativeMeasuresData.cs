@@ -241,7 +241,7 @@ namespace ZenbeLor.Mobius.Logic
       // Public Constructor
       public TypeCumulativeInterspikeData
       (
-         CumulativeInterspikeData csfd,
+         CumulativeInterspikeData cisd,
          bool[] activeChannels,
          PhaseMarkers phaseMarkers,    // Clone of the collection maintained by the DAQControlPanel
          DateTime sessionStartTime,    // time stamp of when the session started
@@ -249,21 +249,21 @@ namespace ZenbeLor.Mobius.Logic
          bool settingsDirty
       )
       {
-         this.data = csfd == null ? null : (CumulativeInterspikeData)csfd.Clone();
+         this.data = cisd == null ? null : (CumulativeInterspikeData)cisd.Clone();
          this.activeChannels = (bool[])activeChannels.Clone();
          this.phaseMarkers = (PhaseMarkers)phaseMarkers.Clone();
          this.sessionStartTime = sessionStartTime;
          this.fileNamePrefix = fileNamePrefix;
          this.settingsDirty = settingsDirty;
       }
-      public TypeCumulativeInterspikeData(TypeCumulativeInterspikeData tcsfd)
+      public TypeCumulativeInterspikeData(TypeCumulativeInterspikeData tcisd)
       {
-         this.data = tcsfd.Data == null ? null : (CumulativeInterspikeData)tcsfd.Data.Clone();
-         this.activeChannels = (bool[])tcsfd.activeChannels.Clone();
-         this.phaseMarkers = (PhaseMarkers)tcsfd.phaseMarkers.Clone();
-         this.sessionStartTime = tcsfd.sessionStartTime;
-         this.fileNamePrefix = tcsfd.fileNamePrefix;
-         this.settingsDirty = tcsfd.settingsDirty;
+         this.data = tcisd.Data == null ? null : (CumulativeInterspikeData)tcisd.Data.Clone();
+         this.activeChannels = (bool[])tcisd.activeChannels.Clone();
+         this.phaseMarkers = (PhaseMarkers)tcisd.phaseMarkers.Clone();
+         this.sessionStartTime = tcisd.sessionStartTime;
+         this.fileNamePrefix = tcisd.fileNamePrefix;
+         this.settingsDirty = tcisd.settingsDirty;
       }
 
       //----------- Internal Data ----------
