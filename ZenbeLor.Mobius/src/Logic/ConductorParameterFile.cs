@@ -559,8 +559,7 @@ namespace ZenbeLor.Mobius.Logic
                {
                   if (varType == typeof (int))
                   {
-                     int resultInt = Convert.ToInt32(parameterValue);
-                     result = resultInt;
+                     result = Convert.ToInt32(parameterValue);
                      resultIsOk = true;
                   }
                   else if (varType == typeof (double))

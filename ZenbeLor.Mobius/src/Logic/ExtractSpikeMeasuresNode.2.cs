@@ -325,8 +325,7 @@ namespace ZenbeLor.Mobius.Logic
             }
             catch (Exception ex)
             {
-                string outString = "ExtractSpikeMeasures: ConvertToMedData: " + ex.Message;
-                throw new Exception(outString);
+                throw new Exception("ExtractSpikeMeasures: ConvertToMedData: " + ex.Message);
             }
         }
 
