@@ -2111,7 +2111,7 @@ namespace ZenbeLor.Mobius.AcquireMed64Data
             // AcqTraceNumberLabel
             // 
             this.AcqTraceNumberLabel.AutoSize = true;
-            this.AcqTraceNumberLabel.Font = new System.Drawing.Font("Microsoft Sans Serif", 12F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            this.AcqTraceNumberLabel.Font = new System.Drawing.Font("Microsoft Sans Serif", 12F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, 0);
             this.AcqTraceNumberLabel.Location = new System.Drawing.Point(18, 36);
             this.AcqTraceNumberLabel.Margin = new System.Windows.Forms.Padding(0);
             this.AcqTraceNumberLabel.Name = "AcqTraceNumberLabel";
@@ -2140,7 +2140,7 @@ namespace ZenbeLor.Mobius.AcquireMed64Data
             // AcqTraceDurationLabel
             // 
             this.AcqTraceDurationLabel.AutoSize = true;
-            this.AcqTraceDurationLabel.Font = new System.Drawing.Font("Microsoft Sans Serif", 12F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            this.AcqTraceDurationLabel.Font = new System.Drawing.Font("Microsoft Sans Serif", 12F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, 0);
             this.AcqTraceDurationLabel.Location = new System.Drawing.Point(81, 36);
             this.AcqTraceDurationLabel.Margin = new System.Windows.Forms.Padding(0);
             this.AcqTraceDurationLabel.Name = "AcqTraceDurationLabel";
@@ -2246,9 +2246,9 @@ namespace ZenbeLor.Mobius.AcquireMed64Data
             // 
             // StimGroupBox
             // 
-            this.StimGroupBox.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom)
+            this.StimGroupBox.Anchor = (((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom)
             | System.Windows.Forms.AnchorStyles.Left)
-            | System.Windows.Forms.AnchorStyles.Right)));
+            | System.Windows.Forms.AnchorStyles.Right);
             this.StimGroupBox.Controls.Add(this.tableLayoutPanel1);
             this.StimGroupBox.Controls.Add(this.tabControl1);
             this.StimGroupBox.Location = new System.Drawing.Point(452, 3);
@@ -2598,13 +2598,13 @@ namespace ZenbeLor.Mobius.AcquireMed64Data
             // 
             this.StimScatterGraph.Border = NationalInstruments.UI.Border.None;
             this.StimScatterGraph.Dock = System.Windows.Forms.DockStyle.Fill;
-            this.StimScatterGraph.InteractionMode = ((NationalInstruments.UI.GraphInteractionModes)((((((((NationalInstruments.UI.GraphInteractionModes.ZoomX | NationalInstruments.UI.GraphInteractionModes.ZoomY)
+            this.StimScatterGraph.InteractionMode = (((((((NationalInstruments.UI.GraphInteractionModes.ZoomX | NationalInstruments.UI.GraphInteractionModes.ZoomY)
             | NationalInstruments.UI.GraphInteractionModes.ZoomAroundPoint)
             | NationalInstruments.UI.GraphInteractionModes.PanX)
             | NationalInstruments.UI.GraphInteractionModes.PanY)
             | NationalInstruments.UI.GraphInteractionModes.DragCursor)
             | NationalInstruments.UI.GraphInteractionModes.DragAnnotationCaption)
-            | NationalInstruments.UI.GraphInteractionModes.EditRange)));
+            | NationalInstruments.UI.GraphInteractionModes.EditRange);
             this.StimScatterGraph.Location = new System.Drawing.Point(0, 0);
             this.StimScatterGraph.Name = "StimScatterGraph";
             this.StimScatterGraph.Plots.AddRange(new NationalInstruments.UI.ScatterPlot[] {
@@ -2808,7 +2808,7 @@ namespace ZenbeLor.Mobius.AcquireMed64Data
             // tabPage8
             // 
             this.tabPage8.BackColor = System.Drawing.Color.Transparent;
-            this.tabPage8.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            this.tabPage8.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 0);
             this.tabPage8.ForeColor = System.Drawing.SystemColors.ControlText;
             this.tabPage8.Location = new System.Drawing.Point(4, 22);
             this.tabPage8.Name = "tabPage8";
@@ -2915,7 +2915,7 @@ namespace ZenbeLor.Mobius.AcquireMed64Data
             // OutTraceNumberLabel
             // 
             this.OutTraceNumberLabel.AutoSize = true;
-            this.OutTraceNumberLabel.Font = new System.Drawing.Font("Microsoft Sans Serif", 12F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            this.OutTraceNumberLabel.Font = new System.Drawing.Font("Microsoft Sans Serif", 12F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, 0);
             this.OutTraceNumberLabel.Location = new System.Drawing.Point(15, 36);
             this.OutTraceNumberLabel.Margin = new System.Windows.Forms.Padding(0);
             this.OutTraceNumberLabel.Name = "OutTraceNumberLabel";
@@ -2935,7 +2935,7 @@ namespace ZenbeLor.Mobius.AcquireMed64Data
             // OutTraceDurationLabel
             // 
             this.OutTraceDurationLabel.AutoSize = true;
-            this.OutTraceDurationLabel.Font = new System.Drawing.Font("Microsoft Sans Serif", 12F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            this.OutTraceDurationLabel.Font = new System.Drawing.Font("Microsoft Sans Serif", 12F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, 0);
             this.OutTraceDurationLabel.Location = new System.Drawing.Point(78, 36);
             this.OutTraceDurationLabel.Margin = new System.Windows.Forms.Padding(0);
             this.OutTraceDurationLabel.Name = "OutTraceDurationLabel";

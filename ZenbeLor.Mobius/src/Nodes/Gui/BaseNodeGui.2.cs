@@ -261,9 +261,9 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             // 
             // contentPanel
             // 
-            this.contentPanel.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom)
+            this.contentPanel.Anchor = (((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom)
                         | System.Windows.Forms.AnchorStyles.Left)
-                        | System.Windows.Forms.AnchorStyles.Right)));
+                        | System.Windows.Forms.AnchorStyles.Right);
             this.contentPanel.BackColor = System.Drawing.SystemColors.Control;
             this.contentPanel.Location = new System.Drawing.Point(0, 19);
             this.contentPanel.Margin = new System.Windows.Forms.Padding(0);

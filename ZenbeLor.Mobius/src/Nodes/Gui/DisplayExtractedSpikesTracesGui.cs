@@ -279,9 +279,9 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             // 
             // Plot1ScatterGraph
             // 
-            this.Plot1ScatterGraph.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
-            | System.Windows.Forms.AnchorStyles.Left) 
-            | System.Windows.Forms.AnchorStyles.Right)));
+            this.Plot1ScatterGraph.Anchor = (((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom)
+            | System.Windows.Forms.AnchorStyles.Left)
+            | System.Windows.Forms.AnchorStyles.Right);
             this.Plot1ScatterGraph.Border = NationalInstruments.UI.Border.None;
             this.Plot1ScatterGraph.Caption = "Trace Data";
             this.Plot1ScatterGraph.CaptionBackColor = System.Drawing.SystemColors.Control;

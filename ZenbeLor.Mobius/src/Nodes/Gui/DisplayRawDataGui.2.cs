@@ -70,14 +70,14 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             // 
             // contentPanel
             // 
-            this.contentPanel.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left)));
+            this.contentPanel.Anchor = (System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left);
             this.contentPanel.Controls.Add(this.UpperPanel);
             this.contentPanel.Controls.Add(this.LowerPanel);
             this.contentPanel.Size = new System.Drawing.Size(482, 166);
             // 
             // ChannelSelectionComboBox
             // 
-            this.ChannelSelectionComboBox.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
+            this.ChannelSelectionComboBox.Anchor = (System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left);
             this.ChannelSelectionComboBox.FormattingEnabled = true;
             this.ChannelSelectionComboBox.Items.AddRange(new object[] {
             "1",
@@ -155,7 +155,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             // 
             // label1
             // 
-            this.label1.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
+            this.label1.Anchor = (System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left);
             this.label1.AutoSize = true;
             this.label1.Location = new System.Drawing.Point(5, 11);
             this.label1.Name = "label1";
@@ -165,7 +165,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             // 
             // label2
             // 
-            this.label2.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
+            this.label2.Anchor = (System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left);
             this.label2.AutoSize = true;
             this.label2.Location = new System.Drawing.Point(110, 11);
             this.label2.Name = "label2";
@@ -175,7 +175,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             // 
             // traceDurationComboBox
             // 
-            this.traceDurationComboBox.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
+            this.traceDurationComboBox.Anchor = (System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left);
             this.traceDurationComboBox.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             this.traceDurationComboBox.FormattingEnabled = true;
             this.traceDurationComboBox.Items.AddRange(new object[] {
@@ -238,13 +238,13 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             this.Plot1ScatterGraph.CaptionForeColor = System.Drawing.SystemColors.ControlText;
             this.Plot1ScatterGraph.ContextMenuStrip = this.ChartContextMenuStrip;
             this.Plot1ScatterGraph.Dock = System.Windows.Forms.DockStyle.Fill;
-            this.Plot1ScatterGraph.InteractionMode = ((NationalInstruments.UI.GraphInteractionModes)((((((((NationalInstruments.UI.GraphInteractionModes.ZoomX | NationalInstruments.UI.GraphInteractionModes.ZoomY)
+            this.Plot1ScatterGraph.InteractionMode = (((((((NationalInstruments.UI.GraphInteractionModes.ZoomX | NationalInstruments.UI.GraphInteractionModes.ZoomY)
                         | NationalInstruments.UI.GraphInteractionModes.ZoomAroundPoint)
                         | NationalInstruments.UI.GraphInteractionModes.PanX)
                         | NationalInstruments.UI.GraphInteractionModes.PanY)
                         | NationalInstruments.UI.GraphInteractionModes.DragCursor)
                         | NationalInstruments.UI.GraphInteractionModes.DragAnnotationCaption)
-                        | NationalInstruments.UI.GraphInteractionModes.EditRange)));
+                        | NationalInstruments.UI.GraphInteractionModes.EditRange);
             this.Plot1ScatterGraph.Location = new System.Drawing.Point(0, 0);
             this.Plot1ScatterGraph.Margin = new System.Windows.Forms.Padding(0);
             this.Plot1ScatterGraph.Name = "Plot1ScatterGraph";

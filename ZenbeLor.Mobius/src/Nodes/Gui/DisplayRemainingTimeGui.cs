@@ -29,7 +29,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             // TraceLabel
             // 
             this.TraceLabel.AutoSize = true;
-            this.TraceLabel.Font = new System.Drawing.Font("Microsoft Sans Serif", 12F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            this.TraceLabel.Font = new System.Drawing.Font("Microsoft Sans Serif", 12F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 0);
             this.TraceLabel.Location = new System.Drawing.Point(6, 6);
             this.TraceLabel.Name = "TraceLabel";
             this.TraceLabel.Size = new System.Drawing.Size(60, 20);
@@ -39,7 +39,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             // RemainingTimeLabel
             // 
             this.RemainingTimeLabel.AutoSize = true;
-            this.RemainingTimeLabel.Font = new System.Drawing.Font("Microsoft Sans Serif", 12F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            this.RemainingTimeLabel.Font = new System.Drawing.Font("Microsoft Sans Serif", 12F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 0);
             this.RemainingTimeLabel.Location = new System.Drawing.Point(6, 32);
             this.RemainingTimeLabel.Name = "RemainingTimeLabel";
             this.RemainingTimeLabel.Size = new System.Drawing.Size(120, 20);

@@ -76,7 +76,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             this.ResultsTextBox.BorderStyle = System.Windows.Forms.BorderStyle.None;
             this.ResultsTextBox.DetectUrls = false;
             this.ResultsTextBox.Dock = System.Windows.Forms.DockStyle.Fill;
-            this.ResultsTextBox.Font = new System.Drawing.Font("Courier New", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
+            this.ResultsTextBox.Font = new System.Drawing.Font("Courier New", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 0);
             this.ResultsTextBox.Location = new System.Drawing.Point(0, 0);
             this.ResultsTextBox.Name = "ResultsTextBox";
             this.ResultsTextBox.ReadOnly = true;

@@ -525,7 +525,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             // 
             // EditEPMeasuresButton
             // 
-            this.EditEPMeasuresButton.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
+            this.EditEPMeasuresButton.Anchor = (System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right);
             this.EditEPMeasuresButton.Location = new System.Drawing.Point(893, 5);
             this.EditEPMeasuresButton.Name = "EditEPMeasuresButton";
             this.EditEPMeasuresButton.Size = new System.Drawing.Size(87, 23);
@@ -641,13 +641,13 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             this.YCursor1,
             this.YCursor2});
             this.AcquiredScatterGraph.Dock = System.Windows.Forms.DockStyle.Fill;
-            this.AcquiredScatterGraph.InteractionMode = ((NationalInstruments.UI.GraphInteractionModes)((((((((NationalInstruments.UI.GraphInteractionModes.ZoomX | NationalInstruments.UI.GraphInteractionModes.ZoomY) 
-            | NationalInstruments.UI.GraphInteractionModes.ZoomAroundPoint) 
-            | NationalInstruments.UI.GraphInteractionModes.PanX) 
-            | NationalInstruments.UI.GraphInteractionModes.PanY) 
-            | NationalInstruments.UI.GraphInteractionModes.DragCursor) 
-            | NationalInstruments.UI.GraphInteractionModes.DragAnnotationCaption) 
-            | NationalInstruments.UI.GraphInteractionModes.EditRange)));
+            this.AcquiredScatterGraph.InteractionMode = (((((((NationalInstruments.UI.GraphInteractionModes.ZoomX | NationalInstruments.UI.GraphInteractionModes.ZoomY)
+            | NationalInstruments.UI.GraphInteractionModes.ZoomAroundPoint)
+            | NationalInstruments.UI.GraphInteractionModes.PanX)
+            | NationalInstruments.UI.GraphInteractionModes.PanY)
+            | NationalInstruments.UI.GraphInteractionModes.DragCursor)
+            | NationalInstruments.UI.GraphInteractionModes.DragAnnotationCaption)
+            | NationalInstruments.UI.GraphInteractionModes.EditRange);
             this.AcquiredScatterGraph.Location = new System.Drawing.Point(0, 0);
             this.AcquiredScatterGraph.Margin = new System.Windows.Forms.Padding(0);
             this.AcquiredScatterGraph.Name = "AcquiredScatterGraph";
@@ -853,14 +853,14 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             this.EPCursorGridView.AllowUserToAddRows = false;
             this.EPCursorGridView.AllowUserToDeleteRows = false;
             this.EPCursorGridView.AllowUserToResizeRows = false;
-            this.EPCursorGridView.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
-            | System.Windows.Forms.AnchorStyles.Left) 
-            | System.Windows.Forms.AnchorStyles.Right)));
+            this.EPCursorGridView.Anchor = (((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom)
+            | System.Windows.Forms.AnchorStyles.Left)
+            | System.Windows.Forms.AnchorStyles.Right);
             this.EPCursorGridView.BackgroundColor = System.Drawing.SystemColors.Window;
             this.EPCursorGridView.ColumnHeadersBorderStyle = System.Windows.Forms.DataGridViewHeaderBorderStyle.Single;
             dataGridViewCellStyle1.Alignment = System.Windows.Forms.DataGridViewContentAlignment.MiddleCenter;
             dataGridViewCellStyle1.BackColor = System.Drawing.SystemColors.Control;
-            dataGridViewCellStyle1.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            dataGridViewCellStyle1.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 0);
             dataGridViewCellStyle1.ForeColor = System.Drawing.SystemColors.WindowText;
             dataGridViewCellStyle1.SelectionBackColor = System.Drawing.SystemColors.Highlight;
             dataGridViewCellStyle1.SelectionForeColor = System.Drawing.SystemColors.HighlightText;
@@ -943,13 +943,13 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             this.EPMeasureGridView.AllowUserToAddRows = false;
             this.EPMeasureGridView.AllowUserToDeleteRows = false;
             this.EPMeasureGridView.AllowUserToResizeRows = false;
-            this.EPMeasureGridView.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
-            | System.Windows.Forms.AnchorStyles.Right)));
+            this.EPMeasureGridView.Anchor = ((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left)
+            | System.Windows.Forms.AnchorStyles.Right);
             this.EPMeasureGridView.BackgroundColor = System.Drawing.SystemColors.Window;
             this.EPMeasureGridView.ColumnHeadersBorderStyle = System.Windows.Forms.DataGridViewHeaderBorderStyle.Single;
             dataGridViewCellStyle6.Alignment = System.Windows.Forms.DataGridViewContentAlignment.MiddleCenter;
             dataGridViewCellStyle6.BackColor = System.Drawing.SystemColors.Control;
-            dataGridViewCellStyle6.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            dataGridViewCellStyle6.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 0);
             dataGridViewCellStyle6.ForeColor = System.Drawing.SystemColors.WindowText;
             dataGridViewCellStyle6.SelectionBackColor = System.Drawing.SystemColors.Highlight;
             dataGridViewCellStyle6.SelectionForeColor = System.Drawing.SystemColors.HighlightText;

@@ -612,7 +612,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             this.SpikeDataGridView.ColumnHeadersBorderStyle = DataGridViewHeaderBorderStyle.Single;
             headerStyle.Alignment = DataGridViewContentAlignment.MiddleCenter;
             headerStyle.BackColor = SystemColors.Control;
-            headerStyle.Font = new Font("Microsoft Sans Serif", 8.25F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
+            headerStyle.Font = new Font("Microsoft Sans Serif", 8.25F, FontStyle.Regular, GraphicsUnit.Point, 0);
             headerStyle.ForeColor = SystemColors.WindowText;
             headerStyle.SelectionBackColor = SystemColors.Highlight;
             headerStyle.SelectionForeColor = SystemColors.HighlightText;
