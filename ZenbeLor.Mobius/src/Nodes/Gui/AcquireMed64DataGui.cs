@@ -488,7 +488,7 @@ namespace ZenbeLor.Mobius.AcquireMed64Data
 
             if (stimEnabled)
             {
-                ((XYPlot)StimScatterGraph.Plots[stimulatorIndex]).LineStep = LineStep.XYStep;
+                StimScatterGraph.Plots[stimulatorIndex].LineStep = LineStep.XYStep;
                 StimScatterGraph.Plots[stimulatorIndex].PlotXY(xVals, yVals);
             }
             else

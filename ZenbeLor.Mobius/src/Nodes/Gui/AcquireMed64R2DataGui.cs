@@ -194,7 +194,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
 
             // Hours come from TotalHours so they keep counting past 24, while minutes and seconds
             // are the TimeSpan components; 3725 s shows as 1:02:05.
-            AcqTraceDurationLabel.Text = string.Format("{0}:{1:00}:{2:00}", (int)acqTime.TotalHours, (int)acqTime.Minutes, (int)acqTime.Seconds);
+            AcqTraceDurationLabel.Text = string.Format("{0}:{1:00}:{2:00}", (int)acqTime.TotalHours, acqTime.Minutes, acqTime.Seconds);
         }
         
         protected virtual void UpdateOutPositionDisplay()
@@ -211,7 +211,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
                 samp_freq = 20000;
                 intervalTime = TimeSpan.FromMilliseconds(((1000 / samp_freq) * logic.OutNumRemainingPoints));
             }
-            OutTraceDurationLabel.Text = string.Format("{0}:{1:00}:{2:00}", (int)intervalTime.TotalHours, (int)intervalTime.Minutes, (int)intervalTime.Seconds);
+            OutTraceDurationLabel.Text = string.Format("{0}:{1:00}:{2:00}", (int)intervalTime.TotalHours, intervalTime.Minutes, intervalTime.Seconds);
         }
 
         /// <summary>
@@ -517,7 +517,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
                 // as flat levels.
                 if (stimEnabled)
                 {
-                    ((XYPlot)this.StimScatterGraph.Plots[stimulatorIndex]).LineStep = NationalInstruments.UI.LineStep.XYStep;
+                    this.StimScatterGraph.Plots[stimulatorIndex].LineStep = NationalInstruments.UI.LineStep.XYStep;
                     this.StimScatterGraph.Plots[stimulatorIndex].PlotXY(x_vals, y_vals);
                 }
                 else
@@ -1094,7 +1094,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
             if (valid[2] &&
                 Math.Abs(amp) > max_amp)
             {
-                amp = max_amp * (double)Math.Sign(amp);
+                amp = max_amp * Math.Sign(amp);
                 StimWaveformParamsGridView.Rows[row].Cells[2].Value = string.Format("{0:0.00}", amp);
             }
             // segment

@@ -543,8 +543,8 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                 if (Double.IsNaN(stdDev) || Double.IsInfinity(stdDev) || stdDev == 0)
                 { return; }
 
-                newPlot.PlotXYAppend((double)phase, average + stdDev);
-                newPlot.PlotXYAppend((double)phase, average - stdDev);
+                newPlot.PlotXYAppend(phase, average + stdDev);
+                newPlot.PlotXYAppend(phase, average - stdDev);
 
                 this.EPAveragesScatterGraph.Plots.Add(newPlot);
             }

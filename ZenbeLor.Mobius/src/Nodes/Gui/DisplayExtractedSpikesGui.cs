@@ -179,7 +179,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                 Plot1ScatterGraph.Caption = string.Format("Trace {0} -- Step{1}", med64DataFifo.GetElementAt(0).BlockInfo.TraceNumber + 1, med64DataFifo.GetElementAt(0).BlockInfo.StimulationStep + 1);
             scatterPlot1.PlotXY(xVector, yVector);
             Plot1ScatterGraph.Plots[0].LineColor = System.Drawing.Color.Green;
-            ((XYPlot)Plot1ScatterGraph.Plots[0]).ToolTipsEnabled = true;
+            Plot1ScatterGraph.Plots[0].ToolTipsEnabled = true;
             Plot1ScatterGraph.XAxes[0].Caption = traceXAxisLabel;
             if ((xVector != null) && (xVector.Length > 0))
             {
@@ -285,7 +285,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                         for (int j = 0; j < xVector.Length; j++)
                             xVector[j] /= 1000.0;
                     if ((xVector != null) && (yVector != null)) Plot1ScatterGraph.Plots[spikeNum + 1].PlotXY(xVector, yVector);
-                    ((XYPlot)Plot1ScatterGraph.Plots[spikeNum + 1]).ToolTipsEnabled = true;
+                    Plot1ScatterGraph.Plots[spikeNum + 1].ToolTipsEnabled = true;
                 }
             }
         }
@@ -644,8 +644,8 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 
         private void Plot1ScatterGraph_DoubleClick(object sender, EventArgs e)
         {
-            double[] x_ax = ((XYPlot)Plot1ScatterGraph.Plots[0]).GetXData();
-            double[] y_ax = ((XYPlot)Plot1ScatterGraph.Plots[0]).GetYData();
+            double[] x_ax = Plot1ScatterGraph.Plots[0].GetXData();
+            double[] y_ax = Plot1ScatterGraph.Plots[0].GetYData();
 
             if ((x_ax == null) || (y_ax == null) || (x_ax.Length == 0))
                 return;
@@ -687,8 +687,8 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             if (Plot2ScatterGraph.Plots.Count == 0)
                 return;
 
-            double[] x_ax = ((XYPlot)Plot2ScatterGraph.Plots[0]).GetXData();
-            double[] y_ax = ((XYPlot)Plot2ScatterGraph.Plots[0]).GetYData();
+            double[] x_ax = Plot2ScatterGraph.Plots[0].GetXData();
+            double[] y_ax = Plot2ScatterGraph.Plots[0].GetYData();
 
             if ((x_ax == null) || (y_ax == null) || (x_ax.Length == 0))
                 return;

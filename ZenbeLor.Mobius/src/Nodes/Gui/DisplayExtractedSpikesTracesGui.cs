@@ -695,10 +695,10 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                 }
 
                 // Fix the y axes of the raw data and spikes graphs to the stored ranges
-                ((NationalInstruments.UI.YAxis)this.Plot1ScatterGraph.YAxes[0]).Mode = NationalInstruments.UI.AxisMode.Fixed;
-                ((NationalInstruments.UI.YAxis)this.Plot1ScatterGraph.YAxes[0]).Range = new NationalInstruments.UI.Range(this.logic.settings.YAxisMinimum_mv, this.logic.settings.YAxisMaximum_mv);
-                ((NationalInstruments.UI.YAxis)this.Plot2ScatterGraph.YAxes[0]).Mode = NationalInstruments.UI.AxisMode.Fixed;
-                ((NationalInstruments.UI.YAxis)this.Plot2ScatterGraph.YAxes[0]).Range = new NationalInstruments.UI.Range(this.logic.settings.YAxisMinimumSpikes_mv, this.logic.settings.YAxisMaximumSpikes_mv);
+                this.Plot1ScatterGraph.YAxes[0].Mode = NationalInstruments.UI.AxisMode.Fixed;
+                this.Plot1ScatterGraph.YAxes[0].Range = new NationalInstruments.UI.Range(this.logic.settings.YAxisMinimum_mv, this.logic.settings.YAxisMaximum_mv);
+                this.Plot2ScatterGraph.YAxes[0].Mode = NationalInstruments.UI.AxisMode.Fixed;
+                this.Plot2ScatterGraph.YAxes[0].Range = new NationalInstruments.UI.Range(this.logic.settings.YAxisMinimumSpikes_mv, this.logic.settings.YAxisMaximumSpikes_mv);
 
                 if (thresholdSharing)
                 {
@@ -844,13 +844,13 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             // plot the trace data
             this.scatterPlot1.PlotXY(xValues, yValues);
             this.Plot1ScatterGraph.Plots[0].LineColor = System.Drawing.Color.Green;
-            ((NationalInstruments.UI.XYPlot)(this.Plot1ScatterGraph.Plots[0])).ToolTipsEnabled = true;
+            this.Plot1ScatterGraph.Plots[0].ToolTipsEnabled = true;
 
-            ((NationalInstruments.UI.XAxis)(this.Plot1ScatterGraph.XAxes[0])).Caption = xCaptionMsg;
+            this.Plot1ScatterGraph.XAxes[0].Caption = xCaptionMsg;
 
             if (xValues != null && xValues.Length > 0) {
                 // Set the x-range of the extracted spikes traces to the trace duration
-                ((NationalInstruments.UI.XAxis)(this.Plot1ScatterGraph.XAxes[0])).Mode = NationalInstruments.UI.AxisMode.Fixed;
+                this.Plot1ScatterGraph.XAxes[0].Mode = NationalInstruments.UI.AxisMode.Fixed;
                 double xMin = xValues[0];
                 double xMax;
                 if (xScaleIsMs) {
@@ -872,7 +872,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                     }
                 }
                 if (xMin < xMax)
-                    ((NationalInstruments.UI.XAxis)(this.Plot1ScatterGraph.XAxes[0])).Range = new NationalInstruments.UI.Range(xMin, xMax);
+                    this.Plot1ScatterGraph.XAxes[0].Range = new NationalInstruments.UI.Range(xMin, xMax);
             }
 
             // If not sharing try to display thresholds for current channel. If
@@ -888,7 +888,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                 for (int i = 0; i < spikeDataFifo.Length; i++) {
                     ZenbeLor.Mobius.Logic.TypeSpikeData element = spikeDataFifo.GetElementAt(i);
                     if (element != null) {
-                        ArrayList spikesInChannel = (System.Collections.ArrayList)element.SpikesInAllChannels[channel];
+                        ArrayList spikesInChannel = element.SpikesInAllChannels[channel];
                         for (int j = 0; j < spikesInChannel.Count; j++) {
                             spikes.Add((ZenbeLor.Mobius.Logic.Spike)spikesInChannel[j]);
                         }
@@ -965,7 +965,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 
                     if (xFiltered != null && yFiltered != null)
                         this.Plot1ScatterGraph.Plots[i + 1].PlotXY(xFiltered, yFiltered);
-                    ((NationalInstruments.UI.XYPlot)(this.Plot1ScatterGraph.Plots[i + 1])).ToolTipsEnabled = true;
+                    this.Plot1ScatterGraph.Plots[i + 1].ToolTipsEnabled = true;
                 }
             }
         }
@@ -991,7 +991,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             for (int i = 0; i < spikeDataFifo.Length; i++) {
                 ZenbeLor.Mobius.Logic.TypeSpikeData spikeData = spikeDataFifo.GetElementAt(i);
                 if (spikeData != null) {
-                    System.Collections.ArrayList spikesInChannel = (System.Collections.ArrayList)spikeData.SpikesInAllChannels[channel];
+                    System.Collections.ArrayList spikesInChannel = spikeData.SpikesInAllChannels[channel];
                     for (int j = 0; j < spikesInChannel.Count; j++) {
                         allSpikes.Add((ZenbeLor.Mobius.Logic.Spike)spikesInChannel[j]);
                     }
@@ -1006,7 +1006,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                     NationalInstruments.UI.ScatterPlot newPlot = new NationalInstruments.UI.ScatterPlot();
                     newPlot.XAxis = xAxis2; // hook the new plot up to the established horiz axes
                     newPlot.YAxis = yAxis2; // hook the new plot up to the established vert axes
-                    ((NationalInstruments.UI.XYPlot)(newPlot)).ToolTipsEnabled = true;
+                    newPlot.ToolTipsEnabled = true;
                     this.Plot2ScatterGraph.Plots.Add(newPlot);
                 }
             }
@@ -1018,11 +1018,11 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 
             int xLength = ((ZenbeLor.Mobius.Logic.Spike)(allSpikes[0])).Trace.XValues.Length; // assume all spikes same length!
             double[] results = new double[xLength];
-            double ms_per_sample = ((double)1000 / samplingFreq_Hz);
+            double ms_per_sample = (1000 / samplingFreq_Hz);
             for (int i = 0; i < xLength; i++) {
-                results[i] = (double)((double)i * ms_per_sample);
+                results[i] = i * ms_per_sample;
             }
-            ((XAxis)(this.Plot2ScatterGraph.XAxes[0])).Mode = AxisMode.Fixed;
+            this.Plot2ScatterGraph.XAxes[0].Mode = AxisMode.Fixed;
             if (0 < results[xLength - 1]) // guard against adding degenerate range)
             {
                 this.Plot2ScatterGraph.XAxes[0].Range = new NationalInstruments.UI.Range(0.0, results[xLength - 1]);
@@ -1080,7 +1080,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                 NationalInstruments.UI.ScatterPlot newPlot = new NationalInstruments.UI.ScatterPlot();
                 newPlot.XAxis = xAxis2; // hook the new plot up to the established horiz axes
                 newPlot.YAxis = yAxis2; // hook the new plot up to the established vert axes
-                ((NationalInstruments.UI.XYPlot)(newPlot)).ToolTipsEnabled = true;
+                newPlot.ToolTipsEnabled = true;
                 this.Plot2ScatterGraph.Plots.Add(newPlot);
             }
 
@@ -1092,9 +1092,9 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             int numPts = x.Length;
             // results = x-axis values in ms for each sample
             double[] results = new double[numPts];
-            double ms_per_sample = ((double)1000 / samplingFreq_Hz);
+            double ms_per_sample = (1000 / samplingFreq_Hz);
             for (int i = 0; i < numPts; i++) {
-                results[i] = (double)((double)i * ms_per_sample );
+                results[i] = i * ms_per_sample;
             }
 
             for (int i = 0; i < numClusters; i++) {
@@ -1470,8 +1470,8 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                 return;
 
             // Calculate new x-axis range
-            double[] xValues = ((XYPlot)this.Plot2ScatterGraph.Plots[0]).GetXData();
-            double[] yValues = ((XYPlot)this.Plot2ScatterGraph.Plots[0]).GetYData();
+            double[] xValues = this.Plot2ScatterGraph.Plots[0].GetXData();
+            double[] yValues = this.Plot2ScatterGraph.Plots[0].GetYData();
 
             if (xValues == null || yValues == null || xValues.Length == 0) {
                 return;

@@ -291,7 +291,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                 }
             }   // for (int spikeIdx = 0; spikeIdx < numSpikes; ++spikeIdx)
 
-            VerticalCursor.Plot = (ScatterPlot)Plot2ScatterGraph.Plots[0];
+            VerticalCursor.Plot = Plot2ScatterGraph.Plots[0];
         }   // PlotSpikes()
 
         private void PlotCentroids(TypeClusterMeans clusterMeans,

@@ -351,7 +351,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             this.SetInteractionMode();
 
             // Set the axes to fixed scaling
-            XYGraph chart = (XYGraph)this.Plot1ScatterGraph;
+            XYGraph chart = this.Plot1ScatterGraph;
             chart.XAxes[0].Mode = AxisMode.Fixed;
             chart.YAxes[0].Mode = AxisMode.Fixed;
 
@@ -552,7 +552,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                     med64DataFifo.GetElementAt(0).BlockInfo.TraceNumber + 1);
 
             if (!Plot1ScatterGraph.IsDisposed)
-                ((XYGraph)Plot1ScatterGraph).XAxes[0].Caption = xAxisTitle;
+                Plot1ScatterGraph.XAxes[0].Caption = xAxisTitle;
 
             // Set data to plots and axes
             double xMin = winStart_ms / 1000 + logic.settings.XMinAxisOffset_s; 
@@ -562,7 +562,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             if (tMax == -1) // Set Max x-axis time limit to last point in trace array
                xMax = xValues[xValues.Length - 1];
 
-            XYGraph chart = (XYGraph)this.Plot1ScatterGraph;
+            XYGraph chart = this.Plot1ScatterGraph;
 
             chart.XAxes[0].Mode = AxisMode.Fixed;
             NationalIntrumentsAids.SafeSetXRange(Plot1ScatterGraph, xMin, xMax);
@@ -770,8 +770,8 @@ namespace ZenbeLor.Mobius.Nodes.Gui
         {
             // Autoscale x and y axes to just fit data.
 
-            double[] xValues = ((XYPlot)Plot1ScatterGraph.Plots[0]).GetXData();
-            double[] yValues = ((XYPlot)Plot1ScatterGraph.Plots[0]).GetYData();
+            double[] xValues = Plot1ScatterGraph.Plots[0].GetXData();
+            double[] yValues = Plot1ScatterGraph.Plots[0].GetYData();
             
             if (xValues == null || yValues == null || xValues.Length == 0)
                 return;

@@ -197,12 +197,12 @@ namespace ZenbeLor.Mobius.Nodes.Gui
       Clipboard.Clear();
       if (((ScatterGraph)this.MeasuresSplitContainer.Panel1.Controls[selRow]).Plots[0] == null)
         return;
-      double[] amp = ((XYPlot)((ScatterGraph)this.MeasuresSplitContainer.Panel1.Controls[selRow]).Plots[0]).GetYData();
-      double[] amp2 = ((XYPlot)((ScatterGraph)this.MeasuresSplitContainer.Panel2.Controls[selRow]).Plots[0]).GetYData();
+      double[] amp = ((ScatterGraph)this.MeasuresSplitContainer.Panel1.Controls[selRow]).Plots[0].GetYData();
+      double[] amp2 = ((ScatterGraph)this.MeasuresSplitContainer.Panel2.Controls[selRow]).Plots[0].GetYData();
       if (amp == null || amp2 == null)
         return;
       StringBuilder str = new StringBuilder();
-      str.Append(((Axis)((XYPlot)((ScatterGraph)this.MeasuresSplitContainer.Panel1.Controls[selRow]).Plots[0]).YAxis).Caption + "\n");
+      str.Append(((ScatterGraph)this.MeasuresSplitContainer.Panel1.Controls[selRow]).Plots[0].YAxis.Caption + "\n");
       for (int i = 0; i < amp.Length; i++)
       {
         str.Append(amp[i]);
@@ -210,7 +210,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
       }
       if (amp2.Length > 0)
       {
-        str.Append("\n" + ((Axis)((XYPlot)((ScatterGraph)this.MeasuresSplitContainer.Panel2.Controls[selRow]).Plots[0]).YAxis).Caption + "\n");
+        str.Append("\n" + ((ScatterGraph)this.MeasuresSplitContainer.Panel2.Controls[selRow]).Plots[0].YAxis.Caption + "\n");
         for (int i = 0; i < amp2.Length; i++)
         {
           str.Append(amp2[i]);

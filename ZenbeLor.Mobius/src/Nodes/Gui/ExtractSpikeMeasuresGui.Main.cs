@@ -446,8 +446,8 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 
         private void AutoScaleButton_Click(object sender, EventArgs e)
         {
-            double[] xValues = (double[])AcquiredScatterGraph.Plots[0].GetXData();
-            double[] yValues = (double[])AcquiredScatterGraph.Plots[0].GetYData();
+            double[] xValues = AcquiredScatterGraph.Plots[0].GetXData();
+            double[] yValues = AcquiredScatterGraph.Plots[0].GetYData();
             if ((xValues == null) || (yValues == null) || (xValues.Length == 0))
                 return;
 
@@ -602,7 +602,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             newChart.YAxisRangeChanged += new NationalInstruments.UI.YAxisEventHandler(newChart_YAxisRangeChanged);
             newChart.YAxes[0].EditRangeNumericFormatMode = NumericFormatMode.CreateGenericMode("0.###");
 
-            return (ScatterGraph)newChart;
+            return newChart;
         }
 
         private void PasteCursorsAllChannelsToolStripMenuItem_Click(object sender, EventArgs e)

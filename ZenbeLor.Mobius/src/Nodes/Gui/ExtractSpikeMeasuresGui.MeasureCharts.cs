@@ -154,14 +154,14 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 
             if (((ScatterGraph)MeasuresSplitContainer.Panel1.Controls[selectedIndex]).Plots[0] is XYPlot == false) return;
 
-            double[] yValues = ((XYPlot)((ScatterGraph)MeasuresSplitContainer.Panel1.Controls[selectedIndex]).Plots[0]).GetYData();  //Amplitude
-            double[] yValues2 = ((XYPlot)((ScatterGraph)MeasuresSplitContainer.Panel2.Controls[selectedIndex]).Plots[0]).GetYData();  //Amplitude (shifted)
+            double[] yValues = ((ScatterGraph)MeasuresSplitContainer.Panel1.Controls[selectedIndex]).Plots[0].GetYData();  //Amplitude
+            double[] yValues2 = ((ScatterGraph)MeasuresSplitContainer.Panel2.Controls[selectedIndex]).Plots[0].GetYData();  //Amplitude (shifted)
 
             if (yValues == null || yValues2 == null) return;
 
             StringBuilder charbox = new StringBuilder();
 
-            charbox.Append(((XYPlot)((ScatterGraph)MeasuresSplitContainer.Panel1.Controls[selectedIndex]).Plots[0]).YAxis.Caption + "\n");  //Amplitude
+            charbox.Append(((ScatterGraph)MeasuresSplitContainer.Panel1.Controls[selectedIndex]).Plots[0].YAxis.Caption + "\n");  //Amplitude
             for (int y = 0; y < yValues.Length; y++)
             {                
                 charbox.Append(yValues[y]);
@@ -170,7 +170,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 
             if (yValues2.Length > 0)
             {
-                charbox.Append("\n" + ((XYPlot)((ScatterGraph)MeasuresSplitContainer.Panel2.Controls[selectedIndex]).Plots[0]).YAxis.Caption + "\n");  //Amplitude (shifted)
+                charbox.Append("\n" + ((ScatterGraph)MeasuresSplitContainer.Panel2.Controls[selectedIndex]).Plots[0].YAxis.Caption + "\n");  //Amplitude (shifted)
                 for (int y = 0; y < yValues2.Length; y++)
                 {
                     charbox.Append(yValues2[y]);

@@ -26,9 +26,9 @@ namespace ZenbeLor.Mobius.Nodes.Gui {
                 } else {
                     lock (logic.ssLock) {
                         logic.settings.MyMeasures.GetMeasure_ref(rowIndex).Name = nameStringTemp;
-                    }                    
-                    ((Axis)((ScatterGraph)MeasuresSplitContainer.Panel1.Controls[rowIndex]).YAxes[0]).Caption = nameStringTemp;
-                    ((Axis)((ScatterGraph)MeasuresSplitContainer.Panel2.Controls[rowIndex]).YAxes[0]).Caption = ">>" + nameStringTemp;
+                    }
+                    ((ScatterGraph)MeasuresSplitContainer.Panel1.Controls[rowIndex]).YAxes[0].Caption = nameStringTemp;
+                    ((ScatterGraph)MeasuresSplitContainer.Panel2.Controls[rowIndex]).YAxes[0].Caption = ">>" + nameStringTemp;
                     FireSettingsChanged();
                 }
             }
@@ -240,8 +240,8 @@ namespace ZenbeLor.Mobius.Nodes.Gui {
                     }
                     EPMeasureGridView.Rows[rowIndex].Cells[1].Value = nameStringTemp + unitsString;
                     string combinedString = nameStringTemp + unitsString;
-                    ((Axis)((ScatterGraph)MeasuresSplitContainer.Panel1.Controls[rowIndex]).YAxes[0]).Caption = combinedString;
-                    ((Axis)((ScatterGraph)MeasuresSplitContainer.Panel2.Controls[rowIndex]).YAxes[0]).Caption = ">>" + combinedString;
+                    ((ScatterGraph)MeasuresSplitContainer.Panel1.Controls[rowIndex]).YAxes[0].Caption = combinedString;
+                    ((ScatterGraph)MeasuresSplitContainer.Panel2.Controls[rowIndex]).YAxes[0].Caption = ">>" + combinedString;
                     lock (logic.ssLock) {
                             logic.settings.MyMeasures.GetMeasure_ref(rowIndex).Name = nameStringTemp + unitsString;
                     }

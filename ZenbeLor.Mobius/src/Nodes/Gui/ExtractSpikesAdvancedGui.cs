@@ -43,11 +43,11 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 
             //Instantiate UIs for the contents
 
-            es_gui = new ExtractLongSpikesGui((BaseNodeLogic)logic.ElsNode);
+            es_gui = new ExtractLongSpikesGui(logic.ElsNode);
             // The settings panel is built first because both displays take it as their shared
             // threshold source.
-            des_gui = new DisplayExtractedSpikesTracesGui((BaseNodeLogic)logic.DesNode, (ISharedThresholds)es_gui);
-            grid_gui = new GridDisplayGui((BaseNodeLogic)logic.GridNode, (ISharedThresholds)es_gui);
+            des_gui = new DisplayExtractedSpikesTracesGui(logic.DesNode, es_gui);
+            grid_gui = new GridDisplayGui(logic.GridNode, es_gui);
 
             //Set the node UI interface in the extract spike node so that
             //it can send the onclick requests to each node accordingly.

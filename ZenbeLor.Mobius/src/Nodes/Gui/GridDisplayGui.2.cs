@@ -259,7 +259,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 
         public void HighlightChannel(int channel)
         {
-            this.GridControl1.HighlightChannelRow = (int)(channel / 8);
+            this.GridControl1.HighlightChannelRow = channel / 8;
             this.GridControl1.HighlightChannelCol = channel - (this.GridControl1.HighlightChannelRow * 8);
             this.GridControl1.UpdateDisplay();
         }
