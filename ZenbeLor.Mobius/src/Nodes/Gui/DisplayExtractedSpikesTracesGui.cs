@@ -542,9 +542,9 @@ namespace ZenbeLor.Mobius.Nodes.Gui
         private XYCursor negThreshCursor;
         private Panel AcquiredDataPanel;
         private Panel ExtractedSpikesPanel;
-        private double[] spikesMinYValue = new double[64];
-        private double[] spikesMaxYValue = new double[64];
-        private double[] rawAbsMaxYValue = new double[64];
+        private double[] spikesMinYValue = new double[numChannels];
+        private double[] spikesMaxYValue = new double[numChannels];
+        private double[] rawAbsMaxYValue = new double[numChannels];
         private Panel ControlsPanel;
         private System.Windows.Forms.ContextMenuStrip SpikeFreqContextMenuStrip;
         private System.ComponentModel.IContainer components;
@@ -1607,13 +1607,13 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             }
 
             // do this only on the gui thread
-            double[] posThreshold = new double[64];
-            double[] negThreshold = new double[64];
+            double[] posThreshold = new double[numChannels];
+            double[] negThreshold = new double[numChannels];
 
             double SD = double.NaN;
             double mean = double.NaN;
             double rmsValue;
-            for (int channel = 0; channel < 64; channel++)
+            for (int channel = 0; channel < numChannels; channel++)
             {
                 this.logic.ComputeSD(channel, ref SD, ref mean);
                 if (Double.IsNaN(SD))

@@ -717,7 +717,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 
         private void SetVisibilityOfXCursorLabels(bool visible)
         {
-            for (int cursori = 0; cursori < 6; cursori++)
+            for (int cursori = 0; cursori < nCursors; cursori++)
             {
                 AcquiredScatterGraph.Cursors[cursori].LabelVisible = visible;
             }

@@ -259,8 +259,8 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 
         public void HighlightChannel(int channel)
         {
-            this.GridControl1.HighlightChannelRow = channel / 8;
-            this.GridControl1.HighlightChannelCol = channel - (this.GridControl1.HighlightChannelRow * 8);
+            this.GridControl1.HighlightChannelRow = channel / Magic.Probe.NumCols;
+            this.GridControl1.HighlightChannelCol = channel - (this.GridControl1.HighlightChannelRow * Magic.Probe.NumCols);
             this.GridControl1.UpdateDisplay();
         }
         #endregion
