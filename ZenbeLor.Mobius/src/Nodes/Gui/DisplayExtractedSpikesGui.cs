@@ -272,7 +272,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             for (int spikeNum = 0; spikeNum < numSpikes; spikeNum++)
             {
                 Spike singleSpike = (Spike)spikes[spikeNum];
-                if (singleSpike.Cluster != -2)
+                if (singleSpike.Cluster != Magic.Clusters.Unassigned)
                 {
                     Plot1ScatterGraph.Plots[spikeNum + 1].LineColor = Magic.Display.LineColors[(singleSpike.Cluster + 1) % Magic.Display.LineColors.Length];
                     Plot1ScatterGraph.Plots[spikeNum + 1].LineStyle = LineStyle.Solid;
@@ -365,7 +365,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             {
                 Spike spike = (Spike)spikes[spikeNum];
 
-                if (spike.Cluster != -2)
+                if (spike.Cluster != Magic.Clusters.Unassigned)
                 {
                     // plot the individual spikes
                     if (!reClusterCalled)
@@ -437,10 +437,10 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                 if (plotNum < Plot2ScatterGraph.Plots.Count)
                 {
                     int cluster = clusterMeans.ClusterMapping[channel][i];
-                    if (cluster != -2)
+                    if (cluster != Magic.Clusters.Unassigned)
                     {
                         System.Drawing.Color color;
-                        if (cluster == -1)
+                        if (cluster == Magic.Clusters.Unclustered)
                             color = Magic.Display.LineColors[(i + 1) % Magic.Display.LineColors.Length];
                         else
                             color = Magic.Display.LineColors[(cluster + 1) % Magic.Display.LineColors.Length];

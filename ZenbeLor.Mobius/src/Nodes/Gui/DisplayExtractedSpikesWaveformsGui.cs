@@ -263,7 +263,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             for (int spikeIdx = 0; spikeIdx < numSpikes; ++spikeIdx)
             {
                 Spike spike = (Spike)totalSpikesToDisplay[spikeIdx];
-                if (spike.Cluster == -2)
+                if (spike.Cluster == Magic.Clusters.Unassigned)
                 {
                         Plot2ScatterGraph.Plots[spikeIdx].ClearData();
                         continue;
@@ -349,17 +349,17 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                 {
                     // Adjustable colors issue
                     int cluser = clusterMeans.ClusterMapping[channel][clIdx];
-                    if (cluser == -2)
+                    if (cluser == Magic.Clusters.Unassigned)
                     {
                         Plot2ScatterGraph.Plots[graphPlotIdx].ClearData();
                         continue;
                     }
                     System.Drawing.Color lineColor;
-                    if (cluser == -1)
+                    if (cluser == Magic.Clusters.Unclustered)
                     {
                         int lineColorIdx = (clIdx + 1) % Display.LineColors.Length;
                         lineColor = Display.LineColors[lineColorIdx];
-                    }   // if (cluser == -1)
+                    }   // if (cluser == Magic.Clusters.Unclustered)
                     else
                     {
                         lineColor = Display.LineColors[(cluser + 1) % Display.LineColors.Length];
