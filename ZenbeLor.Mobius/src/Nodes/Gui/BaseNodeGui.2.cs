@@ -387,8 +387,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             if (InvokeRequired)
             {
                 object[] args = { message };
-                object result = Invoke(new MethodInvokerPassStringReturnBool(YesNoMessageBox), args);
-                return (bool)result;
+                return (bool)Invoke(new MethodInvokerPassStringReturnBool(YesNoMessageBox), args);
             }
 
             // GUI Thread

@@ -447,9 +447,8 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                         Plot2ScatterGraph.Plots[plotNum].LineColor = color;
                         Plot2ScatterGraph.Plots[plotNum].LineStyle = LineStyle.Solid;
 
-                        double[] s = centroid;
                         double[] xC, sC;
-                        MathAids.CropNans(xVector, s, out xC, out sC);
+                        MathAids.CropNans(xVector, centroid, out xC, out sC);
                         if ((xC != null) && (sC != null)) Plot2ScatterGraph.Plots[plotNum].PlotXY(xC, sC);
                     }
                     else Plot2ScatterGraph.Plots[plotNum].ClearData();

@@ -792,8 +792,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 			bool isValidRange = (validMinLimit && validMaxLimit);
 			bool isValidProperOrder = (minLimit <= maxLimit);
 
-			bool result = (isValidRange && isValidProperOrder);
-			return result;
+			return (isValidRange && isValidProperOrder);
 		}
 
 		private void TraceTextBox__ConvertValue(TextBox inputTextBox

@@ -277,8 +277,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             {
                 fb.RootFolder = System.Environment.SpecialFolder.Desktop;
             }
-            DialogResult changed = fb.ShowDialog();
-            if (changed == DialogResult.OK)
+            if (fb.ShowDialog() == DialogResult.OK)
             {
                 lock (logic.ssLock)
                 {
