@@ -144,14 +144,14 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64R2Data
         private void AbortMessageBox()
         {
             double sampleRate;
-            double remainSec;
-            bool remainSec2;
+            double msUntilDone;
+            bool doingInterval;
 
             lock (logic.ssLock)
             {
                 sampleRate = 20000;
-                remainSec = TimeSpan.FromMilliseconds(1000 / sampleRate * logic.OutNumRemainingPoints).TotalMilliseconds;
-                remainSec2 = logic.settings.DoingInterval;
+                msUntilDone = TimeSpan.FromMilliseconds(1000 / sampleRate * logic.OutNumRemainingPoints).TotalMilliseconds;
+                doingInterval = logic.settings.DoingInterval;
             }
 
             abortWarningDialog = new AbortWarningDialog();
