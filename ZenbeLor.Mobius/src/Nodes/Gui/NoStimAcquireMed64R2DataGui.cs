@@ -1078,8 +1078,8 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64R2Data
                 double resolution = 0.05;
                 // Rounds to the nearest multiple of 0.05 ms. For example, 1.234 / 0.05 = 24.68,
                 // which rounds to 25, giving 1.25 ms.
-                double fractionalPart = duration / resolution;
-                duration = (double)Math.Round(fractionalPart) * resolution;
+                double durationRatio = duration / resolution;
+                duration = (double)Math.Round(durationRatio) * resolution;
                 StimWaveformParamsGridView.Rows[row].Cells[1].Value = String.Format("{0:0.00}", duration);
                 // Applied after snapping, so 0.04 becomes 0.05 and then 0.10. Negative lengths
                 // also end up at 0.10.
