@@ -353,9 +353,9 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 
             int n0 = ((Spike)spikes[0]).Trace.XValues.Length;
             double[] xVector = new double[n0];
-            double samplingFreq_msec = 1000.0 / samplingFreq_Hz;
+            double ms_per_sample = 1000.0 / samplingFreq_Hz;
             for (int i = 0; i < n0; i++)
-                xVector[i] = i * samplingFreq_msec;
+                xVector[i] = i * ms_per_sample;
 
             Plot2ScatterGraph.XAxes[0].Mode = AxisMode.Fixed;
             if (0 < xVector[n0 - 1])
@@ -425,9 +425,9 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             if (centroid0 == null) return;
             int n0 = centroid0.Length;
             double[] xVector = new double[n0];
-            double samplingFreq_msec = 1000.0 / samplingFreq_Hz;
+            double ms_per_sample = 1000.0 / samplingFreq_Hz;
             for (int i = 0; i < n0; i++)
-                xVector[i] = i * samplingFreq_msec;
+                xVector[i] = i * ms_per_sample;
 
             for (int i = 0; i < numClusters; i++)
             {
