@@ -298,7 +298,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 
       var height = MeasuresSplitContainer.Panel1.Size.Height / visCount;
       var rem = MeasuresSplitContainer.Panel1.Size.Height - ((height - 1) * visCount);
-      int dummyVisCount = 0;
+      int visIndex = 0;
 
       for (int i = 0; i < MeasuresSplitContainer.Panel1.Controls.Count; i++)
       {
@@ -307,7 +307,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
           Size size1;
           Size size2;
 
-          if (dummyVisCount != visCount - 1)
+          if (visIndex != visCount - 1)
           {
             size1 = new Size(MeasuresSplitContainer.Panel1.Size.Width, height);
             size2 = new Size(MeasuresSplitContainer.Panel2.Size.Width, height);
@@ -321,13 +321,13 @@ namespace ZenbeLor.Mobius.Nodes.Gui
           MeasuresSplitContainer.Panel1.Controls[i].Size = size1;
           MeasuresSplitContainer.Panel2.Controls[i].Size = size2;
 
-          var point = new Point(0, dummyVisCount * (height - 1));
+          var point = new Point(0, visIndex * (height - 1));
 
           MeasuresSplitContainer.Panel1.Controls[i].Location = point;
           MeasuresSplitContainer.Panel2.Controls[i].Location = point;
 
 
-          if (dummyVisCount == visCount - 1)
+          if (visIndex == visCount - 1)
           {
             ((XYGraph)MeasuresSplitContainer.Panel1.Controls[i]).XAxes[0].Caption = "Time (minutes)";
             ((XYGraph)MeasuresSplitContainer.Panel2.Controls[i]).XAxes[0].Caption = "Time (minutes)";
@@ -337,7 +337,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             ((XYGraph)MeasuresSplitContainer.Panel1.Controls[i]).XAxes[0].Caption = string.Empty;
             ((XYGraph)MeasuresSplitContainer.Panel2.Controls[i]).XAxes[0].Caption = string.Empty;
           }
-          dummyVisCount++;
+          visIndex++;
         }
       }
     }
