@@ -204,16 +204,16 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                 NationalIntrumentsAids.SafeSetXRange(chart, minutes[0], minutes[minutes.Length - 1]);
 
                 double maxv = double.NaN, minv = double.NaN;
-                bool local_aux;
+                bool autoscale;
                 double s, t;
                 lock (logic.ssLock)
                 {
-                    local_aux = logic.settings.AutoScaleMeasures;
+                    autoscale = logic.settings.AutoScaleMeasures;
 
                     s = logic.settings.MyMeasures.GetMeasure_ref(selectedMeasure).YMax;
                     t = logic.settings.MyMeasures.GetMeasure_ref(selectedMeasure).YMin;
                 }
-                if (local_aux || double.IsNaN(s) || double.IsNaN(t))
+                if (autoscale || double.IsNaN(s) || double.IsNaN(t))
                 {
                     maxv = Math.Ceiling(MaxValue(epMeasures.Measures[channel][selectedMeasure]));
                     minv = Math.Floor(MinValue(epMeasures.Measures[channel][selectedMeasure]));
