@@ -563,10 +563,10 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 
             // Do xValues (the sample times) as with the spikes, taking the
             // number of samples from the first centroid.
-            double[] xSampleTimes_ms = clusterMeans.GetCentroid(channel, 0);
-            if (xSampleTimes_ms == null)
+            double[] centroid0 = clusterMeans.GetCentroid(channel, 0);
+            if (centroid0 == null)
                 return;
-            int n = xSampleTimes_ms.Length;
+            int n = centroid0.Length;
             double[] xValues = new double[n];
             double tick = 1000 / samplingFreq_Hz;
             for (int i = 0; i < n; i++) {
