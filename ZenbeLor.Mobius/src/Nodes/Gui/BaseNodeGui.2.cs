@@ -391,9 +391,9 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             }
 
             // GUI Thread
-            DialogResult result2 = MessageBox.Show(this, message, "Warning", MessageBoxButtons.YesNo, MessageBoxIcon.Warning);
+            DialogResult result = MessageBox.Show(this, message, "Warning", MessageBoxButtons.YesNo, MessageBoxIcon.Warning);
 
-            if (result2 == System.Windows.Forms.DialogResult.Yes)
+            if (result == System.Windows.Forms.DialogResult.Yes)
                 return true;
             else
                 return false;
