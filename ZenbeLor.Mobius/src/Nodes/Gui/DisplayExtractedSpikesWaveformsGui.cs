@@ -347,7 +347,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                 int graphPlotIdx = numSpikes + clIdx;
                 if (graphPlotIdx < Plot2ScatterGraph.Plots.Count)
                 {
-                    // Adjustable colors issue
+                    // Adjustable colors
                     int cluser = clusterMeans.ClusterMapping[channel][clIdx];
                     if (cluser == Magic.Clusters.Unassigned)
                     {
