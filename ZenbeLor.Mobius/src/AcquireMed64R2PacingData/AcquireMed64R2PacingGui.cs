@@ -2108,7 +2108,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2PacingData {
             // AcqTraceNumberLabel
             // 
             AcqTraceNumberLabel.AutoSize = true;
-            AcqTraceNumberLabel.Font = new System.Drawing.Font("Microsoft Sans Serif", 12F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            AcqTraceNumberLabel.Font = new System.Drawing.Font("Microsoft Sans Serif", 12F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, 0);
             AcqTraceNumberLabel.Location = new System.Drawing.Point(18, 36);
             AcqTraceNumberLabel.Margin = new System.Windows.Forms.Padding(0);
             AcqTraceNumberLabel.Name = "AcqTraceNumberLabel";
@@ -2137,7 +2137,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2PacingData {
             // AcqTraceDurationLabel
             // 
             AcqTraceDurationLabel.AutoSize = true;
-            AcqTraceDurationLabel.Font = new System.Drawing.Font("Microsoft Sans Serif", 12F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            AcqTraceDurationLabel.Font = new System.Drawing.Font("Microsoft Sans Serif", 12F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, 0);
             AcqTraceDurationLabel.Location = new System.Drawing.Point(81, 36);
             AcqTraceDurationLabel.Margin = new System.Windows.Forms.Padding(0);
             AcqTraceDurationLabel.Name = "AcqTraceDurationLabel";
@@ -2266,9 +2266,9 @@ namespace ZenbeLor.Mobius.AcquireMed64R2PacingData {
             // 
             // StimGroupBox
             // 
-            StimGroupBox.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
+            StimGroupBox.Anchor = (((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
             | System.Windows.Forms.AnchorStyles.Left) 
-            | System.Windows.Forms.AnchorStyles.Right)));
+            | System.Windows.Forms.AnchorStyles.Right);
             StimGroupBox.Controls.Add(tableLayoutPanel1);
             StimGroupBox.Controls.Add(tabControl1);
             StimGroupBox.Location = new System.Drawing.Point(459, 3);
@@ -2364,7 +2364,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2PacingData {
             // label12
             // 
             label12.AutoSize = true;
-            label12.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            label12.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, 0);
             label12.Location = new System.Drawing.Point(110, 14);
             label12.Name = "label12";
             label12.Size = new System.Drawing.Size(22, 13);
@@ -2741,13 +2741,13 @@ namespace ZenbeLor.Mobius.AcquireMed64R2PacingData {
             // 
             StimScatterGraph.Border = NationalInstruments.UI.Border.None;
             StimScatterGraph.Dock = System.Windows.Forms.DockStyle.Fill;
-            StimScatterGraph.InteractionMode = ((NationalInstruments.UI.GraphInteractionModes)((((((((NationalInstruments.UI.GraphInteractionModes.ZoomX | NationalInstruments.UI.GraphInteractionModes.ZoomY) 
+            StimScatterGraph.InteractionMode = (((((((NationalInstruments.UI.GraphInteractionModes.ZoomX | NationalInstruments.UI.GraphInteractionModes.ZoomY) 
             | NationalInstruments.UI.GraphInteractionModes.ZoomAroundPoint) 
             | NationalInstruments.UI.GraphInteractionModes.PanX) 
             | NationalInstruments.UI.GraphInteractionModes.PanY) 
             | NationalInstruments.UI.GraphInteractionModes.DragCursor) 
             | NationalInstruments.UI.GraphInteractionModes.DragAnnotationCaption) 
-            | NationalInstruments.UI.GraphInteractionModes.EditRange)));
+            | NationalInstruments.UI.GraphInteractionModes.EditRange);
             StimScatterGraph.Location = new System.Drawing.Point(0, 0);
             StimScatterGraph.Name = "StimScatterGraph";
             StimScatterGraph.Plots.AddRange(new NationalInstruments.UI.ScatterPlot[] {
@@ -2999,7 +2999,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2PacingData {
             // OutTraceNumberLabel
             // 
             OutTraceNumberLabel.AutoSize = true;
-            OutTraceNumberLabel.Font = new System.Drawing.Font("Microsoft Sans Serif", 12F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            OutTraceNumberLabel.Font = new System.Drawing.Font("Microsoft Sans Serif", 12F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, 0);
             OutTraceNumberLabel.Location = new System.Drawing.Point(15, 36);
             OutTraceNumberLabel.Margin = new System.Windows.Forms.Padding(0);
             OutTraceNumberLabel.Name = "OutTraceNumberLabel";
@@ -3019,7 +3019,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2PacingData {
             // OutTraceDurationLabel
             // 
             OutTraceDurationLabel.AutoSize = true;
-            OutTraceDurationLabel.Font = new System.Drawing.Font("Microsoft Sans Serif", 12F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            OutTraceDurationLabel.Font = new System.Drawing.Font("Microsoft Sans Serif", 12F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, 0);
             OutTraceDurationLabel.Location = new System.Drawing.Point(78, 36);
             OutTraceDurationLabel.Margin = new System.Windows.Forms.Padding(0);
             OutTraceDurationLabel.Name = "OutTraceDurationLabel";

@@ -1050,7 +1050,7 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64Data
             // AcqTraceNumberLabel
             // 
             this.AcqTraceNumberLabel.AutoSize = true;
-            this.AcqTraceNumberLabel.Font = new System.Drawing.Font("Microsoft Sans Serif", 12F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            this.AcqTraceNumberLabel.Font = new System.Drawing.Font("Microsoft Sans Serif", 12F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, 0);
             this.AcqTraceNumberLabel.Location = new System.Drawing.Point(19, 36);
             this.AcqTraceNumberLabel.Margin = new System.Windows.Forms.Padding(0);
             this.AcqTraceNumberLabel.Name = "AcqTraceNumberLabel";
@@ -1079,7 +1079,7 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64Data
             // AcqTraceDurationLabel
             // 
             this.AcqTraceDurationLabel.AutoSize = true;
-            this.AcqTraceDurationLabel.Font = new System.Drawing.Font("Microsoft Sans Serif", 12F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            this.AcqTraceDurationLabel.Font = new System.Drawing.Font("Microsoft Sans Serif", 12F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, 0);
             this.AcqTraceDurationLabel.Location = new System.Drawing.Point(84, 36);
             this.AcqTraceDurationLabel.Margin = new System.Windows.Forms.Padding(0);
             this.AcqTraceDurationLabel.Name = "AcqTraceDurationLabel";
@@ -1240,7 +1240,7 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64Data
             // OutTraceNumberLabel
             // 
             this.OutTraceNumberLabel.AutoSize = true;
-            this.OutTraceNumberLabel.Font = new System.Drawing.Font("Microsoft Sans Serif", 12F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            this.OutTraceNumberLabel.Font = new System.Drawing.Font("Microsoft Sans Serif", 12F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, 0);
             this.OutTraceNumberLabel.Location = new System.Drawing.Point(17, 36);
             this.OutTraceNumberLabel.Margin = new System.Windows.Forms.Padding(0);
             this.OutTraceNumberLabel.Name = "OutTraceNumberLabel";
@@ -1260,7 +1260,7 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64Data
             // OutTraceDurationLabel
             // 
             this.OutTraceDurationLabel.AutoSize = true;
-            this.OutTraceDurationLabel.Font = new System.Drawing.Font("Microsoft Sans Serif", 12F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            this.OutTraceDurationLabel.Font = new System.Drawing.Font("Microsoft Sans Serif", 12F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, 0);
             this.OutTraceDurationLabel.Location = new System.Drawing.Point(84, 36);
             this.OutTraceDurationLabel.Margin = new System.Windows.Forms.Padding(0);
             this.OutTraceDurationLabel.Name = "OutTraceDurationLabel";
