@@ -420,7 +420,7 @@ namespace ZenbeLor.Mobius.AcquireMed64Data
                 nblocks = settings.NumTraces;
                 nptsperblock = settings.NumBlocksPerTrace;
             }
-            double durInSec = (double)nptsperblock * blockDuration_ms;
+            double durInSec = nptsperblock * blockDuration_ms;
             DataBlockInfo dti = new DataBlockInfo(
                 ndfb.BlockNumber,
                 ndfb.TraceNumber,

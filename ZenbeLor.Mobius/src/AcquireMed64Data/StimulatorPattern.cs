@@ -179,7 +179,7 @@ namespace ZenbeLor.Mobius.AcquireMed64Data
             for (uint i = 0; i < len; i++)
             {
                 // convert current (uA) to voltage (V)
-                double volts = (double)continuous_uA[i] / 200.0;
+                double volts = continuous_uA[i] / 200.0;
                 // convert the voltage to f64 (for variable), or to StimulusRack voltage (for constant)
                 if (this.variable)
                 {
@@ -308,7 +308,7 @@ namespace ZenbeLor.Mobius.AcquireMed64Data
 
             if (this.autoIncrementOn)
             {                
-                amountInIncrsOfActualUnits = this.amplitudeIncrement_uA * (double)loopNumber;
+                amountInIncrsOfActualUnits = this.amplitudeIncrement_uA * loopNumber;
             }
             else
             {
@@ -338,7 +338,7 @@ namespace ZenbeLor.Mobius.AcquireMed64Data
             for (uint i = 0; i < len; i++)
             {
                 // convert current (uA) to voltage (V)
-                double volts = (double)continuous_uA[i] / 200.0;
+                double volts = continuous_uA[i] / 200.0;
                 // convert the voltage to f64 (for variable), or to StimulusRack voltage (for constant)
                 if (this.variable)
                 {
@@ -382,7 +382,7 @@ namespace ZenbeLor.Mobius.AcquireMed64Data
 
             if (this.autoIncrementOn)
             {
-                amountInIncrsOfActualUnits = this.amplitudeIncrement_uA * (double)loopNumber;
+                amountInIncrsOfActualUnits = this.amplitudeIncrement_uA * loopNumber;
             }
             else
             {

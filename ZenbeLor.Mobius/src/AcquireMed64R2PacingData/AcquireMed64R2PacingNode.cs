@@ -500,7 +500,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2PacingData
 
             for (int iSample = 0; iSample < fileBlock.NumSamples; iSample++)
             {
-                TimeStamps[iSample] = (((double)iSample) * samplingInterval_ms) + blockStartOffset_ms;
+                TimeStamps[iSample] = (iSample * samplingInterval_ms) + blockStartOffset_ms;
             }
 
             TypeMed64Data med64Data = new TypeMed64Data(TimeStamps, fileBlock.Data, settings.DaqVoltageRange_V, dbi);

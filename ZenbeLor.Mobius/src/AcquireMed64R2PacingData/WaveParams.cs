@@ -335,7 +335,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2PacingData
                     d += segments[i].Duration_ms;
                 }
                 //multiply by repeats
-                d *= (double) numRepetitions;
+                d *= numRepetitions;
             }
 
             duration_ms = Math.Round(leadIn_ms + d, 2);
@@ -420,7 +420,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2PacingData
                             double pulseValue = (double) amplitude;
                             double period_ms = 1000.0 / SamplingFreq_Hz;
                             int pulseDuration_pts = (int) Math.Round((double) (duration / period_ms));
-                            int halfPeriod_pts = (int) pulseDuration_pts / 2;
+                            int halfPeriod_pts = pulseDuration_pts / 2;
                             int remainder_pts = pulseDuration_pts - halfPeriod_pts;
 
                             double halfPeriod_ms = halfPeriod_pts * period_ms;
@@ -502,11 +502,11 @@ namespace ZenbeLor.Mobius.AcquireMed64R2PacingData
 
             long segmentLen = endX + 1;
             double period_ms = 1.0 / (double) samplesPerSecond;
-            double newStartTime = (double) segmentLen * period_ms;
+            double newStartTime = segmentLen * period_ms;
 
             System.Diagnostics.Debug.WriteLine("waveLen = " + waveLen + "  wordsPerPeriod = " + samplesPerSecond + "  startX = " + startX + "  endX = " + endX + "  segmentLen = " + segmentLen + "  period_ms = " + period_ms);
 
-            System.Diagnostics.Debug.WriteLine("waveLen = " + waveLen + "  samplesPerSecond = " + samplesPerSecond + " newStartTime_ms = " + (double) newStartTime);
+            System.Diagnostics.Debug.WriteLine("waveLen = " + waveLen + "  samplesPerSecond = " + samplesPerSecond + " newStartTime_ms = " + newStartTime);
             if (Math.Floor(newStartTime * samplesPerSecond) != waveLen)
                 System.Diagnostics.Debug.WriteLine("samplesPerSecond < waveLen!!!!!!!!!!");
 
@@ -549,7 +549,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2PacingData
             double slope = (xf - xi) != 0 ? (yf - yi) / (xf - xi) : 0.0;
 
             //y = yi + slope * (x-xi)
-            double y = yi + ((double) x) * slope;
+            double y = yi + x * slope;
             return y;
         }
 

@@ -90,7 +90,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data
                 acqTime = TimeSpan.FromMilliseconds((1000 / samp_freq) * logic.AcqNumRemainingPoints);
             }
 
-            AcqTraceDurationLabel.Text = string.Format("{0}:{1:00}:{2:00}", (int)acqTime.TotalHours, (int)acqTime.Minutes, (int)acqTime.Seconds);
+            AcqTraceDurationLabel.Text = string.Format("{0}:{1:00}:{2:00}", (int)acqTime.TotalHours, acqTime.Minutes, acqTime.Seconds);
         }
         
         protected override void UpdateOutPositionDisplay()
@@ -105,7 +105,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data
                 samp_freq = 20000;
                 intervalTime = TimeSpan.FromMilliseconds(((1000 / samp_freq) * logic.OutNumRemainingPoints));
             }
-            OutTraceDurationLabel.Text = string.Format("{0}:{1:00}:{2:00}", (int)intervalTime.TotalHours, (int)intervalTime.Minutes, (int)intervalTime.Seconds);
+            OutTraceDurationLabel.Text = string.Format("{0}:{1:00}:{2:00}", (int)intervalTime.TotalHours, intervalTime.Minutes, intervalTime.Seconds);
         }
 
         protected override void UpdateStimControlsEnabledState()
@@ -271,7 +271,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data
 
                 if (stimEnabled)
                 {
-                    ((XYPlot)this.StimScatterGraph.Plots[stimulatorIndex]).LineStep = NationalInstruments.UI.LineStep.XYStep;
+                    this.StimScatterGraph.Plots[stimulatorIndex].LineStep = NationalInstruments.UI.LineStep.XYStep;
                     this.StimScatterGraph.Plots[stimulatorIndex].PlotXY(x_vals, y_vals);
                 }
                 else
@@ -665,7 +665,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data
             if (valid[2] &&
                 Math.Abs(amp) > max_amp)
             {
-                amp = max_amp * (double)Math.Sign(amp);
+                amp = max_amp * Math.Sign(amp);
                 StimWaveformParamsGridView.Rows[row].Cells[2].Value = string.Format("{0:0.00}", amp);
             }
             if (valid[0] && valid[1] && valid[2])

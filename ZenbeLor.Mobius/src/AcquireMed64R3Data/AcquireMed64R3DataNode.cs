@@ -1048,7 +1048,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data
                 reps = target;
                 return;
             }
-            double r = Math.Sqrt((double) target);
+            double r = Math.Sqrt(target);
             r = Math.Ceiling(r);
             reps = (int) r > 127 ? 127 : (int) r;
             deltas = reps;

@@ -564,7 +564,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data
 		    }
             for (int j = (int)endIndex; j < wave.Length; j++)
             {
-                wave[j] = (double)yf;
+                wave[j] = yf;
             }
 
             if (wave == null)

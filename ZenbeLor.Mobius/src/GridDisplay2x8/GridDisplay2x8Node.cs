@@ -25,7 +25,7 @@ namespace ZenbeLor.Mobius.GridDisplay2x8
         public GridDisplay2x8Node(Node node, Protocol protocol)
             : base(node, protocol)
         {
-            fifo = new DataBlockFifo((uint)fifoLimit_blocks);
+            fifo = new DataBlockFifo(fifoLimit_blocks);
         }
 
 

@@ -272,7 +272,7 @@ namespace ZenbeLor.Mobius.GridDisplay4x4
 
         public void HighlightChannel(int channel)
         {
-            GridControl1.HighlightChannelRow = (int)((double)channel/8d);
+            GridControl1.HighlightChannelRow = (int)(channel/8d);
             GridControl1.HighlightChannelCol = channel - GridControl1.HighlightChannelRow * 8;
             GridControl1.UpdateDisplay();
         }

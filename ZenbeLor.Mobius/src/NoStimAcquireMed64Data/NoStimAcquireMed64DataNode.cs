@@ -235,7 +235,7 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64Data
                 string reason = fbFifo.Open(
                     mustSaveToFile ? longDataFilename : null,
                     mustSaveToFile,
-                    (int)MaxSamplesPerChannel,
+                    MaxSamplesPerChannel,
                     settings.NumTraces,
                     settings.NumBlocksPerTrace,
                     20000,
@@ -262,7 +262,7 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64Data
 
         private int MaxSamplesPerChannel
         {
-            get { return (int)10000; }
+            get { return 10000; }
         }
 
         private void InitFromPause()
@@ -502,7 +502,7 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64Data
                 nTotalPoints = (long)((snapshotSettings.DurationTotalMilliseconds/1000.0) * 20000);
             } 
 
-            int maxSamples = (int)MaxSamplesPerChannel;
+            int maxSamples = MaxSamplesPerChannel;
             double range = snapshotSettings.DaqVoltageRange_V;
             double negrange = -range;
 
@@ -802,7 +802,7 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64Data
                 // Display Errors
                 string message = String.Format(
                       "Error: {0}, Message: {1}, Data: {2}",
-                      ((NationalInstruments.DAQmx.DaqException)ex).Error,
+                      ex.Error,
                       ex.Message, ex.Data);
                 iNodeUi.WarningMessageBox("DAQ operation failed\n" + message);
                 RequestStop();

@@ -37,7 +37,7 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64Data
                     temp.segments[i] = (WaveSegment)this.segments[i].Clone();
                 }
             }
-            return (object)temp;
+            return temp;
         }
 
 
@@ -462,13 +462,13 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64Data
                     // this has been changed to count linear 
                     // points instead of analog hw points.
                     // modified for the 64Pin system.
-                    wave[(int)i] = YValueFromSlope(wavei, thisEndAmplitude, thisStartAmplitude,
+                    wave[i] = YValueFromSlope(wavei, thisEndAmplitude, thisStartAmplitude,
                         actualEndIndex, actualStartIndex
                     );
                 }
                 else
                 {
-                    wave[(int)i] = thisEndAmplitude;
+                    wave[i] = thisEndAmplitude;
                 }
             }
 

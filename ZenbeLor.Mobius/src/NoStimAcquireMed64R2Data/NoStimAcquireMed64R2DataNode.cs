@@ -852,7 +852,7 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64R2Data
                 // so make sure that intervalEvery is at least 500ms regardless of trace duration
 
                 const int minRepeatInterval_ms = 500;
-                int minRepeatInterval_quanta = (int)Math.Ceiling((double)durationSpan.TotalMilliseconds / (double)minRepeatInterval_ms);
+                int minRepeatInterval_quanta = (int)Math.Ceiling(durationSpan.TotalMilliseconds / minRepeatInterval_ms);
 
                 if (durationSpan > intervalEverySpan)
                     intervalEverySpan += durationSpan;
