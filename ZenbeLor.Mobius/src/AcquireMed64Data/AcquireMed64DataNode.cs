@@ -242,25 +242,21 @@ namespace ZenbeLor.Mobius.AcquireMed64Data
 
                 if (!selectedChannelExists)
                 {
-                    string str = "No channels selected";
-                    return str;
+                    return "No channels selected";
                 }
 
                 if(settings.DurationTotalMilliseconds < minDuration_ms) {
-                    string str = "Trace duration is less than " + minDuration_ms + " ms";
-                    return str;
+                    return "Trace duration is less than " + minDuration_ms + " ms";
                 }
 
                 if(settings.NumTraces>1 && settings.IntervalTotalMilliseconds < minDelay_ms)
                 {
-                    string str = "Trace interval must be greater than or equal to " + minDelay_ms + " ms";
-                    return str;
+                    return "Trace interval must be greater than or equal to " + minDelay_ms + " ms";
                 }
 
                 if (settings.NumTraces > 1 && settings.IntervalTotalMilliseconds <= settings.DurationTotalMilliseconds)
                 {
-                    string str = "Trace interval must be greater than the trace duration";
-                    return str;
+                    return "Trace interval must be greater than the trace duration";
                 }
 
                 daq.SetLowCutFilter(settings.LowCutFilter_Hz);

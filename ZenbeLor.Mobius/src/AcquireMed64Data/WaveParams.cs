@@ -440,14 +440,12 @@ namespace ZenbeLor.Mobius.AcquireMed64Data
 
             if ( duration_ms <= 0 )
             {
-                string msg = "duration_ms = " + duration_ms + " out of range";
-                return ( msg );
+                return "duration_ms = " + duration_ms + " out of range";
             }
 
             if ( samplingFreq_Hz <= 0 )
             {
-                string msg = "samplingFreq_Hz = " + samplingFreq_Hz + " out of range";
-                return ( msg );
+                return "samplingFreq_Hz = " + samplingFreq_Hz + " out of range";
             }
 
             uint waveDuration_pts = (uint) Math.Ceiling( ( samplingFreq_Hz / 1000 ) * duration_ms );

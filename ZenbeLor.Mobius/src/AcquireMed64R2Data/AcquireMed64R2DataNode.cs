@@ -256,20 +256,17 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
                 
                 if (settings.DurationTotalMilliseconds < AcquireMed64R2DataNode.minDuration_ms)
                 {
-                    string error = "Trace duration is less than " + AcquireMed64R2DataNode.minDuration_ms + " ms";
-                    return error;
+                    return "Trace duration is less than " + AcquireMed64R2DataNode.minDuration_ms + " ms";
                 }
 
                 if (settings.NumTraces > 1 && settings.IntervalTotalMilliseconds < AcquireMed64R2DataNode.minDelay_ms)
                 {
-                    string error = "Trace interval must be greater than or equal to " + AcquireMed64R2DataNode.minDelay_ms + " ms";
-                    return error;
+                    return "Trace interval must be greater than or equal to " + AcquireMed64R2DataNode.minDelay_ms + " ms";
                 }
 
                 if (settings.NumTraces > 1 && settings.IntervalTotalMilliseconds <= settings.DurationTotalMilliseconds)
                 {
-                    string error = "Trace interval must be greater than the trace duration";
-                    return error;
+                    return "Trace interval must be greater than the trace duration";
                 }
 
                 this.InitializeTecellaAmplifier(this.settings, this.ampConfigFilePath);

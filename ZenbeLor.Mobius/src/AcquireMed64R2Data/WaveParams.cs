@@ -303,8 +303,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
 				waveform = null;
 				return "segments array is null";
 			}
-			string err = CreateWave (out waveform);
-			return err;
+			return CreateWave (out waveform);
 		}
 
 		

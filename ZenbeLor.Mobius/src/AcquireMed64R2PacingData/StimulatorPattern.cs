@@ -251,8 +251,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2PacingData
 
 		public WaveParams GetWaveParams()
 		{
-			WaveParams retWaveParams = (WaveParams)waveParams.Clone();
-			return retWaveParams;
+			return (WaveParams)waveParams.Clone();
 		}
 
 		public int Repetitions

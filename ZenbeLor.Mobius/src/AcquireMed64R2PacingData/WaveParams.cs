@@ -284,9 +284,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2PacingData
                 return "segments array is null";
             }
 
-            string failed = CreateWave(out waveform);
-
-            return failed;
+            return CreateWave(out waveform);
         }
 
         /// <summary>
@@ -549,8 +547,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2PacingData
             double slope = (xf - xi) != 0 ? (yf - yi) / (xf - xi) : 0.0;
 
             //y = yi + slope * (x-xi)
-            double y = yi + x * slope;
-            return y;
+            return yi + x * slope;
         }
 
         /// <summary>

@@ -671,10 +671,9 @@ namespace ZenbeLor.Mobius.Logic {
         }
 
         public object Clone() {
-            TypeSortedSpikeData sortedSpikeData = new TypeSortedSpikeData(
+            return new TypeSortedSpikeData(
                 this.spikeData,
                 this.clusterMeans);
-            return sortedSpikeData;
         }
 
         public DateTime SessionStartTime {

@@ -316,8 +316,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data
 				return "segments array is null";
 			}
 
-			string errMsg = CreateWave(out waveform);
-			return errMsg;
+			return CreateWave(out waveform);
 		}
 
 
@@ -482,14 +481,12 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data
 			wave = null;
 			if (duration_ms <= 0)
             {
-                string errMsg =  "duration_ms = " + duration_ms + " out of range";
-                return errMsg;
+                return "duration_ms = " + duration_ms + " out of range";
             }			
 
             if (samplingFreq_Hz <= 0)
             {
-                string errMsg = "samplingFreq_Hz = " + samplingFreq_Hz + " out of range";
-                return errMsg;
+                return "samplingFreq_Hz = " + samplingFreq_Hz + " out of range";
             } 
 		
             uint waveDuration_pts = (uint)Math.Ceiling(samplingFreq_Hz / 1000 * duration_ms);

@@ -144,9 +144,7 @@ namespace ZenbeLor.Mobius.DisplayFieldPotentialMapping
             }
 
             temp = 1.05 * fifo.MaxYValue_uV;//For leaving room in the display
-            double maxYValue_uV = Math.Round(temp);
-            
-            return maxYValue_uV;
+            return Math.Round(temp);
         }
         /// <summary>
         /// Refreshes settings from the protocol.

@@ -115,8 +115,7 @@ namespace ZenbeLor.Mobius.GridDisplay2x8
 
             if (fifo == null) { return double.NaN; }
             buffer = 1.05 * fifo.MaxYValue_uV;
-            double roundedUpScale = Math.Round(buffer);
-            return roundedUpScale;
+            return Math.Round(buffer);
         }
 
 

@@ -105,8 +105,7 @@ namespace ZenbeLor.Mobius.GridDisplay4x4
             if (fifo == null) return double.NaN;
 
             yMaxRange = yMultiplier*fifo.MaxYValue_uV;
-            double yMaxRange_rounded = Math.Round(yMaxRange);
-            return yMaxRange_rounded;
+            return Math.Round(yMaxRange);
         }
 
         public override void ReadSettingsFromXml(XmlTextReader tr)

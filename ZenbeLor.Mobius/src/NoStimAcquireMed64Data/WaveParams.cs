@@ -237,8 +237,7 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64Data
                 waveform = null;
                 return "segments array is null";
             }
-            string error = CreateWave(out waveform);
-            return error;
+            return CreateWave(out waveform);
         }
 
 

@@ -363,8 +363,7 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64R2Data
                 return "segments array is null";
 			}
 
-            string result = CreateWave( out waveform );
-            return result;
+            return CreateWave( out waveform );
 		}
 		// End method GetContinuousWaveform ------------
 
