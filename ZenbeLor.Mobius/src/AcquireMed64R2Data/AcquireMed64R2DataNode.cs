@@ -292,7 +292,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
                 double divider = 0;
                 if (settings.PreAmpGain)
                 {
-                    divider = minDuration_ms;    // 10;
+                    divider = Magic.AmadeusAmp.PreAmpGain;    // 10;
                 }
                 else
                 {
@@ -474,7 +474,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
             double gain = 0;
             if (this.settings.PreAmpGain)
             {
-                gain = minDuration_ms;  // 10.0;
+                gain = Magic.AmadeusAmp.PreAmpGain;  // 10.0;
             }
             else
             {

@@ -291,7 +291,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2PacingData
 
                     double preampGain = 0;
                     if (settings.PreAmpGain)
-                        preampGain = minDuration_ms;
+                        preampGain = Magic.AmadeusAmp.PreAmpGain;
                     else
                         preampGain = 1;
 
@@ -476,7 +476,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2PacingData
             //Needed for the conversion factor
             double preampGain = 0;
             if (settings.PreAmpGain)
-                preampGain = minDuration_ms;
+                preampGain = Magic.AmadeusAmp.PreAmpGain;
             else
                 preampGain = 1;
 

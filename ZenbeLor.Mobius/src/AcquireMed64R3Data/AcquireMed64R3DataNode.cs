@@ -324,7 +324,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data
 
                 double preAmpGain = 0.0;
                 if (settings.PreAmpGain == true)
-                    preAmpGain = minDuration_ms;
+                    preAmpGain = Magic.AmadeusAmp.PreAmpGain;
                 else
                     preAmpGain = 1;
 
@@ -528,7 +528,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data
 
             double preAmpGain = 0.0;
             if (settings.PreAmpGain == true)
-                preAmpGain = minDuration_ms;
+                preAmpGain = Magic.AmadeusAmp.PreAmpGain;
             else
                 preAmpGain = 1;
 
