@@ -277,7 +277,7 @@ namespace ZenbeLor.Mobius.AcquireMed64Data
                 // Sampling rate hard-coded in several places.
                 double voltageScaleFactor;
                 voltageScaleFactor = 1000.0; // MED64: the units for voltage data are in microvolts
-                conversionFactor = settings.DaqVoltageRange_V / 32767.0;
+                conversionFactor = settings.DaqVoltageRange_V / Magic.MaxShort;
                 string errmsg;
                 errmsg = fbFifo.Open(outputEnabled ? longDataFilename : null  // fully-qualified paths
                     , outputEnabled                       // Save to disk?

@@ -178,7 +178,7 @@ namespace ZenbeLor.Mobius.AcquireMed64Data
         {
             int stimLength;
 
-            int length = continuousOutput ? maxStimLength : maxStimLength + 1;
+            int length = continuousOutput ? maxStimLength : maxStimLength + StimMargin;
             daqData0 = new double[2, length];
             daqData1 = new double[2, length];
 

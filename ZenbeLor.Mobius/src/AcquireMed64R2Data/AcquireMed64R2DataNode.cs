@@ -304,7 +304,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
                 { 
                     electrodeRange_V = settings.ElectrodeVoltageRange_uV / (1000000 * divider);
                 }
-                this.conversionFactor = electrodeRange_V * 1000 / 32767;   // +/-32767 conversion factor is in mV since voltage range is in V
+                this.conversionFactor = electrodeRange_V * 1000 / Magic.MaxShort;   // +/-32767 conversion factor is in mV since voltage range is in V
 
                 string fail = fbFifo.Open((enabled) ? longDataFilename : null, enabled, this.MaxSamplesPerBlock,
                     settings.NumTraces, settings.NumBlocksPerTrace, 20000.0, 

@@ -470,7 +470,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2PacingData {
             }
 
             int numSegsWithProtocolMaxLengthSegSubst = logic.settings.stimulation.GetStimStep_ref(selectedStimStep).SelectedStimulator_ref.WaveParams_cpy.NumTecellaSegments;
-            if ( numSegsWithProtocolMaxLengthSegSubst > 64 ) {
+            if ( numSegsWithProtocolMaxLengthSegSubst > AmadeusAmp.MaxStimPatternSegments ) {
                 MessageBox.Show("Warning: Your stimulation waveform is too long - there are more than 64 segements where each pulse adds two segments and each const adds one. The extra segments you are adding will not be output.");
             }
 
@@ -490,7 +490,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2PacingData {
         /// </summary>
         void PlotStimDisplay(int stimulatorIndex) {
             // first check for valid arguments...
-            if ( stimulatorIndex < 0 || stimulatorIndex >= 2 ) {
+            if ( stimulatorIndex < 0 || stimulatorIndex >= nStimulators ) {
                 return;
             }
 
@@ -525,7 +525,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2PacingData {
             yMax = 0.0;
 
             // first check for valid arguments...
-            if ( stimulatorIndex < 0 || stimulatorIndex >= 2 ) {
+            if ( stimulatorIndex < 0 || stimulatorIndex >= nStimulators ) {
                 return;
             }
 

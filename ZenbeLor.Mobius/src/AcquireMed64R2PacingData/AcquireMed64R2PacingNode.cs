@@ -303,7 +303,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2PacingData
                         voltage = settings.ElectrodeVoltageRange_uV / (1000000 * preampGain);
                     }
 
-                    conversionFactor = voltage * 1000 / 32767;
+                    conversionFactor = voltage * 1000 / Magic.MaxShort;
 
                     rts = fbFifo.Open(outputEnabled ? longDataFilename : null, outputEnabled, MaxSamplesPerBlock,
                         settings.NumTraces, settings.NumBlocksPerTrace,

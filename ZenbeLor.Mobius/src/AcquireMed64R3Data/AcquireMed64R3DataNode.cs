@@ -335,7 +335,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data
                     electrodeVoltageRange_mV = settings.ElectrodeVoltageRange_uV / (1000000 * preAmpGain);
                 }
 
-                conversionFactor = electrodeVoltageRange_mV * 1000 / 32767; // short int
+                conversionFactor = electrodeVoltageRange_mV * 1000 / Magic.MaxShort; // short int
 
                 // Open output data file and stream
                 string errMsg = fbFifo.Open(

@@ -130,7 +130,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data
 			int stimLength;
 			int daqLength;
 
-			daqLength = this.continuousOutput ? maxStimLength : maxStimLength + 1;
+			daqLength = this.continuousOutput ? maxStimLength : maxStimLength + StimMargin;
 
 			daqData0 = new double[2, daqLength];
 			daqData1 = new double[2, daqLength];

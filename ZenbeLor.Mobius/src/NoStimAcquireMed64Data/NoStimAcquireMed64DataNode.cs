@@ -231,7 +231,7 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64Data
                 // Open the file-based FIFO:
                 double next20000Multiple = 1000;
 
-                conversionFactor = settings.DaqVoltageRange_V / 32767.0;
+                conversionFactor = settings.DaqVoltageRange_V / Magic.MaxShort;
                 string reason = fbFifo.Open(
                     mustSaveToFile ? longDataFilename : null,
                     mustSaveToFile,

@@ -109,7 +109,7 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64Data
 		{
 			int eachStimLength;
 			// Accommodate the "stim end indicator" bit if not outputting continuously
-			int nSamples = (ContinuousOutput) ? maxStimLength : maxStimLength + 1;
+			int nSamples = (ContinuousOutput) ? maxStimLength : maxStimLength + StimMargin;
 			daqData0 = new double[2, nSamples];
 			daqData1 = new double[2, nSamples];
 

@@ -385,7 +385,7 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64R2Data
                     uvFactor = settings.ElectrodeVoltageRange_uV / (1e6 * preAmpGainValue);
                 }
 
-                conversionFactor = uvFactor * 1000.0 / 32767.0;
+                conversionFactor = uvFactor * 1000.0 / Magic.MaxShort;
 
                 errorStr = fbFifo.Open(
                     (doOutput) ? longDataFilename : null,

@@ -35,7 +35,7 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64R2Data
         {
             xVals = null;
             yVals = null;
-            if (stepIndex < 0 || stepIndex >= 8)
+            if (stepIndex < 0 || stepIndex >= NumStimSteps)
             {
                 return;
             }
@@ -62,7 +62,7 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64R2Data
 
         public StimStep GetStimStep_ref(int index)
         {
-            if (index < 0 || index >= 8)
+            if (index < 0 || index >= NumStimSteps)
             {
                 return null;
             }
