@@ -636,8 +636,8 @@ namespace ZenbeLor.Mobius.AcquireMed64Data
                 readTask1.AIChannels.CreateVoltageChannel("Dev1/ai0:7, Dev1/ai16:23, Dev1/ai32:39, Dev1/ai48:55", "", AITerminalConfiguration.Differential, rangeMinVolts, rangeVolts, AIVoltageUnits.Volts);
                 readTask2.AIChannels.CreateVoltageChannel("Dev2/ai0:7, Dev2/ai16:23, Dev2/ai32:39, Dev2/ai48:55", "", AITerminalConfiguration.Differential, rangeMinVolts, rangeVolts, AIVoltageUnits.Volts);
 
-                writeTask1.AOChannels.CreateVoltageChannel("Dev1/ao0:1", "", -10.0, minDuration_ms, AOVoltageUnits.Volts);
-                writeTask2.AOChannels.CreateVoltageChannel("Dev2/ao0:1", "", -10.0, minDuration_ms, AOVoltageUnits.Volts);
+                writeTask1.AOChannels.CreateVoltageChannel("Dev1/ao0:1", "", -10.0, 10.0, AOVoltageUnits.Volts);
+                writeTask2.AOChannels.CreateVoltageChannel("Dev2/ao0:1", "", -10.0, 10.0, AOVoltageUnits.Volts);
 
                 readTask1.Timing.ConfigureSampleClock("", 20000.0, SampleClockActiveEdge.Falling, SampleQuantityMode.ContinuousSamples);
                 readTask2.Timing.ConfigureSampleClock("/Dev1/ai/SampleClock", 20000.0, SampleClockActiveEdge.Falling, SampleQuantityMode.ContinuousSamples);

@@ -531,10 +531,10 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64Data
                     negrange, range, NationalInstruments.DAQmx.AIVoltageUnits.Volts);
                 // Output voltage should match gain
                 analogOutTask1.AOChannels.CreateVoltageChannel("Dev1/ao0:1", "", -10.0,
-                   minDuration_ms, NationalInstruments.DAQmx.AOVoltageUnits.Volts);
+                   10.0, NationalInstruments.DAQmx.AOVoltageUnits.Volts);
                 // Output voltage should match gain
                 analogOutTask2.AOChannels.CreateVoltageChannel("Dev2/ao0:1", "", -10.0,
-                    minDuration_ms, NationalInstruments.DAQmx.AOVoltageUnits.Volts);
+                    10.0, NationalInstruments.DAQmx.AOVoltageUnits.Volts);
 
                 // Configure the task's timing properties
                 analogInTask1.Timing.ConfigureSampleClock("",
