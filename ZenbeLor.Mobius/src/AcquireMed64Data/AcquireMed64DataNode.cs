@@ -409,18 +409,18 @@ namespace ZenbeLor.Mobius.AcquireMed64Data
 
             DateTime startTime = sessionStartTime;
 
-            int nblocks;
-            int nptsperblock;
+            int numTraces;
+            int numBlocksPerTrace;
             lock (ssLock)
             {
-                nblocks = settings.NumTraces;
-                nptsperblock = settings.NumBlocksPerTrace;
+                numTraces = settings.NumTraces;
+                numBlocksPerTrace = settings.NumBlocksPerTrace;
             }
-            double durInSec = nptsperblock * blockDuration_ms;
+            double traceDuration_ms = numBlocksPerTrace * blockDuration_ms;
             DataBlockInfo dti = new DataBlockInfo(
                 ndfb.BlockNumber,
                 ndfb.TraceNumber,
-                nblocks - 1, // last trace number
+                numTraces - 1, // last trace number
                 shortDataFilename, 
                 startTime,
                 ndfb.BlockStartOffset,
@@ -434,9 +434,9 @@ namespace ZenbeLor.Mobius.AcquireMed64Data
                 mySettings.DurationTotalMilliseconds,                     // in ms
                 ndfb.StimulationLoop,
                 ndfb.StimulationStep,
-                nblocks,
-                nptsperblock,
-                durInSec,
+                numTraces,
+                numBlocksPerTrace,
+                traceDuration_ms,
                 Magic.AmplifierTypes.original,
                 1000.0,       // scale factor: voltage units in microvolts
                 conversionFactor
