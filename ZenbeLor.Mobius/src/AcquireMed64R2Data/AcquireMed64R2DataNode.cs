@@ -694,13 +694,13 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
                 }
                 
                 // compute interval time
-                int microSecIntervalEvery = (int)(1000 * (settings.IntervalEverySeconds - (int)settings.IntervalEverySeconds));
-                TimeSpan intervalEvery = new TimeSpan(0, settings.IntervalEveryHours, settings.IntervalEveryMinutes, (int)(settings.IntervalEverySeconds), microSecIntervalEvery);
+                int milliSecIntervalEvery = (int)(1000 * (settings.IntervalEverySeconds - (int)settings.IntervalEverySeconds));
+                TimeSpan intervalEvery = new TimeSpan(0, settings.IntervalEveryHours, settings.IntervalEveryMinutes, (int)(settings.IntervalEverySeconds), milliSecIntervalEvery);
 
-                int microSecDurationMin = (int)(1000 * (settings.DurationSeconds - (int)(settings.DurationSeconds)));
-                TimeSpan durationMin = new TimeSpan(0, settings.DurationHours, settings.DurationMinutes, (int)(settings.DurationSeconds), microSecDurationMin);
+                int milliSecDurationMin = (int)(1000 * (settings.DurationSeconds - (int)(settings.DurationSeconds)));
+                TimeSpan durationMin = new TimeSpan(0, settings.DurationHours, settings.DurationMinutes, (int)(settings.DurationSeconds), milliSecDurationMin);
 
-                int durationDelay_ms = (int)System.Math.Ceiling(durationMin.TotalMilliseconds / AcquireMed64R2DataNode.minDelay_ms);
+                int numBlocksPerTrace = (int)System.Math.Ceiling(durationMin.TotalMilliseconds / AcquireMed64R2DataNode.minDelay_ms);
 
                 if (durationMin > intervalEvery) intervalEvery += durationMin; // total interval time includes trace duration*
 
@@ -710,7 +710,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
 
                 int blockCountLoc = 0;
                 int lastBlockCount = 0;
-                int totalBlockCount = durationDelay_ms;
+                int totalBlockCount = numBlocksPerTrace;
 
                 while (!AbortRequested)
                 {
@@ -738,10 +738,10 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
                             iTrace, this.stimLoopIndex, this.stimStepIndex));
 
                         // if the -10 gain setting is active, we don't need to divide by 10 here, because we scaled the range ins settings.PopulateElectrodeVoltageRangesCombo, one of the AmadeusAcquisitionSetup methods
-                        double vRange_mV = settings.DaqVoltageRange_V;
+                        double vRange_V = settings.DaqVoltageRange_V;
 
                         lock (matLock)
-                            fbFifo.WriteBlock(this.mat1, this.mat2, blockEnd, vRange_mV, iTrace, traceStartTime_ms, blockStartTime_ms,
+                            fbFifo.WriteBlock(this.mat1, this.mat2, blockEnd, vRange_V, iTrace, traceStartTime_ms, blockStartTime_ms,
                                 beginAcq, eof, settings.NumTraces, 20000.0, settings.DaqVoltageRange_V, settings.ActiveChannels_cpy, this.sessionStartTime, 
                                 this.stimLoopIndex, this.stimStepIndex);
 
@@ -803,10 +803,10 @@ namespace ZenbeLor.Mobius.AcquireMed64R2Data
 
                     if (mode == DaqModeEnum.Stop) break;
 
-                    TimeSpan delayNeeded = DateTime.Now - lastTraceTime;
-                    if (delayNeeded >= traceEndTime) break;
+                    TimeSpan elapsedTime = DateTime.Now - lastTraceTime;
+                    if (elapsedTime >= traceEndTime) break;
 
-                    TimeSpan sleepTS = traceEndTime - delayNeeded;
+                    TimeSpan sleepTS = traceEndTime - elapsedTime;
                     double sleepms = sleepTS.TotalMilliseconds;
                     System.Threading.Thread.Sleep((int)((sleepms < 200.0) ? sleepms : 200.0));
 

@@ -329,13 +329,13 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data
                     preAmpGain = 1;
 
                 conversionFactor = 0;
-                double electrodeVoltageRange_mV = 0;
+                double electrodeVoltageRange_V = 0;
                 lock (ssLock)
                 {
-                    electrodeVoltageRange_mV = settings.ElectrodeVoltageRange_uV / (1000000 * preAmpGain);
+                    electrodeVoltageRange_V = settings.ElectrodeVoltageRange_uV / (1000000 * preAmpGain);
                 }
 
-                conversionFactor = electrodeVoltageRange_mV * 1000 / Magic.MaxShort; // short int
+                conversionFactor = electrodeVoltageRange_V * 1000 / Magic.MaxShort; // short int
 
                 // Open output data file and stream
                 string errMsg = fbFifo.Open(
@@ -834,12 +834,12 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data
 
                             PDebug.Tag(this, string.Format("Trace: {0}, stimLoopIndex: {1}, stimStepIndex: {2}",
                                 traceNumber, stimLoopIndex, stimStepIndex));
-                            double daqVoltageRange_mV = settings.DaqVoltageRange_V;
+                            double daqVoltageRange_V = settings.DaqVoltageRange_V;
 
                             {
                                 lock (matLock)
                                 {
-                                    fbFifo.WriteBlock(mat1, mat2, nPoints, daqVoltageRange_mV,
+                                    fbFifo.WriteBlock(mat1, mat2, nPoints, daqVoltageRange_V,
                                         traceNumber, elapsedMs, traceStartTimeMs, first, last,
                                         settings.NumTraces,
                                         20000.0,

@@ -229,7 +229,7 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64Data
                 }
 
                 // Open the file-based FIFO:
-                double next20000Multiple = 1000;
+                double voltageScaleFactor = 1000;
 
                 conversionFactor = settings.DaqVoltageRange_V / Magic.MaxShort;
                 string reason = fbFifo.Open(
@@ -241,7 +241,7 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64Data
                     20000,
                     settings.DurationTotalMilliseconds,
                     settings.DaqVoltageRange_V,
-                    next20000Multiple,
+                    voltageScaleFactor,
                     conversionFactor,
                     settings.ActiveChannels_cpy,
                     sessionStartTime);

@@ -378,14 +378,14 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64R2Data
                 conversionFactor = 0;
                 // v --(multiply by 1e6)--> uV --(divide by PreAmpGainValue)--> uV
                 // uV converted to DIG by ADC inside amplifier
-                double uvFactor = 0;
+                double electrodeRange_V = 0;
 
                 lock (ssLock)
                 {
-                    uvFactor = settings.ElectrodeVoltageRange_uV / (1e6 * preAmpGainValue);
+                    electrodeRange_V = settings.ElectrodeVoltageRange_uV / (1e6 * preAmpGainValue);
                 }
 
-                conversionFactor = uvFactor * 1000.0 / Magic.MaxShort;
+                conversionFactor = electrodeRange_V * 1000.0 / Magic.MaxShort;
 
                 errorStr = fbFifo.Open(
                     (doOutput) ? longDataFilename : null,
