@@ -490,22 +490,22 @@ namespace ZenbeLor.Mobius.AcquireMed64R2PacingData
                 return "samplingFreq_Hz <= 0";
 
             long waveLen = wave.Length;
-            double samplesPerSecond = (samplingFreq_Hz / 1000.0);
-            long startX = (long) Math.Floor((double) segmentStart_ms * samplesPerSecond);
-            long endX = (long) Math.Floor((segmentStart_ms + segmentDuration_ms) * samplesPerSecond) - 1;
+            double samplesPerMillisecond = (samplingFreq_Hz / 1000.0);
+            long startX = (long) Math.Floor((double) segmentStart_ms * samplesPerMillisecond);
+            long endX = (long) Math.Floor((segmentStart_ms + segmentDuration_ms) * samplesPerMillisecond) - 1;
             if (endX < 0)
                 endX = 0;
             if (endX > waveLen)
                 return "inserted segment exceeds length of wave";
 
             long segmentLen = endX + 1;
-            double period_ms = 1.0 / (double) samplesPerSecond;
+            double period_ms = 1.0 / (double) samplesPerMillisecond;
             double newStartTime = segmentLen * period_ms;
 
-            System.Diagnostics.Debug.WriteLine("waveLen = " + waveLen + "  wordsPerPeriod = " + samplesPerSecond + "  startX = " + startX + "  endX = " + endX + "  segmentLen = " + segmentLen + "  period_ms = " + period_ms);
+            System.Diagnostics.Debug.WriteLine("waveLen = " + waveLen + "  wordsPerPeriod = " + samplesPerMillisecond + "  startX = " + startX + "  endX = " + endX + "  segmentLen = " + segmentLen + "  period_ms = " + period_ms);
 
-            System.Diagnostics.Debug.WriteLine("waveLen = " + waveLen + "  samplesPerSecond = " + samplesPerSecond + " newStartTime_ms = " + newStartTime);
-            if (Math.Floor(newStartTime * samplesPerSecond) != waveLen)
+            System.Diagnostics.Debug.WriteLine("waveLen = " + waveLen + "  samplesPerSecond = " + samplesPerMillisecond + " newStartTime_ms = " + newStartTime);
+            if (Math.Floor(newStartTime * samplesPerMillisecond) != waveLen)
                 System.Diagnostics.Debug.WriteLine("samplesPerSecond < waveLen!!!!!!!!!!");
 
             segmentStart_ms = newStartTime;

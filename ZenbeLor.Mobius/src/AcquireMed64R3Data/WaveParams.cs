@@ -523,10 +523,10 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data
 
 			const float MS = 1000;
 		    long len = wave.Length;
-			double ms_per_sec = samplingFreq_Hz / MS;
+			double samples_per_ms = samplingFreq_Hz / MS;
 
-			long startI = (long)Math.Floor(segmentStart_ms * ms_per_sec);
-			long endI = (long)(Math.Floor((segmentStart_ms + segmentDuration_ms) * ms_per_sec)) - 1;
+			long startI = (long)Math.Floor(segmentStart_ms * samples_per_ms);
+			long endI = (long)(Math.Floor((segmentStart_ms + segmentDuration_ms) * samples_per_ms)) - 1;
 
 			if (endI < 0)
 				endI = 0;
@@ -537,9 +537,9 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data
 			}
 
 			long newEndI = endI + 1;
-			double newMS_per_sample = (1 / ms_per_sec);
-			double segmentDuration_ms_2 = (newEndI * newMS_per_sample); 
-			segmentStart_ms = segmentDuration_ms_2;
+			double newMS_per_sample = (1 / samples_per_ms);
+			double nextSegmentStart_ms = (newEndI * newMS_per_sample); 
+			segmentStart_ms = nextSegmentStart_ms;
 			
 			long i = startI;     // loop index
 			long endIndex = endI;

@@ -432,15 +432,15 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64Data
             if (segmentDuration_ms <= 0) return "segmentDuration_ms <= 0";
             if( this.SamplingFreq_Hz <= 0 ) return "samplingFreq_Hz <= 0";
             long waveLength = wave.Length;
-            double ms_per_sample = this.SamplingFreq_Hz / 1000.0;
-            long startIndex = (long)Math.Floor(segmentStart_ms * ms_per_sample);
-            long endIndex = (long)Math.Floor((segmentStart_ms + segmentDuration_ms) * ms_per_sample) - 1;
+            double samples_per_ms = this.SamplingFreq_Hz / 1000.0;
+            long startIndex = (long)Math.Floor(segmentStart_ms * samples_per_ms);
+            long endIndex = (long)Math.Floor((segmentStart_ms + segmentDuration_ms) * samples_per_ms) - 1;
             if (endIndex < 0) endIndex = 0;
             if (endIndex > waveLength) return "inserted segment exceeds length of wave";
             long startIndexOfNextSegment = endIndex + 1;
-            double nextSegmentStartTime_ms = 1 / ms_per_sample;
-            double nextSegmentStart_ms = startIndexOfNextSegment * nextSegmentStartTime_ms;
-            long actualStartIndexOfNextSegment = (long)Math.Floor(nextSegmentStart_ms * ms_per_sample);
+            double ms_per_sample = 1 / samples_per_ms;
+            double nextSegmentStart_ms = startIndexOfNextSegment * ms_per_sample;
+            long actualStartIndexOfNextSegment = (long)Math.Floor(nextSegmentStart_ms * samples_per_ms);
 
             // Export the actual segment start time so that caller knows the 
             // exact start of next segment - if the caller tries to calculate

@@ -710,12 +710,12 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64R2Data
 
 			//----- Compute the array indexes for the start and end of the segment -------
 			long waveLength = wave.Length;
-			double ms_per_pt = this.samplingFreq_Hz / 1000.0;
+			double pts_per_ms = this.samplingFreq_Hz / 1000.0;
 
 			// Get segment start index in [0, global_wave_length - 1].
-			long segStart =  (long) Math.Floor( segmentStart_ms * ms_per_pt );
+			long segStart =  (long) Math.Floor( segmentStart_ms * pts_per_ms );
 			// Get segment end index in [0, global_wave_length - 1].
-			long segEnd   =  (long) Math.Floor( (segmentStart_ms + segmentDuration_ms) * ms_per_pt ) - 1;
+			long segEnd   =  (long) Math.Floor( (segmentStart_ms + segmentDuration_ms) * pts_per_ms ) - 1;
 
 			// Prevent negative index values from occuring.
 			if( segEnd < 0 ) 
@@ -732,11 +732,11 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64R2Data
 			
 			// Compute the time of the next segment that starts from the segment after the 
 			// last filled position in the global wave array.
-			double sec_per_pt = 1.0 / ms_per_pt;
-			double nextSegStart_ms = nextSegStart * sec_per_pt;
+			double ms_per_pt = 1.0 / pts_per_ms;
+			double nextSegStart_ms = nextSegStart * ms_per_pt;
 
 			// Compute the equivalent wave array index.
-			long nextSegStart_pt = (long) Math.Floor( nextSegStart_ms * ms_per_pt );
+			long nextSegStart_pt = (long) Math.Floor( nextSegStart_ms * pts_per_ms );
 
 			// Make the segment start time actually begin exactly on the next physical point.
 			segmentStart_ms = nextSegStart_ms;
