@@ -41,8 +41,8 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64Data
             yVals = null;
             if ((stepIndex < 0) || (stepIndex >= NumStimSteps)) return;
 
-            StimulatorPattern zPattern = stimSteps[stepIndex].GetStimulator_ref(stimulatorIndex);
-            yVals = zPattern.ContinuousWaveform_uA_ref;
+            StimulatorPattern pattern = stimSteps[stepIndex].GetStimulator_ref(stimulatorIndex);
+            yVals = pattern.ContinuousWaveform_uA_ref;
             if (yVals == null)
             {
                 xVals = null;
@@ -85,14 +85,14 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64Data
         // returns -1 if none exist
         int NextStepIndex(int prevStepIndex)
         {
-            int xPresumedRunTimes = 0;
+            int count = 0;
             int k = (prevStepIndex + 1) % NumStimSteps;
-            while (xPresumedRunTimes < NumStimSteps)
+            while (count < NumStimSteps)
             {
                 PDebug.Tag(this, "k: " + k);
                 if (stimSteps[k].Enabled)
                     return k;
-                ++xPresumedRunTimes;
+                ++count;
                 k = (k + 1) % NumStimSteps;
             }
             return -1;

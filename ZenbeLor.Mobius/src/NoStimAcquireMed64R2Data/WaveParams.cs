@@ -67,24 +67,24 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64R2Data
         // End method header ============================================================
         public object Clone()
         {
-            WaveParams wava = new WaveParams( this.numRepetitions, this.samplingFreq_Hz );
+            WaveParams copy = new WaveParams( this.numRepetitions, this.samplingFreq_Hz );
 
-            wava.duration_ms 	= this.duration_ms;
-            wava.leadIn_ms      = this.leadIn_ms;
+            copy.duration_ms 	= this.duration_ms;
+            copy.leadIn_ms      = this.leadIn_ms;
 
             if( this.segments == null )
             {
-                wava.segments = null;
-                return wava;
+                copy.segments = null;
+                return copy;
             }
             // End null == this.segments
 
-            wava.segments = new WaveSegment[ this.segments.Length ];
+            copy.segments = new WaveSegment[ this.segments.Length ];
 			int nn;
             for( nn = 0; nn < this.segments.Length; nn++ )
-                wava.segments[ nn ] = (WaveSegment) this.segments[ nn ].Clone();
+                copy.segments[ nn ] = (WaveSegment) this.segments[ nn ].Clone();
 
-            return wava;
+            return copy;
         }
 		// End method Clone ----------------------------
 
