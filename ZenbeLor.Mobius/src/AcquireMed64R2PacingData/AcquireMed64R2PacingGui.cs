@@ -1338,8 +1338,8 @@ namespace ZenbeLor.Mobius.AcquireMed64R2PacingData {
                 bool stimulatorenabled = logic.settings.stimulation.GetStimStep_ref(selectedStimStep).Stimulators_ref[selectedstimulatorindex].Enabled;
                 StimulatorEnabledCheckBox.Checked = stimulatorenabled;
 
-                bool stimulatortargetchannelenabled = logic.settings.stimulation.GetStimStep_ref(selectedStimStep).Stimulators_ref[selectedstimulatorindex].LastPulseOn;
-                LastPulseCheckBox.Checked = stimulatortargetchannelenabled;
+                bool stimulatorlastpulseon = logic.settings.stimulation.GetStimStep_ref(selectedStimStep).Stimulators_ref[selectedstimulatorindex].LastPulseOn;
+                LastPulseCheckBox.Checked = stimulatorlastpulseon;
             }
 
             // if they change the stimulator lets redisplay new stuff :)
@@ -1635,8 +1635,8 @@ namespace ZenbeLor.Mobius.AcquireMed64R2PacingData {
         }
 
         void StimChannelDialogButton_Click(object sender, EventArgs e) {
-            int intx = StimChannelComboBox.SelectedIndex;
-            using ( var dlg = new StimChannelsDialog(intx) ) {
+            int currentChannel = StimChannelComboBox.SelectedIndex;
+            using ( var dlg = new StimChannelsDialog(currentChannel) ) {
                 dlg.ShowDialog(this);
 
                 if ( StimChannelComboBox.SelectedIndex != dlg.ActiveChannel ) {

@@ -979,8 +979,8 @@ namespace ZenbeLor.Mobius.AcquireMed64R2PacingData
             // because the starting point is one rather than zero
             deltas = (target >> 7);
 
-            int highCount = 127;    // 0x0000007f;
-            reps = (target & highCount);
+            int mask = 127;    // 0x0000007f;
+            reps = (target & mask);
 
             if (deltas >= 0)
             {
