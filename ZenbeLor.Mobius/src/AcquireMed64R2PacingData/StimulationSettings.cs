@@ -72,10 +72,10 @@ namespace ZenbeLor.Mobius.AcquireMed64R2PacingData
             int nYs = yVals.Length;
             // construct the xvalues by making one for each y value and spacing them in time. 
             xVals = new double[nYs];
-            double sampPer_s = 0.05;
+            double sampPer_ms = 0.05;
             for (int i = 0; i < nYs; i++)
             {
-                xVals[i] = i * sampPer_s;
+                xVals[i] = i * sampPer_ms;
             }
         }
 

@@ -567,13 +567,13 @@ namespace ZenbeLor.Mobius.AcquireMed64R2PacingData
             if (segments == null || segments.Length < 3)
                 return; 
 
-            WaveSegment waveII = segments[0];
+            WaveSegment stimulus = segments[0];
             WaveSegment noStim = segments[1];
             WaveSegment pulse = segments[2];
 
             DeleteAllSegments();
 
-            AppendSegment(waveII);
+            AppendSegment(stimulus);
             AppendSegment(noStim);
             AppendSegment(pulse);
 

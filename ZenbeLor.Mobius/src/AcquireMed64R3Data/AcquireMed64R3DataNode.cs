@@ -515,7 +515,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data
 
             double blockDurationMs = block.NumSamples * 0.05;
 
-            DateTime tlt = sessionStartTime;
+            DateTime startTime = sessionStartTime;
             int nTraces;
             int nBlocksPerTrace;
             lock (ssLock)
@@ -537,7 +537,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data
                 block.TraceNumber,
                 nTraces - 1, // last trace number
                 shortDataFilename,
-                tlt,
+                startTime,
                 block.BlockStartOffset,
                 block.TraceStartOffset,
                 block.IsLastBlockOfTrace,
@@ -698,7 +698,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data
 
             int nSamples = MaxSamplesPerBlock;
 
-            DateTime backupTime = DateTime.Now;
+            DateTime firstTraceStartTime = DateTime.Now;
             DaqModeEnum daqMode = DaqMode;
             bool believeStopPressed = false;
 
@@ -767,7 +767,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data
 
                 if (traceNumber == initialTraceNumber)
                 {
-                    backupTime = traceNumber == 0 ? sessionStartTime : DateTime.Now;
+                    firstTraceStartTime = traceNumber == 0 ? sessionStartTime : DateTime.Now;
                 }
 
                 int traceIntervalMilliSecondsInt =
@@ -929,7 +929,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data
                         break;
                     }
 
-                    TimeSpan elapsedTimeSpan = DateTime.Now - backupTime;
+                    TimeSpan elapsedTimeSpan = DateTime.Now - firstTraceStartTime;
                     if (elapsedTimeSpan >= delay)
                         break;
                     TimeSpan remainingTimeSpan = delay - elapsedTimeSpan;

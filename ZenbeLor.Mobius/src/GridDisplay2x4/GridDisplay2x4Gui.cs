@@ -221,13 +221,13 @@ namespace ZenbeLor.Mobius.GridDisplay2x4
 						outRaw = fifo.GetFifoYVals(chan);
 					}
 
-					int if_remainingOutputLen;
+					int remainingOutputLen;
 					if(nTotalBufferPts < nPointsPerChartArea)
-						if_remainingOutputLen = nTotalBufferPts;
-					else if_remainingOutputLen = nPointsPerChartArea;
+						remainingOutputLen = nTotalBufferPts;
+					else remainingOutputLen = nPointsPerChartArea;
 
                     outData[chan] = outRaw;
-                    for (int j = 0; j < if_remainingOutputLen && j < outRaw.Length; ++ j)
+                    for (int j = 0; j < remainingOutputLen && j < outRaw.Length; ++ j)
                     {
                         outData[chan][j] *= 1.0e3; // convert V -> mV
                     }

@@ -205,8 +205,8 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64R2Data
 		{
 			get
 			{
-				int millisecondsToSeconds = (int)(1000 * (durationSeconds - (int)durationSeconds));
-				TimeSpan timeSpan = new TimeSpan(0, durationHours, durationMinutes, (int)durationSeconds, millisecondsToSeconds);
+				int milliseconds = (int)(1000 * (durationSeconds - (int)durationSeconds));
+				TimeSpan timeSpan = new TimeSpan(0, durationHours, durationMinutes, (int)durationSeconds, milliseconds);
 				return timeSpan.TotalMilliseconds;
 			}
 		}
@@ -214,8 +214,8 @@ namespace ZenbeLor.Mobius.NoStimAcquireMed64R2Data
 		{
 			get
 			{
-				int millisecondsToSeconds = (int)(1000 * (intervalEverySeconds - (int)intervalEverySeconds));
-				TimeSpan timeSpan = new TimeSpan(0, intervalEveryHours, intervalEveryMinutes, (int)intervalEverySeconds, millisecondsToSeconds);
+				int milliseconds = (int)(1000 * (intervalEverySeconds - (int)intervalEverySeconds));
+				TimeSpan timeSpan = new TimeSpan(0, intervalEveryHours, intervalEveryMinutes, (int)intervalEverySeconds, milliseconds);
 				return timeSpan.TotalMilliseconds;
 			}
 		}
