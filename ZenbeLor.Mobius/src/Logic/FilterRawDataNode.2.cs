@@ -353,7 +353,7 @@ namespace ZenbeLor.Mobius.Logic
 
             #region (4) How many consecutive points get skipped for the new sampling points?
 
-            double index_stepsize =  (double)nOriPointsPerChannel/ (double)nSubPointsPerChannel;
+            double index_stepsize =  (double)nOriPointsPerChannel/ nSubPointsPerChannel;
             if (index_stepsize == 0)
                 throw PDebug.Ex(this, "Stepsize cannot be zero.");
             if(nSubPointsPerChannel == 0)
@@ -450,7 +450,7 @@ namespace ZenbeLor.Mobius.Logic
 
             #region (4) How many consecutive points get skipped for the new sampling points?
 
-            double index_stepsize = (double)nOriPointsPerChannel / (double)nSubPointsPerChannel;
+            double index_stepsize = (double)nOriPointsPerChannel / nSubPointsPerChannel;
             if (index_stepsize == 0)
                 throw PDebug.Ex(this, "Stepsize cannot be zero.");
             if (nSubPointsPerChannel == 0)

@@ -103,7 +103,7 @@ namespace ZenbeLor.Mobius.Logic {
             lock (ssLock) {
                 // The x range covers every buffered block: 500 ms blocks with 2 in the FIFO give
                 // 1000 ms.
-                settings.XMaxRange_ms = Math.Ceiling(med64DataIncoming.BlockInfo.BlockDuration_ms * (double)fifo.BufferLength);
+                settings.XMaxRange_ms = Math.Ceiling(med64DataIncoming.BlockInfo.BlockDuration_ms * fifo.BufferLength);
                 settings.YMaxRange_uV = ComputeMaxY(fifo);
 
                 // Deactivate autoscale flag even for AutoScale == true

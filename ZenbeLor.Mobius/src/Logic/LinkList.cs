@@ -85,7 +85,7 @@ namespace ZenbeLor.Mobius.Logic
 
             sw.WriteLine("    <link_list>");
             if (links != null)
-                for (uint i = 0; (long)i < links.Length; i++)
+                for (uint i = 0; i < links.Length; i++)
                 {
                     sw.WriteLine("        <link>");
                     // Only the IDs of the two nodes are written, not any of their other data.
@@ -164,7 +164,7 @@ namespace ZenbeLor.Mobius.Logic
             for (uint j = 0; j < index; j++)
                 newList[ii++] = links[j];
             newList[ii++] = link;
-            for (uint j = index; (long)j < this.Length; j++)
+            for (uint j = index; j < this.Length; j++)
                 newList[ii++] = links[j];
 
             links = newList;
@@ -189,7 +189,7 @@ namespace ZenbeLor.Mobius.Logic
             for (uint j = 0; j <= index; j++)
                 newList[ii++] = links[j];
             newList[ii++] = link;
-            for (uint j = index + 1; (long)j < this.Length; j++)
+            for (uint j = index + 1; j < this.Length; j++)
                 newList[ii++] = links[j];
 
             links = newList;
@@ -211,7 +211,7 @@ namespace ZenbeLor.Mobius.Logic
             uint ii = 0;
             for (uint j = 0; j < index; j++)
                 newList[ii++] = links[j];
-            for (uint j = index + 1; (long)j < this.Length; j++)
+            for (uint j = index + 1; j < this.Length; j++)
                 newList[ii++] = links[j];
 
             links = newList;

@@ -157,7 +157,7 @@ namespace ZenbeLor.Mobius.Logic
 
             // A null array still writes an empty node_list element.
             if (nodes != null)
-                for (uint i = 0; (long)i < nodes.Length; i++)
+                for (uint i = 0; i < nodes.Length; i++)
                 {
                     sw.WriteLine("        <node>");
                     sw.WriteLine("            <{0}>{1}</{0}>", "key", nodes[i].Key);

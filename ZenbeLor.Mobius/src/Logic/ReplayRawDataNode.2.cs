@@ -249,7 +249,7 @@ namespace ZenbeLor.Mobius.Logic
                 {
                     if (conductorParameterFile != null)
                     {
-                        double rawDuration_ms = ((double)conductorParameterFile.OneRecordSize / (conductorParameterFile.SamplingFreq_Hz)) * 1000.0;
+                        double rawDuration_ms = (conductorParameterFile.OneRecordSize / (conductorParameterFile.SamplingFreq_Hz)) * 1000.0;
                         return Math.Floor(rawDuration_ms);
                     }
                     
@@ -659,7 +659,7 @@ namespace ZenbeLor.Mobius.Logic
                 {
                     daqVoltageRange_V = DaqVoltageRange_V/preAmpGain;
                 }
-                this.conversionFactor = daqVoltageRange_V*1000.0 / (double)Int16.MaxValue;
+                this.conversionFactor = daqVoltageRange_V*1000.0 / Int16.MaxValue;
 
                 return true;
 
@@ -1187,11 +1187,11 @@ namespace ZenbeLor.Mobius.Logic
             /**********************************************
              * Replay metadata for the time range of this block (this block exists in multiple traces)
              */
-            double durationOfBlockInTrace_ms = (double)numSamples * oneTimeTick_ms;
+            double durationOfBlockInTrace_ms = numSamples * oneTimeTick_ms;
 
             // temporarily create a good replay duration
             int nBlocksInTrace = settings.TraceTo - settings.TraceFrom + 1; // user request
-            int approximateBlocksPerTrace = (int)Math.Ceiling((double)(this.TraceDurationFromFile_ms/500.0));
+            int approximateBlocksPerTrace = (int)Math.Ceiling(this.TraceDurationFromFile_ms/500.0);
             double totalDurationOfAllTraces_ms = this.TraceDurationFromFile_ms*nBlocksInTrace;
 
             /*
@@ -1214,7 +1214,7 @@ namespace ZenbeLor.Mobius.Logic
                     this.BlockType, activeChannels_cpy,
                     this.SamplingFreq_Hz, durationOfBlockInTrace_ms,
                     this.TraceDurationFromFile_ms,
-                    (int)(nativeBlock_.StimulationLoop), (int)(nativeBlock_.StimulationStep),
+                    nativeBlock_.StimulationLoop, nativeBlock_.StimulationStep,
                     nBlocksInTrace,
                     approximateBlocksPerTrace, // not accurate
                     totalDurationOfAllTraces_ms, // not accurate

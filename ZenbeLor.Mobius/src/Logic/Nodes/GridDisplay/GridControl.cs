@@ -212,7 +212,7 @@ namespace ZenbeLor.Mobius.Logic.Nodes.GridDisplay {
                 return;
             }
 
-            GRSupport.SupportCreateBitmapFont(gr, grControl1.GetHDC(), "Arial", (int)14, ref mLargeFontOpenGLDisplayListBase);
+            GRSupport.SupportCreateBitmapFont(gr, grControl1.GetHDC(), "Arial", 14, ref mLargeFontOpenGLDisplayListBase);
         }
 
         /// <summary>
@@ -548,7 +548,7 @@ namespace ZenbeLor.Mobius.Logic.Nodes.GridDisplay {
         /// </summary>
         private void DrawGrid(int rows, int cols, int lineWidth, bool stippleOn) {
             gr.glColor3f(gridColor.R / 255.0f, gridColor.G / 255.0f, gridColor.B / 255.0f);
-            gr.glLineWidth((float)lineWidth);
+            gr.glLineWidth(lineWidth);
 
             if (stippleOn) {
                 gr.glEnable(GR.GR_LINE_STIPPLE);
@@ -807,7 +807,7 @@ namespace ZenbeLor.Mobius.Logic.Nodes.GridDisplay {
 
             if (!double.TryParse(YRangeComboBox.Text, out newVal) || newVal <= 0) {
                 YRangeComboBox.Text = "25"; //half
-                yMaxRange_uV = (double)50;
+                yMaxRange_uV = 50;
                 FireSettingsChanged();
             } else {
                 double newRange = newVal * 2;
@@ -842,12 +842,12 @@ namespace ZenbeLor.Mobius.Logic.Nodes.GridDisplay {
 
             if (!double.TryParse(XRangeComboBox.Text, out newVal) || newVal <= 0) {
                 XRangeComboBox.Text = "100"; //1/5th
-                xMaxRange_ms = (double)500;
+                xMaxRange_ms = 500;
                 FireSettingsChanged();
             } else {
                 if (newVal > 500) {
                     XRangeComboBox.Text = "500";
-                    xMaxRange_ms = (double)2500;
+                    xMaxRange_ms = 2500;
                     FireSettingsChanged();
                 } else {
                     double newRange = newVal * 5;
