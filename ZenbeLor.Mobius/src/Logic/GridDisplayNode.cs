@@ -135,8 +135,7 @@ namespace ZenbeLor.Mobius.Logic {
           // Adds 5% headroom and rounds to a whole microvolt: a 200 uV peak gives 210, and 95 uV
           // gives 99.75, which rounds to 100.
           maxY = 1.05 * fifo.MaxYValue_uV; // give some headroom 
-          double maxYRounded = Math.Round(maxY); // round to whole micro volt
-          return maxYRounded;
+          return Math.Round(maxY); // round to whole micro volt
       }
 
 #region xml read/write methods

@@ -16,8 +16,7 @@ namespace ZenbeLor.Mobius.Logic {
       public object Clone() {
           // Only the references are copied, so the clone and the original share the same producer
           // and receiver nodes.
-          Link newlink = new Link(producerNode, receiverNode, dataType);
-          return newlink;
+          return new Link(producerNode, receiverNode, dataType);
       }
 
       public string DataType {

@@ -196,9 +196,7 @@ namespace ZenbeLor.Mobius.Logic
             /// <returns>a duplicate</returns>
             public Object Clone()
             {
-                PhaseMarker m = new PhaseMarker(timeStamp_secs, blockNumber, traceNumber, phaseName);
-
-                return m;
+                return new PhaseMarker(timeStamp_secs, blockNumber, traceNumber, phaseName);
             }
             #endregion
 

@@ -897,8 +897,7 @@ namespace ZenbeLor.Mobius.Logic
 			
 			lock(settings)
 			{
-            	string dirName = new FileInfo(filename).DirectoryName;
-                settings.BaseDirectory = dirName;
+                settings.BaseDirectory = new FileInfo(filename).DirectoryName;
 			}
 		}
 
@@ -941,8 +940,7 @@ namespace ZenbeLor.Mobius.Logic
 			
 			lock(settings)
 			{
-            	string dirName = new FileInfo(filename).DirectoryName;
-                settings.BaseDirectory = dirName;
+                settings.BaseDirectory = new FileInfo(filename).DirectoryName;
 			}
 		}
 
@@ -1468,8 +1466,7 @@ namespace ZenbeLor.Mobius.Logic
                 ConnectNodeLogics();
                 lock(settings)
 			    {
-            	    string dirName = new FileInfo(filename).DirectoryName;
-                    settings.BaseDirectory = dirName;
+                    settings.BaseDirectory = new FileInfo(filename).DirectoryName;
 			    }
 			}
 			catch (Exception e)

@@ -1220,10 +1220,8 @@ namespace ZenbeLor.Mobius.Logic
                     totalDurationOfAllTraces_ms, // not accurate
                     amplifierType, preAmpGain_, conversionFactor_);
 
-            TypeMed64Data dataBlock =
-                    new TypeMed64Data(xValues, dataMatrix,
+            return new TypeMed64Data(xValues, dataMatrix,
                         this.DaqVoltageRange_V, blockInfo);
-            return dataBlock;
 
         }//end-method
 
@@ -1328,10 +1326,8 @@ namespace ZenbeLor.Mobius.Logic
                     traceDuration_ms,
                     amplifierType, preAmpGain_, conversionFactor_);
 
-            TypeMed64Data dataBlock =
-                    new TypeMed64Data(xValues, dataMatrix,
+            return new TypeMed64Data(xValues, dataMatrix,
                         this.DaqVoltageRange_V, blockInfo);
-            return dataBlock;
 
         }//end-method
 

@@ -269,9 +269,7 @@ namespace ZenbeLor.Mobius.Logic
         private double ComputeCurrentBlockStartTime_ms()
         {
             double remainder = Math.Floor((toTime_ms - fromTime_ms) / blockDuration_ms);
-            double retValue = (remainder == 0.0) ? (fromTime_ms) : (remainder * blockDuration_ms);
-
-            return retValue;
+            return (remainder == 0.0) ? (fromTime_ms) : (remainder * blockDuration_ms);
         }
 
         private double ComputeCurrentBlockEndTime_ms()

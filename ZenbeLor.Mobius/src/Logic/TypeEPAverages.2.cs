@@ -32,8 +32,7 @@ namespace ZenbeLor.Mobius.Logic {
 
 		public object Clone(TypeEPAverages type) {
 			EPAverages newData = type.Data == null? null:(EPAverages)type.Data.Clone();
-			TypeEPAverages newType = new TypeEPAverages(newData, type.sessionStartTime, type.fileNamePrefix, type.SettingsSnapshot, this.storageFormat);	
-			return  newType;
+			return new TypeEPAverages(newData, type.sessionStartTime, type.fileNamePrefix, type.SettingsSnapshot, this.storageFormat);
 		}
 
 		public ComputeEPAveragesSettings SettingsSnapshot {
@@ -63,8 +62,7 @@ namespace ZenbeLor.Mobius.Logic {
 		/// <param name="firstBlockInTheFile"></param>
 		/// <returns></returns>
 		public string GetDataAsString(bool firstBlockInTheFile) {
-			string retVal = this.SaveToString(firstBlockInTheFile);
-			return retVal;
+			return this.SaveToString(firstBlockInTheFile);
 		}
 
 		/// <summary>

@@ -20,10 +20,9 @@ namespace ZenbeLor.Mobius.Logic.Tools
         /// </example>
         public static string GetIDNumber(string Id)
         {
-            string s = Id;
             string[] sSplit;
             string sRv = string.Empty;
-            sSplit = s.Split('_');
+            sSplit = Id.Split('_');
             if (sSplit.Length > 0)
             {
                 sRv = sSplit[sSplit.Length - 1];
