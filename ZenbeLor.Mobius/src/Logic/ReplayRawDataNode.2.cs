@@ -1133,12 +1133,12 @@ namespace ZenbeLor.Mobius.Logic
 
             // finesse data to probe extents
             decimal nPointsPerMillisecond = (decimal)(this.SamplingFreq_Hz / 1000.0);
-            decimal startMicrosecond = (decimal)startOffsetIntoBlock_ms * nPointsPerMillisecond;
-            decimal endMicrosecond = (decimal)endOffsetIntoBlock_ms * nPointsPerMillisecond;
-            int numSamples = (int)endMicrosecond - (int)startMicrosecond + 1;
+            decimal startSample = (decimal)startOffsetIntoBlock_ms * nPointsPerMillisecond;
+            decimal endSample = (decimal)endOffsetIntoBlock_ms * nPointsPerMillisecond;
+            int numSamples = (int)endSample - (int)startSample + 1;
             System.Console.WriteLine("GetNativeDataBlock:\n" + 
                 String.Format("numOriginalSamples = {0} numSamples = {1} startSample = {2} endSample = {3}",
-                    numOriginalSamples, numSamples, startMicrosecond, endMicrosecond));
+                    numOriginalSamples, numSamples, startSample, endSample));
 
             // to save space and memory in the disk buffer not padded with null valus for fragmentary points
             double[] xValues = null;
@@ -1164,8 +1164,8 @@ namespace ZenbeLor.Mobius.Logic
             double oneTimeTick_ms = 1000.0/this.SamplingFreq_Hz;
             
             // map the selected channels
-            for (int ptidx_src = (int)startMicrosecond, ptidx_dst = 0;
-                ptidx_src <= (int)endMicrosecond && ptidx_dst < numOriginalSamples && ptidx_src < data.GetLength(0);
+            for (int ptidx_src = (int)startSample, ptidx_dst = 0;
+                ptidx_src <= (int)endSample && ptidx_dst < numOriginalSamples && ptidx_src < data.GetLength(0);
                 ptidx_src++, ptidx_dst++)
             {
                 xValues[ptidx_dst] = nativeBlock_.BlockStartOffset.TotalMilliseconds + startOffsetIntoBlock_ms + ptidx_dst*oneTimeTick_ms;
