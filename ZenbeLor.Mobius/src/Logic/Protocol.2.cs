@@ -1029,7 +1029,7 @@ namespace ZenbeLor.Mobius.Logic
 					string key = null;
 					string id = null;
 					string custom_name = null;
-					string element = null;
+					string libraryName = null;
 					string producer_id = null;
 					string receiver_id = null;
 					string datatype = null;
@@ -1224,7 +1224,7 @@ namespace ZenbeLor.Mobius.Logic
 								else if (xtr.Name == "library_name" )
 								{
 									inLibraryName = false; 
-									string loadErrMsg = this.nodeLibrary.LoadFromFile((startupPath + "mobius_files\\libraries\\" + element + "\\main.xml").Replace('\\', Path.DirectorySeparatorChar));
+									string loadErrMsg = this.nodeLibrary.LoadFromFile((startupPath + "mobius_files\\libraries\\" + libraryName + "\\main.xml").Replace('\\', Path.DirectorySeparatorChar));
 									if (loadErrMsg != null)
 									{
 										this.Reset();
@@ -1382,7 +1382,7 @@ namespace ZenbeLor.Mobius.Logic
 							{
 								if (inProtocol == true && inLibraryName == true)
 								{
-									element = xtr.Value;
+									libraryName = xtr.Value;
 								}
 								if (inProtocol == true && inNode == true && inKey == true)
 								{
