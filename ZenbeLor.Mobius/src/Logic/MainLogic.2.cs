@@ -790,10 +790,10 @@ namespace ZenbeLor.Mobius.Logic
 		}
 
 		public void SetHeadSwitchDelay(
-            int head 
+            int delay 
             )
 		{
-			protocol.SetHeadSwitchDelay( head );
+			protocol.SetHeadSwitchDelay( delay );
 		}
 
 		public void SelectHead(

@@ -1609,12 +1609,12 @@ namespace ZenbeLor.Mobius.Logic
 		/// <summary>
 		/// Passes the head switch delay to each producer node.
 		/// </summary>
-		public void SetHeadSwitchDelay(int head)
+		public void SetHeadSwitchDelay(int delay)
 		{
 			for (int i = 0; i < nodeList.Length; i++)
 			{
 				if (nodeList.Nodes[i].NodeLogic is BaseAsyncProducerNode)
-					((BaseAsyncProducerNode)nodeList.Nodes[i].NodeLogic).SetHeadSwitchDelay(head);
+					((BaseAsyncProducerNode)nodeList.Nodes[i].NodeLogic).SetHeadSwitchDelay(delay);
 			}
 		}
 
