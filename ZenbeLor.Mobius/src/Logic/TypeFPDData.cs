@@ -63,15 +63,15 @@ namespace ZenbeLor.Mobius.Logic
         /// <summary>
         /// Constructor. Deep-clones the FPDData instance.
         /// </summary>
-        /// <param name="csfd"></param>
+        /// <param name="fpdData"></param>
         /// <param name="activeChannels"></param>
         /// <param name="sessionStartTime"></param>
         /// <param name="fileNamePrefix"></param>
         /// <param name="settingsDirty"></param>
-        public TypeFPDData(FPDData csfd, bool[] activeChannels, DateTime sessionStartTime, string fileNamePrefix,
+        public TypeFPDData(FPDData fpdData, bool[] activeChannels, DateTime sessionStartTime, string fileNamePrefix,
                               bool settingsDirty)
         {
-            this.data = csfd == null ? null : (FPDData)csfd.Clone();
+            this.data = fpdData == null ? null : (FPDData)fpdData.Clone();
             this.activeChannels = (bool[])activeChannels.Clone();
             this.sessionStartTime = sessionStartTime;
             this.fileNamePrefix = fileNamePrefix;
