@@ -208,7 +208,7 @@ namespace ZenbeLor.Mobius.Logic
 
             if (firstBlockInTheFile)
             {
-                string baseDataFilename = String.Empty;
+                string exportDirectory = String.Empty;
 
                 // default behavior
                 String name = (uniqueDataFilePrefix == null || uniqueDataFilePrefix == String.Empty) ? "no-name" : uniqueDataFilePrefix;
@@ -219,12 +219,12 @@ namespace ZenbeLor.Mobius.Logic
 
                 lock (ssLock)
                 {
-                    baseDataFilename = settings.ExportDirectory;
+                    exportDirectory = settings.ExportDirectory;
                 }
 
                 // Form full path names (export directory or native data directory)
-                if (baseDataFilename != null && baseDataFilename != String.Empty)
-                    this.destFileName = baseDataFilename + Path.DirectorySeparatorChar + name + ".modat";
+                if (exportDirectory != null && exportDirectory != String.Empty)
+                    this.destFileName = exportDirectory + Path.DirectorySeparatorChar + name + ".modat";
                 else
                     this.destFileName = protocol.settings.BaseDirectory + Path.DirectorySeparatorChar + name + ".modat";
 
@@ -284,7 +284,7 @@ namespace ZenbeLor.Mobius.Logic
             // create a new datafile if this is the first block.
             if (firstBlockInTheFile)
             {
-                string baseDataFilename = String.Empty;
+                string exportDirectory = String.Empty;
 
                 // default behavior
                 String name = (uniqueDataFilePrefix == null || uniqueDataFilePrefix == String.Empty) ? "no-name" : uniqueDataFilePrefix;
@@ -295,14 +295,14 @@ namespace ZenbeLor.Mobius.Logic
 
                 lock (ssLock)
                 {
-                    baseDataFilename = settings.ExportDirectory;
+                    exportDirectory = settings.ExportDirectory;
                 }
 
                 // Form full path names (export directory or native data directory)
-                if (baseDataFilename != null && baseDataFilename != String.Empty)
+                if (exportDirectory != null && exportDirectory != String.Empty)
                 {
-                    this.destHeaderFileName = baseDataFilename + Path.DirectorySeparatorChar + name + ".hdr";
-                    this.destFileName = baseDataFilename + Path.DirectorySeparatorChar + name + ".bin";
+                    this.destHeaderFileName = exportDirectory + Path.DirectorySeparatorChar + name + ".hdr";
+                    this.destFileName = exportDirectory + Path.DirectorySeparatorChar + name + ".bin";
                 }
                 else
                 {
@@ -391,7 +391,7 @@ namespace ZenbeLor.Mobius.Logic
             }
             if (firstBlockInTheFile)
             {
-                string baseDataFilename = String.Empty;
+                string exportDirectory = String.Empty;
 
                 // default behavior
                 String name = (uniqueDataFilePrefix == null || uniqueDataFilePrefix == String.Empty) ? "no-name" : uniqueDataFilePrefix;
@@ -409,13 +409,13 @@ namespace ZenbeLor.Mobius.Logic
 
                 lock (ssLock)
                 {
-                    baseDataFilename = settings.ExportDirectory;
+                    exportDirectory = settings.ExportDirectory;
                 }
 
                 // Form full path names (export directory or native data directory)
-                if (baseDataFilename != null && baseDataFilename != String.Empty)
+                if (exportDirectory != null && exportDirectory != String.Empty)
                     // Form full path names (export directory or native data directory)
-                    this.destFileName = baseDataFilename + Path.DirectorySeparatorChar + name + "--step" + stepStr + ".modat";
+                    this.destFileName = exportDirectory + Path.DirectorySeparatorChar + name + "--step" + stepStr + ".modat";
                 else
                     this.destFileName = protocol.settings.BaseDirectory + Path.DirectorySeparatorChar + name + "-step" + stepStr + ".modat";
 
@@ -481,7 +481,7 @@ namespace ZenbeLor.Mobius.Logic
             // create a new datafile if this is the first block.
             if (firstBlockInTheFile)
             {
-                string baseDataFilename = String.Empty;
+                string exportDirectory = String.Empty;
 
                 // default behavior
                 String name = (uniqueDataFilePrefix == null || uniqueDataFilePrefix == String.Empty) ? "no-name" : uniqueDataFilePrefix;
@@ -492,14 +492,14 @@ namespace ZenbeLor.Mobius.Logic
 
                 lock (ssLock)
                 {
-                    baseDataFilename = settings.ExportDirectory;
+                    exportDirectory = settings.ExportDirectory;
                 }
 
                 // Form full path names (export directory or native data directory)
-                if (baseDataFilename != null && baseDataFilename != String.Empty)
+                if (exportDirectory != null && exportDirectory != String.Empty)
                 {
-                    this.destHeaderFileName = baseDataFilename + Path.DirectorySeparatorChar + name + "-" + (selectedStep + 1) + ".hdr";
-                    this.destFileName = baseDataFilename + Path.DirectorySeparatorChar + name + "-" + (selectedStep + 1) + ".bin";
+                    this.destHeaderFileName = exportDirectory + Path.DirectorySeparatorChar + name + "-" + (selectedStep + 1) + ".hdr";
+                    this.destFileName = exportDirectory + Path.DirectorySeparatorChar + name + "-" + (selectedStep + 1) + ".bin";
                 }
                 else
                 {
@@ -587,7 +587,7 @@ namespace ZenbeLor.Mobius.Logic
 
             if (firstBlockInTheFile || traceNumber != this.prevTraceNumber)
             {
-                string baseDataFilename = String.Empty;
+                string exportDirectory = String.Empty;
 
                 // default behavior
                 String name = (uniqueDataFilePrefix == null || uniqueDataFilePrefix == String.Empty) ? "no-name" : uniqueDataFilePrefix;
@@ -605,12 +605,12 @@ namespace ZenbeLor.Mobius.Logic
 
                 lock (ssLock)
                 {
-                    baseDataFilename = settings.ExportDirectory;
+                    exportDirectory = settings.ExportDirectory;
                 }
 
                 // Form full path names (export directory or native data directory)
-                if (baseDataFilename != null && baseDataFilename != String.Empty)
-                    this.destFileName = baseDataFilename + Path.DirectorySeparatorChar + name + "-trace" + tracePlaceholderStr + ".modat";
+                if (exportDirectory != null && exportDirectory != String.Empty)
+                    this.destFileName = exportDirectory + Path.DirectorySeparatorChar + name + "-trace" + tracePlaceholderStr + ".modat";
                 else
                     this.destFileName = protocol.settings.BaseDirectory + Path.DirectorySeparatorChar + name + "-trace" + tracePlaceholderStr + ".modat";
                 PDebug.Tag(this, "Target Directory = " + this.destFileName);
@@ -674,7 +674,7 @@ namespace ZenbeLor.Mobius.Logic
             // create a new datafile if this is the first block.
             if (firstBlockInTheFile || traceNumber != this.prevTraceNumber)
             {
-                string baseDataFilename = String.Empty;
+                string exportDirectory = String.Empty;
 
                 // default behavior
                 String name = (uniqueDataFilePrefix == null || uniqueDataFilePrefix == String.Empty) ? "no-name" : uniqueDataFilePrefix;
@@ -686,14 +686,14 @@ namespace ZenbeLor.Mobius.Logic
 
                 lock (ssLock)
                 {
-                    baseDataFilename = settings.ExportDirectory;
+                    exportDirectory = settings.ExportDirectory;
                 }
 
                 // Form full path names (export directory or native data directory)
-                if (baseDataFilename != null && baseDataFilename != String.Empty)
+                if (exportDirectory != null && exportDirectory != String.Empty)
                 {
-                    this.destHeaderFileName = baseDataFilename + Path.DirectorySeparatorChar + name + "-" + (stepNumber + 1) + "-" + tracePlaceholderStr + ".hdr";
-                    this.destFileName = baseDataFilename + Path.DirectorySeparatorChar + name + "-" + (stepNumber + 1) + "-" + tracePlaceholderStr + ".bin";
+                    this.destHeaderFileName = exportDirectory + Path.DirectorySeparatorChar + name + "-" + (stepNumber + 1) + "-" + tracePlaceholderStr + ".hdr";
+                    this.destFileName = exportDirectory + Path.DirectorySeparatorChar + name + "-" + (stepNumber + 1) + "-" + tracePlaceholderStr + ".bin";
                 }
                 else
                 {
