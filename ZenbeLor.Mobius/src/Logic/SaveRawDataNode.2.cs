@@ -234,7 +234,7 @@ namespace ZenbeLor.Mobius.Logic
                 double preAmpGain = medData.BlockInfo.PreAmpGain;           // get this from block -ref- ... RigConfig may have updated this....
 
                 // pick up the conversion factor from the block info
-                double filtGain = medData.BlockInfo.ConversionFactor;
+                double conversionFactor = medData.BlockInfo.ConversionFactor;
 
                 // derive tolerance from sampling frequency, which comes from the hardware control node
                 // tolerance is in discrete samples (assuming the data has shown up properly)
@@ -251,7 +251,7 @@ namespace ZenbeLor.Mobius.Logic
                         medData.BlockInfo.TraceDuration_ms,
                         medData.DaqVoltageRange_V,
                         preAmpGain,
-                        filtGain,
+                        conversionFactor,
                         medData.BlockInfo.ActiveChannels_cpy,
                         medData.BlockInfo.SessionStartTime);
                 
@@ -425,7 +425,7 @@ namespace ZenbeLor.Mobius.Logic
                 double preAmpGain = medData.BlockInfo.PreAmpGain;           // get this from block -ref- ... RigConfig may have updated this....
 
                 // pick up the conversion factor from the block info
-                double filtGain = medData.BlockInfo.ConversionFactor;
+                double conversionFactor = medData.BlockInfo.ConversionFactor;
 
                 // derive tolerance from sampling frequency, which comes from the hardware control node
                 // tolerance is in discrete samples (assuming the data has shown up properly)
@@ -435,7 +435,7 @@ namespace ZenbeLor.Mobius.Logic
 
                 s = fbFifo.Open(this.srcFileName, snapshotSettings.StorageEnabled,
                                 preAlignBufferSizeInBytes, medData.BlockInfo.NumTraces, medData.BlockInfo.NumBlocksPerTrace, medData.BlockInfo.SamplingFreq_Hz, medData.BlockInfo.TraceDuration_ms,
-                                medData.DaqVoltageRange_V, preAmpGain, filtGain, medData.BlockInfo.ActiveChannels_cpy, medData.BlockInfo.SessionStartTime);
+                                medData.DaqVoltageRange_V, preAmpGain, conversionFactor, medData.BlockInfo.ActiveChannels_cpy, medData.BlockInfo.SessionStartTime);
                 if (s != null)
                 {
                     fileIsOpen = false;
@@ -621,7 +621,7 @@ namespace ZenbeLor.Mobius.Logic
                 double preAmpGain = medData.BlockInfo.PreAmpGain;           // get this from block -ref- ... RigConfig may have updated this....
 
                 // pick up the conversion factor from the block info
-                double filtGain = medData.BlockInfo.ConversionFactor;
+                double conversionFactor = medData.BlockInfo.ConversionFactor;
 
                 // derive tolerance from sampling frequency, which comes from the hardware control node
                 // tolerance is in discrete samples (assuming the data has shown up properly)
@@ -632,7 +632,7 @@ namespace ZenbeLor.Mobius.Logic
 
                 s = fbFifo.Open(this.srcFileName, snapshotSettings.StorageEnabled,
                                 preAlignBufferSizeInBytes, 1, medData.BlockInfo.NumBlocksPerTrace, medData.BlockInfo.SamplingFreq_Hz, medData.BlockInfo.TraceDuration_ms,
-                                medData.DaqVoltageRange_V, preAmpGain, filtGain, 
+                                medData.DaqVoltageRange_V, preAmpGain, conversionFactor, 
                                 medData.BlockInfo.ActiveChannels_cpy, medData.BlockInfo.SessionStartTime);
                 if (s != null)
                 {
