@@ -241,10 +241,10 @@ namespace ZenbeLor.Mobius.Logic
                 // if tolerance is in samples, then pre-align buffer must == one sample
                 // >= 20000Hz => 500 us data blocksize is typical
                 System.Console.WriteLine("Opening file from inside SaveRawData ...");
-                int preAlignBufferSizeInBytes = (int) ((medData.BlockInfo.SamplingFreq_Hz * 500.0) / 1000.0);
+                int maxSamplesPerChannel = (int) ((medData.BlockInfo.SamplingFreq_Hz * 500.0) / 1000.0);
                 if (!fileIsOpen)      // Use flag - only do this the first time through for every file.
                     s = fbFifo.Open(this.srcFileName, snapshotSettings.StorageEnabled,
-                        preAlignBufferSizeInBytes,
+                        maxSamplesPerChannel,
                         medData.BlockInfo.NumTraces,
                         medData.BlockInfo.NumBlocksPerTrace,
                         medData.BlockInfo.SamplingFreq_Hz,
@@ -431,10 +431,10 @@ namespace ZenbeLor.Mobius.Logic
                 // tolerance is in discrete samples (assuming the data has shown up properly)
                 // if tolerance is in samples, then pre-align buffer must == one sample
                 // >= 20000Hz => 500 us data blocksize is typical
-                int preAlignBufferSizeInBytes = (int)((medData.BlockInfo.SamplingFreq_Hz * 500.0) / 1000.0);
+                int maxSamplesPerChannel = (int)((medData.BlockInfo.SamplingFreq_Hz * 500.0) / 1000.0);
 
                 s = fbFifo.Open(this.srcFileName, snapshotSettings.StorageEnabled,
-                                preAlignBufferSizeInBytes, medData.BlockInfo.NumTraces, medData.BlockInfo.NumBlocksPerTrace, medData.BlockInfo.SamplingFreq_Hz, medData.BlockInfo.TraceDuration_ms,
+                                maxSamplesPerChannel, medData.BlockInfo.NumTraces, medData.BlockInfo.NumBlocksPerTrace, medData.BlockInfo.SamplingFreq_Hz, medData.BlockInfo.TraceDuration_ms,
                                 medData.DaqVoltageRange_V, preAmpGain, conversionFactor, medData.BlockInfo.ActiveChannels_cpy, medData.BlockInfo.SessionStartTime);
                 if (s != null)
                 {
@@ -628,10 +628,10 @@ namespace ZenbeLor.Mobius.Logic
                 // if tolerance is in samples, then pre-align buffer must == one sample
                 // >= 20000Hz => 500 us data blocksize is typical
                 System.Console.WriteLine("Opening file from inside SaveRawData ...");
-                int preAlignBufferSizeInBytes = (int)((medData.BlockInfo.SamplingFreq_Hz * 500.0) / 1000.0);
+                int maxSamplesPerChannel = (int)((medData.BlockInfo.SamplingFreq_Hz * 500.0) / 1000.0);
 
                 s = fbFifo.Open(this.srcFileName, snapshotSettings.StorageEnabled,
-                                preAlignBufferSizeInBytes, 1, medData.BlockInfo.NumBlocksPerTrace, medData.BlockInfo.SamplingFreq_Hz, medData.BlockInfo.TraceDuration_ms,
+                                maxSamplesPerChannel, 1, medData.BlockInfo.NumBlocksPerTrace, medData.BlockInfo.SamplingFreq_Hz, medData.BlockInfo.TraceDuration_ms,
                                 medData.DaqVoltageRange_V, preAmpGain, conversionFactor, 
                                 medData.BlockInfo.ActiveChannels_cpy, medData.BlockInfo.SessionStartTime);
                 if (s != null)
