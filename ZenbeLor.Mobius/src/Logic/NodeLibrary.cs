@@ -104,7 +104,7 @@ namespace ZenbeLor.Mobius.Logic
             reader.XmlResolver = null;
 
             //Node properties.
-            string key = null, title = null;
+            string category = null, title = null;
             Prereq[] prereqs = null;
             Product product = null;
             string description = null, hashKey = null;
@@ -212,7 +212,7 @@ namespace ZenbeLor.Mobius.Logic
                         if (reader.Name == "node")
                         {
                             isNodeElement = true;
-                            key = null;
+                            category = null;
                             title = null;
                             prereqs = null;
                             product = null;
@@ -250,7 +250,7 @@ namespace ZenbeLor.Mobius.Logic
 
                             if (copyProtection.HasValidKey(hashKey))
                             {
-                                Node node = new Node(hashKey, key, title, null, prereqs, product, 
+                                Node node = new Node(hashKey, category, title, null, prereqs, product, 
                                     description, null, null, null);
                                 nodeList.Append(node);
                             }
@@ -271,7 +271,7 @@ namespace ZenbeLor.Mobius.Logic
                         }
                         if (isLibraryElement && isNodeElement != false && isCategorySubelement != false)
                         {
-                            key = reader.Value;
+                            category = reader.Value;
                             continue;
                         }
                         if (isLibraryElement && isNodeElement != false && isTitleSubelement != false)
