@@ -556,7 +556,7 @@ namespace ZenbeLor.Mobius.Logic
               throw PDebug.Ex(this, "This method is invalid on permanent data files");
 
           // the first 123 bytes are for the global header
-          long pos = 123 + (long)blockNum * (35 + maxBlockSizeData);
+          long pos = NativeGlobalHeader.SizeOnDisk + (long)blockNum * (NativeDataFileBlock.HeaderSizeOnDisk + maxBlockSizeData);
 
           lock (this.lockWrite)
               fs.Seek(pos, SeekOrigin.Begin);
