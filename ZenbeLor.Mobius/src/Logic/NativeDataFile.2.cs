@@ -27,7 +27,7 @@ namespace ZenbeLor.Mobius.Logic
     //--------------------------------------------------------------------------
       public static void Write ( BinaryWriter bw ,
                                  int traceNumber ,
-                                 int totalNumBlocks ,
+                                 int blockNumber ,
                                  double traceOffset_ms ,
                                  double blockOffset_ms ,
                                  int nPoints ,
@@ -43,7 +43,7 @@ namespace ZenbeLor.Mobius.Logic
                                  int stimulationLoop ,
                                  int stimulationStep )
       {
-         WriteHeader ( bw , traceNumber , totalNumBlocks ,
+         WriteHeader ( bw , traceNumber , blockNumber ,
                        traceOffset_ms , blockOffset_ms ,
                        nPoints , isFirstBlockOfTrace , isLastBlockOfTrace ,
                        stimulationLoop , stimulationStep ) ;
@@ -55,7 +55,7 @@ namespace ZenbeLor.Mobius.Logic
     //--------------------------------------------------------------------------
       private static void WriteHeader ( BinaryWriter bw ,
                                         int traceNumber ,
-                                        int totalNumBlocks ,
+                                        int blockNumber ,
                                         double traceOffset_ms ,
                                         double blockOffset_ms ,
                                         int nPoints ,
@@ -65,7 +65,7 @@ namespace ZenbeLor.Mobius.Logic
                                         int stimulationStep )
       {
          bw.Write ( traceNumber ) ;
-         bw.Write ( totalNumBlocks ) ;
+         bw.Write ( blockNumber ) ;
          bw.Write ( traceOffset_ms ) ;
          bw.Write ( blockOffset_ms ) ;
          bw.Write ( nPoints ) ;
