@@ -235,7 +235,7 @@ namespace ZenbeLor.Mobius.Logic
         {
             get
             {
-                int countSpikes = 0;
+                int chWithSpikes = 0;
                 int chCount = BlockInfo.NumChannels;
                 int chActive = 0;
                 for (int i = 0; i < chCount; i++)
@@ -244,13 +244,13 @@ namespace ZenbeLor.Mobius.Logic
                     {
                         chActive++;
                         if (SpikesInAllChannels[i].Count > 0)
-                            countSpikes++;
+                            chWithSpikes++;
                     }
                 }
 
                 double pc = Double.NaN;
                 if (chActive != 0)
-                    pc = 100.0 * countSpikes / chActive;
+                    pc = 100.0 * chWithSpikes / chActive;
                 return pc;
             }
         }
