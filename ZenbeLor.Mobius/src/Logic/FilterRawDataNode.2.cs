@@ -187,21 +187,21 @@ namespace ZenbeLor.Mobius.Logic
                 #endregion (2)
 
                 #region (3) Create a new Bessel filter object with the required properties:
-                BesselHighpassFilter highPassFilterButter
+                BesselHighpassFilter highPassFilterBessel
                     = new BesselHighpassFilter(poles, rawData.BlockInfo.SamplingFreq_Hz, cutoffFreq_Hz);
                 #endregion (3)
 
                 #region (4) Apply the Bessel filter to each data channel that had some data in it.
                 for (int iChannel = 0; iChannel < nChannels; iChannel++)
                 {
-                    highPassFilterButter.Reset(); // need to flush out the history
+                    highPassFilterBessel.Reset(); // need to flush out the history
                     if (!activeChannels[iChannel])
                         continue;
                     else
                     {
                         for (uint timeIndex = 0; timeIndex < nPointsPerChannel; timeIndex++)
                             oneYVector[timeIndex] = yValuesMatrix[timeIndex, iChannel];
-                        oneYVectorFiltered = highPassFilterButter.FilterData(oneYVector);
+                        oneYVectorFiltered = highPassFilterBessel.FilterData(oneYVector);
                         for (uint timeIndex = 0; timeIndex < nPointsPerChannel; timeIndex++)
                             yValuesMatrix[timeIndex, iChannel]
                                 = oneYVectorFiltered[timeIndex];
