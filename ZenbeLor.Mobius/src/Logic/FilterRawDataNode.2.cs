@@ -111,7 +111,7 @@ namespace ZenbeLor.Mobius.Logic
                 {
                     for (uint j = 0; j < nPointsPerChannel; j++)
                         oneYVector[j] = yValuesMatrix[j, iChannel];
-                    FilterOneChannelMean(oneYVector, ref oneYVectorFiltered, (double)rawData.BlockInfo.SamplingFreq_Hz, settingsSnapshot);
+                    FilterOneChannelMean(oneYVector, ref oneYVectorFiltered, rawData.BlockInfo.SamplingFreq_Hz, settingsSnapshot);
                     for (uint j = 0; j < nPointsPerChannel; j++)
                         yValuesMatrix[j, iChannel] = oneYVectorFiltered[j];
                 }
@@ -299,7 +299,7 @@ namespace ZenbeLor.Mobius.Logic
                 {
                     for (uint j = 0; j < nPointsPerChannel; j++)
                         oneYVector[j] = yValuesMatrix[j, iChannel];
-                    FilterOneChannelSmoothing(oneYVector, ref oneYVectorFiltered, (double)rawData.BlockInfo.SamplingFreq_Hz, settingsSnapshot);
+                    FilterOneChannelSmoothing(oneYVector, ref oneYVectorFiltered, rawData.BlockInfo.SamplingFreq_Hz, settingsSnapshot);
                     for (uint j = 0; j < nPointsPerChannel; j++)
                         yValuesMatrix[j, iChannel] = oneYVectorFiltered[j];
                 }
