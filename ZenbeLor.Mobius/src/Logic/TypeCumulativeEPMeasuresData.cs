@@ -393,11 +393,11 @@ namespace ZenbeLor.Mobius.Logic
     {
       get
       {
-        int numPrimaryMeasures = (shiftedData == null ? data.NumMeasures : data.NumMeasures + shiftedData.NumMeasures); //same as cumulative measures
+        int numMeasures = (shiftedData == null ? data.NumMeasures : data.NumMeasures + shiftedData.NumMeasures); //same as cumulative measures
         string[][] ret = new string[nChannels][];
         for (int ch = 0; ch < nChannels; ch++)
         {
-          ret[ch] = new string[numPrimaryMeasures];
+          ret[ch] = new string[numMeasures];
         }
         for (int m = 0; m < data.NumMeasures; m++)
         {
@@ -409,7 +409,7 @@ namespace ZenbeLor.Mobius.Logic
         }
         if (shiftedData != null)
         {
-          for (int m = data.NumMeasures; m < numPrimaryMeasures; m++)
+          for (int m = data.NumMeasures; m < numMeasures; m++)
           {
             string name = "Shifted " + settingsSnapshot.MyMeasures.GetMeasure_ref(m - data.NumMeasures).Name;
             for (int ch = 0; ch < nChannels; ch++)
