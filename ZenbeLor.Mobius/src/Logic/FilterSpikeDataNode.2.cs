@@ -76,8 +76,7 @@ namespace ZenbeLor.Mobius.Logic
                 throw PDebug.Ex(this, "Invalid filter type: " + (int)settingsSnapshot.FilterType);
 			}
 
-			DataPacketEventArgs newDpea = new DataPacketEventArgs(spikeData);
-			FirePacketReady(newDpea);
+			FirePacketReady(new DataPacketEventArgs(spikeData));
 		}
 
 
