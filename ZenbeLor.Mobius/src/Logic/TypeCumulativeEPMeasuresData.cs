@@ -104,7 +104,7 @@ namespace ZenbeLor.Mobius.Logic
 
         for (int i = 0; i < traceStimParadigms.Count; i++)
         {
-          if (traceStimParadigms[i] >= 0 && traceStimParadigms[i] < 8)
+          if (traceStimParadigms[i] >= 0 && traceStimParadigms[i] < Magic.NumStimSteps)
           {
             activeSPs[traceStimParadigms[i] + 1] = true;
           }
@@ -250,7 +250,7 @@ namespace ZenbeLor.Mobius.Logic
 
       for (int i = 0; i < traceStimParadigms.Count; i++)
       {
-        if (traceStimParadigms[i] >= 0 && traceStimParadigms[i] < 8)
+        if (traceStimParadigms[i] >= 0 && traceStimParadigms[i] < Magic.NumStimSteps)
         {
           activeSPs[traceStimParadigms[i] + 1] = true;
         }
