@@ -81,14 +81,14 @@ namespace ZenbeLor.Mobius.Logic
         /// <summary>
         /// Copy constructor.
         /// </summary>
-        /// <param name="tcsfd">instance to copy</param>
-        public TypeFPDData(TypeFPDData tcsfd)
+        /// <param name="typeFpdData">instance to copy</param>
+        public TypeFPDData(TypeFPDData typeFpdData)
         {
-            this.data = tcsfd.Data == null ? null : (FPDData)tcsfd.Data.Clone();
-            this.activeChannels = (bool[])tcsfd.activeChannels.Clone();
-            this.sessionStartTime = tcsfd.sessionStartTime;
-            this.fileNamePrefix = tcsfd.fileNamePrefix;
-            this.settingsDirty = tcsfd.settingsDirty;
+            this.data = typeFpdData.Data == null ? null : (FPDData)typeFpdData.Data.Clone();
+            this.activeChannels = (bool[])typeFpdData.activeChannels.Clone();
+            this.sessionStartTime = typeFpdData.sessionStartTime;
+            this.fileNamePrefix = typeFpdData.fileNamePrefix;
+            this.settingsDirty = typeFpdData.settingsDirty;
         }
         
         #region Public methods
