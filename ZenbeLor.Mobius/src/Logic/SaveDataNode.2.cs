@@ -143,19 +143,19 @@ namespace ZenbeLor.Mobius.Logic
 
             lock (openFileLock)
             {
-                bool lastStream = false;
+                bool firstBlockInTheFile = false;
 
                 if (stream == null && snapshotSettings.StorageEnabled)
                 {
                     OpenOutputFile(snapshotSettings, ((ITypeSaveAsciiData)dpea.Data).SessionStartTime,
                                    ((ITypeSaveAsciiData)dpea.Data).FileNamePrefix, dpea.Data);
 
-                    lastStream = true;
+                    firstBlockInTheFile = true;
                 }
 
                 if (stream != null && snapshotSettings.StorageEnabled)
                 {
-                    ((ITypeSaveAsciiData)dpea.Data).SaveAsciiToStream(stream, lastStream);
+                    ((ITypeSaveAsciiData)dpea.Data).SaveAsciiToStream(stream, firstBlockInTheFile);
                 }
             }
         }
