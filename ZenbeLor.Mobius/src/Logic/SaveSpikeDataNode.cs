@@ -130,8 +130,8 @@ namespace ZenbeLor.Mobius.Logic
                 // lazy file open if storage on and we haven't already
                 if (stream == null && ss.StorageEnabled)
                 {
-                    ITypeSaveSpikeData sabi = (ITypeSaveSpikeData)dpea.Data;
-                    OpenOutputFile(ss, sabi.SessionStartTime, sabi.FileNamePrefix);
+                    ITypeSaveSpikeData spikeData = (ITypeSaveSpikeData)dpea.Data;
+                    OpenOutputFile(ss, spikeData.SessionStartTime, spikeData.FileNamePrefix);
                     // Tells SaveAsciiToStream that this write starts a newly created file.
                     firstBlockInTheFile = true;
                 }
