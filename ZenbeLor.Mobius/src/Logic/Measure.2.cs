@@ -218,9 +218,9 @@ namespace ZenbeLor.Mobius.Logic
             }
         }
 
-        public void SetYCursor(int channel, int cursor, double value_ms)
+        public void SetYCursor(int channel, int cursor, double value_uV)
         {
-            if (double.IsNaN(value_ms))
+            if (double.IsNaN(value_uV))
             {
                 PDebug.Tag(this, "Can't set cursor to NaN!");
             }
@@ -234,7 +234,7 @@ namespace ZenbeLor.Mobius.Logic
             }
             else
             {
-                ycursor_uV[channel][cursor - 1] = value_ms;
+                ycursor_uV[channel][cursor - 1] = value_uV;
             }
         }
 
