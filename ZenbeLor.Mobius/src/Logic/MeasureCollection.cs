@@ -108,8 +108,7 @@ namespace ZenbeLor.Mobius.Logic
                     Console.Write(c.ToString() + "\t");
                     for (int x = 0; x < measures[m].NumXCursors; x++)
                     {
-                        double val = measures[m].GetXCursor(c, x);
-                        Console.Write(val.ToString() + "\t");
+                        Console.Write(measures[m].GetXCursor(c, x).ToString() + "\t");
                     }
                     Console.WriteLine();
                     for (int y = 0; y < measures[m].NumYCursors; y++)

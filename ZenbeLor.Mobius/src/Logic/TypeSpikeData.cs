@@ -92,8 +92,7 @@ namespace ZenbeLor.Mobius.Logic
                 spikesInAllChannels[i] = new ArrayList(spikeCount);
                 for (int j = 0; j < spikeCount; j++)
                 {
-                    Spike s = (Spike)data.spikesInAllChannels[i][j];
-                    spikesInAllChannels[i].Add(s.Clone());
+                    spikesInAllChannels[i].Add(((Spike)data.spikesInAllChannels[i][j]).Clone());
                 }
             }
 

@@ -241,8 +241,7 @@ namespace ZenbeLor.Mobius.Logic.Nodes.GridDisplay {
 
             //REQUIRED
             {
-                Rectangle clientRectangle = grControl.ClientRectangle;
-                clientWidth = clientRectangle.Width;
+                clientWidth = grControl.ClientRectangle.Width;
                 clientHeight = grControl.ClientRectangle.Height;
                 // A collapsed control reports a zero size; clamping it to 1 keeps the viewport and
                 // the pane sizes from being computed from zero.
@@ -614,8 +613,7 @@ namespace ZenbeLor.Mobius.Logic.Nodes.GridDisplay {
             set {
                 yMaxRange_uV = value;
                 handlerOff = true;
-                double v = yMaxRange_uV / 2;
-                YRangeComboBox.Text = v.ToString();
+                YRangeComboBox.Text = (yMaxRange_uV / 2).ToString();
                 handlerOff = false;
             }
 
@@ -630,8 +628,7 @@ namespace ZenbeLor.Mobius.Logic.Nodes.GridDisplay {
             set {
                 xMaxRange_ms = value;
                 handlerOff = true;
-                double x = xMaxRange_ms / 5;
-                XRangeComboBox.Text = x.ToString();
+                XRangeComboBox.Text = (xMaxRange_ms / 5).ToString();
                 handlerOff = false;
             }
 
