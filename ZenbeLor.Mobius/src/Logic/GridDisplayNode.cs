@@ -88,8 +88,8 @@ namespace ZenbeLor.Mobius.Logic {
         // The limit is one block per whole block duration of view window: with 500 ms blocks a
         // 1200 ms window gives a limit of 2, and a 300 ms window gives 0, which falls back to
         // fifoLimit_blocks.
-        double clearCount = Math.Floor(viewWindow_ms / med64DataIncoming.BlockInfo.BlockDuration_ms);
-        fifo.BufferLimit = clearCount == 0 ? fifoLimit_blocks : (uint)clearCount;
+        double blocksInViewWindow = Math.Floor(viewWindow_ms / med64DataIncoming.BlockInfo.BlockDuration_ms);
+        fifo.BufferLimit = blocksInViewWindow == 0 ? fifoLimit_blocks : (uint)blocksInViewWindow;
 
         // Insert data at end of FIFO
         lock (incomingDataLock) {
