@@ -16,7 +16,7 @@ namespace ZenbeLor.Mobius.Logic
         public static bool VerifyHashCode(string filename)
         {
             bool same = true;
-            FileStream oldFile = null, hashcodeFile = null;
+            FileStream dataFile = null, hashcodeFile = null;
             string[] oldHash= null;
             byte[] newHash = null;
             SHA256 sha256CryptProvider;
@@ -63,9 +63,9 @@ namespace ZenbeLor.Mobius.Logic
             try
             {
                 // new hash value
-                oldFile = File.Open(filename, FileMode.Open, FileAccess.Read, FileShare.None);
-                newHash = sha256CryptProvider.ComputeHash(oldFile);
-                oldFile.Close();
+                dataFile = File.Open(filename, FileMode.Open, FileAccess.Read, FileShare.None);
+                newHash = sha256CryptProvider.ComputeHash(dataFile);
+                dataFile.Close();
             }
             catch (FileNotFoundException ex)
             {
@@ -95,9 +95,9 @@ namespace ZenbeLor.Mobius.Logic
                     throw new Exception("New hash of data file is not the correct length!");
                 }
                 var i = 0;
-                foreach (var bit in newHash)
+                foreach (var hashByte in newHash)
                 {
-                    string stringValue = Convert.ToString(bit);
+                    string stringValue = Convert.ToString(hashByte);
 
                     if (string.CompareOrdinal(stringValue, oldHash[i]) != 0)
                         same = false;
@@ -135,9 +135,9 @@ namespace ZenbeLor.Mobius.Logic
                 var sw = new StreamWriter(f);
 
                 // convert to number - MAKE SURE UI ALREADY EXISTS!
-                foreach (var bit in myhash)
+                foreach (var hashByte in myhash)
                 {
-                    sw.Write(String.Format("{0} ", bit));
+                    sw.Write(String.Format("{0} ", hashByte));
                 }
 
                 sw.Flush();
