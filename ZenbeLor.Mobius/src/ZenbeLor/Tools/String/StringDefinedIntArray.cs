@@ -93,15 +93,15 @@ namespace ZenbeLor.Tools.String
         /// Null or empty text gives null rather than an empty array, as does text with no usable
         /// piece.
         /// </summary>
-        public static int[] StringToArray(string baString)
+        public static int[] StringToArray(string intArrayString)
         {
             int[] intArray = null;
 
-            if (string.IsNullOrEmpty(baString)) { return intArray; }
+            if (string.IsNullOrEmpty(intArrayString)) { return intArray; }
 
             // Spaces after the commas are accepted because Int32.TryParse allows leading and
             // trailing white space by default.
-            string[] spanStrings = baString.Split(','); //spans are separated by commas
+            string[] spanStrings = intArrayString.Split(','); //spans are separated by commas
             foreach (string spanString in spanStrings)
             {
                 StringSpanToArray(ref intArray, spanString);
