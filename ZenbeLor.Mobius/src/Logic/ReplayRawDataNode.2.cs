@@ -905,7 +905,7 @@ namespace ZenbeLor.Mobius.Logic
                 lock (ssLock)
                 {
                     this.replayState = new ReplayState(this.settings.TraceFrom, this.settings.TraceTo,
-                        this.settings.TimeFrom_ms, this.settings.TimeTo_ms, 500.0,
+                        this.settings.TimeFrom_ms, this.settings.TimeTo_ms, Magic.DefaultBlockDuration_ms,
                         this.TraceDurationFromFile_ms, this.SamplingFreq_Hz);
                 }
             }
@@ -1191,7 +1191,7 @@ namespace ZenbeLor.Mobius.Logic
 
             // temporarily create a good replay duration
             int nBlocksInTrace = settings.TraceTo - settings.TraceFrom + 1; // user request
-            int approximateBlocksPerTrace = (int)Math.Ceiling(this.TraceDurationFromFile_ms/500.0);
+            int approximateBlocksPerTrace = (int)Math.Ceiling(this.TraceDurationFromFile_ms/Magic.DefaultBlockDuration_ms);
             double totalDurationOfAllTraces_ms = this.TraceDurationFromFile_ms*nBlocksInTrace;
 
             /*
@@ -1302,7 +1302,7 @@ namespace ZenbeLor.Mobius.Logic
 			int stimulationStep = -1;
 			int nBlocksInTrace = conductorParameterFile.Fragments;
             double traceDuration_ms = TraceDurationFromFile_ms;
-            int approximateBlocksPerTrace = (int)(traceDuration_ms/500.0);
+            int approximateBlocksPerTrace = (int)(traceDuration_ms/Magic.DefaultBlockDuration_ms);
             Magic.AmplifierTypes amplifierType = Magic.AmplifierTypes.original;
             double preAmpGain_ = this.preAmpGain;
             double conversionFactor_ = this.conversionFactor;
