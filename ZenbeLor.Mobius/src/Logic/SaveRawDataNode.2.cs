@@ -346,7 +346,7 @@ namespace ZenbeLor.Mobius.Logic
                         else
                         { // short-valued integers
                             double val = dataMatrix[t, c];
-                            bw.Write((Int16)((val / medData.DaqVoltageRange_V * 32767) + (val < 0.0 ? -0.5 : 0.5)));
+                            bw.Write((Int16)((val / medData.DaqVoltageRange_V * Magic.MaxShort) + (val < 0.0 ? -0.5 : 0.5)));
                         }
                     }
                 }
@@ -545,7 +545,7 @@ namespace ZenbeLor.Mobius.Logic
                             else
                             { // short-valued integers
                                 double val = dataMatrix[t, c];
-                                bw.Write((Int16)((val / medData.DaqVoltageRange_V * 32767) + (val < 0.0 ? -0.5 : 0.5)));
+                                bw.Write((Int16)((val / medData.DaqVoltageRange_V * Magic.MaxShort) + (val < 0.0 ? -0.5 : 0.5)));
                             }
                         }
                     }
@@ -748,7 +748,7 @@ namespace ZenbeLor.Mobius.Logic
                         else
                         { // short-valued integers
                             double val = dataMatrix[t, c];
-                            bw.Write((Int16)((val / medData.DaqVoltageRange_V * 32767) + (val < 0.0 ? -0.5 : 0.5)));
+                            bw.Write((Int16)((val / medData.DaqVoltageRange_V * Magic.MaxShort) + (val < 0.0 ? -0.5 : 0.5)));
                         }
                     }
                 }
@@ -1000,7 +1000,7 @@ namespace ZenbeLor.Mobius.Logic
             double conversionFactor_mV_from_sh;
             if (showConversionFactor)
             {
-                conversionFactor_mV_from_sh = medData.DaqVoltageRange_V / 32767 * 1000 / 1000; // mV/short
+                conversionFactor_mV_from_sh = medData.DaqVoltageRange_V / Magic.MaxShort * 1000 / 1000; // mV/short
                 sw.WriteLine("Conversion factor: short to mV, {0}", conversionFactor_mV_from_sh);
             }
             bool[] activeChannelsArray = medData.BlockInfo.ActiveChannels_ref;
