@@ -640,7 +640,6 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                     maxY = yData[idx];
             }
 
-            minX = minX; maxX = maxX;
             maxY = Math.Max(System.Math.Abs(minY), System.Math.Abs(maxY));
             minY = -maxY;
             double midY = 0;
@@ -684,7 +683,6 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                     maxY = yData[idx];
             }
 
-            minX = minX; maxX = maxX;
             maxY = Math.Max(System.Math.Abs(minY), System.Math.Abs(maxY));
             minY = -maxY;
             double midY = 0;
