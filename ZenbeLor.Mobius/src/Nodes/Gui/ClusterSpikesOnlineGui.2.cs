@@ -665,8 +665,8 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             this.ClusterDataGridView.AllowUserToDeleteRows = false;
             this.ClusterDataGridView.AllowUserToResizeColumns = false;
             this.ClusterDataGridView.AllowUserToResizeRows = false;
-            this.ClusterDataGridView.Anchor = (((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom)
-            | System.Windows.Forms.AnchorStyles.Left)
+            this.ClusterDataGridView.Anchor = (((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
+            | System.Windows.Forms.AnchorStyles.Left) 
             | System.Windows.Forms.AnchorStyles.Right);
             this.ClusterDataGridView.BackgroundColor = System.Drawing.SystemColors.Window;
             this.ClusterDataGridView.ColumnHeadersBorderStyle = System.Windows.Forms.DataGridViewHeaderBorderStyle.Single;
@@ -826,8 +826,8 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             // 
             // panel2
             // 
-            this.panel2.Anchor = (((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom)
-            | System.Windows.Forms.AnchorStyles.Left)
+            this.panel2.Anchor = (((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
+            | System.Windows.Forms.AnchorStyles.Left) 
             | System.Windows.Forms.AnchorStyles.Right);
             this.panel2.Controls.Add(this.label2);
             this.panel2.Controls.Add(this.ChannelComboBox);
@@ -839,8 +839,8 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             // 
             // panel1
             // 
-            this.panel1.Anchor = (((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom)
-            | System.Windows.Forms.AnchorStyles.Left)
+            this.panel1.Anchor = (((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
+            | System.Windows.Forms.AnchorStyles.Left) 
             | System.Windows.Forms.AnchorStyles.Right);
             this.panel1.Controls.Add(this.ClusterDataGridView);
             this.panel1.Location = new System.Drawing.Point(4, 18);

@@ -279,8 +279,8 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             // 
             // Plot1ScatterGraph
             // 
-            this.Plot1ScatterGraph.Anchor = (((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom)
-            | System.Windows.Forms.AnchorStyles.Left)
+            this.Plot1ScatterGraph.Anchor = (((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
+            | System.Windows.Forms.AnchorStyles.Left) 
             | System.Windows.Forms.AnchorStyles.Right);
             this.Plot1ScatterGraph.Border = NationalInstruments.UI.Border.None;
             this.Plot1ScatterGraph.Caption = "Trace Data";

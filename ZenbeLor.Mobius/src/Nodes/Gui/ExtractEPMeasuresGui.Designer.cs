@@ -641,12 +641,12 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             this.YCursor1,
             this.YCursor2});
             this.AcquiredScatterGraph.Dock = System.Windows.Forms.DockStyle.Fill;
-            this.AcquiredScatterGraph.InteractionMode = (((((((NationalInstruments.UI.GraphInteractionModes.ZoomX | NationalInstruments.UI.GraphInteractionModes.ZoomY)
-            | NationalInstruments.UI.GraphInteractionModes.ZoomAroundPoint)
-            | NationalInstruments.UI.GraphInteractionModes.PanX)
-            | NationalInstruments.UI.GraphInteractionModes.PanY)
-            | NationalInstruments.UI.GraphInteractionModes.DragCursor)
-            | NationalInstruments.UI.GraphInteractionModes.DragAnnotationCaption)
+            this.AcquiredScatterGraph.InteractionMode = (((((((NationalInstruments.UI.GraphInteractionModes.ZoomX | NationalInstruments.UI.GraphInteractionModes.ZoomY) 
+            | NationalInstruments.UI.GraphInteractionModes.ZoomAroundPoint) 
+            | NationalInstruments.UI.GraphInteractionModes.PanX) 
+            | NationalInstruments.UI.GraphInteractionModes.PanY) 
+            | NationalInstruments.UI.GraphInteractionModes.DragCursor) 
+            | NationalInstruments.UI.GraphInteractionModes.DragAnnotationCaption) 
             | NationalInstruments.UI.GraphInteractionModes.EditRange);
             this.AcquiredScatterGraph.Location = new System.Drawing.Point(0, 0);
             this.AcquiredScatterGraph.Margin = new System.Windows.Forms.Padding(0);
@@ -853,8 +853,8 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             this.EPCursorGridView.AllowUserToAddRows = false;
             this.EPCursorGridView.AllowUserToDeleteRows = false;
             this.EPCursorGridView.AllowUserToResizeRows = false;
-            this.EPCursorGridView.Anchor = (((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom)
-            | System.Windows.Forms.AnchorStyles.Left)
+            this.EPCursorGridView.Anchor = (((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
+            | System.Windows.Forms.AnchorStyles.Left) 
             | System.Windows.Forms.AnchorStyles.Right);
             this.EPCursorGridView.BackgroundColor = System.Drawing.SystemColors.Window;
             this.EPCursorGridView.ColumnHeadersBorderStyle = System.Windows.Forms.DataGridViewHeaderBorderStyle.Single;
@@ -943,7 +943,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
             this.EPMeasureGridView.AllowUserToAddRows = false;
             this.EPMeasureGridView.AllowUserToDeleteRows = false;
             this.EPMeasureGridView.AllowUserToResizeRows = false;
-            this.EPMeasureGridView.Anchor = ((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left)
+            this.EPMeasureGridView.Anchor = ((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
             | System.Windows.Forms.AnchorStyles.Right);
             this.EPMeasureGridView.BackgroundColor = System.Drawing.SystemColors.Window;
             this.EPMeasureGridView.ColumnHeadersBorderStyle = System.Windows.Forms.DataGridViewHeaderBorderStyle.Single;

@@ -26,7 +26,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui {
                 } else {
                     lock (logic.ssLock) {
                         logic.settings.MyMeasures.GetMeasure_ref(rowIndex).Name = nameStringTemp;
-                    }
+                    }                    
                     ((ScatterGraph)MeasuresSplitContainer.Panel1.Controls[rowIndex]).YAxes[0].Caption = nameStringTemp;
                     ((ScatterGraph)MeasuresSplitContainer.Panel2.Controls[rowIndex]).YAxes[0].Caption = ">>" + nameStringTemp;
                     FireSettingsChanged();
