@@ -192,6 +192,34 @@ namespace ZenbeLor.Tests.Mobius
 		}
 
 		[Test]
+		public void AcquireR3_WorkflowSavedInACommaDecimalCultureOpensAlike()
+		{
+			ProgramHarness.Chain( "acquire_med64r3_data_w_stim" );
+			ZenbeLor.Mobius.AcquireMed64R3Data.AcquireMed64R3DataSettings settings = (ZenbeLor.Mobius.AcquireMed64R3Data.AcquireMed64R3DataSettings)DisplayAids.Get( ProgramHarness.Node( 0 ), "settings" );
+			string path = Path.Combine( NewDir(), "w.moflo" );
+			ProgramHarness.OnUi( delegate
+			{
+				System.Globalization.CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+				Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo( "de-DE" );
+				try
+				{
+					settings.DurationSeconds = 1.5;
+					settings.stimulationSettings.GetStimStep_ref( 0 ).Stimulators_ref[0].ReplaceSegment( 1, new ZenbeLor.Mobius.AcquireMed64R3Data.WaveSegment( ZenbeLor.Mobius.AcquireMed64R3Data.WaveSegment.SegmentType.Pulse, 2.5, -1.5 ) );
+					( (ZenbeLor.Mobius.Nodes.Gui.BaseNodeGui)ProgramHarness.Node( 0 ).NodeUiInterface ).SetSettings();
+					DisplayAids.Set( ProgramHarness.Window, "currentProtocolFilename", path );
+					DisplayAids.Call( ProgramHarness.Window, "saveToolStripMenuItem_Click", null, EventArgs.Empty );
+				}
+				finally { Thread.CurrentThread.CurrentCulture = culture; }
+				ProgramHarness.Window.closeToolStripMenuItem_Click( null, EventArgs.Empty );
+				DisplayAids.Call( ProgramHarness.Window, "OpenProtocolFile", path );
+			} );
+			settings = (ZenbeLor.Mobius.AcquireMed64R3Data.AcquireMed64R3DataSettings)DisplayAids.Get( ProgramHarness.Node( 0 ), "settings" );
+			Assert.AreEqual( 1.5, settings.DurationSeconds, 1e-9 );
+			ZenbeLor.Mobius.AcquireMed64R3Data.WaveSegment pulse = settings.stimulationSettings.GetStimStep_ref( 0 ).Stimulators_ref[0].WaveParams_cpy.GetSegment_cpy( 1 );
+			Assert.AreEqual( new double[] { 2.5, -1.5 }, new double[] { pulse.Duration_ms, pulse.Amplitude_uA } );
+		}
+
+		[Test]
 		public void ReplayData_DeliversTheFileBlocksInOrderWithTheirInfo()
 		{
 			List<TypeMed64Data> blocks;

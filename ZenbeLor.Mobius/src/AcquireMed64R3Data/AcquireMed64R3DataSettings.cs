@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Security;
 using System.Xml;
@@ -428,13 +429,13 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data
 				sw.WriteLine(String.Format("                <{0}>{1}</{0}>", filenameTag, SecurityElement.Escape(filenameModifier)));
 
 				const string lowCutFilterTag = "low_cut_filter_Hz";	
-				sw.WriteLine(String.Format("                <{0}>{1}</{0}>", lowCutFilterTag, lowCutFilter_Hz));
+				sw.WriteLine(String.Format(CultureInfo.InvariantCulture, "                <{0}>{1}</{0}>", lowCutFilterTag, lowCutFilter_Hz));
 
 				const string highCutFilterTag = "high_cut_filter_Hz";	
-				sw.WriteLine(String.Format("                <{0}>{1}</{0}>", highCutFilterTag, this.highCutFilter_Hz));
+				sw.WriteLine(String.Format(CultureInfo.InvariantCulture, "                <{0}>{1}</{0}>", highCutFilterTag, this.highCutFilter_Hz));
 
 				const string daqvoltageRangeTag = "daq_voltage_range_uV";
-				sw.WriteLine(String.Format("                <{0}>{1}</{0}>", daqvoltageRangeTag, electrodeVoltageRange_uV));
+				sw.WriteLine(String.Format(CultureInfo.InvariantCulture, "                <{0}>{1}</{0}>", daqvoltageRangeTag, electrodeVoltageRange_uV));
 				
 				const string gainTag = "gain";
 				sw.WriteLine(String.Format("                <{0}>{1}</{0}>", gainTag, gain));
@@ -449,7 +450,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data
 				sw.WriteLine(String.Format("                <{0}>{1}</{0}>", durationMinutesTag, durationMinutes));
 
 				const string durationSecondsTag = "duration_s";
-				sw.WriteLine(String.Format("                <{0}>{1}</{0}>", durationSecondsTag, durationSeconds));
+				sw.WriteLine(String.Format(CultureInfo.InvariantCulture, "                <{0}>{1}</{0}>", durationSecondsTag, durationSeconds));
 
 				const string traceCountTag = "acq_repetitions";
 				sw.WriteLine(String.Format("                <{0}>{1}</{0}>", traceCountTag, numTraces));
@@ -461,7 +462,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data
 				sw.WriteLine(String.Format("                <{0}>{1}</{0}>", intervalEveryMinutesTag, intervalEveryMinutes));
 
 				const string intervalEverySecondsTag = "interval_every_s";
-				sw.WriteLine(String.Format("                <{0}>{1}</{0}>", intervalEverySecondsTag, intervalEverySeconds));
+				sw.WriteLine(String.Format(CultureInfo.InvariantCulture, "                <{0}>{1}</{0}>", intervalEverySecondsTag, intervalEverySeconds));
 
 				const string enableStorageAcquireNodeTag = "enable_acquire_storage";
 				sw.WriteLine(String.Format("                <{0}>{1}</{0}>", enableStorageAcquireNodeTag, enableStorageAcquireNode));
@@ -670,17 +671,17 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data
 
 						if (retr_lowCutFilter)
 						{
-							lowCutFilter_Hz = Convert.ToDouble(tr.Value);
+							lowCutFilter_Hz = Convert.ToDouble(tr.Value, CultureInfo.InvariantCulture);
 						}
 
 						if (retr_highCutFilter)
 						{
-							highCutFilter_Hz = Convert.ToDouble(tr.Value);
+							highCutFilter_Hz = Convert.ToDouble(tr.Value, CultureInfo.InvariantCulture);
 						}
 
 						if (retr_voltageRange)
 						{
-							electrodeVoltageRange_uV = Convert.ToDouble(tr.Value);
+							electrodeVoltageRange_uV = Convert.ToDouble(tr.Value, CultureInfo.InvariantCulture);
 						}
 
 						if (retr_gain)
@@ -703,7 +704,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data
 						}
 						if (retr_durationSeconds)
 						{
-							durationSeconds = Convert.ToDouble(tr.Value);
+							durationSeconds = Convert.ToDouble(tr.Value, CultureInfo.InvariantCulture);
 						}
 						if (retr_traceCount)
 						{
@@ -720,7 +721,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data
 						}
 						if (retr_intervalEverySeconds)
 						{
-							intervalEverySeconds = Convert.ToDouble(tr.Value);
+							intervalEverySeconds = Convert.ToDouble(tr.Value, CultureInfo.InvariantCulture);
 						}
 						if (retr_enableStorageTag)
 						{

@@ -1,5 +1,6 @@
 namespace ZenbeLor.Mobius.AcquireMed64R3Data {
     using System;
+    using System.Globalization;
     using System.Xml;
     using System.Windows.Forms;
     using System.Collections.Generic;
@@ -233,7 +234,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data {
                 "variable", variable));
             sw.WriteLine(string.Format("                    <{0}>{1}</{0}>",
                 "repetitions",Repetitions));
-            sw.WriteLine(string.Format("                    <{0}>{1}</{0}>",
+            sw.WriteLine(string.Format(CultureInfo.InvariantCulture, "                    <{0}>{1}</{0}>",
                 "amplitude_increment_uA",AmplitudeIncrement_uA));
             sw.WriteLine(string.Format("                    <{0}>{1}</{0}>",
                 "auto_increment_on",AutoIncrementOn));
@@ -241,7 +242,7 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data {
             int n = waveParams.NumSegments;
             for (int i=0; i<n; i++) {
                 WaveSegment ws = waveParams.GetSegment_cpy(i);
-                sw.WriteLine(string.Format("                    <{0}>{1} {2} {3}</{0}>",
+                sw.WriteLine(string.Format(CultureInfo.InvariantCulture, "                    <{0}>{1} {2} {3}</{0}>",
                     "wave_segment",(int)ws.Type,ws.Duration_ms,ws.Amplitude_uA));
             }
             if(targetChannels!=null)
@@ -296,13 +297,13 @@ namespace ZenbeLor.Mobius.AcquireMed64R3Data {
                     if(tr.NodeType == XmlNodeType.Text) {
                         if (enabled_b) { Enabled = (tr.Value=="True"); }
                         if (repetitions_b) { Repetitions = Convert.ToInt32(tr.Value); }
-                        if (amplitudeIncrement_b) { AmplitudeIncrement_uA = Convert.ToDouble(tr.Value); }
+                        if (amplitudeIncrement_b) { AmplitudeIncrement_uA = Convert.ToDouble(tr.Value, CultureInfo.InvariantCulture); }
                         if (autoIncrementOn_b) { AutoIncrementOn = Convert.ToBoolean(tr.Value); }
                         if (waveSegment_b) {
                             string[] s = (tr.Value).Split(new char[]{' '});
                             WaveSegment.SegmentType segType = (WaveSegment.SegmentType)Convert.ToInt32(s[0]);
-                            double segDuration = Convert.ToDouble(s[1]);
-                            double segAmplitude = Convert.ToDouble(s[2]);
+                            double segDuration = Convert.ToDouble(s[1], CultureInfo.InvariantCulture);
+                            double segAmplitude = Convert.ToDouble(s[2], CultureInfo.InvariantCulture);
                             if (segAmplitude>2.0) { segAmplitude = 2.0; }
                             else if (segAmplitude < -2.0) { segAmplitude = -2.0; }
                             WaveSegment ws = new WaveSegment(segType, segDuration, segAmplitude);
