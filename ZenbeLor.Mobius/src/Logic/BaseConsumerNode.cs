@@ -1,6 +1,6 @@
 /*
  * Gives consumer steps one packet entry point, which is hooked onto the PacketReady events of
- * producers. Control packets with no flags or with the exit flag are forwarded unchanged through
+ * producers. Control packets with the stop flag or the exit flag are forwarded unchanged through
  * this node's own PacketReady, then trigger the stop or exit cleanup hook. Data packets go to
  * ReceiveDataPacket, which derived steps override. A single delegate built in the constructor
  * serves both for subscribing and for unsubscribing.
@@ -34,7 +34,7 @@ namespace ZenbeLor.Mobius.Logic {
 
             ControlPacketEventArgs cpea = packet as ControlPacketEventArgs;
             if (cpea != null) {
-                if (cpea.Flags == ControlPacketEventArgs.ControlFlags.None) {
+                if (cpea.Flags == ControlPacketEventArgs.ControlFlags.StopPacket) {
                     // The packet is forwarded before cleanup, so downstream consumers receive it
                     // before this node clears its own state.
                     FirePacketReady(packet);            // just forward the packet
