@@ -87,6 +87,21 @@ namespace ZenbeLor.Tests.Mobius
 			} );
 		}
 
+		/// <summary>Two phases marked while paused at one place are both kept, in the order marked.</summary>
+		[Test]
+		public void Annotations_TwoPhasesMarkedAtOnePlaceAreBothKept()
+		{
+			DisplayAids.Replay( new[] { "replay_data", "display_remaining_time" }, new[] { -1, 0 }, delegate
+			{
+				PhaseMarkers marks = ProgramHarness.Logic.Protocol.PhaseMarkersList;
+				int before = marks.List.Count;
+				foreach ( string name in new[] { "Drug", "Washout" } )
+					DisplayAids.Answer( "AnnotateStripButton_Click", box => ( (ZenbeLor.Mobius.AnnotateDialog)box ).PhaseName = name );
+				Assert.AreEqual( new[] { "Drug", "Washout" }, new[] { marks.List[before].PhaseName, marks.List[marks.List.Count - 1].PhaseName } );
+				Assert.AreEqual( before + 2, marks.List.Count );
+			} );
+		}
+
 		/// <summary>(Clone workflows: EditorTests.CloneDialog_...)</summary>
 		[Test]
 		public void WorkingDirectory_ChangeAndShow()

@@ -91,10 +91,11 @@ namespace ZenbeLor.Mobius.Logic
                 if (marker.BlockNumber < phaseMarkerList[i].BlockNumber)
                 {
                     phaseMarkerList.Insert(i, marker);
-                    break;
+                    return false;
                 }
             }
-            return false;
+            Append(marker);
+            return true;
         }
 
         /// <summary>
