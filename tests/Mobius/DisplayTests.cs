@@ -108,6 +108,30 @@ namespace ZenbeLor.Tests.Mobius
 			Assert.AreEqual( cursor, graph.Cursors[0].XPosition, 1e-9 );
 		}
 
+		/// <summary>Given frequency points at 1, 2 and 3 s on channel 1, a phase marker moved to 2.5 s lands on the point before, 2 s (trace 1).</summary>
+		[TestCase( "display_extracted_spikes" )]
+		[TestCase( "display_extracted_spikes_traces" )]
+		[TestCase( "display_spike_waveform" )]
+		public void ExtractedSpikesScreens_MovePhaseMarkerOntoTheFrequencyPoints( string key )
+		{
+			ProgramHarness.Chain( key );
+			BaseConsumerNode node = (BaseConsumerNode)ProgramHarness.Node( 0 );
+			PhaseMarkers marks = ProgramHarness.Logic.Protocol.PhaseMarkersList;
+			CumulativeSpikeFrequencyData f = new CumulativeSpikeFrequencyData( 64, new int[64], 1000 );
+			for ( int t = 1; t <= 3; t++ )
+				f.Add( 0, new[] { t * 1000.0 }, new[] { 10.0 } );
+			ProgramHarness.OnUi( delegate
+			{
+				marks.Append( new PhaseMarkers.PhaseMarker( 0.5, 1, 0, "Drug" ) );
+				node.ReceiveDataPacket( null, new DataPacketEventArgs( new TypeCumulativeSpikeFrequencyData( f, new bool[64], marks, DateTime.Now, "", false ) ) );
+				DisplayAids.Call( node, "MovePhaseMarker", 0.5, 2.5, 0, marks.List.Count - 1 );
+			} );
+			PhaseMarkers.PhaseMarker moved = marks.List[marks.List.Count - 1];
+			Assert.AreEqual( "Drug", moved.PhaseName );
+			Assert.AreEqual( 2.0, moved.TimeStamp_secs, 1e-9 );
+			Assert.AreEqual( 1, moved.TraceNumber );
+		}
+
 		[Test]
 		public void SingleChannel_ShowsTheChosenChannelInMicrovolts()
 		{

@@ -102,6 +102,13 @@ namespace ZenbeLor.Mobius.Logic
                     }
                 }
             }
+            else if (dpea.Data is TypeCumulativeSpikeFrequencyData)
+            {
+                lock (dataLock)
+                {
+                    frequencyData = (TypeCumulativeSpikeFrequencyData)dpea.Data;
+                }
+            }
             else
             {
                 throw PDebug.Ex(this, "Data type mismatch");

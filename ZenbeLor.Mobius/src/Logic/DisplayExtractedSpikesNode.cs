@@ -1,11 +1,12 @@
 /*
  * Buffers incoming raw and spike data blocks for a spike display node and tells its UI when to
  * redraw. ReceiveDataPacket runs on the data engine thread: it clones the settings under ssLock,
- * then ProcessPacket sends each packet by type into a FIFO of raw blocks or of spike blocks before
- * calling the UI's UpdateDisplay. Two locks split the shared state: ssLock guards settings,
- * dataLock guards the buffers and flags, and the UI reads the FIFOs and cluster means through
- * properties that take dataLock. InitOnStartFromStop empties everything before a run, and
- * MovePhaseMarker moves a phase marker on the protocol's list from a UI request.
+ * then ProcessPacket sends each packet by type into a FIFO of raw blocks or of spike blocks, or
+ * keeps it as the latest frequency data, before calling the UI's UpdateDisplay. Two locks split
+ * the shared state: ssLock guards settings, dataLock guards the buffers and flags, and the UI
+ * reads the FIFOs and cluster means through properties that take dataLock. InitOnStartFromStop
+ * empties everything before a run, and MovePhaseMarker moves a phase marker on the protocol's
+ * list from a UI request.
  */
 using System;
 using System.Xml;
@@ -171,6 +172,13 @@ namespace ZenbeLor.Mobius.Logic
                     {
                         this.settings.ActiveChannels_cpy = spikeData.BlockInfo.ActiveChannels_cpy;
                     }
+                }
+            }
+            else if (dpea.Data is TypeCumulativeSpikeFrequencyData)
+            {
+                lock (this.dataLock)
+                {
+                    this.frequencyData = (TypeCumulativeSpikeFrequencyData)dpea.Data;
                 }
             }
             else

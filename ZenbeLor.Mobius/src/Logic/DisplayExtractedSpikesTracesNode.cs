@@ -64,6 +64,10 @@ namespace ZenbeLor.Mobius.Logic {
                   settings.ActiveChannels_cpy = spikeData.BlockInfo.ActiveChannels_cpy;
                }
             }
+         } else if (dpea.Data is TypeCumulativeSpikeFrequencyData) {
+            lock (dataLock) {
+               frequencyData = (TypeCumulativeSpikeFrequencyData)dpea.Data;
+            }
          } else {
             throw PDebug.Ex(this, "Data type mismatch");
          }

@@ -88,6 +88,13 @@ namespace ZenbeLor.Mobius.Logic
                     }
                 }
             }
+            else if (dpea.Data is TypeCumulativeSpikeFrequencyData)
+            {
+                lock (dataLock)
+                {
+                    frequencyData = (TypeCumulativeSpikeFrequencyData)dpea.Data;
+                }
+            }
             else
             {
                 throw PDebug.Ex(this, "Data type mismatch");
