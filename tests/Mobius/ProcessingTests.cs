@@ -242,6 +242,23 @@ namespace ZenbeLor.Tests.Mobius
 			Assert.AreEqual( new double[] { 100, 600, 1100 }, AllPeaks( got, 3 ).ToArray() );
 		}
 
+		/// <summary>Pause after three of the four blocks, then Stop: the stop flush sends each block once.</summary>
+		[TestCase( "extract_long_spikes" )]
+		[TestCase( "extract_spikes_advanced" )]
+		public void ExtractLongSpikes_StopMidTraceSendsEachBlockOnce( string key )
+		{
+			List<object> got = Run( Known, 1, 4, delegate( BaseNodeLogic[] n )
+			{
+				LongSpikeWindow( n[0] is ExtractSpikesAdvancedNode ? ( (ExtractSpikesAdvancedNode)n[0] ).ElsNode.settings : ( (ExtractLongSpikesNode)n[0] ).settings );
+				int blocks = 0;
+				ProgramHarness.Node( 0 ).PacketReady += delegate( object s, EventArgs e ) { if ( e is DataPacketEventArgs && ++blocks == 3 ) ProgramHarness.Logic.RequestPause(); };
+			}, key );
+			List<int> sent = new List<int>();
+			foreach ( object o in got ) sent.Add( ( (TypeSpikeData)o ).BlockInfo.BlockNumber );
+			Assert.AreEqual( new int[] { 0, 1, 2 }, sent.ToArray() );
+			Assert.AreEqual( new double[] { 100, 600 }, AllPeaks( got, 3 ).ToArray() );
+		}
+
 		static Measure AddMeasure( MeasureCollection measures, EPMeasures.MeasureTypes type, double c1, double c2 )
 		{
 			Measure m = new Measure( type.ToString(), type, 64, true, double.NaN, double.NaN );

@@ -488,6 +488,7 @@ namespace ZenbeLor.Mobius.Logic
             int fifoIndex = fifo.BufferLength - (postLength_blocks + 1) < 0 ? 0 : fifo.BufferLength - (postLength_blocks + 1);
             med64Block = fifo.GetBlock(fifoIndex);
             PDebug.Tag(this, "fifo length = " + fifo.BufferLength + " index = " + fifoIndex + " block number = " + med64Block.BlockInfo.BlockNumber);
+            if (fifo.BufferLength > postLength_blocks) { fifoIndex++; } // the last packet exported this block already
 
             List<DataPacketEventArgs> spikeList = new List<DataPacketEventArgs>();
 
@@ -528,6 +529,7 @@ namespace ZenbeLor.Mobius.Logic
             int fifoIndex = fifo.BufferLength - (postLength_blocks + 1) < 0 ? 0 : fifo.BufferLength - (postLength_blocks + 1);
             med64Block = fifo.GetBlock(fifoIndex);
             PDebug.Tag(this, "fifo length = " + fifo.BufferLength + " index = " + fifoIndex + " block number = " + med64Block.BlockInfo.BlockNumber);
+            if (fifo.BufferLength > postLength_blocks) { fifoIndex++; } // the last packet exported this block already
 
             List<DataPacketEventArgs> spikeList = new List<DataPacketEventArgs>();
 
