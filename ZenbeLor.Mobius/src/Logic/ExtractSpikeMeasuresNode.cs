@@ -305,12 +305,11 @@ namespace ZenbeLor.Mobius.Logic
                         DataPacketEventArgs dpack = new DataPacketEventArgs(typeMeasuresData);
                         // Hands the packet to the downstream nodes through the base class event.
                         FirePacketReady(dpack);
-
-                        // Advances only inside the measuring branch, so a trace held back while
-                        // the averaging fifo fills does not move the index into
-                        // noSpikeChannelsList.
-                        ii++;
                     }
+
+                    // Advances for every converted trace, held back or measured, so the index
+                    // stays on this trace's entry in noSpikeChannelsList.
+                    ii++;
                 }
             }
             catch (Exception e)
