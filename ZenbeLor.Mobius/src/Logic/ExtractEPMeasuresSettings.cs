@@ -587,11 +587,11 @@ namespace ZenbeLor.Mobius.Logic
                 try
                 {
                     yMax = Convert.ToDouble(tr.Value);
+                    haveYMaxFlag = true;
                 }
                 catch (Exception exc)
                 {
                     PDebug.Tag(this, exc.Message);
-                    haveYMaxFlag = true;
                 }
             }
             if (insideTagYMinState == true)
@@ -599,11 +599,11 @@ namespace ZenbeLor.Mobius.Logic
                 try
                 {
                     yMin = Convert.ToDouble(tr.Value);
+                    haveYMinFlag = true;
                 }
                 catch (Exception exc)
                 {
                     PDebug.Tag(this, exc.Message);
-                    haveYMinFlag = true;
                 }
             }
 			if( (measureName != null) &&
