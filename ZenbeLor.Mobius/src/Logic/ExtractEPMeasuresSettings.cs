@@ -554,8 +554,8 @@ namespace ZenbeLor.Mobius.Logic
 		/// Called for every text node inside a measure element, with the reader on that text and
 		/// flags saying which child element holds it. Parsed values build up in the caller's ref
 		/// locals across calls. Once a name, a type other than None and a channel count of at least
-		/// zero are all known, the measure is added and the locals are reset. Show state and limits
-		/// must therefore come before the element that completes a measure, or they go to the next
+		/// zero are all known, the measure is added at the show state, which is written last, and the
+		/// locals are reset. Limits must therefore come before the show state, or they go to the next
 		/// one.
 		/// </summary>
 		private void ReadMeasure(XmlTextReader tr, ref string measureName,
@@ -608,7 +608,8 @@ namespace ZenbeLor.Mobius.Logic
             }
 			if( (measureName != null) &&
 				(measureType != EPMeasures.MeasureTypes.None) &&
-				(numChannels >= 0)
+				(numChannels >= 0) &&
+				insideTagShowState // measure_show_state is written after measure_num_channels
 			  )
 			{
                 // Both flag fields must be set for the parsed limits to be used; otherwise the
