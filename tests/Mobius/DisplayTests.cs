@@ -212,6 +212,35 @@ namespace ZenbeLor.Tests.Mobius
 		[Test]
 		public void Fpm_DrawsEveryChannel() { AssertGrid( "display_fpm" ); }
 
+		/// <summary>A trace's first block that arrives while the screen reads the grid's FIFO (settings, then the FIFO under its lock) leaves the FIFO whole until the screen is done.</summary>
+		[Test]
+		public void Grids_FirstBlockWaitsForTheScreenReadingTheFifo()
+		{
+			foreach ( string key in Keys( "display_all_channels", "display_4x4_channels", "display_2x8_channels", "display_fpm" ) )
+				DisplayAids.Replay( new[] { "replay_data", key }, new[] { -1, 0 }, delegate
+				{
+					BaseConsumerNode node = (BaseConsumerNode)ProgramHarness.Node( 1 );
+					DataBlockFifo fifo = (DataBlockFifo)DisplayAids.Get( node, "Fifo" );
+					TypeMed64Data block = fifo.GetFirstBlock();
+					int held = fifo.BufferLength;
+					DisplayAids.Set( block.BlockInfo, "isFirstBlockOfTrace", true );
+					System.Threading.Thread t = new System.Threading.Thread( delegate() { node.ReceiveDataPacket( null, new DataPacketEventArgs( block ) ); } );
+					object settingsLock = DisplayAids.Get( node, "ssLock" );
+					int length;
+					System.Threading.Monitor.Enter( settingsLock );
+					t.Start();
+					System.Threading.Thread.Sleep( 300 );	// the node holds the block and waits for the settings
+					lock ( DisplayAids.Get( node, "incomingDataLock" ) )
+					{
+						System.Threading.Monitor.Exit( settingsLock );
+						System.Threading.Thread.Sleep( 300 );
+						length = fifo.BufferLength;
+					}
+					t.Join();
+					Assert.AreEqual( held, length, key );
+				} );
+		}
+
 		[Test]
 		public void RemainingTime_ShowsTraceAndTimeLeft()
 		{

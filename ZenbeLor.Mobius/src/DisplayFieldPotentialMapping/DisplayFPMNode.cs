@@ -87,7 +87,7 @@ namespace ZenbeLor.Mobius.DisplayFieldPotentialMapping
             if (med64DataIncoming.BlockInfo.IsFirstBlockOfTrace)
             {
                 //Flush the FIFO because we are starting a new averaging cycle
-                fifo.Clear();
+                lock (this.incomingDataLock) { fifo.Clear(); }
             }
 
             // Reset the buffer limit

@@ -66,7 +66,7 @@ namespace ZenbeLor.Mobius.GridDisplay2x8
 
             if (med64DataIncoming.BlockInfo.IsFirstBlockOfTrace)
             {
-                fifo.Clear();
+                lock (incomingDataLock) { fifo.Clear(); }
             }
 
             double temp = Math.Floor(windowSizeMS / med64DataIncoming.BlockInfo.BlockDuration_ms);

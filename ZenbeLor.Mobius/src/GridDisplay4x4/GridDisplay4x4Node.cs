@@ -65,7 +65,7 @@ namespace ZenbeLor.Mobius.GridDisplay4x4
                 traceDuration_ms = settings.XMaxRange_ms;
             }
 
-            if (med64DataIncoming.BlockInfo.IsFirstBlockOfTrace) fifo.Clear();
+            if (med64DataIncoming.BlockInfo.IsFirstBlockOfTrace) lock (incomingDataLock) fifo.Clear();
             var fifoLimit_blocks = Math.Floor(traceDuration_ms/med64DataIncoming.BlockInfo.BlockDuration_ms);
             fifo.BufferLimit = fifoLimit_blocks == 0 ? 1 : (uint) fifoLimit_blocks;
             

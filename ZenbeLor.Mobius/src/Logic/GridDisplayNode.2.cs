@@ -77,7 +77,7 @@ namespace ZenbeLor.Mobius.Logic
 			
 			if (med64DataIncoming.BlockInfo.IsFirstBlockOfTrace)
 			{
-				fifo.Clear();
+				lock (incomingDataLock) { fifo.Clear(); }
 			}
 			
 			// Compute how many blocks are to be displayed

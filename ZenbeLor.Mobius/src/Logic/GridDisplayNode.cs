@@ -82,7 +82,7 @@ namespace ZenbeLor.Mobius.Logic {
         // A block that starts a new trace empties the FIFO, so blocks from the earlier trace are
         // not drawn beside it.
         if (med64DataIncoming.BlockInfo.IsFirstBlockOfTrace) {
-            fifo.Clear();
+            lock (incomingDataLock) { fifo.Clear(); }
         }
 
         // The limit is one block per whole block duration of view window: with 500 ms blocks a
