@@ -159,6 +159,23 @@ namespace ZenbeLor.Tests.Mobius
 		[Test]
 		public void Bpm_ShowsTheBeatRate() { AssertTrainMeasure( "compute_bpm", "display_bpm", new[] { 600.0 } ); }
 
+		/// <summary>The screen built from the node alone (no title or units) still plots the spike rate.</summary>
+		[Test]
+		public void SpikeTrainScreen_BuiltFromTheNodeAlonePlotsTheRate()
+		{
+			DisplayAids.Replay( "replay_data", "extract_spikes", "compute_spike_freqs", "display_spike_frequencies" );
+			double[] y = null;
+			ProgramHarness.OnUi( delegate
+			{
+				using ( ZenbeLor.Mobius.Nodes.Gui.DisplaySpikeTrainMeasuresGui gui = new ZenbeLor.Mobius.Nodes.Gui.DisplaySpikeTrainMeasuresGui( ProgramHarness.Node( 3 ) ) )
+				{
+					DisplayAids.Call( gui, "UpdateDisplay_OnGuiThread" );
+					y = ( (NationalInstruments.UI.WindowsForms.ScatterGraph)DisplayAids.Get( gui, "Plot3ScatterGraph" ) ).Plots[0].GetYData();
+				}
+			} );
+			CollectionAssert.AreEqual( new[] { 10.0 }, y );
+		}
+
 		[Test]
 		public void SpikeFrequencies_WheelOverTheGraphBeforeAnyDataKeepsTheChannel()
 		{

@@ -34,7 +34,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
         private double[] spikesMinYValue = new double[numChannels];
         private double[] spikesMaxYValue = new double[numChannels];
         private double[] rawAbsMaxYValue = new double[numChannels];
-        private string xunits = string.Empty;
+        private string xunits = "minutes";
         private string yunits = string.Empty;
 
         #endregion
