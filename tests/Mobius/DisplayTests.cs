@@ -420,5 +420,23 @@ namespace ZenbeLor.Tests.Mobius
 			Assert.IsTrue( asked );
 			Assert.IsTrue( free );
 		}
+
+		/// <summary>Right-clicking a threshold cell shown blank (zero) and Apply to all clears that threshold on every channel.</summary>
+		[TestCase( "extract_spikes" )]
+		[TestCase( "extract_long_spikes" )]
+		public void SpikeThresholds_ApplyToAllFromABlankCellClearsEveryChannel( string key )
+		{
+			ProgramHarness.Chain( key );
+			object gui = DisplayAids.Gui( 0 ), st = DisplayAids.Get( ProgramHarness.Node( 0 ), "settings" );
+			ProgramHarness.OnUi( delegate
+			{
+				DisplayAids.Call( st, "SetPosThreshold_mV", 0, 0.0 );
+				DisplayAids.Call( st, "SetPosThreshold_mV", 7, 0.3 );
+				( (ZenbeLor.Mobius.Nodes.Gui.BaseNodeGui)gui ).SetSettings();
+				DisplayAids.Call( gui, "SpikeDataGridView_CellMouseDown", null, new DataGridViewCellMouseEventArgs( 1, 0, 5, 5, new MouseEventArgs( MouseButtons.Right, 1, 5, 5, 0 ) ) );
+				DisplayAids.Call( gui, "ApplyToAllToolStripMenuItem_Click", null, EventArgs.Empty );
+			} );
+			Assert.AreEqual( 0.0, DisplayAids.Call( st, "GetPosThreshold_mV", 7 ) );
+		}
 	}
 }

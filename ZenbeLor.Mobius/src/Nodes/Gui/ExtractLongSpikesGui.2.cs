@@ -411,7 +411,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                 string s;
                 bool res;
 
-                if (this.SpikeDataGridView[e.ColumnIndex, e.RowIndex].Value == null)
+                if (this.SpikeDataGridView[e.ColumnIndex, e.RowIndex].Value == null || String.IsNullOrEmpty(this.SpikeDataGridView[e.ColumnIndex, e.RowIndex].Value.ToString()))
                 {
                     s = "";
                     res = true;

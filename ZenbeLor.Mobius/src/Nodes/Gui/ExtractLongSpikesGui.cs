@@ -416,9 +416,9 @@ namespace ZenbeLor.Mobius.Nodes.Gui
 				double retVal;
 				string value;
 				bool parseSuccess;
-				// A null cell counts as 0.0, so Apply to All from a blank threshold cell sets that
-				// threshold to zero on every channel.
-				if (SpikeDataGridView[e.ColumnIndex, e.RowIndex].Value == null)
+				// A null or empty cell counts as 0.0, so Apply to All from a blank threshold cell sets
+				// that threshold to zero on every channel.
+				if (SpikeDataGridView[e.ColumnIndex, e.RowIndex].Value == null || String.IsNullOrEmpty(SpikeDataGridView[e.ColumnIndex, e.RowIndex].Value.ToString()))
 				{
 					value = "";
 					parseSuccess = true;

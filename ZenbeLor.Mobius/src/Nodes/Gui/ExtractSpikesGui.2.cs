@@ -371,7 +371,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                 string strValue;
 
                 // if there is no string in the given location, treat it as zero
-                if (SpikeDataGridView[e.ColumnIndex, e.RowIndex].Value == null)
+                if (SpikeDataGridView[e.ColumnIndex, e.RowIndex].Value == null || String.IsNullOrEmpty(SpikeDataGridView[e.ColumnIndex, e.RowIndex].Value.ToString()))
                 {
                     strValue = "";
                     valid = true;

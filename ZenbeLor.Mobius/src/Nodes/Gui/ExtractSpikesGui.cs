@@ -394,7 +394,7 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                 String cellValueS;
                 double cellValue = 0;
 
-                if (SpikeDataGridView[e.ColumnIndex, e.RowIndex].Value == null)
+                if (SpikeDataGridView[e.ColumnIndex, e.RowIndex].Value == null || String.IsNullOrEmpty(SpikeDataGridView[e.ColumnIndex, e.RowIndex].Value.ToString()))
                 {
                     cellValueS = "";
                     validValue = true;
