@@ -438,5 +438,20 @@ namespace ZenbeLor.Tests.Mobius
 			} );
 			Assert.AreEqual( 0.0, DisplayAids.Call( st, "GetPosThreshold_mV", 7 ) );
 		}
+
+		/// <summary>Settings reloaded with another filter type and parameter (smoothing, 50 ms) keep that parameter when the screen shows them.</summary>
+		[Test]
+		public void FilterSpikeData_ScreenKeepsTheReloadedParameter()
+		{
+			ProgramHarness.Chain( "filter_spike_data" );
+			FilterSpikeDataSettings st = ( (FilterSpikeDataNode)ProgramHarness.Node( 0 ) ).settings;
+			ProgramHarness.OnUi( delegate
+			{
+				st.FilterType = FilterSpikeDataSettings.FilterTypeEnum.Smoothing;
+				st.FilterParam = 50;
+				( (ZenbeLor.Mobius.Nodes.Gui.BaseNodeGui)DisplayAids.Gui( 0 ) ).SetSettings();
+			} );
+			Assert.AreEqual( 50.0, st.FilterParam );
+		}
 	}
 }

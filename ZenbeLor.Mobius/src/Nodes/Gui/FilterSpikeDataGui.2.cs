@@ -25,8 +25,8 @@ namespace ZenbeLor.Mobius.Nodes.Gui
         {
             lock (logic.ssLock)
             {
-                this.FilterTypeComboBox.SelectedIndex = (int)logic.settings.FilterType;
                 this.FilterParamComboBox.Text = logic.settings.FilterParam.ToString();
+                this.FilterTypeComboBox.SelectedIndex = (int)logic.settings.FilterType;
             }
         }
         protected override void EnableControls_OnGuiThread()

@@ -30,10 +30,10 @@ namespace ZenbeLor.Mobius.Nodes.Gui {
 
     protected override void SetSettings_OnGuiThread() {
       lock (logic.ssLock) {
+        FilterParamComboBox.Text = logic.settings.FilterParam.ToString();
         // Setting SelectedIndex here raises FilterTypeComboBox_SelectedIndexChanged when the index
         // changes; that handler takes ssLock again on the same thread and fires a settings change.
         FilterTypeComboBox.SelectedIndex = (int)logic.settings.FilterType;
-        FilterParamComboBox.Text = logic.settings.FilterParam.ToString();
       }
     }
 
