@@ -87,19 +87,24 @@ namespace ZenbeLor.Tests.Mobius
 			} );
 		}
 
-		/// <summary>Two phases marked while paused at one place are both kept, in the order marked.</summary>
+		/// <summary>Two phases marked while paused at one place are both kept, in the order marked, and come back with the saved workflow.</summary>
 		[Test]
 		public void Annotations_TwoPhasesMarkedAtOnePlaceAreBothKept()
 		{
+			string[] names = { "Drug <1 mM>", "Wash & rest" };
+			int before = 0;
 			DisplayAids.Replay( new[] { "replay_data", "display_remaining_time" }, new[] { -1, 0 }, delegate
 			{
 				PhaseMarkers marks = ProgramHarness.Logic.Protocol.PhaseMarkersList;
-				int before = marks.List.Count;
-				foreach ( string name in new[] { "Drug", "Washout" } )
+				before = marks.List.Count;
+				foreach ( string name in names )
 					DisplayAids.Answer( "AnnotateStripButton_Click", box => ( (ZenbeLor.Mobius.AnnotateDialog)box ).PhaseName = name );
-				Assert.AreEqual( new[] { "Drug", "Washout" }, new[] { marks.List[before].PhaseName, marks.List[marks.List.Count - 1].PhaseName } );
+				Assert.AreEqual( names, new[] { marks.List[before].PhaseName, marks.List[marks.List.Count - 1].PhaseName } );
 				Assert.AreEqual( before + 2, marks.List.Count );
 			} );
+			DisplayAids.Reload();
+			PhaseMarkers opened = ProgramHarness.Logic.Protocol.PhaseMarkersList;
+			Assert.AreEqual( names, new[] { opened.List[before].PhaseName, opened.List[before + 1].PhaseName } );
 		}
 
 		/// <summary>(Clone workflows: EditorTests.CloneDialog_...)</summary>

@@ -453,19 +453,22 @@ namespace ZenbeLor.Tests.Mobius
 			return c < 3 && s >= 500 + 20 * c && s < 505 + 20 * c ? 1 : 0;
 		}
 
-		[Test]
-		public void ExtractSpikeMeasures_FindsAnEventOfSpikesOnBothSidesOfItsCentre()
+		[TestCase( 1, 1, 1 )]
+		[TestCase( 3, 2, 2 )]	// averaging two traces of one block each: measured from the second trace on
+		public void ExtractSpikeMeasures_FindsAnEventOfSpikesOnBothSidesOfItsCentre( int traces, int averaged, int measured )
 		{
 			int first = 0;
-			List<object> got = Run( Staggered, 1, 1, delegate( BaseNodeLogic[] n )
+			List<object> got = Run( Staggered, traces, 1, delegate( BaseNodeLogic[] n )
 			{
 				ExtractSpikeMeasuresSettings st = ( (ExtractSpikeMeasuresNode)n[1] ).settings;
 				st.SynchThreshold_perc = 4; // 3 of the 64 channels
 				st.WindowSize_ms = 5;
+				st.AveragingOn = averaged > 1;
+				st.NumTracesAveraged = averaged;
 				first = st.MyMeasures.NumMeasures;
 				AddMeasure( st.MyMeasures, EPMeasures.MeasureTypes.AmplitudeMaximum, 0, 3 );
 			}, "extract_spikes", "extract_spike_measures" );
-			Assert.AreEqual( 1, Last<TypeCumulativeEPMeasuresData>( got ).PrimaryMeasures.Measures[0][first].Length );
+			Assert.AreEqual( measured, Last<TypeCumulativeEPMeasuresData>( got ).PrimaryMeasures.Measures[0][first].Length );
 		}
 
 		[Test]

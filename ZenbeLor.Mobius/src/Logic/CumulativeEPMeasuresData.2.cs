@@ -169,7 +169,7 @@ namespace ZenbeLor.Mobius.Logic
             if (this.measures == null)
                 return(null);
             else                
-                return((double[])this.measures[channel][(int)measure].Clone());
+                return((double[])this.measures[channel][(int)measure]?.Clone());
         }
 
         // GetMeasureTimes
@@ -179,7 +179,7 @@ namespace ZenbeLor.Mobius.Logic
             if (this.measureTimes == null)
                 return(null);
             else                
-                return((double[])this.measureTimes[channel][(int)measure].Clone());
+                return((double[])this.measureTimes[channel][(int)measure]?.Clone());
         }
         #endregion
 

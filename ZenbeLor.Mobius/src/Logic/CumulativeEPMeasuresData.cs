@@ -228,8 +228,9 @@ namespace ZenbeLor.Mobius.Logic
             }
             else {
                 // The enum value is cast to int and used as the measure index. Clone on a double
-                // array gives an independent copy, so callers may change the result freely.
-                return (double[])measures[channel][(int)measure].Clone();
+                // array gives an independent copy, so callers may change the result freely; a pair with no
+                // values yet gives null, as does a store with no arrays.
+                return (double[])measures[channel][(int)measure]?.Clone();
             }
         }
 
@@ -242,7 +243,7 @@ namespace ZenbeLor.Mobius.Logic
                 return null;
             }
             else {
-                return (double[])measureTimes[channel][(int)measure].Clone();
+                return (double[])measureTimes[channel][(int)measure]?.Clone();
             }
         }
 

@@ -201,12 +201,12 @@ namespace ZenbeLor.Mobius.Logic
       public double[] GetMeasure(int channel, EPMeasures.MeasureTypes measure)
       {
          if (this.measures == null) return null;
-         return (double[])this.measures[channel][(int)measure].Clone();
+         return (double[])this.measures[channel][(int)measure]?.Clone();
       }
       public double[] GetMeasureTimes(int channel, EPMeasures.MeasureTypes measure)
       {
          if (this.measureTimes == null) return null;
-         return (double[])this.measureTimes[channel][(int)measure].Clone();
+         return (double[])this.measureTimes[channel][(int)measure]?.Clone();
       }
       //     Clean-up
       public void Reset(int numChannels, int numMeasures)

@@ -120,7 +120,7 @@ namespace ZenbeLor.Mobius.Logic
                         settings.ChannelsWithSpikes = noSpikeChannels[blockCount].noSpikeChannels;
                     }
 
-                    if (med64Data.BlockInfo.IsFirstBlockOfTrace)
+                    if (med64Data.BlockInfo.TraceNumber == 0)
                         fifo.Clear();
 
                     lock (ssLock)

@@ -167,9 +167,9 @@ namespace ZenbeLor.Mobius.Logic
                     // before measuring.
                     lock (ssLock) { settings.ChannelsWithSpikes = noSpikeChannelsList[ii].noSpikeChannels; }
 
-                    // A trace that starts a new trace empties the averaging fifo, so averages
-                    // never mix traces from before that point with traces after it.
-                    if (med64Data.BlockInfo.IsFirstBlockOfTrace)
+                    // The first converted trace of a run (trace number 0) empties the averaging
+                    // fifo, so averages never mix traces of an earlier run with this one.
+                    if (med64Data.BlockInfo.TraceNumber == 0)
                     {
                         fifo.Clear();
                     }

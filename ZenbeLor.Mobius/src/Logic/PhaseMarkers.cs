@@ -288,7 +288,7 @@ namespace ZenbeLor.Mobius.Logic
                 sw.WriteLine("                      <{0}>{1}</{0}>", "timeStamp_secs", timeStamp_secs);
                 sw.WriteLine("                      <{0}>{1}</{0}>", "blockNumber", blockNumber);
                 sw.WriteLine("                      <{0}>{1}</{0}>", "traceNumber", traceNumber);
-                sw.WriteLine("                      <{0}>{1}</{0}>", "phaseName", phaseName);
+                sw.WriteLine("                      <{0}>{1}</{0}>", "phaseName", Tools.StringAids.CleanXmlString(phaseName));
                 sw.WriteLine("                </phase_marker>");
             }
             #endregion

@@ -185,7 +185,7 @@ namespace ZenbeLor.Mobius.Logic
 
         public bool EndOfReplay
         {
-            get { return (this.IsEmpty) ? (false) : (this.currentBlock == (this.totalBlocksToAcquire - 1)); }
+            get { return (this.IsEmpty) ? (false) : (this.currentBlock >= (this.totalBlocksToAcquire - 1)); }
         }
 
         public bool FirstBlockOfTrace

@@ -354,8 +354,11 @@ namespace ZenbeLor.Mobius.Nodes.Gui
                  double.IsNaN(this.yMinAxis) || double.IsNaN(this.yMaxAxis) ||
                 this.AutoscaleContinuouslyCheckBox.Checked)
             {
-                // Init y scale based on data min/max's.
+                // Init y scale based on data min/max's; the X range set above from the trace
+                // duration is put back, as the autoscale also fits X to the data.
+                NationalInstruments.UI.Range xRange = Plot1ScatterGraph.XAxes[0].Range;
                 Plot1AutoScaleOnce_DoubleClick(this, EventArgs.Empty);
+                Plot1ScatterGraph.XAxes[0].Range = xRange;
                 // From then on, zooming and panning by the user are limited to the Y axis.
                 SetInteractionMode();
             }
