@@ -568,6 +568,22 @@ namespace ZenbeLor.Tests.Mobius
 			Assert.AreEqual( 4, a.Data.EPAveragesData[1][0][0], 1e-9 );
 		}
 
+		[Test]
+		public void Rules_AveragesOfClustersKeepEachChannelsClustersAndColumns()
+		{
+			// channel 0 sorts into two clusters, the silent channels into none; one bin a trace leaves no sd
+			List<object> got = Run( TwoUnits, 1, 4, delegate( BaseNodeLogic[] n ) { ( (ComputeSpikeFreqNode)n[2] ).settings.BinningByTrace = true; },
+				"extract_spikes", "cluster_spikes", "compute_spike_freqs", "compute_ep_averages" );
+			TypeEPAverages a = Last<TypeEPAverages>( got );
+			StringAssert.Contains( "C2", ( (DisplayResultsTableNode)ProgramHarness.Node( 5 ) ).settings.TableText );
+			string path = Path.Combine( Path.GetTempPath(), Guid.NewGuid().ToString( "N" ) + ".csv" );
+			using ( FileStream f = File.Open( path, FileMode.Create ) )
+				a.SaveAsciiToStream( f, true );
+			foreach ( string row in File.ReadAllLines( path ) )
+				if ( System.Text.RegularExpressions.Regex.IsMatch( row, "^(NC|C[0-9])" ) )
+					Assert.AreEqual( 2 * a.SettingsSnapshot.NumPhases, row.Split( ',' ).Length - 1, row );
+		}
+
 		static object Walk( object o, string path, object value )
 		{
 			string[] parts = path.Split( '.' );

@@ -81,7 +81,11 @@ namespace ZenbeLor.Mobius.Logic {
 				return retVal;
 			}
 
-			int totalMeasures = settingsSnapshot.MeasureNames[0].Length;
+			// channels may hold different numbers of measures (one per cluster); the longest list names the rows
+			string[] measureNames = settingsSnapshot.MeasureNames[0];
+			foreach (string[] names in settingsSnapshot.MeasureNames)
+				if (names.Length > measureNames.Length) measureNames = names;
+			int totalMeasures = measureNames.Length;
 			System.IO.StringWriter writer = new System.IO.StringWriter();
 			writer.NewLine = "\n";
 			writer.WriteLine("Recording Date: "
@@ -90,7 +94,7 @@ namespace ZenbeLor.Mobius.Logic {
 			// Loop through all measurments
 			for(int measure=0; measure<totalMeasures; measure++) {
 				writer.Write("\n");
-				writer.Write(settingsSnapshot.MeasureNames[0][measure]);
+				writer.Write(measureNames[measure]);
 				writer.Write("\n{0,-30}","Phase");
 				// gen headers of the table
 				for(int chan=0; chan<settingsSnapshot.NumChannels; chan++) {
@@ -108,13 +112,13 @@ namespace ZenbeLor.Mobius.Logic {
 						if(settingsSnapshot.ActiveChannels != null 
 							&& settingsSnapshot.ActiveChannels[chan]==true) {
 							// the average data
-							if (!Double.IsNaN(data.EPAveragesData[chan][measure][phase])) {
+							if (measure < data.EPAveragesData[chan].Length && !Double.IsNaN(data.EPAveragesData[chan][measure][phase])) {
 								writer.Write(String.Format("{0,-10:0.000}", data.EPAveragesData[chan][measure][phase]));
 							} else {
 								writer.Write(String.Format("{0,-10:0.000}", " "));
 							}
 							// the sd/adjusted sd (the adjusted std dev is an output type that does not generate an std deviation)
-							if (!Double.IsNaN(data.EPStdDevsData[chan][measure][phase])) {
+							if (measure < data.EPStdDevsData[chan].Length && !Double.IsNaN(data.EPStdDevsData[chan][measure][phase])) {
 								writer.Write(String.Format("{0,-10:0.000}",data.EPStdDevsData[chan][measure][phase]));
 							} else {
 								writer.Write(String.Format("{0,-10:0.000}", " "));
@@ -233,13 +237,13 @@ namespace ZenbeLor.Mobius.Logic {
 								writer.Write(" ," +  String.Format("{0:0.000}"
 									,data.EPAveragesData[chan][measure][phase]));
 							} else {
-								writer.Write(" ");
+								writer.Write(" ,");
 							}
 							if( ! Double.IsNaN(data.EPStdDevsData[chan][measure][phase])) {
 								writer.Write(" ," +  String.Format("{0:0.000}"
 									,data.EPStdDevsData[chan][measure][phase]));
 							} else {
-								writer.Write(" ");
+								writer.Write(" ,");
 							}
 						}
 						writer.Write("\n");

@@ -114,9 +114,12 @@ namespace ZenbeLor.Mobius.Logic {
         string returnstring = string.Empty;
         // A null snapshot gives an empty string, not a header-only text.
         if (data == null) { return returnstring; }
-        // The measure count is taken from channel 0's names, so every active channel must have at
-        // least that many measures in the data arrays.
-        int numMeasures = settingsSnapshot.MeasureNames[0].Length;
+        // Channels may hold different numbers of measures (one per cluster): the longest list names
+        // the rows, and a channel with fewer measures leaves the cells of the others blank.
+        string[] measureNames = settingsSnapshot.MeasureNames[0];
+        foreach (string[] names in settingsSnapshot.MeasureNames)
+            if (names.Length > measureNames.Length) measureNames = names;
+        int numMeasures = measureNames.Length;
         StringWriter epAveragesStream = new StringWriter();
         // "\n" line endings match the file writers, so the text looks the same on any platform.
         epAveragesStream.NewLine = "\n";
@@ -124,7 +127,7 @@ namespace ZenbeLor.Mobius.Logic {
         epAveragesStream.Flush();
         for (int i = 0; i < numMeasures; i++) {
             epAveragesStream.Write("\n");
-            epAveragesStream.Write(settingsSnapshot.MeasureNames[0][i]);
+            epAveragesStream.Write(measureNames[i]);
             epAveragesStream.Write("\n");
             // The phase column is 30 characters wide and every value cell is 10. With channels 1
             // and 3 active, the header reads "Phase" padded to 30, then "ch1", "+/-sd", "ch3" and
@@ -144,7 +147,7 @@ namespace ZenbeLor.Mobius.Logic {
                 epAveragesStream.Write("{0,-30}", settingsSnapshot.PhaseNames[j]);
                 for (int chanNum = 0; chanNum < settingsSnapshot.NumChannels; chanNum++) {
                     if (settingsSnapshot.ActiveChannels != null && settingsSnapshot.ActiveChannels[chanNum]) {
-                        if (!Double.IsNaN(data.EPAveragesData[chanNum][i][j])) {
+                        if (i < data.EPAveragesData[chanNum].Length && !Double.IsNaN(data.EPAveragesData[chanNum][i][j])) {
                             epAveragesStream.Write(String.Format("{0,-10:0.000}", data.EPAveragesData[chanNum][i][j]));
                         } else {
                             // A NaN cell is written as a blank string padded to 10, which keeps
@@ -152,7 +155,7 @@ namespace ZenbeLor.Mobius.Logic {
                             // string.
                             epAveragesStream.Write(String.Format("{0,-10:0.000}", " "));
                         }
-                        if (!Double.IsNaN(data.EPStdDevsData[chanNum][i][j])) {
+                        if (i < data.EPStdDevsData[chanNum].Length && !Double.IsNaN(data.EPStdDevsData[chanNum][i][j])) {
                             epAveragesStream.Write(String.Format("{0,-10:0.000}", data.EPStdDevsData[chanNum][i][j]));
                         } else {
                             epAveragesStream.Write(String.Format("{0,-10:0.000}", " "));
@@ -263,17 +266,17 @@ namespace ZenbeLor.Mobius.Logic {
             for (int j = 0; j < settingsSnapshot.NumPhases; j++) {
               if (!Double.IsNaN(data.EPAveragesData[chanNum][i][j])) {
                 // A present value is written as " ,0.000" with its comma in front; a NaN writes
-                // only a space and adds no comma to the row.
+                // " ," so that the row keeps its columns.
                 epAveragesStream.Write(String.Format(" ,{0:0.000}", data.EPAveragesData[chanNum][i][j]));
               }
               else {
-                epAveragesStream.Write(" ");
+                epAveragesStream.Write(" ,");
               }
               if (!Double.IsNaN(data.EPStdDevsData[chanNum][i][j])) {
                 epAveragesStream.Write(String.Format(" ,{0:0.000}", data.EPStdDevsData[chanNum][i][j]));
               }
               else {
-                epAveragesStream.Write(" ");
+                epAveragesStream.Write(" ,");
               }
             }
             epAveragesStream.Write("\n");
